@@ -121,8 +121,7 @@ namespace EVROLIN.Business
                     str.Append(txtToFold.Substring(0, startLength));
                 }
                 txtToFold = txtToFold.Substring(startLength);
-                // A remainder of exactly 70 goes round the loop again and then appends an empty
-                // continuation line. For 150 characters the output is 70, then 70, then 10.
+                // For 150 characters the output is 70, then 70, then 10.
                 if (txtToFold.Length > 70)
                 {
                     startLength = 70;
@@ -133,6 +132,7 @@ namespace EVROLIN.Business
                     str.AppendLine();
                     str.Append(" ");
                     str.Append(txtToFold.Substring(0, startLength));
+                    break;
                 }
 
             }
