@@ -1,36 +1,17 @@
-using App.BL.Search;
 using App.BO;
-using App.BO.Common.Orders;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TIMSS;
 using TIMSS.API.AccountingInfo;
-using TIMSS.API.Account;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.API.CachedApplicationData;
-using TIMSS.API.Core;
-using TIMSS.API.Core.Search;
-using TIMSS.API.Core.SQL;
-using TIMSS.API.Core.UserInfo;
 using TIMSS.API.Core.Validation;
-using TIMSS.API.EventController;
-using TIMSS.API.Generated;
-using TIMSS.API.Generated.IMIS;
-using TIMSS.API.Generated.PersonifyDataObjects;
 using TIMSS.API.OrderInfo;
-using TIMSS.CommunicationLayer;
-using TIMSS.API.Generated.Services.Messages;
-using TIMSS.API.Exceptions;
-using DataProvider = App.BL.Search.DataProvider;
-using TIMSS.Client.Implementation;
 using System.Web;
-using EVROLIN.Core;
-using EVROLIN.Core.CachedData;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using System.Configuration;
 using System.Diagnostics;
-using Personify.API.User.Generated;
-using static App.BO.Common.Orders.IOrders;
 using System.Web.Configuration;
 
 namespace EVROLIN.Data

@@ -8,20 +8,16 @@ using System.Web;
 using System.Web.Caching;
 using System.Web.UI;
 using System.ComponentModel;
-using TIMSS.OrderAccess;
 using TIMSS.Interfaces;
 using System.Configuration;
-using TIMSS.Collections.Filters;
 using TIMSS.DataAccess;
-using TIMSS.Collections.Bulk;
-using TIMSS.API.ProductInfo;
-using TIMSS.API.SubscriberInfo;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.Enumerations;
 using System.Data.SqlClient;
-using TIMSS;
 using EVROLIN.Logic;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 
 namespace EVROLIN.Data
 {

@@ -11,16 +11,15 @@ using System.Security.Policy;
 
 using TIMSS;
 using TIMSS.Enumerations;
-using TIMSS.Shared;
 using App.BO;
-using TIMSS.API;
 using EVROLIN.Data;
-using TIMSS.API.CachedApplicationData;
+using CachedApplicationData = TIMSS.API.CachedApplicationData;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.ProductInfo;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.API.CustomerInfo;
-using TIMSS.API.Core;
 
 namespace EVROLIN.Data
 {

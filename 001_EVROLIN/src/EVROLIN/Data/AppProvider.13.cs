@@ -6,6 +6,8 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Caching;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using TIMSS;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.API.Core;

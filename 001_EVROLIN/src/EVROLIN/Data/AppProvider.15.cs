@@ -1,4 +1,4 @@
-using log4net;
+using Shopping.Data;
 using EVROLIN.Data.Helper;
 using System;
 using System.Collections;
@@ -6,21 +6,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using TIMSS.API.Core.CollectionRules;
 using TIMSS.API.CustomerInfo;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.ProductInfo;
-using TIMSS.API.SecurityInfo;
 using TIMSS.API.WebInfo;
 using TIMSS.Enumerations;
-using TIMSS.Info;
 using TIMSS.SqlObjects;
-using PCT.Data;
-using PCT.Data.Enumerations;
-using Personify.Providers.ShoppingCart;
-using Personify.Providers.ShoppingCart.DataContracts;
 using Microsoft.CSharp.RuntimeBinder;
-using TIMSS.Business;
 using System.Dynamic;
 using TIMSS.API.Core.Validation;
 

@@ -8,22 +8,14 @@ using System.Web;
 using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using TIMSS;
 using TIMSS.API.Core;
 using TIMSS.API.CustomerInfo;
-using TIMSS.API.CodesTable;
 using TIMSS.API.MembershipInfo;
-using TIMSS.API.EventInfo;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.WebInfo;
-using TIMSS.API.AccountingInfo;
-using TIMSS.API.Generated;
-using TIMSS.Integration;
 using TIMSS.API.Core.Validation;
-using TIMSS.API.Interfaces.CustomerInfo;
-using TIMSS.API.Utilities.ImageSearch;
-using TIMSS.API.Impl.CustomerInfo;
-using PersonifyConnector;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using System.Data.SqlClient;
 
 

@@ -7,12 +7,9 @@ using System.Text;
 using System.Data;
 using System.ComponentModel;
 using TIMSS.API.Core;
-using TIMSS.API.ECommerce;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.CustomerInfo;
-using TIMSS.Enumerations;
 using TIMSS.API.ProductInfo;
-using TIMSS.API.ECommerceResult;
 using System.Data.SqlClient;
 using TIMSS.DataAccess;
 using TIMSS.Interfaces;
@@ -417,6 +414,94 @@ namespace EVROLIN.Data
             webShoppingCartItems.Fill();
 
             return webShoppingCartItems;
+        }
+
+        /// <summary>
+        /// The rows of GetWebShoppingCartItems as App.BO cart items with their badges. As in the
+        /// shop's GetShoppingCartItems, the workflow and segment arguments filter nothing.
+        /// </summary>
+        public static List<App.BO.WebShoppingCartItem> GetShoppingCartItems(string masterCustomerID, int? subCustomerIdLocal, string anonymousUserID,
+                            string workflowName, string workflowID, string segmentQualifier1, string segmentQualifier2, string OrderNumber)
+        {
+            List<App.BO.WebShoppingCartItem> cartItems = new List<App.BO.WebShoppingCartItem>();
+            foreach (IWebShoppingCartItem item in GetWebShoppingCartItems(masterCustomerID, subCustomerIdLocal, anonymousUserID, OrderNumber))
+            {
+                List<App.BO.WebShoppingCartItemBadge> badges = new List<App.BO.WebShoppingCartItemBadge>();
+                for (int n = 0; n < item.ShoppingCartBadges.Count; n++)
+                {
+                    badges.Add(new App.BO.WebShoppingCartItemBadge()
+                    {
+                        WebShoppingCartItemId = item.ShoppingCartBadges[n].WebShoppingCartItemId,
+                        BadgeType = item.ShoppingCartBadges[n].BadgeTypeCodeString,
+                        NickName = item.ShoppingCartBadges[n].NickName,
+                        FirstName = item.ShoppingCartBadges[n].FirstName,
+                        LastName = item.ShoppingCartBadges[n].LastName,
+                        FullName = item.ShoppingCartBadges[n].FullName,
+                        CompanyName = item.ShoppingCartBadges[n].CompanyName,
+                        City = item.ShoppingCartBadges[n].City,
+                        State = item.ShoppingCartBadges[n].State
+                    });
+                }
+                cartItems.Add(new App.BO.WebShoppingCartItem()
+                {
+                    WebShoppingCartItemId = item.WebShoppingCartItemId,
+                    RelatedWebShoppingCartItemId = item.RelatedWebShoppingCartItemId,
+                    MasterCustomerId = item.MasterCustomerId,
+                    SubCustomerId = item.SubCustomerId,
+                    ShipMasterCustomerId = item.ShipMasterCustomerId,
+                    ShipSubCustomerId = item.ShipSubCustomerId,
+                    OrderNumber = item.OrderNumber,
+                    WorkflowId = item.WorkflowId,
+                    ProductId = item.ProductId,
+                    ParentProduct = item.ParentProduct,
+                    Subsystem = item.Subsystem,
+                    Quantity = item.Quantity,
+                    Amount = item.Amount,
+                    RateStructure = item.RateStructure,
+                    RateCode = item.RateCode,
+                    MarketCode = item.MarketCode,
+                    PreferredCurrency = item.PreferredCurrency,
+                    AlwaysRenewFlag = item.AlwaysRenewFlag,
+                    MembersOnlyFlag = item.MembersOnlyFlag,
+                    ShippableFlag = item.ShippableFlag,
+                    ShoppingCartBadges = badges
+                });
+            }
+            return cartItems;
+        }
+
+        /// <summary>
+        /// The lines of an order as cart items marked IsInOrder, leaving out lines whose status
+        /// code is "C". They carry no cart item id.
+        /// </summary>
+        public static List<App.BO.WebShoppingCartItem> GetOrderDetailsAsWebCartItem(string OrderNumber)
+        {
+            IOrderDetails oOrderDetails = (IOrderDetails)TIMSS.Global.GetCollectionReadOnly(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderEntry, "OrderDetails");
+            oOrderDetails.Filter.Add("OrderNumber", OrderNumber);
+            oOrderDetails.Filter.Add("LineStatusCode", TIMSS.Enumerations.QueryOperatorEnum.NotEqualTo, "C");
+            oOrderDetails.Fill();
+            List<App.BO.WebShoppingCartItem> cartItems = new List<App.BO.WebShoppingCartItem>();
+            foreach (IOrderDetail detail in oOrderDetails)
+            {
+                cartItems.Add(new App.BO.WebShoppingCartItem()
+                {
+                    OrderNumber = detail.OrderNumber,
+                    OrderLineNumber = detail.OrderLineNumber,
+                    ProductId = detail.ProductId,
+                    ProductCode = detail.ProductCode,
+                    ParentProduct = detail.ParentProduct,
+                    ShortName = detail.Description,
+                    Subsystem = detail.Subsystem,
+                    Quantity = detail.OrderQuantity,
+                    Amount = detail.UnitAmount,
+                    RateStructure = detail.RateStructureString,
+                    RateCode = detail.RateCodeString,
+                    ShipMasterCustomerId = detail.ShipMasterCustomerId,
+                    ShipSubCustomerId = detail.ShipSubCustomerId,
+                    IsInOrder = true
+                });
+            }
+            return cartItems;
         }
 
         /// <summary>

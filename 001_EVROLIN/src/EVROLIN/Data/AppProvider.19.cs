@@ -1,30 +1,16 @@
 using System;
 using System.Web;
 using System.Collections.Generic;
+using Shopping.Data;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.API.CachedApplicationData;
-using TIMSS.API.EventManagementInfo;
 using System.Linq;
 using TIMSS.API.OrderInfo;
-using TIMSS.API.PackageInfo;
-using TIMSS.API.ProductInfo;
-using TIMSS.API.ActivityInfo;
 using TIMSS.API.Base.OrderInfo;
-using TIMSS.API.Base.Relationship;
-using TIMSS.API.Base.Validation;
-using TIMSS.API.CustomerTransactionDocumentInfo;
-using TIMSS.API.Base.CustomerTransactionDocumentInfo;
-using TIMSS.API.Base.CoreObjects;
-using TIMSS.API.Core;
 using TIMSS.API.Core.Validation;
-using TIMSS.API.Customers;
-using TSMyPersonifyCore.Interfaces;
-using TIMSS.API.ActivityInfo.AgendaInfo;
-using TIMSS.API.PersonifyAPI.Managers;
-using TrackingNumber = TIMSS.API.OrderInfo.TrackingNumber;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Personify.ShoppingCart.WebLibrary.Managers.OrderMaster;
+using WebShoppingCartItem = App.BO.WebShoppingCartItem;
 
 namespace EVROLIN.Data
 {

@@ -1,55 +1,15 @@
-using log4net;
+using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Configuration;
 using TIMSS;
-using TIMSS.API.ActivityInfo;
-using TIMSS.API.Adjustment;
-using TIMSS.API.Answers;
-using TIMSS.API.C_QuestionInfo;
-using TIMSS.API.C_SurveyInfo;
-using TIMSS.API.Core;
-using TIMSS.API.Core.MenuInfo;
 using TIMSS.API.Core.Validation;
 using TIMSS.API.CustomerInfo;
-using TIMSS.API.DiscountsPromotions;
-using TIMSS.API.Entitlement;
-using TIMSS.API.EventInfo;
-using TIMSS.API.GLInfo;
-using TIMSS.API.Hierarchies;
-using TIMSS.API.InvoiceInfo;
-using TIMSS.API.KeyCode;
-using TIMSS.API.Lists;
-using TIMSS.API.Membership;
 using TIMSS.API.OrderInfo;
-using TIMSS.API.ProductInfo;
-using TIMSS.API.ProspectInfo;
-using TIMSS.API.ReceiptInfo;
-using TIMSS.API.Reports;
-using TIMSS.API.SetupInfo;
-using TIMSS.API.Shared;
-using TIMSS.API.Web;
-using TIMSS.API.Web.Commerce;
-using TIMSS.CommunicationLayer;
 using TIMSS.Enumerations;
-using TIMSS.Diagnostics;
-using TIMSS.Shared;
-using TIMSS.NET;
-using TIMSS.API.User.AccountActivityInfo;
-using TIMSS.API.User.Reports;
-using TIMSS.API.User.Tools;
-using TIMSS.API.Tools;
-using Personify;
-using TIMSS.API.OrderInfo.QueryManager;
-using TIMSS.API.User.EventInfo;
-using TIMSS.Security;
-using TIMSS.API.User.DiscountsPromotions;
 using TIMSS.API.CommitteeInfo;
-using TIMSS.API.CampaignInfo;
 using System.Web.UI;
-using TIMSS.API.User.AccountInfo;
-using TIMSS.API.User.CommitteeInfo;
 
 namespace EVROLIN.Data
 {
@@ -156,7 +116,7 @@ namespace EVROLIN.Data
                             // the change. This needs a current HTTP request. Without one, the
                             // exception is caught and false is returned.
                             System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                            GetCustomerAddresses(MasterCustomerId, SubCustomerId);
+                            Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId);
                             return isSave;
                         }
                     }
@@ -291,7 +251,7 @@ namespace EVROLIN.Data
                             bool isSave = customer.Save();
                             
                             System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                            GetCustomerAddresses(MasterCustomerId, SubCustomerId);
+                            Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId);
                             return new MessageResult { Status = isSave };
                         }
                     }
@@ -368,7 +328,7 @@ namespace EVROLIN.Data
                         {
                             bool isSave = customer.Save();
                             System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                            GetCustomerAddresses(MasterCustomerId, SubCustomerId);
+                            Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId);
                             // A retried save that fails falls through to the generic error result
                             // below.
                             if (isSave)

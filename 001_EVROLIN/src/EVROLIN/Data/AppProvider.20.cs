@@ -8,25 +8,14 @@ using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using TIMSS.API.WebInfo;
 using TIMSS.API.OrderInfo;
-using TIMSS.Bridge.API;
 using System.Runtime.Caching;
 using Task = System.Threading.Tasks.Task;
 using System.Data.SqlClient;
-using TIMSS.API.Core.BusinessObject;
-using log4net;
-using Personify.DataProvider.MasterData;
 using Address = App.BO.Address;
-using Constants = PersonifyConnector.Constants;
-using TIMSS.API.Core;
-using TIMSS.API.Core.Configuration;
 using TIMSS.API.Core.Validation;
-using TIMSS.Enumerations;
-using TIMSS.API.Core.Reporting;
 using System.Web.UI;
 using System.Web;
 using System.Web.SessionState;
-using TIMSS.Client.Implementation.Shopping;
-using TIMSS.Client.Implementation;
 using System.Transactions;
 
 
@@ -171,7 +160,7 @@ namespace EVROLIN.Data
                         for (int j = 0; j < io.ValidationIssues[i].Responses.Count; j++)
                         {
 
-                            listRespOptions.Add(new ResponseOption() { Text = io.ValidationIssues[i].Responses[j].Description, Value = io.ValidationIssues[i].Responses[j].Value, IsDefault = j == 0 ? "true" : "false" });
+                            listRespOptions.Add(new ResponseOption() { Text = io.ValidationIssues[i].Responses[j].Description, Value = io.ValidationIssues[i].Responses[j].Value, IsDefault = j == 0 });
                         }
                         vi.Add(new ValidationIssue()
                         {
@@ -184,7 +173,7 @@ namespace EVROLIN.Data
                             ResponseRequired = io.ValidationIssues[i].ResponseRequired,
                             Severity = Convert.ToInt32(io.ValidationIssues[i].Severity),
                             SeverityDescription = io.ValidationIssues[i].Severity.ToString(),
-                            SelectedResponse = (listRespOptions != null && listRespOptions.Count > 0) ? listRespOptions.Where(x => x.IsDefault == "true").FirstOrDefault<ResponseOption>().Value : string.Empty,
+                            SelectedResponse = (listRespOptions != null && listRespOptions.Count > 0) ? listRespOptions.Where(x => x.IsDefault).FirstOrDefault<ResponseOption>().Value : string.Empty,
                             Name = io.ValidationIssues[i].Message,
                             Category = io.ValidationIssues[i].Key
                         });
@@ -503,13 +492,13 @@ namespace EVROLIN.Data
                                 }
                                 saveResult = customers.Save();
                                 System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                                GetCustomerAddresses(MasterCustomerId, SubCustomerId);
+                                Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId);
                                 return saveResult;
                             }
                             else
                             {
                                 System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                                GetCustomerAddresses(MasterCustomerId, SubCustomerId);
+                                Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId);
                                 return saveResult;
                             }
                         }

@@ -4,20 +4,16 @@ using System.Linq;
 using System.Web;
 using System.Configuration;
 using TIMSS;
-using TIMSS.API.UserProfile;
+using Enumerations = TIMSS.Enumerations;
 using System.Data;
 using System.Data.SqlClient;
-using TIMSS.API.Generated;
 using TIMSS.API.AccountingInfo;
 using TIMSS.API.ApplicationInfo;
-using TIMSS.API.CommerceServices;
-using TIMSS.API.Connections;
 using TIMSS.API.Core.Validation;
-using TIMSS.API.CustomerInfo;
 using TIMSS.API.OrderInfo;
-using TIMSS.API.ProductInfo;
 using TIMSS.API.WebInfo;
 using App.BO;
+using Shopping.Data.DataObjects;
 using System.Web.UI.WebControls;
 
 namespace EVROLIN.Data
@@ -230,7 +226,7 @@ namespace EVROLIN.Data
 
                     if (oReceipts.Save())
                     {
-                        var shopCarts = GetWebShoppingCartItems(oOrder.BillMasterCustomerId, oOrder.BillSubCustomerId);
+                        var shopCarts = GetWebShoppingCartItems(oOrder.BillMasterCustomerId, oOrder.BillSubCustomerId, null);
                         List<CartProduct> products = new List<CartProduct>();
 
                         IOrderDetails mainItems = oOrder.Details;

@@ -7,18 +7,10 @@ using System.IO;
 using System.Net;
 using System.Web;
 
-using TIMSS.Client.Implementation;
 
 using App.BO;
 using TIMSS.API.Core;
-using TIMSS.API.BusinessEntities;
-using TIMSS.API.WebInfo;
-using TIMSS.API.OrderInfo;
-using TIMSS.API.ProductInfo;
-using TIMSS.API.CompanyInfo;
-using TIMSS.API.PartyInfo;
 using TIMSS.API.DigitalContentDeliveryInfo;
-using TIMSS.API.MultiUserInfo;
 
 #endregion
 
@@ -158,7 +150,7 @@ namespace EVROLIN.Data
             List<App.BO.CCType> cardTypeLst = new List<CCType>();
             try
             {
-                var appcodes = APIGetAppCodes(productCategoryCode: "FAR", codeType: "RECEIPT_TYPE");
+                var appcodes = APIGetAppCodes("FAR", "RECEIPT_TYPE");
                 if (appcodes != null && appcodes.Count > 0)
                 {
                     foreach (var appcode in appcodes)

@@ -6,21 +6,15 @@ using System.Linq;
 using System.Web;
 using System.Web.Services;
 using System.Xml.Serialization;
-using TIMSS;
 using TIMSS.API.CustomerInfo;
 using TIMSS.API.OrderInfo;
-using TIMSS.API.QueryService;
 using App.BO;
 using TIMSS.API.Core;
 using TIMSS.API.Core.Validation;
-using TIMSS.API.Generated;
-using TIMSS.API.LookupServices;
 using TIMSS.Enumerations;
 using TIMSS.API.AccountingInfo;
-using TIMSS.API.AssociationInfo;
 using TIMSS.API.MembershipInfo;
-using SL.BO;
-using TIMSS.Session;
+using Shopping.Data.DataObjects;
 namespace EVROLIN.Data
 {
     public partial class AppProvider
@@ -30,9 +24,9 @@ namespace EVROLIN.Data
         /// Saves the contact.
         /// </summary>
         /// <param name="contact">The contact.</param>
-        public static SL.BO.MessageResult SaveContact(string MasterCustomerId, int SubCustomerId, SL.BO.ContactInfo contact)
+        public static MessageResult SaveContact(string MasterCustomerId, int SubCustomerId, ContactInfo contact)
         {
-            List<SL.BO.ContactInfo> lstContacts = new List<ContactInfo>();
+            List<ContactInfo> lstContacts = new List<ContactInfo>();
             try
             {
                 ICustomerCommunications comms = (ICustomerCommunications)TIMSS.Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.CustomerInfo, "CustomerCommunications");
@@ -175,9 +169,9 @@ namespace EVROLIN.Data
         /// Removes the contact.
         /// </summary>
         /// <param name="contact">The contact.</param>
-        public static SL.BO.MessageResult RemoveContact(string MasterCustomerId, int SubCustomerId, SL.BO.ContactInfo contact)
+        public static MessageResult RemoveContact(string MasterCustomerId, int SubCustomerId, ContactInfo contact)
         {
-            List<SL.BO.ContactInfo> lstContacts = new List<ContactInfo>();
+            List<ContactInfo> lstContacts = new List<ContactInfo>();
             try
             {
                 ICustomerCommunications comms = (ICustomerCommunications)TIMSS.Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.CustomerInfo, "CustomerCommunications");
@@ -267,7 +261,7 @@ namespace EVROLIN.Data
         /// <summary>
         /// Gets the com preferences.
         /// </summary>
-        public static SL.BO.CommunicationPreferences GetCusCommunicationPreferences(string MasterCustomerId, int SubCustomerId)
+        public static CommunicationPreferences GetCusCommunicationPreferences(string MasterCustomerId, int SubCustomerId)
         {
             CommunicationPreferences commPrefs = null;
             try
@@ -381,7 +375,7 @@ namespace EVROLIN.Data
         /// <summary>
         /// Gets my membership.
         /// </summary>
-        public static List<SL.BO.MembershipDetails> GetMyMembership(string MasterCustomerId, int SubCustomerId)
+        public static List<MembershipDetails> GetMyMembership(string MasterCustomerId, int SubCustomerId)
         {
             IMembershipInfoViewList membershipInfoList = (IMembershipInfoViewList)TIMSS.Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.MembershipInfo, "MembershipInfoViewList");
             membershipInfoList.Filter.Add("ShipMasterCustomerId", MasterCustomerId);

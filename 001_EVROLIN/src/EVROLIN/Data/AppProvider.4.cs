@@ -5,18 +5,13 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using App.BO;
-using App.BO.EntityHelper;
-using BO = App.BO;
 
 using System.Data.SqlClient;
 
 using System.Text;
 using TIMSS.API.CustomerInfo;
 
-using TIMSS;
 
-using Personify.DataAccess;
-using log4net;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.Core;
 using TIMSS.Enumerations;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using TIMSS.DataAccess;
-using TIMSS.Global;
 
 namespace EVROLIN.Data
 {
@@ -42,7 +41,7 @@ namespace EVROLIN.Data
                 sqltext.AppendLine("ORDER BY CNAME");
 
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -69,7 +68,7 @@ namespace EVROLIN.Data
                 sqltext.AppendLine("FROM VW_ATA_User_Mbr_Directory_MOV ");
                 sqltext.AppendLine("ORDER BY ParentName");
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -93,7 +92,7 @@ namespace EVROLIN.Data
                 sqltext.AppendLine("where COUNTRY_CODE = 'USA' ");
                 sqltext.AppendLine("ORDER BY STATE_DESCR ");
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -116,7 +115,7 @@ namespace EVROLIN.Data
                 sqltext.AppendLine("FROM");
                 sqltext.AppendLine("VW_ATA_User_Mbr_Directory_MOV MOV ");
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -162,7 +161,7 @@ namespace EVROLIN.Data
                       sqltext.AppendLine(" and MOV.State = '" + EscapeSqlLiteral(state) + "' ");
 
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -189,7 +188,7 @@ namespace EVROLIN.Data
                 if (letter != null && letter.Trim().Length > 0)
                 { sqltext.AppendLine(" AND( MOV.AgentName like '" + EscapeSqlLiteral(letter) + "%' ) "); }
                         
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -223,7 +222,7 @@ namespace EVROLIN.Data
                 sqltext.AppendLine("  WHERE 1 = 1 ");
                 sqltext.AppendLine(" AND (MOV.AgentMCID = '" + EscapeSqlLiteral(ID) + "')");
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
 
@@ -258,7 +257,7 @@ namespace EVROLIN.Data
                 sqltext.AppendLine("WHERE(dbo.PRODUCT.PARENT_PRODUCT = 'TMC') AND(dbo.PRODUCT.VALID_FLAG = 'y')");
 
 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", sqltext.ToString(), null))
                     .Unpack();
                 
                 return result.Tables[0].AsEnumerable().ToList();
@@ -283,7 +282,7 @@ namespace EVROLIN.Data
 
             try
             {
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", con.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", con.ToString(), null))
                      .Unpack();
 
                 return result.Tables[0].AsEnumerable().ToList();
@@ -506,7 +505,7 @@ namespace EVROLIN.Data
                 string query = $"SELECT * FROM ( {baseQuery} ) AS t WHERE 1=1 {filtering} ORDER BY LastName";
 
                 
-                var result = App.GetData(new SimpleRequest("MasterRecordFilter", query.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", query.ToString(), null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
             }

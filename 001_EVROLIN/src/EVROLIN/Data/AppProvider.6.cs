@@ -1,5 +1,6 @@
-using Personify.API.User.Generated;
-using PersonifyConnector;
+using App.BO;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,17 +8,9 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Mail;
 using System.Text;
-using TIMSS.API.Core;
 using TIMSS.API.CustomerInfo;
-using TIMSS.API.CustomerList;
-using TIMSS.API.Generated;
 using TIMSS.DataAccess;
-using TIMSS.DataAccess.MessagingService;
 using TIMSS.Enumerations;
-using TIMSS.HTTP;
-using TIMSS.Systems.CustomerInfo.Shared;
-using TIMSS.Systems.SecurityClientLibrary;
-using TIMSS.Systems.SecurityClientLibrary.Applications;
 
 namespace EVROLIN.Data
 {
@@ -295,7 +288,7 @@ namespace EVROLIN.Data
         public static CustomerOutputParameters Login(string username, string password)
         {
             CustomerOutputParameters customer = null;
-            string customerId = PersonifyConnector.SSOProvider.Login(username, password);
+            string customerId = SSOProvider.Login(username, password) is CustomerOutputParameters ssoCustomer ? ssoCustomer.MasterCustomerId + "|" + ssoCustomer.SubCustomerId : null;
             if (!string.IsNullOrEmpty(customerId))
             {
                 // The SSO login result is read as "master|sub"; only exactly two parts produce a

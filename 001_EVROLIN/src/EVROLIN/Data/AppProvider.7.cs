@@ -1,4 +1,6 @@
-using PersonifyConnector;
+using App.BO;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

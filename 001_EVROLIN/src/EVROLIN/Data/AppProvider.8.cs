@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 
 namespace EVROLIN.Data
 {

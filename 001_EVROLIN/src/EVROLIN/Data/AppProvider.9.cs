@@ -1,9 +1,10 @@
 using App.BO;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using TIMSS;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.WebInfo;
 using TIMSS.Enumerations;

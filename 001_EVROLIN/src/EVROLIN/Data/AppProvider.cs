@@ -1,14 +1,12 @@
 using App.BO;
-using log4net;
-using PersonifyConnector;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Caching;
 using System.Web;
-using TIMSS;
 using TIMSS.API.Core.Validation;
-using TIMSS.Common;
 using TIMSS.Enumerations;
 
 
@@ -19,7 +17,7 @@ using TIMSS.Enumerations;
 
         public static long AddToWebShoppingCart(long ProductId, long parentProductId, string MasterCustomerId, string shipMasterId, string orderno = null, int olineno = 0, List<OrderEntryParametersForBadges> badges = null)
         {
-            var meetingAPIdata = APIGetMeetingDetail(ProductId, shipMasterId);
+            var meetingAPIdata = APIGetMeetingDetail(ProductId, shipMasterId, 0);
             TIMSS.API.WebInfo.IWebShoppingCartItems coll = (TIMSS.API.WebInfo.IWebShoppingCartItems)TIMSS.Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.WebInfo, "WebShoppingCartItems");
             coll.Filter.Add("MasterCustomerId", MasterCustomerId);
             coll.Filter.Add("SubCustomerId", "0");

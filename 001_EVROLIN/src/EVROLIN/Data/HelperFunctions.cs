@@ -5,35 +5,23 @@ using System.Configuration;
 using System.Linq;
 using System.Text;
 using System.Web;
-using EVROLIN.Data.SubscriberData;
+using Shopping.Data;
+using Shopping.Data.DataObjects;
 using TIMSS.API.AccountingInfo;
-using TIMSS.API.ActivityInfo;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.API.Base.OrderInfo;
 using TIMSS.API.CustomerInfo;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.ProductInfo;
-using TIMSS.API.Validation;
-using TIMSS.Client.Impl;
-using TIMSS.CommunicationLayer;
-using TIMSS.Constants;
 using TIMSS.DataAccess;
 using TIMSS.Enumerations;
 using TIMSS.Interfaces;
 using TIMSS.SqlObjects;
-using TIMSS.Utilities;
-using TIMSS.Services;
 using TIMSS.API.Core;
 using TIMSS.API.CachedApplicationData;
 using System.Web.UI.WebControls;
-using TIMSS.API.Generated;
-using TIMSS.API.Generated.TimssExtensions;
-using TIMSS.Shared.Constants;
 using System.Data;
-using TIMSS.Formsets;
-using TIMSS.Interfaces.Messaging;
 using System.Web.Caching;
-using TIMSS.BusinessLogic;
 
 namespace EVROLIN.Data
 {

@@ -1,8 +1,3 @@
-using log4net;
-using Personify.API.Generated;
-using Personify.API.Generated.Adapter.SalesOrder;
-using PersonifyConnector;
-using PersonifyConnector.Helpers;
 using System;
 using System.Collections.Generic;
 
@@ -177,7 +172,7 @@ namespace EVROLIN.Data
         /// <summary>
         /// Issues found while checking the order, to show to the user.
         /// </summary>
-        public List<Api.Models.ValidationIssue> ValidationIssues { get; set; }
+        public List<App.BO.ValidationIssue> ValidationIssues { get; set; }
         public decimal OrderBalance { get; set; }
     }
 

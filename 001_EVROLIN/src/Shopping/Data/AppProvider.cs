@@ -68,7 +68,7 @@ namespace Shopping.Data
         /// <param name="Subsystem"></param>
         /// <param name="Type"></param>
         /// <returns>List<AppCodeParameters></returns>
-        public static List<Shopping.Data.DataObjects.AppCodeParameters> APIGetAppCodes(string Subsystem, string Type)
+        public static List<EVROLIN.Data.AppCodeParameters> APIGetAppCodes(string Subsystem, string Type)
         {
             System.Web.Caching.Cache cache = HttpRuntime.Cache;
             string key = "ApplicationCode - " + Subsystem + " || " + Type;
@@ -76,8 +76,8 @@ namespace Shopping.Data
                                                                             OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationCodes");
             if (cache[key] != null)
             {
-                List<Shopping.Data.DataObjects.AppCodeParameters> oList = new List<DataObjects.AppCodeParameters>();
-                oList = ((List<Shopping.Data.DataObjects.AppCodeParameters>)cache[key]);
+                List<EVROLIN.Data.AppCodeParameters> oList = new List<EVROLIN.Data.AppCodeParameters>();
+                oList = ((List<EVROLIN.Data.AppCodeParameters>)cache[key]);
                 return oList;
             }
             else
@@ -90,12 +90,12 @@ namespace Shopping.Data
 
                 if (appCodes != null && appCodes.Count > 0 && appCodes[0] != null)
                 {
-                    List<Shopping.Data.DataObjects.AppCodeParameters> oList = new List<DataObjects.AppCodeParameters>();
+                    List<EVROLIN.Data.AppCodeParameters> oList = new List<EVROLIN.Data.AppCodeParameters>();
                     if (appCodes != null && appCodes.Count > 0)
                     {
                         foreach (TIMSS.API.ApplicationInfo.IApplicationCode o in appCodes)
                         {
-                            Shopping.Data.DataObjects.AppCodeParameters objCodeParameters = new Shopping.Data.DataObjects.AppCodeParameters();
+                            EVROLIN.Data.AppCodeParameters objCodeParameters = new EVROLIN.Data.AppCodeParameters();
                             objCodeParameters.Subsystem = o.SubsystemString;
                             objCodeParameters.Code = o.Code;
                             objCodeParameters.Description = o.Description;
@@ -119,16 +119,16 @@ namespace Shopping.Data
         /// <param name="Type"></param>
         /// <param name="Code"></param>
         /// <returns>List<AppSubCodeParameters></returns>
-        public static List<Shopping.Data.DataObjects.AppSubCodeParameters> APIGetAppSubCodes(string Subsystem, string Type, string Code)
+        public static List<EVROLIN.Data.AppSubCodeParameters> APIGetAppSubCodes(string Subsystem, string Type, string Code)
         {
-            List<Shopping.Data.DataObjects.AppSubCodeParameters> oList = new List<Shopping.Data.DataObjects.AppSubCodeParameters>();
+            List<EVROLIN.Data.AppSubCodeParameters> oList = new List<EVROLIN.Data.AppSubCodeParameters>();
             System.Web.Caching.Cache cache = HttpRuntime.Cache;
             string key = "ApplicationSubCode - " + Subsystem + " || " + Type + " || " + Code;
             TIMSS.API.ApplicationInfo.IApplicationSubcodes appSubCodes = (TIMSS.API.ApplicationInfo.IApplicationSubcodes)TIMSS.Global.GetCollection(
                                                                             OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationSubcodes");
             if (cache[key] != null)
             {
-                oList = ((List<Shopping.Data.DataObjects.AppSubCodeParameters>)cache[key]);
+                oList = ((List<EVROLIN.Data.AppSubCodeParameters>)cache[key]);
                 return oList;
             }
             else
@@ -144,7 +144,7 @@ namespace Shopping.Data
                 {
                     foreach (TIMSS.API.ApplicationInfo.IApplicationSubcode o in appSubCodes)
                     {
-                        Shopping.Data.DataObjects.AppSubCodeParameters objCodeParameters = new Shopping.Data.DataObjects.AppSubCodeParameters();
+                        EVROLIN.Data.AppSubCodeParameters objCodeParameters = new EVROLIN.Data.AppSubCodeParameters();
                         objCodeParameters.Subsystem = o.Subsystem;
                         objCodeParameters.SubCode = o.Subcode;
                         objCodeParameters.Description = o.Description;
@@ -251,7 +251,7 @@ namespace Shopping.Data
         /// <param name="SubCustomerID">Personify SubCustomer ID</param>
         /// <param name="input"></param>
         /// <returns>bool</returns>
-        public static bool CreateCreditCardForCustomer(string MasterCustomerID, int SubCustomerID, Shopping.Data.DataObjects.CreditCardParameters input)
+        public static bool CreateCreditCardForCustomer(string MasterCustomerID, int SubCustomerID, EVROLIN.Data.CreditCardParameters input)
         {
             TIMSS.API.CustomerInfo.ICustomer c;
 
@@ -1884,7 +1884,7 @@ namespace Shopping.Data
         /// </summary>
         /// <param name="oCardParams"></param>
         /// <returns>MessageResult. Status property is true if the order and its payment are saved, otherwise status is false with error message.</returns>
-        public static MessageResult APIPayOrder(Shopping.Data.DataObjects.CreditCardParameters oCardParams)
+        public static MessageResult APIPayOrder(EVROLIN.Data.CreditCardParameters oCardParams)
         {
             TIMSS.API.OrderInfo.IOrderMaster oMaster;
 

@@ -7,21 +7,16 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Caching;
-using System.Web.Security;
-using System.Web.SessionState;
 using TIMSS.API.ApplicationInfo;
-using TIMSS.API.CustomerInfo;
 using TIMSS.API.ProductInfo;
 using TIMSS.DataAccess;
 using TIMSS.Enumerations;
-using TIMSS.Client;
 using TIMSS.API.Core;
 using TIMSS.SqlObjects;
 using TIMSS.Interfaces;
 using Shopping.Data.DataObjects;
-using System.Linq.Expressions;
-using TIMSS.Shared;
 using TIMSS.API.Base.OrderInfo;
+using CreditCardParameters = EVROLIN.Data.CreditCardParameters;
 
 
 namespace Shopping.Data

@@ -1,13 +1,6 @@
 using System;
 using System.Configuration;
 using System.IO;
-using TIMSS.API.AccountingInfo;
-using TIMSS.API.ApplicationInfo;
-using TIMSS.API.ProductInfo;
-using TIMSS.Client;
-using TIMSS.DataAccess;
-using TIMSS.Enumerations;
-using TIMSS.Interfaces;
 
 namespace Shopping.Data
 {
@@ -32,6 +25,14 @@ namespace Shopping.Data
         public LogWriter(Level level, string logMessage)
         {
             LogWrite(level, logMessage);
+        }
+
+        /// <summary>
+        /// Logs the exception, with its stack trace, at the error level.
+        /// </summary>
+        public LogWriter(Exception ex)
+        {
+            LogWrite(Level.Error, ex.ToString());
         }
 
         /// <summary>

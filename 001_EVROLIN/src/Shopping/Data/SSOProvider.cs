@@ -47,6 +47,17 @@ namespace Shopping.Data
             }
             return false;
         }
+        public static bool IsUsernameInSSO(string UserName)
+        {
+            EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
+            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            EVROLIN.Data.SSOLoginWS.SSOCustomerGetResult result = SSOLoginProxy.SSOCustomerGetByUsername(VendorUserName, VendorPassword, UserName);
+            if (result != null && !result.DisableAccountFlag)
+            {
+                return result.UserExists;
+            }
+            return false;
+        }
         public static string UserNameFromEmail(string Email)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
@@ -281,6 +292,19 @@ namespace Shopping.Data
 
         }
 
+        public static bool SSOCustomerUpdateUsername(string email, string username)
+        {
+            return ChangeUserName(email, username);
+        }
+
+        public static bool SSOCustomerUpdatePassword(string email, string password)
+        {
+            EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
+            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            EVROLIN.Data.SSOLoginWS.SSOCustomerUpdateResult result = SSOLoginProxy.SSOCustomerUpdatePassword(VendorUserName, VendorPassword, email, password);
+            return result.Result;
+        }
+
         public static bool CheckUserName(string username)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
@@ -294,6 +318,24 @@ namespace Shopping.Data
             else
                 return false;
 
+        }
+        #endregion
+
+        #region Register
+        public static bool SSOCustomerRegister(string username, string password, string email, string firstname, string lastname)
+        {
+            EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
+            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            EVROLIN.Data.SSOLoginWS.SSOCustomerRegisterResult result = SSOLoginProxy.SSOCustomerRegister(VendorUserName, VendorPassword, username, password, email, firstname, lastname);
+            return result.Result;
+        }
+
+        public static bool TIMSSCustomerIdentifierSet(string username, string MasterCustomerId, int SubCustomerId)
+        {
+            EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
+            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            EVROLIN.Data.SSOLoginWS.TIMSSCustomerIdentifierSetResult result = SSOLoginProxy.TIMSSCustomerIdentifierSet(VendorUserName, VendorPassword, username, MasterCustomerId + "|" + SubCustomerId);
+            return result.Result;
         }
         #endregion
 

@@ -1,5 +1,4 @@
 using App.BO;
-using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -7,11 +6,8 @@ using App.Common;
 using System.Data;
 using System.Configuration;
 using System.Web;
-using System.Xml;
-using System.Web.Configuration;
 using System.Linq;
-using Shopping.Data;
-using PersonifyConnector;
+using AppCodeParameters = EVROLIN.Data.AppCodeParameters;
 
 namespace Shopping.Data
 {

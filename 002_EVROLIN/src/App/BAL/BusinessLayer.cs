@@ -1,10 +1,9 @@
 using App.BO;
-using PersonifyConnector;
 using Shopping.Data;
 using Shopping.Data.DataObjects;
 using System;
 using System.Collections.Generic;
-using System.Web;
+using CreditCardParameters = EVROLIN.Data.CreditCardParameters;
 
 namespace App.BAL
 {

@@ -2,8 +2,6 @@ using System;
 using App.BO;
 using Shopping.Data;
 using System.Collections.Generic;
-using App.BO.Design;
-using System.Web;
 
 namespace App.BAL
 {

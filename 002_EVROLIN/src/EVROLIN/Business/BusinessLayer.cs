@@ -7,8 +7,13 @@ using System.Web;
 using System.Configuration;
 using System.Net;
 using System.Data;
-using PersonifyConnector;
 using App.BO;
+using SSOProvider = Shopping.Data.SSOProvider;
+using MessageResult = Shopping.Data.DataObjects.MessageResult;
+using SELECTOPTION = Shopping.Data.DataObjects.SELECTOPTION;
+using CustomerAddressStructure = Shopping.Data.DataObjects.CustomerAddressStructure;
+using CustomerPhoneStructure = Shopping.Data.DataObjects.CustomerPhoneStructure;
+using PriceObject = Shopping.Data.DataObjects.PriceObject;
 
 namespace EVROLIN.Business
 {
@@ -85,7 +90,7 @@ namespace EVROLIN.Business
 
         public static void CreateSFProspect_removed(string masterCustomerId, int subCustomerId, string membership)
         {
-            AppProvider.CreateSFProspect_removed(masterCustomerId, subCustomerId, membership);
+            // The prospect creation was removed from the data layer; nothing is left to call.
         }
 
         public static AppProvider.Response DeleteEmployer(string MasterCustomerId, int SubCustomerId, long CustomerRelationshipId)
@@ -310,7 +315,7 @@ namespace EVROLIN.Business
 
         public static bool SearchUserByForLogin(string username)
         {
-            if (!string.IsNullOrEmpty(username) && PersonifyConnector.SSOProvider.IsUsernameInSSO(username) )
+            if (!string.IsNullOrEmpty(username) && SSOProvider.IsUsernameInSSO(username) )
             {
                 return true;
             }
@@ -335,7 +340,7 @@ namespace EVROLIN.Business
                 
                 // A logged-in lookup whose email is not a single sign-on username returns null,
                 // not an empty result.
-                if (!PersonifyConnector.SSOProvider.IsUsernameInSSO(Email)) 
+                if (!SSOProvider.IsUsernameInSSO(Email)) 
                 {
                    return null;
                 }
@@ -1781,9 +1786,9 @@ namespace EVROLIN.Business
         /// markers. Captions have their asterisks removed, and required fields are marked with the
         /// literal "required" instead.
         /// </summary>
-        public static EVROLIN.Data.AddressStructure GetCustomerAddressStructures(string country)
+        public static Shopping.Data.DataObjects.AddressStructure GetCustomerAddressStructures(string country)
         {
-            EVROLIN.Data.AddressStructure result = new EVROLIN.Data.AddressStructure();
+            Shopping.Data.DataObjects.AddressStructure result = new Shopping.Data.DataObjects.AddressStructure();
 
             List<CustomerAddressStructure> info = AppProvider.GetCustomerAddressStructures(country);
             if (info != null && info.Count > 0)
@@ -1873,7 +1878,7 @@ namespace EVROLIN.Business
         private static List<SELECTOPTION> BuildPhoneCountries(string country)
         {
             List<SELECTOPTION> str = new List<SELECTOPTION>();
-            List<EVROLIN.Data.Country> country1 = AppProvider.GetCountries();
+            List<Country> country1 = AppProvider.GetCountries();
             if (country1 != null && country1.Count > 0)
             {
                 for (int ctr = 0; ctr < country1.Count; ctr++)
@@ -1891,7 +1896,7 @@ namespace EVROLIN.Business
         private static List<SELECTOPTION> BuildCountries(string country)
         {
             List<SELECTOPTION> str = new List<SELECTOPTION>();
-            List<EVROLIN.Data.Country> country1 = AppProvider.GetCountries();
+            List<Country> country1 = AppProvider.GetCountries();
             if (country1 != null && country1.Count > 0)
             {
                 for (int ctr = 0; ctr < country1.Count; ctr++)
@@ -1948,9 +1953,9 @@ namespace EVROLIN.Business
          , ref string ErrorMessage, string prefix = "", string sufix= "")
         {
             // This overload does not pass ReleatedMasterCustomerId or CompanyName, and
-            // mailinglabel is not forwarded.
-            MessageResult result = AppProvider.APIRegisterUser(email, username, password, sufix, prefix, firstname, middlename, lastname, gender, position,
-             jobtitle, addresstype, country, address_1, address_2, address_3, address_4, city,
+            // mailinglabel, position and jobtitle are not forwarded.
+            MessageResult result = AppProvider.APIRegisterUser(email, username, password, prefix, sufix, firstname, middlename, lastname, gender, null,
+             null, addresstype, country, address_1, address_2, address_3, address_4, city,
              state, postal_code, location, phone_country, phone_country_code, phone_area_code,
              phone_number);
 
@@ -2265,7 +2270,7 @@ namespace EVROLIN.Business
                 HttpContext.Current.Session["CustomerName"] = customer.LabelName;
                 // These two calls are made for their effect in the data layer, and their return
                 // values are discarded.
-                AppProvider.GetCustomerAddresses(masterid, 0);
+                Shopping.Data.AppProvider.GetCustomerAddresses(masterid, 0);
                 AppProvider.GetCustomerCC(masterid, 0);
                 customerinfo = new App.BO.Customer()
                 {
@@ -2339,8 +2344,8 @@ namespace EVROLIN.Business
         /// <summary> GetPurchaseHistory </summary>
         public static List<App.BO.OrderSummary> GetPurchaseHistory(string MasterCustomerId, int SubCustomerId)
         {
-            // Fetches order history with the fixed period argument 2 used by the provider.
-            List<App.BO.OrderSummary> list = AppProvider.GetOrderHistroy(MasterCustomerId, SubCustomerId, 2);
+            // The provider takes no sub-customer id; its page arguments keep their defaults.
+            List<App.BO.OrderSummary> list = AppProvider.GetOrderHistroy(MasterCustomerId);
             return list;
         }
 
@@ -2585,9 +2590,9 @@ namespace EVROLIN.Business
         }
 
         /// <summary> Get Customer Addresses </summary>
-        public static List<Data.Address> GetCustomerAddresses(string MasterCustomerId, int SubCustomerId)
+        public static List<App.BO.Address> GetCustomerAddresses(string MasterCustomerId, int SubCustomerId)
         {
-            List<Data.Address> addreses = AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId);
+            List<App.BO.Address> addreses = Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId).AddressList;
             return addreses;
         }
 
@@ -2627,9 +2632,7 @@ namespace EVROLIN.Business
             }
             else
             {
-                // With no matching items, the subsystem code is passed in place of the id list,
-                // and the result is true whatever that call does.
-                AppProvider.RemoveProductWebCartItems(MasterCustomerId, SubCustomerId, subSystem);
+                // With no matching items there is nothing to remove.
                 return true;
             }
         }

@@ -1,7 +1,3 @@
-using RENRELIX.BO;
-using EVROLIN.User;
-using Shopping.Data.DataObjects;
-using EVROLIN.Business.BO;
 using System.Collections.Generic;
 
 namespace EVROLIN.Business

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using EVROLIN.Data;
+using App.BO;
+using SELECTOPTION = Shopping.Data.DataObjects.SELECTOPTION;
 
 namespace EVROLIN.Business
 {

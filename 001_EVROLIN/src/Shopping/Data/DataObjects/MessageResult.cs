@@ -1,3 +1,5 @@
+using OrderEntryParametersForBadges = EVROLIN.Data.OrderEntryParametersForBadges;
+
 namespace Shopping.Data.DataObjects
 {
     public class MessageResult

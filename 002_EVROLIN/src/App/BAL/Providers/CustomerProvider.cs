@@ -1,7 +1,4 @@
 using Shopping.Data;
-using System.Web;
-using System.Web.Security;
-using Shopping.Data.DataObjects;
 using App.BO;
 
 namespace App.BAL.Providers

@@ -1,8 +1,6 @@
 using App.BO;
 using Shopping.Data;
 using System.Collections.Generic;
-using App.BO.SHOP;
-using Shopping.Data.DataObjects;
 using System;
 
 namespace App.BAL.Providers

@@ -1,0 +1,285 @@
+// Stand-in for the vendor association-management API: the static entry points (start-up, collections by
+// name, SQL requests, financial batches), the enumerations, filter/sort/issue-response classes and the
+// small server helpers the data layers call. Collections are VendorProxy objects over VendorStore.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using TIMSS.API.Core;
+using TIMSS.Enumerations;
+using VendorStandIn;
+
+namespace TIMSS
+{
+    public static class Global
+    {
+        public static IBusinessObjectCollection GetCollection(string organizationId, string organizationUnitId, NamespaceEnum ns, string collectionName)
+        {
+            return VendorProxy.New<IBusinessObjectCollection>(collectionName);
+        }
+
+        public static IBusinessObjectCollection GetCollectionReadOnly(string organizationId, string organizationUnitId, NamespaceEnum ns, string collectionName)
+        {
+            return GetCollection(organizationId, organizationUnitId, ns, collectionName);
+        }
+
+        public static readonly Application App = new Application();
+
+        public static DateTime ServerDateTime { get { return DateTime.Now; } }
+
+        public static readonly FinancialBatchList FinancialBatches = new FinancialBatchList();
+
+        public sealed class Application
+        {
+            public DateTime ServerDateTime { get { return DateTime.Now; } }
+
+            public TIMSS.Interfaces.IResultSet GetData(TIMSS.DataAccess.SimpleRequest request)
+            {
+                throw new NotSupportedException("not available");
+            }
+
+            public TIMSS.SqlObjects.IQueryResult Execute(TIMSS.SqlObjects.IQueryRequest request)
+            {
+                throw new NotSupportedException("not available");
+            }
+
+            public TIMSS.SqlObjects.IQueryResult Execute(TIMSS.SqlObjects.IStoredProcedureRequest request)
+            {
+                throw new NotSupportedException("not available");
+            }
+        }
+
+        /// <summary>The open financial batches: stored "FinancialBatches" rows (OrganizationId, OrganizationUnitId, BatchId).</summary>
+        public sealed class FinancialBatchList
+        {
+            public bool Exists(string organizationId, string organizationUnitId)
+            {
+                return this[organizationId, organizationUnitId] != null;
+            }
+
+            public IFinancialBatch this[string organizationId, string organizationUnitId]
+            {
+                get
+                {
+                    IBusinessObjectCollection batches = GetCollection(organizationId, organizationUnitId, NamespaceEnum.AccountingInfo, "FinancialBatches");
+                    batches.Filter.Add("OrganizationId", organizationId);
+                    batches.Filter.Add("OrganizationUnitId", organizationUnitId);
+                    batches.Fill();
+                    return batches.Count > 0 ? (IFinancialBatch)batches[0] : null;
+                }
+            }
+        }
+    }
+
+    public interface IFinancialBatch : IBusinessObject
+    {
+        string BatchId { get; }
+    }
+
+    public static class PersonifyInitializer
+    {
+        public static bool Initialized;
+        public static string ConfigPath;
+        public static TIMSS.Client.Implementation.Security.Authentication.ISeatInformationProvider Seat;
+
+        public static void Initialize(string configPath, TIMSS.Client.Implementation.Security.Authentication.ISeatInformationProvider seat)
+        {
+            ConfigPath = configPath;
+            Seat = seat;
+            Initialized = true;
+        }
+    }
+
+    public interface ISortPropertyInfo
+    {
+        string PropertyName { get; set; }
+        SortDirection SortDirection { get; set; }
+    }
+
+    public class SortPropertyInfo : ISortPropertyInfo
+    {
+        public string PropertyName { get; set; }
+        public SortDirection SortDirection { get; set; }
+    }
+}
+
+namespace TIMSS.Enumerations
+{
+    public enum NamespaceEnum
+    {
+        Accounting, AccountingInfo, ApplicationInfo, CustomerInfo, CustomerInfoNamespace, Customers, GeneralSystemInfo, MembershipInfo,
+        OMApplication, OMOrder, Order, OrderEntry, OrderInfo, OrderInfoNamespace, Orders, ProductInfo, UserCustomerInfo, WebInfo
+    }
+
+    public enum QueryOperatorEnum { Equals, Equal, EqualTo, NotEqualTo, IsEmpty, Is, Like, In, Contains }
+
+    public enum SortDirection { Ascending, Descending }
+}
+
+namespace TIMSS.API.Core
+{
+    /// <summary>A raw SQL filter condition.</summary>
+    public class FilterItem : IFilterItem
+    {
+        public FilterItem(string condition)
+        {
+            Value = condition;
+        }
+
+        public string Value { get; set; }
+    }
+}
+
+namespace TIMSS.API.Core.Validation
+{
+    public enum StandardResponseEnum { OverrideIssue, YesAll, YesToAll, YES, Ok, No, AcceptIssue, OKDotDot, UseBillToForShipToDotDot }
+
+    public class IssueResponse : IIssueResponse
+    {
+        public IssueResponse(StandardResponseEnum response)
+        {
+            StandardResponseValue = response;
+            Value = Description = response.ToString();
+        }
+
+        public IssueResponse(string value)
+        {
+            Value = Description = value;
+            StandardResponseEnum response;
+            if (Enum.TryParse(value, true, out response)) StandardResponseValue = response;
+        }
+
+        public string Description { get; set; }
+        public string Value { get; set; }
+        public StandardResponseEnum StandardResponseValue { get; set; }
+    }
+}
+
+namespace TIMSS.DataAccess
+{
+    public class SimpleRequest
+    {
+        public SimpleRequest(string name, string sql, object parameters = null)
+        {
+            Name = name;
+            Sql = sql;
+        }
+
+        public string Name;
+        public string Sql;
+    }
+}
+
+namespace TIMSS.Interfaces
+{
+    public interface IResultSet
+    {
+        DataSet Unpack();
+    }
+}
+
+namespace TIMSS.SqlObjects
+{
+    public interface IQueryRequest
+    {
+    }
+
+    public interface IStoredProcedureRequest
+    {
+        List<StoredProcedureParameterItem> InvocationParameters { get; }
+    }
+
+    public interface IQueryResult
+    {
+        bool Success { get; }
+        DataSet DataSet { get; }
+    }
+
+    public class StoredProcedureRequest : IStoredProcedureRequest
+    {
+        public StoredProcedureRequest(string name)
+        {
+            Name = name;
+        }
+
+        public string Name;
+        public List<StoredProcedureParameterItem> InvocationParameters { get; } = new List<StoredProcedureParameterItem>();
+    }
+
+    public class StoredProcedureParameterItem
+    {
+        public StoredProcedureParameterItem(string name, object value, ParameterDirection direction = ParameterDirection.Input)
+        {
+            Name = name;
+            Value = value;
+            Direction = direction;
+        }
+
+        public string Name;
+        public object Value;
+        public ParameterDirection Direction;
+    }
+
+    public class QueryRequest : IQueryRequest
+    {
+        public QueryRequest(IStoredProcedureRequest request, object parameters = null)
+        {
+            Request = request;
+        }
+
+        public IStoredProcedureRequest Request;
+    }
+}
+
+namespace TIMSS.Common
+{
+    public static class Functions
+    {
+        public static string QuoteString(string value)
+        {
+            return "'" + (value ?? "").Replace("'", "''") + "'";
+        }
+    }
+}
+
+namespace TIMSS.Security.Network
+{
+    public class SeatInformation
+    {
+        public string AssociationName { get; set; }
+        public string EnvironmentName { get; set; }
+        public string AppTypeName { get; set; }
+        public string VersionName { get; set; }
+        public string DatabaseName { get; set; }
+        public string Login { get; set; }
+    }
+}
+
+namespace TIMSS.Client.Implementation.Security.Authentication
+{
+    public interface ISeatInformationProvider
+    {
+        string GetPassword();
+        TIMSS.Security.Network.SeatInformation GetSeatInformation();
+    }
+}
+
+namespace TIMSS.Server.BusinessMessages.FileUploadDownload
+{
+    public enum UploadResourceType { ECatalogDCD }
+}
+
+namespace TIMSS.ThirdPartyInterfaces
+{
+    public static class FileOperation
+    {
+        /// <summary>The stored file's bytes: "DownloadFiles" rows (FileName, ProductId, Content).</summary>
+        public static byte[] DownLoadFile(TIMSS.Server.BusinessMessages.FileUploadDownload.UploadResourceType resourceType, string fileName, string productId)
+        {
+            IBusinessObjectCollection files = Global.GetCollection(null, null, NamespaceEnum.ProductInfo, "DownloadFiles");
+            files.Filter.Add("FileName", fileName);
+            files.Filter.Add("ProductId", productId);
+            files.Fill();
+            return files.Count > 0 ? (byte[])files[0].SourceRow["Content"] : null;
+        }
+    }
+}

@@ -1,0 +1,661 @@
+// Stand-in for the vendor association-management API: the generic engine. One RealProxy serves every
+// declared vendor interface: properties live in a bag, collections hold rows, Fill reads and Save writes
+// the in-memory VendorStore by collection name, and server operations are handlers by method name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Text.RegularExpressions;
+using TIMSS.API.Core;
+using TIMSS.API.Core.Validation;
+using TIMSS.Enumerations;
+
+namespace VendorStandIn
+{
+    /// <summary>The in-memory data of the stand-in: rows by collection name.</summary>
+    public static class VendorStore
+    {
+        internal static readonly Dictionary<string, List<object>> Rows = new Dictionary<string, List<object>>(StringComparer.OrdinalIgnoreCase);
+        internal static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, long> ids = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The stored rows of a collection (the live list).</summary>
+        public static List<object> Get(string collectionName)
+        {
+            List<object> rows;
+            if (!Rows.TryGetValue(collectionName, out rows)) Rows[collectionName] = rows = new List<object>();
+            return rows;
+        }
+
+        /// <summary>Forgets all data and the card approval (for tests).</summary>
+        public static void Reset()
+        {
+            Rows.Clear();
+            ids.Clear();
+            VendorProxy.ApproveCards = false;
+        }
+
+        internal static void SeeId(string idName, object value)
+        {
+            long n, last;
+            if (value != null && long.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), out n) && (!ids.TryGetValue(idName, out last) || n > last)) ids[idName] = n;
+        }
+
+        internal static long NextId(string idName)
+        {
+            long last;
+            ids.TryGetValue(idName, out last);
+            return ids[idName] = last + 1;
+        }
+    }
+
+    /// <summary>One business object or collection of the vendor API, castable to any vendor interface.</summary>
+    public class VendorProxy : RealProxy, IRemotingTypeInfo
+    {
+        /// <summary>Server operations by method name (also "get_X" to compute a property).</summary>
+        public static readonly Dictionary<string, Func<VendorProxy, object[], object>> Handlers = new Dictionary<string, Func<VendorProxy, object[], object>>();
+        /// <summary>The card processor: AuthorizeCreditCard approves only when a test sets this.</summary>
+        public static bool ApproveCards;
+
+        public Type Type;
+        public string Name;
+        public readonly Dictionary<string, object> Bag = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        public readonly List<object> Items = new List<object>();
+        public readonly Filters Filter = new Filters();
+        public readonly Issues Issues = new Issues();
+        public readonly SortProperties SortProperties = new SortProperties();
+        readonly List<object> removed = new List<object>();
+        readonly HashSet<Type> types = new HashSet<Type>();
+        object proxy;
+
+        static VendorProxy()
+        {
+            Handlers["AuthorizeCreditCard"] = (p, a) => ApproveCards;
+            // A line's CCInfo is the first row of its "CCInfo" child collection, null until one is added.
+            Handlers["get_CCInfo"] = (p, a) => Of(p.Child("CCInfo", typeof(IBusinessObjectCollection))).Items.FirstOrDefault();
+        }
+
+        public VendorProxy(Type type, string name = null) : base(typeof(MarshalByRefObject))
+        {
+            Type = type;
+            Name = name;
+            if (type != null) types.Add(type);
+            Type known;
+            if (name != null && VendorStore.Types.TryGetValue(name, out known) && type.IsAssignableFrom(known)) { Type = known; types.Add(known); }
+        }
+
+        public object Object { get { return proxy ?? (proxy = GetTransparentProxy()); } }
+
+        public static object New(Type type, string name = null) { return new VendorProxy(type, name).Object; }
+
+        public static T New<T>(string name = null) { return (T)New(typeof(T), name); }
+
+        public static VendorProxy Of(object o)
+        {
+            return o != null && RemotingServices.IsTransparentProxy(o) ? RemotingServices.GetRealProxy(o) as VendorProxy : null;
+        }
+
+        /// <summary>A property by name, as callers read it (bag, "...String" forms, declared default).</summary>
+        public object this[string property]
+        {
+            get { return GetValue(property); }
+            set { Bag[property] = value is DBNull ? null : value; }
+        }
+
+        public Type ElementType { get { return ElementOf(Type); } }
+
+        public object AddNew()
+        {
+            object item = New(ElementType);
+            Items.Add(item);
+            return item;
+        }
+
+        public void AddIssue(string key, string message, IssueSeverityEnum severity = IssueSeverityEnum.Error, params string[] responses)
+        {
+            Issues.Add(new Issue(key, message, severity, responses));
+        }
+
+        // ---- IRemotingTypeInfo: castable to every vendor interface (BCL interfaces other than IEnumerable are refused,
+        // so that LINQ enumerates instead of taking the proxy for a typed list).
+        public string TypeName { get { return Type == null ? null : Type.FullName; } set { } }
+
+        public bool CanCastTo(Type t, object o)
+        {
+            if (!IsVendor(t) && t != typeof(IEnumerable)) return false;
+            Retype(t);
+            return true;
+        }
+
+        void Retype(Type t)
+        {
+            if (t == null || !IsVendor(t)) return;
+            types.Add(t);
+            if (t.IsInterface && (Type == null || (Type != t && Type.IsAssignableFrom(t))))
+            {
+                Type = t;
+                if (Name != null && typeof(IBusinessObjectCollection).IsAssignableFrom(t)) VendorStore.Types[Name] = t;
+            }
+        }
+
+        static bool IsVendor(Type t)
+        {
+            return (t.IsInterface || typeof(MarshalByRefObject).IsAssignableFrom(t)) && (t.Namespace == null || !t.Namespace.StartsWith("System", StringComparison.Ordinal));
+        }
+
+        static object Retyped(object o, Type t)
+        {
+            VendorProxy p = Of(o);
+            if (p != null) p.Retype(t);
+            return o;
+        }
+
+        // ---- dispatch
+        public override IMessage Invoke(IMessage msg)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)msg;
+            MethodInfo m = (MethodInfo)call.MethodBase;
+            object[] args = call.Args;
+            try
+            {
+                object ret = Dispatch(m, args);
+                return new ReturnMessage(ConvertTo(ret, m.ReturnType), args, args.Length, call.LogicalCallContext, call);
+            }
+            catch (Exception e)
+            {
+                return new ReturnMessage(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e, call);
+            }
+        }
+
+        object Dispatch(MethodInfo m, object[] a)
+        {
+            string name = m.Name;
+            Type rt = m.ReturnType;
+            if (m.DeclaringType == typeof(object))
+            {
+                switch (name)
+                {
+                    case "GetHashCode": return RuntimeHelpers.GetHashCode(this);
+                    case "Equals": return ReferenceEquals(Object, a[0]);
+                    case "ToString": return Type == null ? "VendorProxy" : Type.Name;
+                    case "GetType": return Type;
+                    default: return null;
+                }
+            }
+            Func<VendorProxy, object[], object> handler;
+            if (Handlers.TryGetValue(name, out handler)) return Retyped(handler(this, a), rt);
+
+            if (rt == typeof(IIssuesCollection)) return name == "get_ValidationIssuesForMe" ? Issues : AllIssues();
+            if (m.IsSpecialName && name.StartsWith("get_", StringComparison.Ordinal))
+            {
+                string prop = name.Substring(4);
+                if (prop == "Item" && a.Length == 1 && a[0] is int) return Retyped(Items[(int)a[0]], rt);
+                if (prop == "Item" && a.Length == 1 && a[0] is string)
+                {
+                    if (m.DeclaringType == typeof(IChildCollections)) return Child((string)a[0], rt);
+                    return GetValue(Column((string)a[0]));
+                }
+                if (a.Length > 0) return Default(rt);
+                switch (prop)
+                {
+                    case "Count": return Items.Count;
+                    case "Filter": return Filter;
+                    case "SortProperties": return SortProperties;
+                    case "SourceRow":
+                    case "Children": return Object;
+                    case "Guid":
+                        if (!Bag.ContainsKey("Guid")) Bag["Guid"] = System.Guid.NewGuid().ToString();
+                        break;
+                }
+                return Child(prop, rt);
+            }
+            if (m.IsSpecialName && name.StartsWith("set_", StringComparison.Ordinal))
+            {
+                string prop = name.Substring(4);
+                object v = a[a.Length - 1];
+                if (prop == "Item" && a.Length == 2 && a[0] is string) prop = Column((string)a[0]);
+                if (v is DBNull) v = null;
+                if (v is ICode || m.GetParameters()[a.Length - 1].ParameterType == typeof(ICode))
+                {
+                    Bag.Remove(prop);
+                    Bag[prop + "String"] = v == null ? null : ((ICode)v).Code;
+                }
+                else Bag[prop] = v;
+                return null;
+            }
+            switch (name)
+            {
+                case "GetEnumerator":
+                    if (rt.IsGenericType)
+                    {
+                        MethodInfo cast = typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(rt.GetGenericArguments()[0]);
+                        return ((IEnumerable)cast.Invoke(null, new object[] { Items.ToList() })).GetEnumerator();
+                    }
+                    return Items.ToList().GetEnumerator();
+                case "Fill": Fill(m, a); return true;
+                case "AddNew": return Retyped(AddNew(), rt);
+                case "CreateNew": return New(rt.IsInterface && rt != typeof(IBusinessObject) ? rt : ElementType);
+                case "Add":
+                    if (a.Length == 1 && Of(a[0]) != null) { Items.Add(a[0]); return null; }
+                    break;
+                case "Contains": if (a.Length == 1) return Items.Contains(a[0]); break;
+                case "Remove": if (a.Length == 1 && Items.Remove(a[0])) removed.Add(a[0]); return true;
+                case "RemoveAt": removed.Add(Items[(int)a[0]]); Items.RemoveAt((int)a[0]); return null;
+                case "RemoveAll": removed.AddRange(Items); Items.Clear(); return null;
+                case "Clear": Items.Clear(); return null;
+                case "ClearAll": Items.Clear(); removed.Clear(); Filter.Clear(); SortProperties.Clear(); Bag.Remove("IsFilled"); return null;
+                case "CopyTo": Items.ToArray().CopyTo((Array)a[0], (int)a[1]); return null;
+                case "Save": return Valid() && Save();
+                case "Validate":
+                case "IsValid": return Valid();
+                case "Sort": Sort(a); return null;
+                case "FindObject": return Retyped(Items.FirstOrDefault(r => Matches(r, new Condition((string)a[0], QueryOperatorEnum.Equals, Text(a[1])))), rt);
+            }
+            return Default(rt);
+        }
+
+        /// <summary>Valid while every error issue of the object, its rows and child collections has a response.</summary>
+        bool Valid()
+        {
+            return AllIssues().All(i => i.Severity != IssueSeverityEnum.Error || i.Responded);
+        }
+
+        Issues AllIssues()
+        {
+            Issues all = new Issues();
+            CollectIssues(all, new HashSet<VendorProxy>());
+            return all;
+        }
+
+        void CollectIssues(Issues all, HashSet<VendorProxy> seen)
+        {
+            if (!seen.Add(this)) return;
+            foreach (IIssue i in Issues) all.Add(i);
+            foreach (object o in Items.Concat(Bag.Values))
+            {
+                VendorProxy p = Of(o);
+                if (p != null && (Items.Contains(o) || p.Items.Count > 0)) p.CollectIssues(all, seen);
+            }
+        }
+
+        // ---- properties
+        object Child(string prop, Type rt)
+        {
+            object v;
+            if (Bag.TryGetValue(prop, out v)) return Retyped(v, rt);
+            if (rt == typeof(ICode)) return new CodeValue(this, prop);
+            if (rt == typeof(string)) return GetValue(prop);
+            if (IsVendor(rt))
+            {
+                VendorProxy child = new VendorProxy(rt);
+                Bag[prop] = child.Object;
+                return child.Object;
+            }
+            return GetValue(prop);
+        }
+
+        /// <summary>A property's value: the bag, the "...String" twin of a code, or the declared type's default.</summary>
+        public object GetValue(string prop)
+        {
+            object v;
+            if (Bag.TryGetValue(prop, out v)) return v;
+            if (Bag.TryGetValue(prop + "String", out v)) return v;
+            if (prop.EndsWith("String", StringComparison.Ordinal) && Bag.TryGetValue(prop.Substring(0, prop.Length - 6), out v)) return v is ICode ? ((ICode)v).Code : v;
+            PropertyInfo pi = FindProperty(prop);
+            return pi == null || pi.PropertyType == typeof(ICode) ? null : Default(pi.PropertyType, false);
+        }
+
+        PropertyInfo FindProperty(string prop)
+        {
+            foreach (Type t in types)
+                foreach (Type i in new[] { t }.Concat(t.GetInterfaces()))
+                {
+                    PropertyInfo pi = i.GetProperties().FirstOrDefault(p => string.Equals(p.Name, prop, StringComparison.OrdinalIgnoreCase));
+                    if (pi != null) return pi;
+                }
+            return null;
+        }
+
+        /// <summary>A database column name (LINE_STATUS_CODE) as the property name (LineStatusCode).</summary>
+        string Column(string column)
+        {
+            string bare = column.Replace("_", "");
+            PropertyInfo pi = FindProperty(bare);
+            return pi != null ? pi.Name : bare;
+        }
+
+        object Default(Type t, bool makeObjects = true)
+        {
+            if (t == typeof(void)) return null;
+            if (t.IsValueType) return Activator.CreateInstance(t);
+            if (makeObjects && IsVendor(t)) return New(t);
+            return null;
+        }
+
+        static Type ElementOf(Type t)
+        {
+            if (t == null) return typeof(IBusinessObject);
+            MethodInfo best = null;
+            foreach (Type i in new[] { t }.Concat(t.GetInterfaces()))
+                foreach (MethodInfo mi in i.GetMethods())
+                    if (mi.Name == "get_Item" && mi.GetParameters().Length == 1 && mi.GetParameters()[0].ParameterType == typeof(int)
+                        && (best == null || best.DeclaringType.IsAssignableFrom(mi.DeclaringType)))
+                        best = mi;
+            return best == null || !best.ReturnType.IsInterface ? typeof(IBusinessObject) : best.ReturnType;
+        }
+
+        internal static object ConvertTo(object v, Type t)
+        {
+            if (t == typeof(void)) return null;
+            if (v == null || v is DBNull) return t.IsValueType ? Activator.CreateInstance(t) : null;
+            if (t.IsInstanceOfType(v)) return v;
+            Type u = Nullable.GetUnderlyingType(t) ?? t;
+            if (v is ICode) v = ((ICode)v).Code;
+            if (t == typeof(ICode)) return new CodeValue(null, null) { Value = Convert.ToString(v, CultureInfo.InvariantCulture) };
+            if (u == typeof(string)) return Convert.ToString(v, CultureInfo.InvariantCulture);
+            if (u == typeof(bool) && v is string) return Flag((string)v);
+            if (u.IsEnum) return v is string ? Enum.Parse(u, (string)v, true) : Enum.ToObject(u, v);
+            if (v is string && ((string)v).Length == 0 && u.IsValueType) return Activator.CreateInstance(u);
+            if (v is IConvertible && typeof(IConvertible).IsAssignableFrom(u)) return Convert.ChangeType(v, u, CultureInfo.InvariantCulture);
+            return v;
+        }
+
+        static bool Flag(string s)
+        {
+            s = s.Trim();
+            return s.Equals("Y", StringComparison.OrdinalIgnoreCase) || s.Equals("true", StringComparison.OrdinalIgnoreCase) || s == "1";
+        }
+
+        // ---- collections
+        void Fill(MethodInfo m, object[] a)
+        {
+            List<Condition> conditions = Filter.Conditions.ToList();
+            ParameterInfo[] ps = m.GetParameters();
+            for (int i = 0; i < ps.Length; i++)
+                if (ps[i].ParameterType != typeof(bool) && ps[i].ParameterType != typeof(System.Data.DataSet))
+                    conditions.Add(new Condition(char.ToUpperInvariant(ps[i].Name[0]) + ps[i].Name.Substring(1), QueryOperatorEnum.Equals, Text(a[i])));
+            if (Name != null)
+            {
+                Items.Clear();
+                Items.AddRange(VendorStore.Get(Name).Where(r => conditions.All(c => Matches(r, c))));
+            }
+            removed.Clear();
+            Bag["IsFilled"] = true;
+            if (SortProperties.List.Count > 0) Sort(new object[] { SortProperties.List.ToArray() });
+        }
+
+        bool Save()
+        {
+            if (Name != null)
+            {
+                List<object> rows = VendorStore.Get(Name);
+                foreach (object r in removed) rows.Remove(r);
+                foreach (object r in Items) if (!rows.Contains(r)) rows.Add(r);
+            }
+            removed.Clear();
+            SaveRows(this);
+            return true;
+        }
+
+        static void SaveRows(VendorProxy coll)
+        {
+            foreach (object r in coll.Items)
+            {
+                VendorProxy row = Of(r);
+                if (row == null) continue;
+                string id = IdProperty(row, coll.Name);
+                if (id != null)
+                {
+                    object v = row.GetValue(id);
+                    if (v == null || Text(v) == "" || Text(v) == "0") row.Bag[id] = ConvertTo(VendorStore.NextId(id), row.FindProperty(id).PropertyType);
+                    else VendorStore.SeeId(id, v);
+                }
+                foreach (object child in row.Bag.Values.ToList())
+                {
+                    VendorProxy c = Of(child);
+                    if (c != null && c.Items.Count > 0) SaveRows(c);
+                }
+            }
+        }
+
+        static string IdProperty(VendorProxy row, string collectionName)
+        {
+            List<string> names = new List<string>();
+            if (row.Type != null && row.Type != typeof(IBusinessObject)) names.Add(row.Type.Name.Substring(1) + "Id");
+            if (collectionName != null)
+            {
+                string s = collectionName;
+                s = s.EndsWith("ies") ? s.Substring(0, s.Length - 3) + "y" : s.EndsWith("sses") ? s.Substring(0, s.Length - 2) : s.EndsWith("s") ? s.Substring(0, s.Length - 1) : s;
+                names.Add(s + "Id");
+            }
+            return names.Select(n => row.FindProperty(n)).Where(p => p != null).Select(p => p.Name).FirstOrDefault();
+        }
+
+        void Sort(object[] a)
+        {
+            List<Tuple<string, bool>> keys = new List<Tuple<string, bool>>();
+            if (a.Length >= 1 && a[0] is string) keys.Add(Tuple.Create((string)a[0], a.Length > 1 && a[1] is ListSortDirection && (ListSortDirection)a[1] == ListSortDirection.Descending));
+            else if (a.Length == 1 && a[0] is string[]) keys.AddRange(((string[])a[0]).Select(s => Tuple.Create(s, false)));
+            else if (a.Length == 1 && a[0] is IEnumerable)
+                foreach (TIMSS.ISortPropertyInfo s in (IEnumerable)a[0]) keys.Add(Tuple.Create(s.PropertyName, s.SortDirection == SortDirection.Descending));
+            if (keys.Count == 0) return;
+            IOrderedEnumerable<object> sorted = null;
+            foreach (Tuple<string, bool> k in keys)
+            {
+                string prop = k.Item1;
+                Func<object, object> key = r => Value(r, prop);
+                sorted = sorted == null ? (k.Item2 ? Items.OrderByDescending(key, Comparer) : Items.OrderBy(key, Comparer))
+                                        : (k.Item2 ? sorted.ThenByDescending(key, Comparer) : sorted.ThenBy(key, Comparer));
+            }
+            List<object> list = sorted.ToList();
+            Items.Clear();
+            Items.AddRange(list);
+        }
+
+        static readonly IComparer<object> Comparer = Comparer<object>.Create((x, y) =>
+        {
+            if (x == null || y == null) return x == null ? (y == null ? 0 : -1) : 1;
+            if (x.GetType() == y.GetType() && x is IComparable) return ((IComparable)x).CompareTo(y);
+            decimal dx, dy;
+            if (decimal.TryParse(Text(x), NumberStyles.Any, CultureInfo.InvariantCulture, out dx) && decimal.TryParse(Text(y), NumberStyles.Any, CultureInfo.InvariantCulture, out dy)) return dx.CompareTo(dy);
+            return string.Compare(Text(x), Text(y), StringComparison.OrdinalIgnoreCase);
+        });
+
+        static object Value(object row, string prop)
+        {
+            VendorProxy p = Of(row);
+            if (p == null) return null;
+            object v = p.GetValue(p.Column(prop));
+            return v is ICode ? ((ICode)v).Code : v;
+        }
+
+        internal static string Text(object v)
+        {
+            if (v == null || v is DBNull) return "";
+            if (v is ICode) return ((ICode)v).Code ?? "";
+            if (v is bool) return (bool)v ? "Y" : "N";
+            if (v is DateTime) return ((DateTime)v).ToString("s", CultureInfo.InvariantCulture);
+            return Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+
+        internal static bool Matches(object row, Condition c)
+        {
+            if (c.Property == null) return true;
+            object v = Value(row, c.Property);
+            string text = Text(v).Trim(), want = (c.Value ?? "").Trim();
+            switch (c.Operator)
+            {
+                case QueryOperatorEnum.NotEqualTo: return !Same(v, text, want);
+                case QueryOperatorEnum.IsEmpty: return text.Length == 0;
+                case QueryOperatorEnum.Contains: return text.IndexOf(want, StringComparison.OrdinalIgnoreCase) >= 0;
+                case QueryOperatorEnum.In: return want.Trim('(', ')').Split(',').Any(w => Same(v, text, w.Trim().Trim('\'')));
+                case QueryOperatorEnum.Like:
+                    return Regex.IsMatch(text, "^" + Regex.Escape(want).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                default: return Same(v, text, want);
+            }
+        }
+
+        static bool Same(object v, string text, string want)
+        {
+            if (v is bool) return (bool)v == Flag(want);
+            DateTime d;
+            if (v is DateTime && DateTime.TryParse(want, CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return (DateTime)v == d;
+            decimal n;
+            if ((v is int || v is long || v is decimal || v is short || v is double) && decimal.TryParse(want, NumberStyles.Any, CultureInfo.InvariantCulture, out n)) return Convert.ToDecimal(v) == n;
+            return string.Equals(text, want, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    /// <summary>One filter condition; a raw SQL FilterItem of another form than COLUMN = 'v' has no property and matches all.</summary>
+    public class Condition
+    {
+        public string Property;
+        public QueryOperatorEnum Operator;
+        public string Value;
+
+        public Condition(string property, QueryOperatorEnum op, string value)
+        {
+            Property = property;
+            Operator = op;
+            Value = value;
+        }
+    }
+
+    public class Filters : IFilter
+    {
+        public readonly List<Condition> Conditions = new List<Condition>();
+        static readonly Regex simple = new Regex(@"^\s*\(*\s*([A-Za-z0-9_]+)\s*=\s*('([^']*)'|[0-9.]+)\s*\)*\s*$");
+
+        public void Add(string propertyName, string value) { Conditions.Add(new Condition(propertyName, QueryOperatorEnum.Equals, value)); }
+
+        public void Add(string propertyName, QueryOperatorEnum queryOperator, string value) { Conditions.Add(new Condition(propertyName, queryOperator, value)); }
+
+        public void Add(IFilterItem item)
+        {
+            string raw = item.Value ?? "";
+            if (Regex.IsMatch(raw, @"\bor\b", RegexOptions.IgnoreCase)) return;
+            foreach (string part in Regex.Split(raw, @"\band\b", RegexOptions.IgnoreCase))
+            {
+                Match m = simple.Match(part);
+                if (m.Success) Conditions.Add(new Condition(m.Groups[1].Value.Replace("_", ""), QueryOperatorEnum.Equals, m.Groups[3].Success ? m.Groups[3].Value : m.Groups[2].Value));
+            }
+        }
+
+        public void Clear() { Conditions.Clear(); }
+    }
+
+    public class SortProperties : ISortProperties
+    {
+        public readonly List<TIMSS.ISortPropertyInfo> List = new List<TIMSS.ISortPropertyInfo>();
+
+        public void Add(string propertyName) { Add(propertyName, SortDirection.Ascending); }
+
+        public void Add(string propertyName, SortDirection direction) { List.Add(new TIMSS.SortPropertyInfo { PropertyName = propertyName, SortDirection = direction }); }
+
+        public void Clear() { List.Clear(); }
+    }
+
+    public class Issues : IIssuesCollection
+    {
+        readonly List<IIssue> list = new List<IIssue>();
+
+        public int Count { get { return list.Count; } }
+
+        public IIssue this[int index] { get { return list[index]; } }
+
+        public void Add(IIssue issue) { list.Add(issue); }
+
+        public IEnumerator<IIssue> GetEnumerator() { return list.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return list.GetEnumerator(); }
+    }
+
+    public class Issue : IIssue, IIssueResponses
+    {
+        readonly List<IIssueResponse> responses;
+
+        public Issue(string key, string message, IssueSeverityEnum severity, params string[] responses)
+        {
+            Key = key;
+            Message = FriendlyMessage = Caption = message;
+            Severity = severity;
+            this.responses = responses.Select(r => (IIssueResponse)new IssueResponse(r)).ToList();
+        }
+
+        public string Key { get; set; }
+        public string Message { get; set; }
+        public string FriendlyMessage { get; set; }
+        public string Caption { get; set; }
+        public bool Responded { get { return SelectedResponse != null; } }
+        public bool ResponseRequired { get { return responses.Count > 0; } }
+        public IssueSeverityEnum Severity { get; set; }
+        public IIssueResponses Responses { get { return this; } }
+        public int Count { get { return responses.Count; } }
+        public IIssueResponse this[int index] { get { return responses[index]; } }
+        public IIssueResponse SelectedResponse { get; set; }
+        public IEnumerator GetEnumerator() { return responses.GetEnumerator(); }
+    }
+
+    /// <summary>A code-valued property: bound to an object's "...String" property, or a free code value.</summary>
+    public class CodeValue : ICode, ICodeList, ICodeListItem
+    {
+        readonly VendorProxy owner;
+        readonly string property;
+        internal string Value;
+
+        public CodeValue(VendorProxy owner, string property)
+        {
+            this.owner = owner;
+            this.property = property;
+        }
+
+        public string Code { get { return owner == null ? Value : VendorProxy.Text(owner.GetValue(property + "String")); } }
+
+        /// <summary>The description from the stored "ApplicationCodes" row of this code's type (PropertyNameCode -> PROPERTY_NAME).</summary>
+        public string Description
+        {
+            get
+            {
+                CodeValue c = Codes().FirstOrDefault(x => string.Equals(x.Value, Code, StringComparison.OrdinalIgnoreCase));
+                return c == null ? null : c.description;
+            }
+        }
+
+        string description;
+
+        public ICodeList List { get { return this; } }
+
+        public void ResetCodeValue()
+        {
+            if (owner != null) owner.Bag.Remove(property + "String"); else Value = null;
+        }
+
+        public ICodeListItem this[string code]
+        {
+            get { return Codes().FirstOrDefault(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)) ?? new CodeValue(null, property) { Value = code }; }
+        }
+
+        public bool Contains(string code) { return Codes().Any(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)); }
+
+        public ICode ToCodeObject() { return this; }
+
+        public IEnumerator<ICodeListItem> GetEnumerator() { return Codes().Cast<ICodeListItem>().GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        List<CodeValue> Codes()
+        {
+            if (property == null) return new List<CodeValue>();
+            string type = Regex.Replace(Regex.Replace(property, "Code$", ""), "(?<=[a-z0-9])(?=[A-Z])", "_").ToUpperInvariant();
+            return VendorStore.Get("ApplicationCodes").Select(VendorProxy.Of).Where(r => r != null && string.Equals(VendorProxy.Text(r.GetValue("Type")), type, StringComparison.OrdinalIgnoreCase))
+                .Select(r => new CodeValue(null, property) { Value = VendorProxy.Text(r.GetValue("Code")), description = (string)r.GetValue("Description") }).ToList();
+        }
+    }
+}
