@@ -1,16 +1,40 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Web;
+using System.Web.SessionState;
 using EVROLIN.Business;
+using TIMSS.API.ApplicationInfo;
 
 namespace Example
 {
     /// <summary>
-    /// The library's short example: does the host's part, then runs a few jobs and prints what they return.
+    /// The library's short example: does the host's part (an HttpContext with an in-process session, the stand-ins),
+    /// starts the library, then runs a few jobs on data it puts into the stand-ins and prints what they return.
     /// </summary>
     public static class Program
     {
         public static void Main()
         {
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("example", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current = context;
+            App.BAL.BusinessLayer.Connection_Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Personify.Config"));
+
+            var codes = (IApplicationCodes)TIMSS.Global.GetCollection("ATA", "ATA", TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationCodes");
+            foreach (var gender in new[] { "M|Male", "F|Female" })
+            {
+                var code = (IApplicationCode)codes.AddNew();
+                code.SubsystemString = "CUS"; code.Type = "GENDER"; code.Code = gender.Split('|')[0]; code.Description = gender.Split('|')[1];
+                code.ActiveFlag = true; code.AvailableToWebFlag = true;
+            }
+            codes.Save();
+            Console.WriteLine("Genders:");
+            foreach (var gender in App.BAL.BusinessLayer.GetGenders()) Console.WriteLine("  " + gender.Key + " = " + gender.Value);
+
             var meeting = new iEvent
             {
                 ProductId = 1001, ShortName = "Annual Meeting", ShortDescr = "<p>Three days of sessions.</p>", Location = "Convention Center",
