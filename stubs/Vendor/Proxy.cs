@@ -80,6 +80,7 @@ namespace VendorStandIn
             Handlers["AuthorizeCreditCard"] = (p, a) => ApproveCards;
             // A line's CCInfo is the first row of its "CCInfo" child collection, null until one is added.
             Handlers["get_CCInfo"] = (p, a) => Of(p.Child("CCInfo", typeof(IBusinessObjectCollection))).Items.FirstOrDefault();
+            Server.Register();
         }
 
         public VendorProxy(Type type, string name = null) : base(typeof(MarshalByRefObject))
