@@ -727,11 +727,9 @@ namespace Shopping.Data
                     SqlDataReader dr = objCmd.ExecuteReader();
 
                     List<App.BO.UmbrellaSubProduct> procuctList = new List<App.BO.UmbrellaSubProduct>();
-                    // The image array is declared outside the loop. A row whose ProductImages is
-                    // null therefore carries the array built for an earlier row.
-                    string[] productImgs = null;
                     while (dr.Read())
                     {
+                        string[] productImgs = null;
                         float price = 0;
                         float memberPrice = 0;
                         float rating = 0;
@@ -818,9 +816,9 @@ namespace Shopping.Data
                     List<SubProductOption1> subProduct01 = new List<SubProductOption1>();
                     List<SubProductOption2> subProduct02 = new List<SubProductOption2>();
                     SubProductList subProductList = new SubProductList();
-                    string[] productImgs = null;
                     while (dr.Read())
                     {
+                        string[] productImgs = null;
                         float price = 0;
                         float memberPrice = 0;
                         float rating = 0;

@@ -11,7 +11,7 @@ namespace App.BAL
     /// </summary>
     public class clsProductsBAL
     {
-        private clsProductsDAL objDAL = new clsProductsDAL();
+        private clsProductsDAL objDAL => new clsProductsDAL();   // a new DAL per call: each DAL call disposes its connection
 
         private string USDate;
 
