@@ -64,6 +64,7 @@ namespace TIMSS.API.ApplicationInfo
 
     public interface IApplicationState : IBusinessObject
     {
+        string CountryCode { get; set; }
         string StateCode { get; set; }
         string StateDescription { get; set; }
     }

@@ -634,6 +634,7 @@ namespace EVROLIN.Data
                         }
                     }
 
+                    HttpContext.Current.Cache[key] = list;
                     return list;
 
                 }
@@ -665,6 +666,7 @@ namespace EVROLIN.Data
                     list.Add(new SELECTOPTION() { TEXT = state.StateDescription, VALUE = state.StateCode });
                 }
 
+                HttpContext.Current.Cache[key] = list;
                 return list;
             }
 
@@ -715,7 +717,7 @@ namespace EVROLIN.Data
 
         public static List<SELECTOPTION> GetCodes(string subsystem, string type)
         {
-            if (HttpContext.Current.Cache[type] != null) return (List<SELECTOPTION>)HttpContext.Current.Cache[type];
+            if (HttpContext.Current.Cache[subsystem + " || " + type] != null) return (List<SELECTOPTION>)HttpContext.Current.Cache[subsystem + " || " + type];
 
             List<SELECTOPTION> list = new List<SELECTOPTION>();
 
@@ -734,7 +736,7 @@ namespace EVROLIN.Data
                     }
                 }
 
-                HttpContext.Current.Cache[type] = list;
+                HttpContext.Current.Cache[subsystem + " || " + type] = list;
                 return list;
 
             }

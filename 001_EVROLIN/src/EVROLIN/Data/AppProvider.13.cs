@@ -22,9 +22,7 @@ namespace EVROLIN.Data
     {
         public static List<SELECTOPTION> GetSubCodes(string subsystem, string type, string code)
         {
-            // Results are cached under the type name alone, so the first subsystem and code
-            // requested for a given type decide what every later caller with that type receives.
-            if (HttpContext.Current.Cache[type] == null)
+            if (HttpContext.Current.Cache[subsystem + " || " + type + " || " + code] == null)
             {
                 List<SELECTOPTION> result = new();
                 IApplicationSubcodes subcodes = TIMSS.API.CachedApplicationData.ApplicationDataCache.get_ApplicationSubCodes(subsystem, type, code);
@@ -50,7 +48,7 @@ namespace EVROLIN.Data
                     }
                     // An empty list is cached here when codes exist but none are active and
                     // web-visible, and later calls then return that empty list from the cache.
-                    HttpContext.Current.Cache[type] = result;
+                    HttpContext.Current.Cache[subsystem + " || " + type + " || " + code] = result;
                     return result;
                 }
                 // Null, not an empty list, is returned when the source has no codes, and nothing
@@ -61,7 +59,7 @@ namespace EVROLIN.Data
             {
                 // This branch only runs when the cache holds a value, so it never returns null on
                 // its own.
-                return (List<SELECTOPTION>)HttpContext.Current.Cache[type];
+                return (List<SELECTOPTION>)HttpContext.Current.Cache[subsystem + " || " + type + " || " + code];
             }
         }
 

@@ -71,7 +71,7 @@ namespace Shopping.Data
         public static List<EVROLIN.Data.AppCodeParameters> APIGetAppCodes(string Subsystem, string Type)
         {
             System.Web.Caching.Cache cache = HttpRuntime.Cache;
-            string key = "ApplicationCode - " + Subsystem + " || " + Type;
+            string key = "ShopApplicationCode - " + Subsystem + " || " + Type;
             TIMSS.API.ApplicationInfo.IApplicationCodes appCodes = (TIMSS.API.ApplicationInfo.IApplicationCodes)TIMSS.Global.GetCollection(
                                                                             OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationCodes");
             if (cache[key] != null)
@@ -208,6 +208,7 @@ namespace Shopping.Data
                             });
                         }
                     }
+                    System.Web.HttpContext.Current.Cache[key] = objCountryList;
                     return objCountryList;
                 }
                 else
@@ -235,6 +236,7 @@ namespace Shopping.Data
                         states.Add(new Shopping.Data.DataObjects.SELECTOPTION() { TEXT = state.StateDescription, VALUE = state.StateCode });
 
                     }
+                    System.Web.HttpContext.Current.Cache[key] = states;
                     return states;
                 }
                 else

@@ -76,7 +76,7 @@ namespace Shopping.Data
                 {
                     // One file per prefix, level and day, for example log_error_2024_05_01.txt
                     // with an empty prefix; any write failure is swallowed.
-                    using (StreamWriter w = File.AppendText(tempPath + "\\" + logprefix + "log_" + logfilePrefix + DateTime.Now.ToString("yyyy_MM_dd") + ".txt"))
+                    using (StreamWriter w = File.AppendText(Path.Combine(tempPath, logprefix + "log_" + logfilePrefix + DateTime.Now.ToString("yyyy_MM_dd") + ".txt")))
                     {
                         Log(logMessage, w);
                     }
