@@ -97,7 +97,6 @@ namespace Tests
         public void LogWriterWritesEnabledLevelsToTheDaysFileAndAppLogRecordsErrors()
         {
             Host.Begin();
-            SettingsFromTheTestConfig();
             string day = DateTime.Now.ToString("yyyy_MM_dd"), id = Guid.NewGuid().ToString("N");
             Func<string, string> file = level => Path.Combine("logs", "test_log_" + level + "_" + day + ".txt");
             LogWriter.LogWrite(LogWriter.Level.Debug, "debug " + id);
@@ -106,15 +105,6 @@ namespace Tests
             Assert.Contains("debug " + id, File.ReadAllText(file("debug")));
             Assert.False(File.Exists(file("info")) && File.ReadAllText(file("info")).Contains(id));
             Assert.Contains("Catalogue failed Tests.ReferenceDataTests: System.InvalidOperationException: boom " + id, File.ReadAllText(file("error")));
-        }
-
-        /// <summary>Under Mono, the first HttpContext (Host.Begin) switches ConfigurationManager to the web configuration,
-        /// which outside a web host finds no file in the tests' domain, so settings read later come back empty: switch it back.</summary>
-        static void SettingsFromTheTestConfig()
-        {
-            var manager = typeof(System.Configuration.ConfigurationManager);
-            var client = Activator.CreateInstance(manager.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
-            manager.GetMethod("ChangeConfigurationSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new[] { client });
         }
 
         static void Country(string code, string description, string phone, bool active = true)
