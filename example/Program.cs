@@ -35,6 +35,31 @@ namespace Example
             Console.WriteLine("Genders:");
             foreach (var gender in App.BAL.BusinessLayer.GetGenders()) Console.WriteLine("  " + gender.Key + " = " + gender.Value);
 
+            var countries = (IApplicationCountries)TIMSS.Global.GetCollection("ATA", "ATA", TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationCountries");
+            var usa = (IApplicationCountry)countries.AddNew();
+            usa.CountryCode = "USA"; usa.CountryDescription = "United States"; usa.PhoneCountryCode = "1"; usa.ActiveFlag = true;
+            countries.Save();
+            var states = (IApplicationStates)TIMSS.Global.GetCollection("ATA", "ATA", TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationStates");
+            foreach (var state in new[] { "VA|Virginia", "MD|Maryland", "DC|District of Columbia" })
+            {
+                var row = (IApplicationState)states.AddNew();
+                row.CountryCode = "USA"; row.StateCode = state.Split('|')[0]; row.StateDescription = state.Split('|')[1];
+            }
+            states.Save();
+            Console.WriteLine("States of USA:");
+            foreach (var state in new App.BAL.BusinessLayer().GetStates("USA")) Console.WriteLine("  " + state.StateCode + " = " + state.StateDescription);
+
+            Stubs.ShopDatabase.Start(int.Parse(new System.Data.SqlClient.SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["ShopDB"].ConnectionString).DataSource.Split(',')[1]));
+            Stubs.SqlEngine.Reset();
+            Stubs.SqlEngine.Execute("INSERT INTO Products (ID, ProductCode, Name, Price, MemberPrice, ThumbImage, StockAvailable) VALUES (1, 'FM-1', 'Flight manual', 20, 15, 'fm.jpg', 10), (2, 'MC-1', 'Map case', 12, 10, 'mc.jpg', 4)");
+            var shop = new App.BAL.clsProductsBAL();
+            foreach (var p in shop.GetProducts("Flight")) Console.WriteLine("Found: " + p.ProductCode + " " + p.ProductName + " " + p.Price + ", stock " + p.StockAvailable);
+            HttpContext.Current.Session["CustomerName"] = "Ann Lee";
+            HttpContext.Current.Session["CustomerDetails"] = new App.BO.Customer { MasterCustomerId = "000001" };
+            Console.WriteLine("Saved to wish list: " + shop.SaveWishList(2, "000001", 1));
+            foreach (var p in shop.GetWishListItems("000001")) Console.WriteLine("Wish list: " + p.ProductName);
+            Stubs.ShopDatabase.Stop();
+
             var meeting = new iEvent
             {
                 ProductId = 1001, ShortName = "Annual Meeting", ShortDescr = "<p>Three days of sessions.</p>", Location = "Convention Center",
