@@ -28,23 +28,36 @@ namespace TIMSS
 
         public static readonly FinancialBatchList FinancialBatches = new FinancialBatchList();
 
+        /// <summary>The vendor database's SQL: a request's T-SQL text (rewritten by TSql) or stored procedure (the file
+        /// sql/&lt;name&gt;.sql, parameters bound by name) runs on SqlEngine; its result sets come back as a DataSet.</summary>
         public sealed class Application
         {
             public DateTime ServerDateTime { get { return DateTime.Now; } }
 
+            /// <summary>Runs the request's SQL text; an error in it throws, as from the server.</summary>
             public TIMSS.Interfaces.IResultSet GetData(TIMSS.DataAccess.SimpleRequest request)
             {
-                throw new NotSupportedException("not available");
+                return new TIMSS.SqlObjects.QueryResult(Stubs.SqlEngine.Execute(Stubs.TSql.Rewrite(request.Sql)));
             }
 
             public TIMSS.SqlObjects.IQueryResult Execute(TIMSS.SqlObjects.IQueryRequest request)
             {
-                throw new NotSupportedException("not available");
+                return Execute(((TIMSS.SqlObjects.QueryRequest)request).Request);
             }
 
+            /// <summary>Runs the procedure; a failure gives Success false (its message in Error).</summary>
             public TIMSS.SqlObjects.IQueryResult Execute(TIMSS.SqlObjects.IStoredProcedureRequest request)
             {
-                throw new NotSupportedException("not available");
+                var parameters = new Dictionary<string, object>();
+                foreach (var p in request.InvocationParameters) parameters[p.Name.TrimStart('@')] = p.Value;
+                try
+                {
+                    return new TIMSS.SqlObjects.QueryResult(Stubs.SqlEngine.RunProcedure(((TIMSS.SqlObjects.StoredProcedureRequest)request).Name, parameters));
+                }
+                catch (Exception ex)
+                {
+                    return new TIMSS.SqlObjects.QueryResult(null) { Error = ex.Message };
+                }
             }
         }
 
@@ -192,6 +205,30 @@ namespace TIMSS.SqlObjects
     {
         bool Success { get; }
         DataSet DataSet { get; }
+    }
+
+    /// <summary>A call's result sets as a DataSet (tables Table, Table1, ...); no result when the call failed.</summary>
+    public class QueryResult : IQueryResult, TIMSS.Interfaces.IResultSet
+    {
+        public QueryResult(Stubs.SqlResult result)
+        {
+            if (result == null) return;
+            DataSet = new DataSet();
+            for (int i = 0; i < result.Tables.Count; i++)
+            {
+                result.Tables[i].TableName = i == 0 ? "Table" : "Table" + i;
+                DataSet.Tables.Add(result.Tables[i]);
+            }
+        }
+
+        public bool Success { get { return DataSet != null; } }
+        public DataSet DataSet { get; }
+        public string Error;
+
+        public DataSet Unpack()
+        {
+            return DataSet;
+        }
     }
 
     public class StoredProcedureRequest : IStoredProcedureRequest

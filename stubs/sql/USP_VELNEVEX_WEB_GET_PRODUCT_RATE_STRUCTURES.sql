@@ -1,0 +1,3 @@
+-- USP_VELNEVEX_WEB_GET_PRODUCT_RATE_STRUCTURES(@PRODUCT_ID): the rate structures the product has prices in
+-- (column Rate_Structure), one row each.
+SELECT DISTINCT RATE_STRUCTURE AS Rate_Structure FROM PRODUCT_RATE WHERE PRODUCT_ID = @PRODUCT_ID ORDER BY RATE_STRUCTURE;
