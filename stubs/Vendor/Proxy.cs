@@ -514,7 +514,7 @@ namespace VendorStandIn
         }
     }
 
-    /// <summary>One filter condition; a raw SQL FilterItem of another form than COLUMN = 'v' has no property and matches all.</summary>
+    /// <summary>One filter condition; a raw SQL FilterItem of another form than COLUMN = 'v' or COLUMN like 'v' has no property and matches all.</summary>
     public class Condition
     {
         public string Property;
@@ -532,7 +532,7 @@ namespace VendorStandIn
     public class Filters : IFilter
     {
         public readonly List<Condition> Conditions = new List<Condition>();
-        static readonly Regex simple = new Regex(@"^\s*\(*\s*([A-Za-z0-9_]+)\s*=\s*('([^']*)'|[0-9.]+)\s*\)*\s*$");
+        static readonly Regex simple = new Regex(@"^\s*\(*\s*([A-Za-z0-9_]+)\s*(=|like)\s*('([^']*)'|[0-9.]+)(\s+COLLATE\s+\w+)?\s*\)*\s*$", RegexOptions.IgnoreCase);
 
         public void Add(string propertyName, string value) { Conditions.Add(new Condition(propertyName, QueryOperatorEnum.Equals, value)); }
 
@@ -545,7 +545,7 @@ namespace VendorStandIn
             foreach (string part in Regex.Split(raw, @"\band\b", RegexOptions.IgnoreCase))
             {
                 Match m = simple.Match(part);
-                if (m.Success) Conditions.Add(new Condition(m.Groups[1].Value.Replace("_", ""), QueryOperatorEnum.Equals, m.Groups[3].Success ? m.Groups[3].Value : m.Groups[2].Value));
+                if (m.Success) Conditions.Add(new Condition(m.Groups[1].Value.Replace("_", ""), m.Groups[2].Value == "=" ? QueryOperatorEnum.Equals : QueryOperatorEnum.Like, m.Groups[4].Success ? m.Groups[4].Value : m.Groups[3].Value));
             }
         }
 

@@ -1,0 +1,81 @@
+// Stand-in for the vendor association-management API: the server side of saving customers ("Customers") and the
+// web accounts they name. A new customer gets the next master customer id (sub id 0) and, when it has none, a label
+// name; a saved customer's communications are filed under its ids in "CustomerCommunications", its primary e-mail
+// becomes its PrimaryEmailAddress and "last;first" its SEARCH_NAME column; a new customer with a web user id and
+// password gets that account in the sign-in service, linked to "master|sub". A new customer whose e-mail another
+// customer has, or whose web user id the sign-in service already holds, is refused with a validation issue.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using EVROLIN.Data.SSOLoginWS;
+using TIMSS.API.CustomerInfo;
+
+namespace VendorStandIn
+{
+    static partial class Server
+    {
+        static partial void Accounts()
+        {
+            Func<VendorProxy, object[], object> save;
+            if (!VendorProxy.Handlers.TryGetValue("Save", out save)) save = (p, a) => Stored(p);
+            VendorProxy.Handlers["Save"] = (p, a) =>
+            {
+                if (!string.Equals(p.Name, "Customers", StringComparison.OrdinalIgnoreCase)) return save(p, a);
+                List<ICustomer> fresh = p.Items.Cast<ICustomer>().Where(c => string.IsNullOrEmpty(c.MasterCustomerId)).ToList();
+                fresh.ForEach(Check);
+                if (!(bool)save(p, a)) return false;
+                foreach (ICustomer c in p.Items.Cast<ICustomer>()) File(c, fresh.Contains(c));
+                return true;
+            };
+        }
+
+        static readonly MethodInfo valid = typeof(VendorProxy).GetMethod("Valid", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly MethodInfo store = typeof(VendorProxy).GetMethod("Save", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>The engine's own Save (validate, then keep the rows), which a "Save" handler stands in front of.</summary>
+        static object Stored(VendorProxy p) => (bool)valid.Invoke(p, null) && (bool)store.Invoke(p, null);
+
+        static string Email(ICustomer c) => c.Communications.Cast<ICustomerCommunication>()
+            .Where(m => m.CommTypeCodeString == "EMAIL" && m.ActiveFlag).OrderByDescending(m => m.PrimaryFlag)
+            .Select(m => m.FormattedPhoneAddress).FirstOrDefault() ?? c.PrimaryEmailAddress;
+
+        static void Check(ICustomer c)
+        {
+            string email = Email(c);
+            VendorProxy row = VendorProxy.Of(c);
+            if (!string.IsNullOrEmpty(email) && VendorStore.Get("Customers").Cast<ICustomer>().Any(o => string.Equals(o.PrimaryEmailAddress, email, StringComparison.OrdinalIgnoreCase)))
+                row.AddIssue("DuplicateCustomerMatchesFoundIssue", "A customer with the e-mail " + email + " already exists.");
+            if (!string.IsNullOrEmpty(c.WebUserID) && new service().SSOCustomerGetByUsername(null, null, c.WebUserID).UserExists)
+                row.AddIssue("SSOValidationIssue", "The user name " + c.WebUserID + " is associated with another customer.");
+        }
+
+        static void File(ICustomer c, bool isNew)
+        {
+            if (isNew)
+            {
+                foreach (ICustomer o in VendorStore.Get("Customers").Cast<ICustomer>()) VendorStore.SeeId("MasterCustomerId", o.MasterCustomerId);
+                c.MasterCustomerId = VendorStore.NextId("MasterCustomerId").ToString("D9");
+                if (string.IsNullOrEmpty(c.LabelName)) c.LabelName = (c.FirstName + " " + c.LastName).Trim();
+            }
+            string email = Email(c);
+            if (string.IsNullOrEmpty(c.PrimaryEmailAddress)) c.PrimaryEmailAddress = email;
+            VendorProxy.Of(c).Bag["SearchName"] = c.LastName + ";" + c.FirstName;
+            List<object> comms = VendorStore.Get("CustomerCommunications");
+            foreach (ICustomerCommunication m in c.Communications.Cast<ICustomerCommunication>())
+            {
+                m.MasterCustomerId = c.MasterCustomerId;
+                m.SubCustomerId = c.SubCustomerId;
+                VendorProxy.Of(m).Bag["CustomerInfo"] = c;
+                if (!comms.Contains(m)) comms.Add(m);
+            }
+            if (isNew && !string.IsNullOrEmpty(c.WebUserID) && !string.IsNullOrEmpty(c.WebPassword))
+            {
+                var sso = new service();
+                if (sso.SSOCustomerRegister(null, null, c.WebUserID, c.WebPassword, email, c.FirstName, c.LastName).Result
+                    && sso.TIMSSCustomerIdentifierSet(null, null, c.WebUserID, c.MasterCustomerId + "|" + c.SubCustomerId).Result)
+                    c.SSOWebUserID = c.WebUserID;
+            }
+        }
+    }
+}
