@@ -349,7 +349,7 @@ namespace EVROLIN.Data
         /// exception message.
         /// </summary>
         public static MessageResult APIRegisterUser(string email, string username, string password,
-            string prefix, string sufix, string firstname, string middlename, string lastname, string position,
+            string prefix, string sufix, string firstname, string middlename, string lastname, string gender, string position,
             string jobtitle, string addresstype, string country, string address_1, string address_2,
             string address_3, string address_4, string city, string state, string postal_code, string location,
             string phone_country, string phone_country_code, string phone_area_code, string phone_number,
@@ -366,6 +366,10 @@ namespace EVROLIN.Data
                     customers[0].MiddleName = middlename;
 
                 customers[0].LastName = lastname;
+                customers[0].NamePrefixString = prefix;
+                customers[0].NameSuffixString = sufix;
+                if (!string.IsNullOrEmpty(gender))
+                    customers[0].GenderCode = customers[0].GenderCode.List[gender].ToCodeObject();
 
                 // The class code is set to INDIV, the status to ACTIVE and the record type to "I",
                 // so every registration made here is an active individual.

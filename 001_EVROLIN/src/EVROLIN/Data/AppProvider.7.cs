@@ -115,8 +115,6 @@ namespace EVROLIN.Data
                     newCustomerCollection[0].SSOCustomerTokenNeeded = true;
                 }
 
-                newCustomerCollection[0].GenderCode = newCustomerCollection[0].GenderCode.List[gender].ToCodeObject();
-
                 if (newCustomerCollection.Save())
                 {
                     bool ssocreated = true;

@@ -1915,7 +1915,7 @@ namespace EVROLIN.Business
             string jobtitle, string addresstype, string country, string address_1, string address_2, string address_3, string address_4, string city, string state, string postal_code,
             string location, string phone_country, string phone_country_code, string phone_area_code, string phone_number, string ReleatedMasterCustomerId, string CompanyName, ref string ErrorMessage)
         {
-            MessageResult result = AppProvider.APIRegisterUser(email, username, password, prefix, sufix,  firstname, middlename, lastname, position, jobtitle,
+            MessageResult result = AppProvider.APIRegisterUser(email, username, password, prefix, sufix,  firstname, middlename, lastname, gender, position, jobtitle,
             addresstype, country, address_1, address_2, address_3, address_4, city,
             state, postal_code, location, phone_country, phone_country_code, phone_area_code,
             phone_number, ReleatedMasterCustomerId, CompanyName);
