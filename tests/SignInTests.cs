@@ -103,5 +103,78 @@ namespace Tests
             Assert.True(EB.SearchUserByForLogin("janedoe"));
             Assert.False(EB.SearchUserByForLogin("jdoe"));
         }
+    
+
+        [Fact]
+        public void PortalLoginReadsTheProfileAndFindsUsersByEmail()
+        {
+            Begin();
+            Data.AppCode("CUS", "GENDER", "F", "Female");
+            ICustomer jane = Customer("000123", "Jane", "Doe", "jane@example.org");
+            jane.GenderCodeString = "F"; jane.SSOWebUserID = "jdoe"; jane.PrimaryJobTitle = "Editor"; jane.BirthDate = new DateTime(1900, 1, 1);
+            Customer("000124", "Bob", "Roe", "bob@example.org", "INACTIVE");
+            Account("jdoe", "Secret1!", "jane@example.org", "000123|0");
+
+            EVROLIN.Business.UserInfo me = EB.Login("jdoe", "Secret1!");
+            Assert.Equal(new[] { "000123", "Jane", "jane@example.org", "jdoe", "Female", "Editor", "USA", "" },
+                new[] { me.MasterCustomerId, me.FirstName, me.Email, me.UserName, me.Gender, me.Title, me.BillingCountryCode, me.BirthDate });
+            Assert.Null(EB.Login("jdoe", "wrong"));
+            Assert.Equal("Bob Roe", EB.APIGetUserInfoById("000124", 0).LabelName);
+            Assert.Equal("Jane Doe", EB.GetLabelName("000123", 0));
+            string type = null;
+            Assert.True(EB.IsCustomerActive("000123", 0, ref type));
+            Assert.Equal("I", type);
+            Assert.False(EB.IsCustomerActive("000124", 0, ref type));
+
+            CustomerOutputParameters bob = EAP.APIGetUserInformation("BOB@example.org", null, null, null).Single();
+            Assert.Equal("000124", bob.MasterCustomerId);
+            Assert.False(bob.isActive);
+            CustomerOutputParameters found = EAP.APIGetUserInfo("jane@example.org", null, null, null).userinfos.Single();
+            Assert.Equal(new[] { "000123", "jane@example.org", "Editor" }, new[] { found.MasterCustomerId, found.Email, found.Title });
+            string card = Encoding.UTF8.GetString(EAP.APIGetVCard(found));
+            Assert.Contains("FN:Jane Doe", card);
+            Assert.Contains("N:Doe;Jane;", card);
+            Assert.Contains("TITLE:Editor", card);
+        }
+
+        [Fact]
+        public void NewAccountsCreateTheCustomerAndTheSignInAccount()
+        {
+            Begin();
+            Data.AppCode("CUS", "GENDER", "F", "Female");
+            Data.AppCode("CUS", "NAME_PREFIX", "DR", "Dr.");
+            string error = null;
+            EVROLIN.Business.UserInfo ann = EB.CreateNewUser("ann@example.org", "ann", "Pw1!", "DR", "", "Ann", null, "Lee", "F", null, "Editor", "HOME", "USA",
+                "1 Main St", null, null, null, "Town", "VA", "22000", "WORK", null, null, null, null, null, "Acme", ref error);
+            Assert.Equal("Ann Lee", ann.LabelName);
+            EVROLIN.Business.UserInfo read = EB.Login("ann", "Pw1!");
+            Assert.Equal(new[] { ann.MasterCustomerId, "Female", "Dr.", "Editor" }, new[] { read.MasterCustomerId, read.Gender, read.Prefix, read.Title });
+            Assert.Equal(ann.MasterCustomerId, EB.PersonifyUserExistsByEmail("ann@example.org"));
+            Assert.Null(EB.CreateNewUser("ann@example.org", "ann2", "Pw1!", "", "", "Ann", null, "Lee", "", null, null, "HOME", "USA",
+                "1 Main St", null, null, null, "Town", "VA", "22000", "WORK", null, null, null, null, null, null, ref error));
+            Assert.StartsWith("Duplicate Customer Found", error);
+
+            error = null;
+            var bo = EB.CreateNewUser("bo@example.org", "bo", "Pw2!", "Bo", null, "Ray", "", null, null, "HOME", "USA",
+                "2 Oak St", null, null, null, "City", "NY", "10001", "WORK", null, null, null, null, null, ref error, prefix: "DR");
+            Assert.True(bo.Status);
+            Assert.Null(error);
+            read = EB.Login("bo", "Pw2!");
+            Assert.Equal(new[] { bo.mcid, "Dr." }, new[] { read.MasterCustomerId, read.Prefix });
+            Assert.False(EB.CreateNewUser("bo@example.org", "bo3", "Pw2!", "Bo", null, "Ray", "", null, null, "HOME", "USA",
+                "2 Oak St", null, null, null, "City", "NY", "10001", "WORK", null, null, null, null, null, ref error).Status);
+
+            var sub = EB.CreateSubscriber("sub@example.org", "Sam", "Sub", "", "Reader", null, "Acme", null, null, null, null, null);
+            Assert.True(sub.Status);
+            Assert.Equal(sub.mcid, EB.PersonifyUserExistsByEmail("sub@example.org"));
+            Assert.Null(EB.PersonifyUserExistsByEmail("nobody@example.org"));
+
+            var eb = new EB();
+            Assert.False(eb.ChangePassword("bo@example.org", "wrong", "Pw3!"));
+            Assert.True(eb.ChangePassword("bo@example.org", "Pw2!", "Pw3!"));
+            Assert.True(eb.ChangeUserName("bo@example.org", "bobo"));
+            Assert.True(eb.CheckUserName("bobo"));
+            Assert.NotNull(EB.Login("bobo", "Pw3!"));
+        }
     }
 }
