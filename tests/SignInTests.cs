@@ -18,18 +18,6 @@ namespace Tests
 {
     public class SignInTests
     {
-        /// <summary>Host.Begin, then the test config's settings back: Mono's System.Web swaps in its own configuration
-        /// system when the first HttpContext is made, and that one reads no appSettings here (Host lacks this).</summary>
-        static System.Web.SessionState.HttpSessionState Begin()
-        {
-            var session = Host.Begin();
-            Type cm = typeof(ConfigurationManager);
-            if (ConfigurationManager.AppSettings.Count == 0)
-                cm.GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic)
-                    .Invoke(null, new[] { Activator.CreateInstance(cm.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
-            return session;
-        }
-
         /// <summary>A sign-in account, linked to a customer id, as the service's own calls make it.</summary>
         static void Account(string user, string password, string email, string customerId)
         {
@@ -62,7 +50,7 @@ namespace Tests
         [Fact]
         public void SignInChecksPasswordsAndBuildsLoginUrls()
         {
-            Begin();
+            Host.Begin();
             Account("jdoe", "Secret1!", "jdoe@example.org", "000123|0");
             var cp = new CustomerProvider();
             Identity me = cp.Login("jdoe", "Secret1!");
@@ -71,21 +59,21 @@ namespace Tests
             Assert.Null(cp.Login("jdoe", "wrong"));
 
             string url = cp.GetSSORedirectURL(null, "http://127.0.0.1/back", null, null, null, null);
-            Assert.StartsWith("http://127.0.0.1:14393/sso/Login.aspx?vi=7&vt=", url);
+            Assert.StartsWith(ConfigurationManager.AppSettings["SSO_BASE_URL"] + "Login.aspx?vi=7&vt=", url);
             string[] parts = TokenParts(url);
             Assert.Equal(17, parts[0].Length);
             Assert.Equal("http://127.0.0.1/back", parts[1]);
             Assert.Equal("http://127.0.0.1/cart", TokenParts(cp.ConstructSSOURL("http://127.0.0.1/cart"))[1]);
             string auto = cp.ConstructSSOURLForAutoLogin("http://127.0.0.1/back", "jdoe", "Secret1!", true);
-            Assert.StartsWith("http://127.0.0.1:14393/sso/AutoLogin.aspx?vi=7&vt=", auto);
+            Assert.StartsWith(ConfigurationManager.AppSettings["SSO_BASE_URL"] + "AutoLogin.aspx?vi=7&vt=", auto);
             Assert.Equal(new[] { "http://127.0.0.1/back", "jdoe", "Secret1!", "True" }, TokenParts(auto).Skip(1));
-            Assert.Equal("http://127.0.0.1:14393/sso/Login.aspx?returnURL=/x", EB.GetLoginURL("/x"));
+            Assert.Equal(ConfigurationManager.AppSettings["SSO_BASE_URL"] + "Login.aspx?returnURL=/x", EB.GetLoginURL("/x"));
         }
 
         [Fact]
         public void SignInTokensLogoutAndCredentialChanges()
         {
-            var session = Begin();
+            var session = Host.Begin();
             Account("jdoe", "Secret1!", "jdoe@example.org", "000123|0");
             var cp = new CustomerProvider();
             string ct = cp.CustomerTokenDecrypt(SignInPage.Login("jdoe", "Secret1!"));
@@ -108,7 +96,7 @@ namespace Tests
         [Fact]
         public void PortalLoginReadsTheProfileAndFindsUsersByEmail()
         {
-            Begin();
+            Host.Begin();
             Data.AppCode("CUS", "GENDER", "F", "Female");
             ICustomer jane = Customer("000123", "Jane", "Doe", "jane@example.org");
             jane.GenderCodeString = "F"; jane.SSOWebUserID = "jdoe"; jane.PrimaryJobTitle = "Editor"; jane.BirthDate = new DateTime(1900, 1, 1);
@@ -140,7 +128,7 @@ namespace Tests
         [Fact]
         public void NewAccountsCreateTheCustomerAndTheSignInAccount()
         {
-            Begin();
+            Host.Begin();
             Data.AppCode("CUS", "GENDER", "F", "Female");
             Data.AppCode("CUS", "NAME_PREFIX", "DR", "Dr.");
             string error = null;

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using EVROLIN.Data.SSOLoginWS;
 using TIMSS.API.CustomerInfo;
 
@@ -30,11 +29,8 @@ namespace VendorStandIn
             };
         }
 
-        static readonly MethodInfo valid = typeof(VendorProxy).GetMethod("Valid", BindingFlags.Instance | BindingFlags.NonPublic);
-        static readonly MethodInfo store = typeof(VendorProxy).GetMethod("Save", BindingFlags.Instance | BindingFlags.NonPublic);
-
         /// <summary>The engine's own Save (validate, then keep the rows), which a "Save" handler stands in front of.</summary>
-        static object Stored(VendorProxy p) => (bool)valid.Invoke(p, null) && (bool)store.Invoke(p, null);
+        static object Stored(VendorProxy p) => p.Valid() && p.Save();
 
         static string Email(ICustomer c) => c.Communications.Cast<ICustomerCommunication>()
             .Where(m => m.CommTypeCodeString == "EMAIL" && m.ActiveFlag).OrderByDescending(m => m.PrimaryFlag)
