@@ -66,7 +66,7 @@ namespace TIMSS.API.CustomerInfo
         ICustomerCreditCards CreditCards { get; }
         TIMSS.API.CommitteeInfo.ICommitteeMembers CommitteeMemberships { get; }
         TIMSS.API.CommitteeInfo.ICommitteeMemberListViewList CommitteeMembershipsCurrent { get; }
-        /// <summary>Server operation: adds a new address with its detail to the customer and returns the detail.</summary>
+        /// <summary>Server operation: a new address with its detail (returned), among the customer's Addresses once the customer is saved.</summary>
         ICustomerAddressDetail CreateDefaultAddress();
         /// <summary>Server operation: removes the customer's address (and its details) with that id and type.</summary>
         bool DeleteCustomerAddress(long customerAddressId, string addressTypeCode);
@@ -318,6 +318,10 @@ namespace TIMSS.API.CustomerInfo
 
     public interface ICustomerOptIn : IBusinessObject
     {
+        string MasterCustomerId { get; set; }
+        int SubCustomerId { get; set; }
+        string OptionTypeCode { get; set; }
+        string OptionShortName { get; set; }
         bool OptedInFlag { get; set; }
     }
 

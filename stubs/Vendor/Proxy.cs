@@ -421,7 +421,9 @@ namespace VendorStandIn
                 foreach (object child in row.Bag.Values.ToList())
                 {
                     VendorProxy c = Of(child);
-                    if (c != null && c.Items.Count > 0) SaveRows(c);
+                    // A child collection that stands for a stored collection (it has a name) is saved to the store with its owner.
+                    if (c != null && c.Name != null && (c.removed.Count > 0 || c.Items.Except(VendorStore.Get(c.Name)).Any())) c.Save();
+                    else if (c != null && c.Name == null && c.Items.Count > 0) SaveRows(c);
                 }
             }
         }
@@ -523,7 +525,7 @@ namespace VendorStandIn
 
         public Condition(string property, QueryOperatorEnum op, string value)
         {
-            Property = property;
+            Property = property?.Trim();
             Operator = op;
             Value = value;
         }
