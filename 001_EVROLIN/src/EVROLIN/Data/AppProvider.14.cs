@@ -270,9 +270,7 @@ namespace EVROLIN.Data
 
                 //Get Employer Info
                 List<object> EmployerInfo = new List<object>();
-                // GetCustomerCurrentEmployer always returns null, so this block never runs and
-                // Data is always an empty list. Only the lookup lists in StaticData are filled.
-                CustomerRelationships nodes = (CustomerRelationships)GetCustomerCurrentEmployer(MasterCustomerId, SubCustomerId);
+                CustomerRelationships nodes = (CustomerRelationships)GetCustomerCurrentEmployer2(MasterCustomerId, SubCustomerId);
                 if (nodes != null && nodes.Count > 0 && nodes[0] != null)
                 {
                     foreach (TIMSS.API.Core.IBusinessObject node in nodes)

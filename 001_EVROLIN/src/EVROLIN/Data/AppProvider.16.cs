@@ -200,11 +200,11 @@ namespace EVROLIN.Data
         /// </summary>
         public static Response GetInterests(string MasterCustomerId, Int32 SubCustomerId)
         {
-            // Same pattern as GetSocieties, but it reads the INTNET_SRVS code, while SaveInterests
-            // and AddDemographicSubcode write and check the code "SCC".
+            // Same pattern as GetSocieties, under the code "SCC" that SaveInterests and
+            // AddDemographicSubcode write and check.
             List<SELECTOPTION> selectOptions = new List<SELECTOPTION>();
-            List<AppSubCodeParameters> subcodes = APIGetAppSubCodes("CUS", "DEMOGRAPHIC", "INTNET_SRVS");
-            List<ICustomerDemographic> demogs = GetDemographicsByDemographicCode(MasterCustomerId, SubCustomerId, "INTNET_SRVS");
+            List<AppSubCodeParameters> subcodes = APIGetAppSubCodes("CUS", "DEMOGRAPHIC", "SCC");
+            List<ICustomerDemographic> demogs = GetDemographicsByDemographicCode(MasterCustomerId, SubCustomerId, "SCC");
             if (subcodes != null && subcodes.Count > 0)
             {
                 foreach (AppSubCodeParameters scode in subcodes)
@@ -438,8 +438,6 @@ namespace EVROLIN.Data
                 }
                 if (oCustomerDemographics.Save())
                 {
-                    // The refresh goes through GetInterests, which reads INTNET_SRVS rather than
-                    // the SCC records saved here.
                     return GetInterests(MasterCustomerId, SubCustomerId);
                 }
                 else

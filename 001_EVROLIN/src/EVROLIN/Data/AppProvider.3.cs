@@ -44,7 +44,8 @@ namespace EVROLIN.Data
                     for (int i = 0; i < comms.Count; i++)
                     {
                         // Every active record of the requested type is demoted when the incoming
-                        // one is primary, so at most one primary remains after the save below.
+                        // phone or email is primary, so at most one primary phone and one primary
+                        // email remain after the save below (callers read primaries of these two).
                         if (contact.Type.ToLower() == "phone" && contact.IsPrimary)//If phone is promary false current primary
                             comms[i].PrimaryFlag = false;
                         else if (contact.Type.ToLower() == "email" && contact.IsPrimary)//If email is primary false current primary
@@ -70,7 +71,7 @@ namespace EVROLIN.Data
                         comm = comms.AddNew();
                         comm.MasterCustomerId = MasterCustomerId;
                         comm.SubCustomerId = SubCustomerId;
-
+                        comm.ActiveFlag = true;
                     }
                     // When the member has no active record of this type the new one is forced
                     // primary, so a first contact always becomes primary. The record added by

@@ -212,6 +212,7 @@ namespace EVROLIN.Data
                         {
                             for (int i = 0; i < newCustomerCollection[0].Addresses.Count; i++)
                             {
+                                if (newCustomerCollection[0].Addresses[i].CustomerAddressId == AddressId) searchindex = i;
                             }
                         }
                     }
@@ -221,9 +222,23 @@ namespace EVROLIN.Data
                         newCustomerCollection[0].Addresses.AddNew();
                         searchindex = newCustomerCollection[0].Addresses.Count - 1;
                     }
+
+                    // As AddUpdateAddress: sent as validated, blank fields written as empty strings.
+                    var a = newCustomerCollection[0].Addresses[searchindex];
+                    a.IsAddressValidated = true;
+                    a.IsAddressValidationAutoRespond = true;
+                    a.CountryCode = a.CountryCode.List[country].ToCodeObject();
+                    a.Address1 = address_1;
+                    a.Address2 = address_2 ?? string.Empty;
+                    a.Address3 = address_3 ?? string.Empty;
+                    a.Address4 = address_4 ?? string.Empty;
+                    a.City = city ?? string.Empty;
+                    a.State = state ?? string.Empty;
+                    a.PostalCode = postal_code ?? string.Empty;
+                    return new MessageResult { Status = newCustomerCollection.Save() };
                 }
 
-                throw new Exception("not impelmented");
+                return new MessageResult { Status = false };
             }
             catch (Exception ex)
             {

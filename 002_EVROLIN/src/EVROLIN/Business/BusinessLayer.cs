@@ -1985,7 +1985,8 @@ namespace EVROLIN.Business
         public static UserInfo SaveAddress(string MasterCustomerId, int SubCustomerId, long AddressId, string country, string address_1, string address_2, string address_3, string address_4, string city, string state, string postal_code, ref string ErrorMessage)
         {
             MessageResult result = AppProvider.SaveAddress(MasterCustomerId, SubCustomerId, AddressId, country, address_1, address_2, address_3, address_4, city, state, postal_code);
-            throw new Exception("not implemented 2");
+            ErrorMessage = result.ErrorMessage;
+            return result.Status ? APIGetUserInfoById(MasterCustomerId, SubCustomerId) : null;
         }
 
         public static AppProvider.Response GetSocieties(string MasterCustomerId, int SubCustomerId, bool reciprocicalOnly = true)
