@@ -78,20 +78,16 @@ namespace Tests
             Assert.False(prefs.AllowPhoneFlag || prefs.PreferredElectionMethodElectronics);
             Assert.Equal("EMAIL", prefs.PreferredCommMethodCode);
 
-            Assert.False(EB.GetGDPR("C1", 0));
-            var optIns = Data.Collection<ICustomerOptIns>("CustomerOptIns");
-            var consent = (ICustomerOptIn)optIns.AddNew();
-            consent.MasterCustomerId = "C1"; consent.OptionTypeCode = "INTEREST_AREA"; consent.OptionShortName = "GDPR_CONSENT"; consent.OptedInFlag = true;
-            optIns.Save();
-            Assert.True(EB.GetGDPR("C1", 0));
         }
 
-        [Fact(Skip = "pending: se_post_gdpr_consent_sp needs the vendor SQL stand-in")]
+        [Fact]
         public void GdprConsentIsSavedThroughItsProcedure()
         {
             Host.Begin();
             Customer("C1");
+            Assert.False(EB.GetGDPR("C1", 0));
             Assert.True(EB.SaveGDPR("C1", 0));
+            Assert.True(EB.GetGDPR("C1", 0));
         }
 
         [Fact]
@@ -146,7 +142,7 @@ namespace Tests
             Assert.Equal("PAPER", Checked(EB.SaveBallot("C1", 0, "PAPER")));
         }
 
-        [Fact(Skip = "pending: GetInstitutions needs the vendor SQL stand-in")]
+        [Fact]
         public void EducationIsSavedListedAndDeleted()
         {
             Host.Begin();
@@ -183,7 +179,7 @@ namespace Tests
             Assert.Equal("Employer", Prop(AppProvider.GetEmploymentTypes().Single(), "Type"));
         }
 
-        [Fact(Skip = "pending: GetEmployer's employer list needs the vendor SQL stand-in")]
+        [Fact]
         public void EmployerIsSavedListedAndEnded()
         {
             Host.Begin();

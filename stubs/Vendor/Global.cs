@@ -52,7 +52,12 @@ namespace TIMSS
                 foreach (var p in request.InvocationParameters) parameters[p.Name.TrimStart('@')] = p.Value;
                 try
                 {
-                    return new TIMSS.SqlObjects.QueryResult(Stubs.SqlEngine.RunProcedure(((TIMSS.SqlObjects.StoredProcedureRequest)request).Name, parameters));
+                    string name = ((TIMSS.SqlObjects.StoredProcedureRequest)request).Name;
+                    var result = new TIMSS.SqlObjects.QueryResult(Stubs.SqlEngine.RunProcedure(name, parameters));
+                    // What a procedure also changes in the server's business objects is a handler by its name.
+                    Func<VendorStandIn.VendorProxy, object[], object> handler;
+                    if (VendorStandIn.VendorProxy.Handlers.TryGetValue(name, out handler)) handler(null, new object[] { parameters });
+                    return result;
                 }
                 catch (Exception ex)
                 {

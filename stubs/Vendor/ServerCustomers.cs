@@ -16,6 +16,16 @@ namespace VendorStandIn
 
         static partial void Customers()
         {
+            // The consent procedure's opt-in row is what the customer's opt-ins then hold.
+            VendorProxy.Handlers["se_post_gdpr_consent_sp"] = (p, a) =>
+            {
+                var values = (IDictionary<string, object>)a[0];
+                var optIns = (ICustomerOptIns)TIMSS.Global.GetCollection(null, null, NamespaceEnum.CustomerInfo, "CustomerOptIns");
+                var optIn = (ICustomerOptIn)optIns.AddNew();
+                optIn.MasterCustomerId = (string)values["MASTER_CUSTOMER_ID"]; optIn.SubCustomerId = Convert.ToInt32(values["SUB_CUSTOMER_ID"]);
+                optIn.OptionTypeCode = "INTEREST_AREA"; optIn.OptionShortName = "GDPR_CONSENT"; optIn.OptedInFlag = (string)values["GDPR_CONSENT"] == "Y";
+                return optIns.Save();
+            };
             VendorProxy.Handlers["get_Relationships"] = (p, a) => Linked(p, "Relationships", typeof(ICustomerRelationships), "CustomerRelationships");
             VendorProxy.Handlers["get_Addresses"] = (p, a) =>
             {
