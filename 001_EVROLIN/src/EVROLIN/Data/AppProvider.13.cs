@@ -374,9 +374,9 @@ namespace EVROLIN.Data
                             ParentProductCode = part.ParentProduct,
                             RateStructure = rateStructure,
                             RateCode = rateCode,
-                            ProductTypeCodeString = orderDetails[0].ProductTypeCodeString,
-                            ProductType = orderDetails[0].ProductTypeCode.ToString(),
-                            Subsystem = orderDetails[0].Subsystem,
+                            ProductTypeCodeString = orderDetails.Count > 0 ? orderDetails[0].ProductTypeCodeString : null,
+                            ProductType = orderDetails.Count > 0 ? orderDetails[0].ProductTypeCode.ToString() : null,
+                            Subsystem = orderDetails.Count > 0 ? orderDetails[0].Subsystem : null,
                             pLevel1 = pLevel1,
                             pLevel2 = pLevel2
                         }

@@ -33,6 +33,8 @@ namespace EVROLIN.Data
                 // before the sort below.
                 prodlst.EnableIncrementalDataLoad = false;
                 prodlst.Filter.Add("SubSystem", TIMSS.Enumerations.QueryOperatorEnum.Equals, "MBR");
+                prodlst.Filter.Add("Level1", TIMSS.Enumerations.QueryOperatorEnum.Equals, level1);
+                prodlst.Filter.Add(new FilterItem("(" + level2 + ")"));
                 prodlst.Fill();
 
                 // Sorts the products by SPECIAL_FEATURE_SORT after loading so they are in that

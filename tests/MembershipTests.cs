@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVROLIN.Data;
+using Stubs;
+using TIMSS.API.CustomerInfo;
+using TIMSS.API.MembershipInfo;
+using TIMSS.API.OrderInfo;
+using TIMSS.API.ProductInfo;
+using TIMSS.API.WebInfo;
+using VendorStandIn;
+using Xunit;
+using EAP = EVROLIN.Data.AppProvider;
+using EB = EVROLIN.Business.BusinessLayer;
+
+namespace Tests
+{
+    /// <summary>Memberships, dues, offers and prices, renewal orders and journal subscriptions of the member portal.</summary>
+    public class MembershipTests
+    {
+        static readonly DateTime Today = DateTime.Today;
+
+        [Fact]
+        public void MembershipStatusFollowsTheCustomersMembershipOrders()
+        {
+            Host.Begin();
+            Product(10, "MBR", "INDIVIDUAL", "REG");
+            Membership("M1", "O1", 10, Today.AddDays(-300), Today.AddDays(65));
+            Membership("M2", "O0", 10, Today.AddDays(-665), Today.AddDays(-300), "E");
+            Membership("M3", "O2", 10, Today.AddDays(30), Today.AddDays(395));
+            Line("M3", "O2", 10, "A", "LIST", "2YEAR");
+            Line("M1", "O5", 20, "A");
+            Line("M2", "O3", 10, "P");
+            Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail')");
+            Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_ACTIVE_SIAM_MEMBERSHIP_VW VALUES ('M1', 0)");
+            Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_FUTURE_SIAM_MEMBERSHIP_VW VALUES ('M3', 0)");
+            Row<IMembershipInfoView>("MembershipInfoViewList", "M1", v => { v.OrderNumber = "O1"; v.ProductTypeCodeString = "INDIV"; v.CycleEndDate = Today.AddDays(65); });
+            Row<IMembershipInfoView>("MembershipInfoViewList", "M2", v => v.OrderNumber = "O3");
+            Row<ICustomerSubscriptionInfoView>("CustomerSubscriptionInfoViewList", "M1", s => { s.ShortName = "Rail Journal"; s.CycleEndDate = Today.AddDays(100); });
+            Row<ICustomerSubscriptionInfoView>("CustomerSubscriptionInfoViewList", "M1", s => { s.ShortName = "Air Journal"; s.CycleEndDate = Today.AddDays(100); s.OptedOutDate = Today.AddDays(-1); });
+            Row<TIMSS.API.Generated.WebInfo.IWebMembershipRenewalOrderView>("WebMembershipRenewalOrderViewList", "M1", r => { r.OrderNumber = "O4"; r.RateCodeString = "1YEAR"; });
+
+            Assert.True(EAP.CheckIfCustomerIsMember("M1", 0));
+            Assert.False(EAP.CheckIfCustomerIsMember("M2", 0));
+            Assert.True(EB.HasMembeship("M1", 0));
+            Assert.False(EB.HasMembeship("M4", 0));
+            var active = EB.GetActiveMemberships("M1", 0, true).Single();
+            Assert.Equal(("O1", "MEMBER", "1YEAR", "INDIVIDUAL", "REG"), (active.OrderNumber, active.RateStructure, active.RateCode, active.pLevel1, active.pLevel2));
+            Assert.Equal("O5", EB.GetActiveGroups("M1", 0).Single().OrderNumber);
+            Assert.Equal("Rail Journal", EB.GetActivSubscription("M1", 0).Single().Description);
+            Assert.Equal("INDIV", EB.GetMyMemberships("M1", 0).Single().MemberType);
+            Assert.Equal("O3", EB.GetProformaPrimaryMembership("M2", 0));
+            Assert.Equal("O3", EAP.GetAddonOrder("M2", 0));
+            Assert.True(EAP.IsCurrentMembershipExists("M1", 0) && !EAP.IsCurrentMembershipExists("M3", 0));
+            Assert.True(EAP.IsFutureMembershipExists("M3", 0) && !EAP.IsFutureMembershipExists("M1", 0));
+            var future = EAP.GetFutureMemberships("M3", 0, true).Single();
+            Assert.Equal(("O2", "LIST", "2YEAR"), (future.OrderNumber, future.RateStructure, future.RateCode));
+            Assert.Equal("O0", EAP.GetPastMemberships("M2", 0, true).Single().OrderNumber);
+            Assert.Empty(EAP.GetPastMemberships("M1", 0, true));
+            Assert.Equal("O4", EAP.GetCustomerMembershipRenewalInfo("M1", 0).Single().OrderNumber);
+        }
+
+        [Fact]
+        public void JoinRenewalAndAddOnOffersArePricedForTheTermAndTheCustomersRegion()
+        {
+            Host.Begin();
+            Customer("M1", "USA");
+            Customer("M2", "CAN");
+            Domestic("USA");
+            Product(10, "MBR", "INDIVIDUAL", "REG");
+            RateCode(10, "MEMBER", "1YEAR", 150m, 12);
+            Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE) VALUES (10, 'MEMBER', '1YEAR', 12, 150)");
+            var renewal = Today.AddDays(65);
+            Sql("INSERT INTO PRODUCT VALUES (20, 'SIAG-R', 'ATA', 'MBR', 'SIAG', 'Rail group', 'Rail interest group', 'A', 'Y', NULL, NULL)," +
+                " (40, 'J-RAIL', 'ATA', 'SUB', 'JOURNAL', 'Rail Journal - 18 Month', 'Rail Journal', 'A', 'Y', NULL, NULL)");
+            Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE, BEGIN_DATE, END_DATE) VALUES" +
+                " (20, 'MEMBER', '12MD', 12, 25, NULL, @p0), (20, 'MEMBER', '12MF', 12, 35, NULL, @p0), (20, 'MEMBER', '12MD', 12, 30, @p1, NULL)," +
+                " (40, 'MEMBER', '12MD', 12, 36, NULL, NULL), (40, 'MEMBER', '15MD', 15, 45, NULL, NULL), (40, 'MEMBER', '18MD', 18, 54, NULL, NULL)",
+                renewal.AddDays(-1), renewal);
+
+            var join = Offers(EB.GetGroupProductsWithPrice("JOINRENEW", null, "SIAG", "M1", 0, 10, "MEMBER", "1YEAR", Today, Today, ""));
+            Assert.Equal("20 Rail group: 12MD $25.00|MEMBER", join);
+            Assert.Equal("20 Rail group: 12MF $35.00|MEMBER", Offers(EB.GetGroupProductsWithPrice("JOINRENEW", null, "SIAG", "M2", 0, 10, "MEMBER", "1YEAR", Today, Today, "")));
+            var renew = EB.GetGroupProductsWithPrice("JOINRENEW", null, "SIAG", "M1", 0, 10, "MEMBER", "1YEAR", renewal, renewal.AddYears(1).AddDays(-1), "O1");
+            Assert.Equal("20 Rail group: 12MD $30.00|MEMBER", Offers(renew));
+
+            int month = DateTime.Now.Month, units = month >= 6 && month <= 8 ? 18 : month >= 9 && month <= 11 ? 15 : 12;
+            var endOfNextYear = new DateTime(DateTime.Now.Year + 1, 12, 31);
+            var addOn = EB.GetGroupProductsWithPrice("ADDON", "USP_VELNEVEX_WEB_GET_SUB_PRODUCT_DETAILS", "JOURNAL", "M1", 0, 10, "MEMBER", "1YEAR", Today.AddDays(-300), endOfNextYear, "O1");
+            Assert.Equal($"40 Rail Journal: {units}MD ${units * 3}.00|MEMBER", Offers(addOn));
+            Assert.Null(EB.GetGroupProductsWithPrice("ADDON", "USP_VELNEVEX_WEB_GET_SUB_PRODUCT_DETAILS", "JOURNAL", "M3", 0, 10, "MEMBER", "1YEAR", Today.AddDays(1), endOfNextYear, ""));
+            Assert.Null(EB.GetGroupProductsWithPrice("OTHER", null, "SIAG", "M1", 0, 10, "MEMBER", "1YEAR", Today, Today, ""));
+        }
+
+        [Fact]
+        public void MembershipProductsDonationsAndPricesAreOfferedToTheCustomer()
+        {
+            Host.Begin();
+            Customer("M1", "USA");
+            Customer("M2", "HTI");
+            Domestic("USA");
+            var outreach = Data.Collection<TIMSS.API.ApplicationInfo.IApplicationCountries>("ApplicationCountries");
+            var haiti = (TIMSS.API.ApplicationInfo.IApplicationCountry)outreach.AddNew();
+            haiti.CountryCode = "HTI"; haiti.ActiveFlag = true; VendorProxy.Of(haiti)["UsrIsOutreach"] = "Y";
+            outreach.Save();
+            Product(10, "MBR", "INDIVIDUAL", "REG");
+            Product(12, "MBR", "INDIVIDUAL", "OUT");
+            WebProduct(10, "MBR", "Individual", "INDIVIDUAL", 2);
+            WebProduct(11, "MBR", "Student", "INDIVIDUAL", 1);
+            WebProduct(30, "MBR", "Corporate", "CORPORATE", 3);
+            WebProduct(50, "FND", "Scholarship fund", null, 0);
+            WebProduct(51, "FND", "Building fund", null, 0);
+            RateCode(10, "MEMBER", "1YEAR", 150m, 12);
+            RateCode(10, "LIST", "1YEAR", 200m, 12);
+
+            var products = (List<ProductListingInfo>)EB.GetProductsWithPrice("M1", 0, 0).Data;
+            Assert.Equal(new[] { "Student", "Individual" }, products.Select(p => p.ShortName));
+            Assert.Equal("MEMBER 1YEAR 150", string.Join(",", products[1].priceList.Select(p => $"{p.RateStructure} {p.RateCode} {p.Price:0}")));
+            Assert.Equal(150m, EB.GetAllPrices(10).Single().Price);
+            Assert.Equal(new[] { "Building fund", "Scholarship fund" }, ((List<ProductListingInfo>)EB.GetDonations().Data).Select(p => p.ShortName));
+            Assert.Equal("P10", EB.GetProductCode(10));
+            Assert.Equal("", EB.GetProductCode(99));
+            Assert.Equal(10, EAP.GetMBRProduct(10)[0].ProductId);
+            Assert.True(EB.isOutreachMembership(12) && !EB.isOutreachMembership(10));
+            Assert.True(EAP.IsLoggedInCustomerDomestic("usa") && !EAP.IsLoggedInCustomerDomestic("CAN"));
+            Assert.True(EAP.ShippingAddressIsOutreach(EAP.GetCustomer("M2", 0)) && !EAP.ShippingAddressIsOutreach(EAP.GetCustomer("M1", 0)));
+        }
+
+        [Fact]
+        public void StudentLevelsNeedACurrentStudyAndAChapterOrAcademicMembership()
+        {
+            Host.Begin();
+            Assert.True(EAP.IsStudentEligible(false, false, false, "REG"));
+            Assert.False(EAP.IsStudentEligible(true, true, false, "STU"));
+            Assert.True(EAP.IsStudentEligible(false, false, true, "STU"));
+            Assert.True(EAP.IsStudentEligible(false, true, true, "SG1"));
+            Assert.False(EAP.IsStudentEligible(false, false, true, "SG1"));
+            Assert.False(EAP.IsStudentEligible(false, true, true, "SU1"));
+            Assert.True(EAP.IsStudentEligible(true, false, true, "SU1"));
+        }
+
+        // ---- data the tests put into the stand-ins
+
+        static void Sql(string sql, params object[] values)
+        {
+            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
+        }
+
+        static string Offers(EAP.Response response)
+        {
+            return string.Join("; ", ((List<ProductListingInfo>)response.Data).Select(p => $"{p.ProductId} {p.ShortName}: " + string.Join(", ", p.prices.Select(x => x.FormattedRateCodePrice))));
+        }
+
+        /// <summary>A row of a customer's view (membership, subscription, renewal), stored under the ship-to customer.</summary>
+        static void Row<T>(string collection, string customer, Action<T> set)
+        {
+            var rows = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>(collection);
+            var row = (T)rows.AddNew();
+            VendorProxy.Of(row)["ShipMasterCustomerId"] = customer;
+            VendorProxy.Of(row)["ShipSubCustomerId"] = 0;
+            set(row);
+            rows.Save();
+        }
+
+        /// <summary>A customer's primary membership line (grace period 30 days after the cycle).</summary>
+        static void Membership(string customer, string order, long product, DateTime begin, DateTime end, string fulfill = "A")
+        {
+            Row<IOrderMembershipInfoView>("OrderMembershipInfoViewList", customer, m =>
+            {
+                m.OrderNumber = order; m.OrderLineNumber = 1; m.ProductId = product; m.Membership = "Individual";
+                m.CycleBeginDate = begin; m.CycleEndDate = end; m.GraceDate = end.AddDays(30);
+                m.LineStatusCode = "A"; m.FulfillStatusCode = fulfill; m.PrimaryAssociationFlag = m.PrimaryLevelFlag = true;
+                m.OrganizationId = m.OrganizationUnitId = "ATA"; m.CorporateMasterCustomerID = "";
+            });
+        }
+
+        static void Line(string customer, string order, long product, string status, string structure = null, string rate = null)
+        {
+            Row<IOrderDetail>("OrderDetails", customer, d =>
+            {
+                d.OrderNumber = order; d.OrderLineNumber = 1; d.ProductId = product; d.LineStatusCodeString = status;
+                d.RateStructureString = structure; d.RateCodeString = rate;
+            });
+        }
+
+        static void Product(long id, string subsystem, string level1, string level2)
+        {
+            var products = Data.Collection<IProducts>("Products");
+            var p = (IProduct)products.AddNew();
+            p.ProductId = id; p.ProductCode = "P" + id; p.SubsystemString = subsystem;
+            p.MembershipProduct.Level1 = level1; p.MembershipProduct.Level2 = level2;
+            VendorProxy.Of(p)["ProductStatusCode"] = "A";
+            products.Save();
+        }
+
+        static void WebProduct(long id, string subsystem, string name, string level1, int sort)
+        {
+            var products = Data.Collection<ITmarWebProductViewList>("TmarWebProductViewList");
+            var p = (ITmarWebProductView)products.AddNew();
+            p.ProductId = id; p.ShortName = name; p.LongName = name + " membership";
+            VendorProxy.Of(p)["SubSystem"] = subsystem; VendorProxy.Of(p)["Level1"] = level1; VendorProxy.Of(p)["SpecialFeatureSort"] = sort;
+            products.Save();
+        }
+
+        static void RateCode(long product, string structure, string code, decimal price, int units)
+        {
+            var rates = Data.Collection<IProductRateCodes>("ProductRateCodes");
+            var r = (IProductRateCode)rates.AddNew();
+            r.RateStructureString = structure; r.RateCodeString = code; r.NumberOfUnits = units;
+            VendorProxy.Of(r)["ProductId"] = product; VendorProxy.Of(r)["EcommerceFlag"] = "Y";
+            var pricing = (IProductPricing)VendorProxy.Of(r.PricingList).AddNew();
+            pricing.Price = price; pricing.IsActive = true; VendorProxy.Of(pricing)["CurrencyCodeString"] = "USD";
+            rates.Save();
+        }
+
+        /// <summary>A customer whose one address (bill-to and ship-to) is in the country.</summary>
+        static void Customer(string id, string country)
+        {
+            var customers = Data.Collection<ICustomers>("Customers");
+            var c = customers.AddNew();
+            c.MasterCustomerId = id;
+            var address = c.Addresses.AddNew();
+            address.CustomerAddressId = 1; address.CountryCodeString = country;
+            var detail = (ICustomerAddressDetail)VendorProxy.Of(c.AddressDetails).AddNew();
+            detail.CustomerAddressId = address.CustomerAddressId; detail.ShipToFlag = detail.BillToFlag = true;
+            customers.Save();
+        }
+
+        static void Domestic(string country)
+        {
+            var countries = Data.Collection<IOrderDomesticShipCountries>("OrderDomesticShipCountries");
+            var c = (IOrderDomesticShipCountry)countries.AddNew();
+            c.CountryCode = country;
+            VendorProxy.Of(c)["OrgId"] = "ATA"; VendorProxy.Of(c)["OrgUnitId"] = "ATA";
+            countries.Save();
+        }
+    }
+}
