@@ -139,6 +139,32 @@ namespace Tests
             Assert.True(EAP.IsStudentEligible(true, false, true, "SU1"));
         }
 
+        [Fact]
+        public void AnEmployeeSubscribesToJournalsOnTheCompanysMembershipLine()
+        {
+            Host.Begin();
+            Row<IOrderDetail>("OrderDetails", "C9", d =>
+            {
+                d.OrderNumber = "O7"; d.OrderLineNumber = 1; d.Subsystem = "MBR"; d.LineStatusCodeString = "A"; d.ProductDescription = "Corporate membership";
+                VendorProxy.Of(d)["ShipCustomerLastFirstName"] = "Acme Freight";
+            });
+            var order = EB.GetSubcriptionOrderbyNumber("O7", 1);
+            Assert.Equal(("Acme Freight", "C9", "Corporate membership"), (order.LabelName, order.ShipMasterCustomerId, order.ProductName));
+            Assert.Null(EB.GetSubcriptionOrderbyNumber("O7", 2));
+
+            Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 40, 41 }));
+            Assert.Equal("O7 1 E1 EMPLOYEE", string.Join(" ", SqlEngine.Execute("SELECT * FROM ORDER_MBR_ASSOCIATE").Tables[0].Rows[0].ItemArray.Where((v, i) => i < 3 || i == 7)));
+            var line = (IOrderDetail)VendorStore.Get("OrderDetails").Single();
+            VendorProxy.Of(line.MembershipAssociates).Items.Add(Associate("E1"));
+            Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 41 }));
+            Assert.Equal("40 True 41 False", string.Join(" ", line.MembershipSubscriptions.Cast<IOrderMembershipSubscription>().Select(x => $"{x.SubProductId} {x.OptedOut}")));
+            Assert.Equal(Today, line.MembershipSubscriptions[0].OptedOutDate);
+            Assert.Equal("MEMBER GOOD", line.MembershipSubscriptions[1].SubRateStructure.Code + " " + line.MembershipSubscriptions[1].SubRateCode.Code);
+            Assert.Single(SqlEngine.Execute("SELECT * FROM ORDER_MBR_ASSOCIATE").Tables[0].Rows);
+            line.LineStatusCodeString = "C";
+            Assert.Equal("Order not found (3)", EB.AddSubcription(order, "E1", 0, new List<long> { 41 }));
+        }
+
         // ---- data the tests put into the stand-ins
 
         static void Sql(string sql, params object[] values)
@@ -181,6 +207,13 @@ namespace Tests
                 d.OrderNumber = order; d.OrderLineNumber = 1; d.ProductId = product; d.LineStatusCodeString = status;
                 d.RateStructureString = structure; d.RateCodeString = rate;
             });
+        }
+
+        static IOrderMembershipAssociate Associate(string customer)
+        {
+            var a = VendorProxy.New<IOrderMembershipAssociate>();
+            a.MasterCustomerId = customer;
+            return a;
         }
 
         static void Product(long id, string subsystem, string level1, string level2)
