@@ -386,7 +386,10 @@ namespace EVROLIN.Data
                         // INV lines are removed on every page, before the keep test runs and
                         // whatever the parameters hold.
                         if (iomasters[0].Details[i].Subsystem == "INV")
+                        {
                             iomasters[0].Details.Remove(iomasters[0].Details[i]);
+                            continue;
+                        }
 
 
                         if (!bFound)
@@ -471,7 +474,7 @@ namespace EVROLIN.Data
             iomasters.Filter.Add("OrderNumber", OrderNo);
             iomasters.Fill();
 
-            foreach (IOrderDetail od in iomasters[0].Details)
+            foreach (IOrderDetail od in iomasters[0].Details.Cast<IOrderDetail>().ToList())
             {
                 if (od.ProductId.ToString() == ProductID)
                 {

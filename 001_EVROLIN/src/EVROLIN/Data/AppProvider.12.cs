@@ -61,7 +61,7 @@ namespace EVROLIN.Data
                                     orderMaster.Details[i].RateStructure = orderMaster.Details[i].RateStructure.List[RateStructure].ToCodeObject();
                                 }
 
-                                if (string.Compare(orderMaster.Details[i].RateCodeString, RateCode, true) == 0)
+                                if (string.Compare(orderMaster.Details[i].RateCodeString, RateCode, true) != 0)
                                 {
                                     orderMaster.Details[i].RateCode = orderMaster.Details[i].RateCode.List[RateCode].ToCodeObject();
                                 }
