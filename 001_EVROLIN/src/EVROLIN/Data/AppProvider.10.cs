@@ -694,7 +694,7 @@ namespace EVROLIN.Data
                             oOrderDtailBadge.BadgeFields.Save();
                             oOrderDetails[0].Badges.Save();
                         }
-
+                        return true;
                     }
 
                 }

@@ -196,7 +196,7 @@ namespace EVROLIN.Data
                     }
                     else
                     {
-                        info.ShortDescription = products[0].ShortName;
+                        info.LongDescription = products[0].LongName;
                     }
 
                     info.RegistrationOpenDate = products[0].MeetingProduct.StartDate;
@@ -406,7 +406,7 @@ namespace EVROLIN.Data
                                         presenter.LabelName = products[0].RelatedCustomers[i].LabelName;
                                         presenter.SpeakerSession = products[0].LongName;
                                         presenter.ProductId = products[0].ProductId;
-
+                                        presenters.Append(presenters.Length > 0 ? ", " : "").Append(presenter.LabelName);
                                     }
                                 }
                             }

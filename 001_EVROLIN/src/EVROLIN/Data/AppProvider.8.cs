@@ -324,6 +324,7 @@ namespace EVROLIN.Data
                         oAppQuestionAnswers[0].MasterCustomerId = oParam.MasterCustomerIdString;
                         oAppQuestionAnswers[0].SubCustomerId = oParam.SubCustomerId;
                         oAppQuestionAnswers[0].ApplicationQuestionId = oParam.QuestionId;
+                        oAppQuestionAnswers[0].ApplicationQuestionCode = oParam.QuestionCode;
                         oAppQuestionAnswers[0].QuestionText = oParam.QuestionText;
                         oAppQuestionAnswers[0].QuestionResponseSeq = oParam.DisplayOrder;
                         oAppQuestionAnswers[0].AnswerDate = DateTime.Now;
@@ -349,6 +350,7 @@ namespace EVROLIN.Data
                         oAppQuestionAnswersItem.MasterCustomerId = oParam.MasterCustomerIdString;
                         oAppQuestionAnswersItem.SubCustomerId = oParam.SubCustomerId;
                         oAppQuestionAnswersItem.ApplicationQuestionId = oParam.QuestionId;
+                        oAppQuestionAnswersItem.ApplicationQuestionCode = oParam.QuestionCode;
                         oAppQuestionAnswersItem.QuestionText = oParam.QuestionText;
                         oAppQuestionAnswersItem.QuestionResponseSeq = oParam.DisplayOrder;
                         oAppQuestionAnswersItem.AnswerDate = DateTime.Now;
@@ -703,10 +705,10 @@ namespace EVROLIN.Data
                 {
                     oAppQuestionAnswerCollection.Filter.Add("MasterCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equals, oParam.MasterCustomerIdString);
                     oAppQuestionAnswerCollection.Filter.Add("SubCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equals, oParam.SubCustomerId.ToString());
-                    oAppQuestionAnswerCollection.Filter.Add("ApplicationQuestionId", TIMSS.Enumerations.QueryOperatorEnum.Equals, oParam.QuestionId.ToString());
+                    oAppQuestionAnswerCollection.Filter.Add("ApplicationQuestionCode", TIMSS.Enumerations.QueryOperatorEnum.Equals, oParam.NeedTypeCodeString);
                     // The answer is matched by its subcode, which holds the answer code, or the
                     // answer text when no code was given on save.
-                    oAppQuestionAnswerCollection.Filter.Add("AnswerSubcode", TIMSS.Enumerations.QueryOperatorEnum.Equals, oParam.AnswerCode);
+                    oAppQuestionAnswerCollection.Filter.Add("AnswerSubcode", TIMSS.Enumerations.QueryOperatorEnum.Equals, oParam.NeedCodeString);
 
                     oAppQuestionAnswerCollection.Fill();
                     if (oAppQuestionAnswerCollection != null && oAppQuestionAnswerCollection.Count > 0 && oAppQuestionAnswerCollection[0] != null)

@@ -208,6 +208,7 @@ namespace EVROLIN.Business
             {
                 foreach (ProductInfo Product in user.MTGProducts)
                 {
+                    badgeinfo.Clear();
                     foreach (BadgeInfo badge in Product.Badges)
                     {
                         SavedBadgeParameters newparameter = new SavedBadgeParameters();
@@ -227,6 +228,7 @@ namespace EVROLIN.Business
                         foreach (SubProductsInfo subproduct in Product.SubProducts)
                         {
                             bool isSuccess;
+                            badgeinfo.Clear();
                             foreach (BadgeInfo badge in Product.Badges)
                             {
                                 SavedBadgeParameters newparameter = new SavedBadgeParameters();
@@ -275,10 +277,8 @@ namespace EVROLIN.Business
 
         public static List<CCInfo> GetCCTypes(ref string ErrorMessage)
         {
-            string exception = string.Empty;
-           
              List<CCInfo> list=new List<CCInfo>();
-            List<ValidCreditCardParameters> ccinfos = AppProvider.APIGetValidReceiptsForECommerceBatch(true, ref exception);
+            List<ValidCreditCardParameters> ccinfos = AppProvider.APIGetValidReceiptsForECommerceBatch(true, ref ErrorMessage);
             if (!string.IsNullOrEmpty(ErrorMessage))
             {
                 return null;
@@ -1135,7 +1135,7 @@ namespace EVROLIN.Business
                                     {
                                         subproducts = new List<SubProductOrderEntryParameters>();
                                     }
-                                    foreach (SubProductsInfo subproduct in users[user_ctr1].Products[0].SubProducts)
+                                    foreach (SubProductsInfo subproduct in users[user_ctr1].Products[Prod_Ctr].SubProducts)
                                     {
                                         subproducts.Add(new SubProductOrderEntryParameters() { ProductId = subproduct.ProductId });
                                     }
@@ -1426,7 +1426,7 @@ namespace EVROLIN.Business
                                     {
                                         subproducts = new List<SubProductOrderEntryParameters>();
                                     }
-                                    foreach (SubProductsInfo subproduct in users[user_ctr1].Products[0].SubProducts)
+                                    foreach (SubProductsInfo subproduct in users[user_ctr1].Products[Prod_Ctr].SubProducts)
                                     {
                                         // Each sub-product gets its own badge list, filtered the
                                         // same way as the product badges: blank FullName entries
@@ -1690,9 +1690,9 @@ namespace EVROLIN.Business
         if (meetinginfo != null)
         {
             evt.DtStamp = DateTime.UtcNow;
-            // Meeting times are converted to UTC before being written to the event.
-            evt.StartDateTime = TimeZoneHelper.GetUTCDateTime(meetinginfo.MeetingBeginDate, string.Empty);
-            evt.EndDateTime = TimeZoneHelper.GetUTCDateTime(meetinginfo.MeetingEndDate, string.Empty);
+            // Meeting times, kept in the server's local time zone, are converted to UTC before being written to the event.
+            evt.StartDateTime = TimeZoneHelper.GetUTCDateTime(meetinginfo.MeetingBeginDate);
+            evt.EndDateTime = TimeZoneHelper.GetUTCDateTime(meetinginfo.MeetingEndDate);
             evt.Location = meetinginfo.Location;
             evt.ProductId = meetinginfo.ProductId;
             evt.ShortName = meetinginfo.ProductName;

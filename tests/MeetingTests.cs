@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using EVROLIN.Business;
+using EVROLIN.Data;
+using Stubs;
+using TIMSS.API.ApplicationInfo;
+using TIMSS.API.OrderInfo;
+using TIMSS.API.ProductInfo;
+using VendorStandIn;
+using Xunit;
+using EAP = EVROLIN.Data.AppProvider;
+using EB = EVROLIN.Business.BusinessLayer;
+
+namespace Tests
+{
+    /// <summary>Meetings: listing and detail, registration, payment and confirmation, calendar.</summary>
+    public class MeetingTests
+    {
+        static readonly DateTime Start = new DateTime(DateTime.Today.AddDays(60).Ticks).AddHours(9);   // Kind Unspecified, as read from a database
+
+        [Fact]
+        public void MeetingDetailGivesMemberAndListPricesSessionsAndRules()
+        {
+            Host.Begin();
+            Meeting();
+            Member("M1");
+            Code("ORD", "DISCLAIMER", "500", instruction: "No refunds");
+            Code("ORD", "MINSESSIONS", "500", option1: "2");
+
+            var detail = EB.GetMeetingDetailInfo(500, "M1", 0);
+            Assert.Equal("Annual Meeting", detail.ProductName);
+            Assert.Equal(Start.ToString("M/d/yyyy"), detail.BeginDate);
+            Assert.Equal("Hall A", detail.Location);
+            Assert.Equal(2, detail.MaxBadges);
+
+            var member = EB.GetProducts(500, new List<UserInfo> { new UserInfo { MasterCustomerId = "M1", FirstName = "Mia", LabelName = "Mia Moss" } }, false).Single();
+            var guest = EB.GetProducts(500, new List<UserInfo> { new UserInfo { MasterCustomerId = "N1" } }, false).Single();
+            Assert.Equal(new[] { 300m, 400m, 300m }, new[] { member.Price, member.ListPrice, member.MemberPrice });
+            Assert.Equal(400m, guest.Price);
+            Assert.Equal("Three days of talks", member.Description);
+            Assert.Equal(2, member.MinSessions);
+            Assert.Equal(new[] { "Mia Moss", "" }, member.Badges.Select(b => b.FullName));
+            Assert.Equal(new[] { "Opening", "Workshop" }, member.SubProducts.Select(s => s.Description));
+            Assert.Equal(new[] { 40m, 50m }, new[] { member.SubProducts[1].Price, guest.SubProducts[1].Price });
+
+            var sessions = EAP.APIGetMeetingSessionsInfo(500, "AN30", "M1", 0);
+            Assert.Equal("Dr. Ada Lane, Bo Reyes", sessions.Sessions[1].SessionPresenters);
+            var workshop = EAP.APIGetMeetingDetail(501, null, 0);   // no long web text: the long description falls back, the short one stays
+            Assert.Equal(new[] { "Hands-on", "Workshop" }, new[] { workshop.ShortDescription, workshop.LongDescription });
+            Assert.Equal("No refunds", EAP.GetMeetingDisclaimer(500));
+            Assert.Equal(2, EAP.GetMinSession(500));
+        }
+
+        [Fact]
+        public void CalendarGivesTheMeetingInUtc()
+        {
+            Host.Begin();
+            Meeting();
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", "America/New_York");
+                TimeZoneInfo.ClearCachedData();
+                var user = new UserInfo { MasterCustomerId = "M1", MTGProducts = new List<ProductInfo> { new ProductInfo { ProductId = 500 } } };
+                string ics = Encoding.UTF8.GetString(EB.GetCalendar(user));
+                Assert.Contains("DTSTART:" + TimeZoneInfo.ConvertTimeToUtc(Start).ToString("yyyyMMddTHHmmss") + "Z", ics);
+                Assert.NotEqual(Start, TimeZoneInfo.ConvertTimeToUtc(Start));
+                Assert.Contains("SUMMARY:Annual Meeting", ics);
+                Assert.Contains("LOCATION:Hall A", ics);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void RegistrationFindsTheAttendeeAndSavesEachLinesBadgesOnce()
+        {
+            Host.Begin();
+            Meeting();
+            Customer("M1", "Mia", "Moss", "mia@example.org");
+            new EVROLIN.Data.SSOLoginWS.service().SSOCustomerRegister("v", "v", "mia@example.org", "pw", "mia@example.org", "Mia", "Moss");
+            Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, LINE_STATUS_CODE, SHIP_MASTER_CUSTOMER_ID) VALUES ('R1', 1, 500, 'A', 'M1')");
+            var user = EB.SearchUserByEmail(true, 500, "mia@example.org", null, null, null).userinfos.Single();
+            Assert.Equal(new[] { "M1", "R1", "Mia Moss" }, new[] { user.MasterCustomerId, user.OrderNo, user.LabelName });
+            Assert.Null(EB.VerifyIfAlreadyRegistered(500, "N1", 0));
+
+            Line("R1", 1, 500, "AN30");
+            var session = Line("R1", 2, 501, "AN30-W");
+            var meeting = EB.GetProducts(500, new List<UserInfo> { user }, false).Single();
+            Assert.Equal(2, meeting.Badges.Count(b => b.FullName == "Mia Moss"));   // an order with no saved badges: all slots from the profile
+            meeting.Badges[1].FullName = "Guest One";
+            meeting.OrderNo = "R1"; meeting.OrderLineNumber = 1;
+            meeting.SubProducts[1].OrderNo = "R1"; meeting.SubProducts[1].OrderLineNumber = 2;
+            user.MTGProducts = new List<ProductInfo> { meeting };
+            Assert.True(EB.SaveBadgeInOrder(user));
+
+            Assert.Equal(new[] { "Mia Moss", "Guest One" }, EB.GetOrderBadges("R1", 500).Select(b => b.FullName));
+            Assert.Equal(new[] { "Mia Moss", "Guest One" }, EB.GetProducts(500, new List<UserInfo> { user }, false)[0].Badges.Select(b => b.FullName));
+            Assert.Equal(2, session.Badges.Count);
+            Assert.True(EAP.APISaveBadgesInExistingOrder("R1", 2, new List<SavedBadgeParameters> { new SavedBadgeParameters { FullName = "Guest Two" } }));
+        }
+
+        [Fact]
+        public void QuestionnaireAnswersAreReadBackLinkedToTheOrderAndRemoved()
+        {
+            Host.Begin();
+            Code("USR", "QUESTION_CATEGORY", "GEN", description: "General");
+            Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 8, 'SHIRT', 'GEN', 'Shirt size?', 2, 'RADIO', 'SIZES', 'N', 'Y'), (500, 7, 'MEAL', 'GEN', 'Meals?', 1, 'CHECKBOX', 'MEALS', 'Y', 'Y')");
+            Sql("INSERT INTO APP_SUBCODE VALUES ('MTG', 'Q', 'MEALS', 'VEG', 'Vegetarian', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'GF', 'Gluten free', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'FISH', 'Fish', 'Y', 'Y'), "
+                + "('MTG', 'Q', 'SIZES', 'M', 'Medium', 'Y', 'Y'), ('MTG', 'Q', 'SIZES', 'L', 'Large', 'Y', 'Y')");
+            Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 7, "Meals?", 1, "MEAL", "", "VEG GF", "", 500, null));
+            Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 8, "Shirt size?", 2, "SHIRT", "L", "Large", "", 500, null));
+
+            var infos = EB.GetAdditionalOrderInfo("500", "M1", 0);
+            Assert.Equal(new[] { "Meals?", "Shirt size?" }, infos.Select(i => i.OptionDescription));
+            Assert.Equal("General", infos[0].OptionCode);
+            Assert.Equal(new[] { "VEG", "GF" }, infos[0].AdditionalSubCodes.Where(o => o.Selected).Select(o => o.OptionCode));
+            Assert.Equal(new[] { "L" }, infos[1].AdditionalSubCodes.Where(o => o.Selected).Select(o => o.OptionCode));
+
+            EB.UpdateOrderNoToAdditionlInfo("M1", "0", "R1");
+            Assert.All(VendorStore.Get("ApplicationQuestionAnswers").Cast<IApplicationQuestionAnswer>(), a => Assert.Equal("R1", a.OrderNumber));
+            Assert.True(EB.RemoveAdditionalOrderInfo("M1", 0, "SHIRT", "L"));
+            Assert.False(EB.GetAdditionalOrderInfo("500", "M1", 0)[1].IsAnswered);
+        }
+
+        // ---- data: a meeting AN30 (500) with two sessions, list and member rates, a member
+
+        static void Meeting()
+        {
+            var meeting = Product(500, "AN30", "AN30", "Annual Meeting", Start);
+            meeting.WebControl.WebLongText.Text = "Three days of talks";
+            Product(501, "AN30-W", "AN30", "Workshop", Start.AddHours(3), "Dr. Ada Lane", "Bo Reyes").WebControl.WebShortText.Text = "Hands-on";
+            Product(502, "AN30-O", "AN30", "Opening", Start.AddHours(1));
+            Structure("LIST", false);
+            Structure("MEMBER", true);
+            Rate(500, "LIST", 400m, 2);
+            Rate(500, "MEMBER", 300m, 2);
+            Rate(501, "LIST", 50m, 0);
+            Rate(501, "MEMBER", 40m, 0);
+            Sql("INSERT INTO PRODUCT (PRODUCT_ID, PRODUCT_CODE, PARENT_PRODUCT, PRODUCT_STATUS_CODE, AVAILABLE_DATE) VALUES (500, 'AN30', 'AN30', 'A', '2020-01-01'), (501, 'AN30-W', 'AN30', 'A', '2020-01-01'), (502, 'AN30-O', 'AN30', 'A', '2020-01-01')");
+            Sql("INSERT INTO MTG_PRODUCT VALUES (501, @p0), (502, @p1)", Start.AddHours(3), Start.AddHours(1));
+        }
+
+        static IProduct Product(long id, string code, string parent, string name, DateTime start, params string[] speakers)
+        {
+            var products = Data.Collection<IProducts>("Products");
+            var p = (IProduct)products.AddNew();
+            p.ProductId = id; p.ProductCode = code; p.ParentProduct = parent; p.LongName = name; p.ShortName = code;
+            p.SubsystemString = "MTG"; p.MasterProductFlag = code == parent; p.ProductTypeCodeString = "MEETING";
+            VendorProxy.Of(p)["ProductStatusCode"] = "A";
+            p.MeetingStartDate = p.MeetingProduct.StartDate = start; p.MeetingProduct.EndDate = start.AddHours(2);
+            p.MeetingProduct.FacilityLabelName = "Hall A"; p.MeetingProduct.Capacity = 100;
+            p.WebControl.EcommerceFlag = true; p.WebControl.EcommerceBeginDate = DateTime.Today.AddDays(-1);
+            foreach (string speaker in speakers)
+            {
+                var c = (IProductRelatedCustomer)p.RelatedCustomers.AddNew();
+                c.CusrelationCodeString = "Speaker"; c.LabelName = speaker;
+            }
+            products.Save();
+            return p;
+        }
+
+        static void Structure(string name, bool member)
+        {
+            var structures = Data.Collection<IRateStructures>("RateStructures");
+            var s = (IRateStructure)structures.AddNew();
+            s.RateStructure = name; s.DefaultStructureFlag = !member; s.MemberPriceFlag = member;
+            structures.Save();
+        }
+
+        static void Rate(long productId, string structure, decimal amount, int maxBadges)
+        {
+            var rates = Data.Collection<IProductRateCodes>("ProductRateCodes");
+            var r = (IProductRateCode)rates.AddNew();
+            VendorProxy.Of(r)["ProductId"] = productId; VendorProxy.Of(r)["EcommerceFlag"] = true;
+            r.RateStructureString = structure; r.RateCodeString = "STD"; r.DefaultRateFlag = true; r.MaxBadges = maxBadges;
+            var price = (IProductPricing)r.PricingList.AddNew();
+            VendorProxy.Of(price)["CurrencyCodeString"] = "USD"; price.IsActive = true; price.Price = amount;
+            rates.Save();
+        }
+
+        static void Member(string mcid)
+        {
+            var memberships = Data.Collection<IOrderMembershipInfoViewList>("OrderMembershipInfoViewList");
+            var m = (IOrderMembershipInfoView)memberships.AddNew();
+            VendorProxy.Of(m)["ShipMasterCustomerId"] = mcid; VendorProxy.Of(m)["ShipSubCustomerId"] = 0;
+            m.GraceDate = DateTime.Today.AddDays(30);
+            memberships.Save();
+        }
+
+        static void Customer(string mcid, string first, string last, string email)
+        {
+            var customers = Data.Collection<TIMSS.API.CustomerInfo.ICustomers>("Customers");
+            var c = (TIMSS.API.CustomerInfo.ICustomer)customers.AddNew();
+            c.MasterCustomerId = mcid; c.FirstName = first; c.LastName = last; c.LabelName = first + " " + last;
+            c.PrimaryEmailAddress = email; c.CustomerStatusCodeString = "ACTIVE";
+            customers.Save();
+        }
+
+        static IOrderDetail Line(string order, int line, long productId, string code)
+        {
+            var details = Data.Collection<IOrderDetails>("OrderDetails");
+            var d = details.AddNew();
+            d.OrderNumber = order; d.OrderLineNumber = line; d.RelatedLineNumber = 1; d.ProductId = productId;
+            d.ProductCode = code; d.ParentProduct = "AN30"; d.ShipMasterCustomerId = "M1";
+            details.Save();
+            return d;
+        }
+
+        static void Code(string subsystem, string type, string code, string instruction = null, string option1 = null, string description = null)
+        {
+            var codes = Data.Collection<IApplicationCodes>("ApplicationCodes");
+            var c = (IApplicationCode)codes.AddNew();
+            c.SubsystemString = subsystem; c.Type = type; c.Code = code; c.Description = description ?? code; c.ActiveFlag = true; c.AvailableToWebFlag = true;
+            c.UserInstruction = instruction; c.Option1 = option1;
+            codes.Save();
+        }
+
+        static void Sql(string sql, params object[] values)
+        {
+            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
+        }
+    }
+}
