@@ -8,6 +8,7 @@ using Stubs;
 using TIMSS.API.ApplicationInfo;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.ProductInfo;
+using TIMSS.API.WebInfo;
 using VendorStandIn;
 using Xunit;
 using EAP = EVROLIN.Data.AppProvider;
@@ -128,6 +129,35 @@ namespace Tests
             Assert.False(EB.GetAdditionalOrderInfo("500", "M1", 0)[1].IsAnswered);
         }
 
+        [Fact]
+        public void OrderReviewPutsTheRegistrationInTheCartThenUpdatesTheOrderAndReadsItBack()
+        {
+            Host.Begin();
+            Meeting();
+            var user = new UserInfo { MasterCustomerId = "M1", FirstName = "Mia", LabelName = "Mia Moss" };
+            var users = new List<UserInfo> { user };
+            var meeting = EB.GetProducts(500, users, false).Single();
+            meeting.SubProducts.RemoveAt(0);   // the workshop only
+            user.Products = new List<ProductInfo> { new ProductInfo { ProductId = 502 }, meeting };   // a product without sessions first
+            Assert.Equal("Success", EB.GetReviewInfo("500", users, false).Message);
+            var cart = VendorStore.Get("WebShoppingCartItems").Cast<IWebShoppingCartItem>().ToList();
+            Assert.Equal(new long[] { 502, 500, 501 }, cart.Select(c => c.ProductId));
+            Assert.Equal(new[] { 0, 0, cart[1].WebShoppingCartItemId }, cart.Select(c => c.RelatedWebShoppingCartItemId));
+            Assert.Equal(new[] { 0m, 400m, 50m }, cart.Select(c => c.Amount));   // the opening session has no price
+            Assert.Equal(new[] { "Mia Moss" }, cart[1].ShoppingCartBadges.Cast<IWebShoppingCartBadge>().Select(b => b.FullName));
+
+            Order("R1", "M1", (1, 1, 500, 400m), (2, 1, 501, 50m));
+            user.OrderNo = "R1";
+            meeting.SubProducts.Add(new SubProductsInfo { ProductId = 502 });
+            user.Products = new List<ProductInfo> { meeting };
+            var review = EB.GetReviewInfo_Working_ForCreateFlow("500", users, false);
+            Assert.Equal("R1", cart[0].OrderNumber);   // the opening session now goes with the order
+            var product = review.Users.Single().Products.Single();
+            Assert.Equal((500L, 400m), (product.ProductId, product.Price));
+            Assert.Equal(new long[] { 501 }, product.SubProducts.Select(s => s.ProductId));
+            Assert.Equal(450m, review.Total);
+        }
+
         // ---- data: a meeting AN30 (500) with two sessions, list and member rates, a member
 
         static void Meeting()
@@ -210,6 +240,21 @@ namespace Tests
             d.ProductCode = code; d.ParentProduct = "AN30"; d.ShipMasterCustomerId = "M1";
             details.Save();
             return d;
+        }
+
+        static void Order(string number, string mcid, params (int line, int related, long product, decimal amount)[] lines)
+        {
+            var orders = Data.Collection<IOrderMasters>("OrderMasters");
+            var order = orders.AddNew();
+            order.OrderNumber = number; order.ShipMasterCustomerId = order.BillMasterCustomerId = mcid;
+            foreach (var l in lines)
+            {
+                var d = order.Details.AddNew();
+                d.OrderNumber = number; d.OrderLineNumber = l.line; d.RelatedLineNumber = l.related; d.ProductId = l.product;
+                d.ShipMasterCustomerId = mcid; d.Subsystem = "MTG"; d.OrderQuantity = 1; d.BaseExtendedAmount = l.amount;
+                order.OrderBalance += l.amount;
+            }
+            orders.Save();
         }
 
         static void Code(string subsystem, string type, string code, string instruction = null, string option1 = null, string description = null)
