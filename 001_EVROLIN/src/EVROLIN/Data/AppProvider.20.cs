@@ -279,7 +279,7 @@ namespace EVROLIN.Data
             try
             {
                 IWebShoppingCartItems WebcartItems = (IWebShoppingCartItems)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.WebInfo, "WebShoppingCartItems");
-                WebcartItems.Filter.Add("WebShoppingCartItemId", TIMSS.Enumerations.QueryOperatorEnum.Like, WebShoppingCartItem.ToString());
+                WebcartItems.Filter.Add("WebShoppingCartItemId", TIMSS.Enumerations.QueryOperatorEnum.In, WebShoppingCartItem.ToString());
                 WebcartItems.Fill();
                 if (WebcartItems != null && WebcartItems.Count > 0)
                 {
@@ -311,7 +311,7 @@ namespace EVROLIN.Data
             try
             {
                 IWebShoppingCartItems WebcartItems = (IWebShoppingCartItems)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.WebInfo, "WebShoppingCartItems");
-                WebcartItems.Filter.Add("WebShoppingCartItemId", TIMSS.Enumerations.QueryOperatorEnum.Like, WebShoppingCartItem.ToString());
+                WebcartItems.Filter.Add("WebShoppingCartItemId", TIMSS.Enumerations.QueryOperatorEnum.In, WebShoppingCartItem.ToString());
                 WebcartItems.Fill();
                 if (WebcartItems != null && WebcartItems.Count > 0)
                 {

@@ -2411,7 +2411,7 @@ namespace EVROLIN.Business
                 // Walks the cart from the end toward the front, so removing the current child with
                 // RemoveAt leaves every earlier index unchanged. Children are folded into their
                 // parents in this pass.
-                for (int ctr = cartitems.Count - 1; ctr > 0; ctr--)
+                for (int ctr = cartitems.Count - 1; ctr >= 0; ctr--)
                 {
                     // A nonzero RelatedWebShoppingCartItemId marks a child line. It is merged into
                     // the item whose WebShoppingCartItemId matches, and a child with no matching
