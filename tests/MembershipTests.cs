@@ -254,7 +254,7 @@ namespace Tests
             c.MasterCustomerId = id;
             var address = c.Addresses.AddNew();
             address.CustomerAddressId = 1; address.CountryCodeString = country;
-            var detail = (ICustomerAddressDetail)VendorProxy.Of(c.AddressDetails).AddNew();
+            var detail = (ICustomerAddressDetail)VendorProxy.Of(address.Details).AddNew();
             detail.CustomerAddressId = address.CustomerAddressId; detail.ShipToFlag = detail.BillToFlag = true;
             customers.Save();
         }
