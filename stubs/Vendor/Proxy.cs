@@ -263,7 +263,7 @@ namespace VendorStandIn
         }
 
         /// <summary>Valid while every error issue of the object, its rows and child collections has a response.</summary>
-        bool Valid()
+        public bool Valid()
         {
             return AllIssues().All(i => i.Severity != IssueSeverityEnum.Error || i.Responded);
         }
@@ -392,7 +392,7 @@ namespace VendorStandIn
             if (SortProperties.List.Count > 0) Sort(new object[] { SortProperties.List.ToArray() });
         }
 
-        bool Save()
+        public bool Save()
         {
             if (Name != null)
             {

@@ -8,6 +8,7 @@ namespace VendorStandIn
         static partial void Orders();
         static partial void Receipts();
         static partial void Meetings();
+        static partial void ShopCustomers();
 
         internal static void Register()
         {
@@ -15,6 +16,7 @@ namespace VendorStandIn
             Orders();
             Receipts();
             Meetings();
+            ShopCustomers();
         }
     }
 }

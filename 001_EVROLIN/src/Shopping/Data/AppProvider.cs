@@ -445,6 +445,7 @@ namespace Shopping.Data
 
                     if (ad.IsValid())
                     {
+                        HttpContext.Current.Session["CustomerAddresses"] = null;
                         return customers.Save();
                     }
                     else
@@ -926,6 +927,7 @@ namespace Shopping.Data
                 else
                 {
                     cs.Save();
+                    HttpContext.Current.Session["CustomerCreditCards"] = null;
                 }
                 if (c.CreditCards != null && c.CreditCards.Count > 0 && c.CreditCards[0].CustomerCreditCardProfileId > 0)
                 {
@@ -1004,7 +1006,7 @@ namespace Shopping.Data
                 if (customer.MiddleName.Length > 0)
                     objICustomers.MiddleName = customer.MiddleName;
                 if (customer.LastName.Length > 0)
-                    objICustomers.LabelName = customer.LastName;
+                    objICustomers.LastName = customer.LastName;
                 if (customer.Prefix.Length > 0)
                     objICustomers.NamePrefix = objICustomers.NamePrefix.List[customer.Prefix].ToCodeObject();
                 if (customer.Suffix.Length > 0)
@@ -1228,7 +1230,7 @@ namespace Shopping.Data
 
                 if (isAnnonymousUser)
                 {
-                    masterCustomerId = HttpContext.Current.Session["ShoppingGUID"].ToString();
+                    masterCustomerId = HttpContext.Current.Session["AnonymousUserId"].ToString();
                     webShoppingCart.Filter.Add("AnonymousUserId", masterCustomerId);
                 }
                 else
@@ -2353,6 +2355,7 @@ namespace Shopping.Data
                         {
                             for (int i = 0; i < Orders.Count; i++)
                             {
+                                if (Orders[i].OrderNumber == searchorder)
                                 lstOrderSummary.Add(new OrderSummary
                                 {
                                     OrderDate = Orders[i].OrderDate,
@@ -2551,6 +2554,7 @@ namespace Shopping.Data
                     {
                         for (int i = 0; i < Orders.Count; i++)
                         {
+                            if ((Orders[i].OrderDate >= dtStDate) && (Orders[i].OrderDate <= dtEndDate))
                             lstOrderSummary.Add(new OrderSummary
                             {
                                 OrderDate = Orders[i].OrderDate,
@@ -2624,6 +2628,7 @@ namespace Shopping.Data
                         {
                             for (int i = 0; i < Orders.Count; i++)
                             {
+                                if (Orders[i].OrderNumber == searchorder)
                                 lstOrderSummary.Add(new OrderSummary
                                 {
                                     OrderDate = Orders[i].OrderDate,
@@ -2713,14 +2718,14 @@ namespace Shopping.Data
                         {
                             if (oECDInfoList != null && oECDInfoList.Count > 0)
                             {
-                                var ecdList = oECDInfoList[0];
+                                var ecdList = oECDInfoList.Cast<TIMSS.API.OrderInfo.IOrderDetailECDInfo>().FirstOrDefault(x => x.OrderLineNumber == _oDetails[j].OrderLineNumber);
                                 if (ecdList != null)
                                 {
                                     {
                                         fileid = ecdList.FileId;
                                         filename = ecdList.FileName;
                                         numberOfDownloadsPurchased = ecdList.DownloadCount;
-                                        downloadsCount = ecdList.NumberOfDownloadsPurchased + ecdList.DownloadCount;
+                                        downloadsCount = ecdList.NumberOfDownloadsPurchased;
                                         validToDate = ecdList.DownloadUntilDate;
                                     }
                                 }
@@ -2892,8 +2897,8 @@ namespace Shopping.Data
                         {
                             DocumentTitle = _IOECDInfoList[i].DCDFileDetails[0].DocumentTitle,
                             DownloadsAllowed = _IOECDInfoList[i].DCDFileDetails[0].DownloadsAllowed,
-                            DownloadsCount = _IOECDInfoList[i].NumberOfDownloadsPurchased,
-                            DownloadsRemaining = _IOECDInfoList[i].DCDFileDetails[0].DownloadsAllowed - _IOECDInfoList[i].NumberOfDownloadsPurchased,
+                            DownloadsCount = _IOECDInfoList[i].DownloadCount,
+                            DownloadsRemaining = _IOECDInfoList[i].DCDFileDetails[0].DownloadsAllowed - _IOECDInfoList[i].DownloadCount,
                             DownloadUntilDate = _IOECDInfoList[i].DownloadUntilDate,
                             FileId = _IOECDInfoList[i].DCDFileDetails[0].FileId,
                             FileName = _IOECDInfoList[i].DCDFileDetails[0].FileName,
@@ -2994,8 +2999,8 @@ namespace Shopping.Data
                 TIMSS.API.OrderInfo.IOrderMasters IOrderCol;
                 TIMSS.API.OrderInfo.IOrderMaster oMaster = null;
 
-                HttpContext current = HttpContext.Current;
-                IOrderCol = current.Session["OrderMasters"] as TIMSS.API.OrderInfo.IOrderMasters;
+                IOrderCol = (TIMSS.API.OrderInfo.IOrderMasters)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
+                IOrderCol.Fill(ordernumber);
                 if (IOrderCol != null && IOrderCol.Count > 0)
                 {
                     oMaster = IOrderCol[0];
@@ -3029,6 +3034,7 @@ namespace Shopping.Data
                         }
                     }
                 }
+                IOrderCol.Save();
             }
             catch (Exception ex)
             {

@@ -189,9 +189,6 @@ namespace Shopping.Data
             IRateStructures structures = null;
 
             System.Web.Caching.Cache cache = HttpRuntime.Cache;
-            // The cached values are read from these two keys, but the inserts further down use
-            // other keys, so the lookup runs against the backend each time neither key has been
-            // set by GetListAndMemberRateStructures.
             if (cache[STR_LIST_CACHE_KEY] != null)
             {
                 _DefaultListRateStructure = (string)cache[STR_LIST_CACHE_KEY];
@@ -210,12 +207,12 @@ namespace Shopping.Data
                     // When several structures carry a flag, the last one in the collection wins.
                     if (structures[i].DefaultStructureFlag)
                     {
-                        cache.Insert("strListCacheKey", ListRateStructure);
+                        cache.Insert(STR_LIST_CACHE_KEY, structures[i].RateStructure);
                         _DefaultListRateStructure = structures[i].RateStructure;
                     }
                     if (structures[i].MemberPriceFlag)
                     {
-                        cache.Insert("strMemberCacheKey", MemberRateStructure);
+                        cache.Insert(STR_MEMBER_CACHE_KEY, structures[i].RateStructure);
                         _DefaultMemberRateStructure = structures[i].RateStructure;
                     }
                 }
