@@ -9,6 +9,7 @@ namespace VendorStandIn
         static partial void Receipts();
         static partial void Meetings();
         static partial void ShopCustomers();
+        static partial void PortalCart();
 
         internal static void Register()
         {
@@ -17,6 +18,7 @@ namespace VendorStandIn
             Receipts();
             Meetings();
             ShopCustomers();
+            PortalCart();
         }
     }
 }
