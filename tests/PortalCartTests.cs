@@ -1,11 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.BO;
 using EVROLIN.Business;
 using EVROLIN.Data;
+using TIMSS.API.OrderInfo;
 using TIMSS.API.ProductInfo;
 using VendorStandIn;
 using Xunit;
+using EAP = EVROLIN.Data.AppProvider;
 using EB = EVROLIN.Business.BusinessLayer;
 
 namespace Tests
@@ -49,7 +52,74 @@ namespace Tests
             Assert.Empty(EB.GetWebShoppingCartItems("M1", 0, null, null));
         }
 
-        // ---- data: a meeting (500) with a workshop (501), two books (600, 601), list prices
+        [Fact]
+        public void CartCheckoutMakesAnOrderPaidOnlyByAnApprovedCardAndSummarisesIt()
+        {
+            var session = Host.Begin();
+            Products();
+            long parent = EB.AddProductToWebCart(500, 0, "M1", "M1");
+            EB.AddProductToWebCart(501, parent, "M1", "M1");
+            EB.AddToShoppingCart(new List<OrderEntryParameters> { Line(700) }, null, null, 0);   // no workflow
+            var order = EB.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, false, null, null);
+            Assert.Equal(new long[] { 500, 700, 501 }, order.Details.Select(d => d.ProductId));
+            Assert.Equal(475m, order.TotalOrderAmount);
+
+            var card = new CreditCardParameters { IsCardSelected = true, Type = "VISA", Name = "Mia Moss", Number = "4111111111111111", Cvv2 = "123", Month = 12, Year = 2030 };
+            Assert.False(new EB().APIPayOrder(card));
+            Assert.Equal("Card does not authorize.", EAP.APIMyCartPayOrder(card, null).ErrorMessage);
+            VendorProxy.ApproveCards = true;
+            Assert.True(EAP.APIMyCartPayOrder(card, null).Status);
+            var paid = (OrderSummary)session["OrderProducts"];
+            Assert.Equal(new object[] { 475m, 0m, "************1111" }, new object[] { paid.TotalAmount, paid.BalanceAmount, paid.PartialCrediCardNumber });
+            Assert.Equal(new long?[] { 2, 0, 2 }, new[] { paid.Products[1].ECDDownloadsAllowed, paid.Products[1].ECDDownloadsCount, paid.Products[1].ECDDownloadsRemaining });
+            Assert.Empty(EB.GetWebShoppingCartItems("M1", 0, null, null));
+
+            session["OrderProducts"] = null;
+            Assert.True(EAP.MyCartOrderSummary().Status);
+            var summary = (OrderSummary)session["OrderProducts"];
+            Assert.Equal(new object[] { paid.OrderNumber, 475m, "************1111" }, new object[] { summary.OrderNumber, summary.ReceiptAmount, summary.PartialCrediCardNumber });
+            Assert.Equal(501, summary.Products[0].Components.Single().ProductID);
+        }
+
+        [Fact]
+        public void PurchasesAreListedAndBoughtFilesDownloadedUpToThePurchasedNumber()
+        {
+            Host.Begin();
+            Products();
+            string book = Order(new DateTime(2024, 1, 10), 600), files = Order(new DateTime(2024, 3, 10), 700, 701);
+            Sql("INSERT INTO ORDER_MASTER VALUES (@p0, 'M1', 0, 'M1', 0)", files);
+            Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, SUBSYSTEM, LINE_STATUS_CODE) VALUES (@p0, 1, 700, 'ECD', 'A'), (@p0, 2, 701, 'ECD', 'A')", files);
+            foreach (var o in new[] { Tuple.Create(book, "INV"), Tuple.Create(files, "ECD") })
+            {
+                var views = Data.Collection<IOrderDetailInfoViewList>("OrderDetailInfoViewList");
+                var v = (IOrderDetailInfoView)views.AddNew();
+                v.OrderNumber = o.Item1; VendorProxy.Of(v)["BillMasterCustomerId"] = "M1"; VendorProxy.Of(v)["Subsystem"] = o.Item2;
+                views.Save();
+            }
+            var stored = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("DownloadFiles");
+            var content = VendorProxy.Of(stored.AddNew());
+            content["FileName"] = "talk.pdf"; content["ProductId"] = 700L; content["Content"] = new byte[] { 1, 2, 3 };
+            stored.Save();
+
+            Assert.Equal(new[] { files, book }, EB.GetPurchaseHistory("M1", 0).Select(o => o.OrderNumber));
+            Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "PAID", "ECD", 0, false).Select(o => o.OrderNumber));
+            var docs = EB.Downloads("M1", 0);
+            Assert.Equal(new[] { "talk.pdf", "notes.pdf" }, docs.Select(d => d.FileName));
+            Assert.Equal(new long[] { 0, 2 }, new[] { docs[0].Downloaded, docs[0].DownloadAvailable });
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, EB.Download("M1", 0, files, 1, 7, "127.0.0.1").filebytes);
+            var lines = EB.GetOrderSummary(files, null, "M1").Products;
+            Assert.Equal(new[] { "talk.pdf", "notes.pdf" }, lines.Select(p => p.ECDFileName));
+            Assert.Equal(new long?[] { 2, 1, 1 }, new[] { lines[0].ECDDownloadsAllowed, lines[0].ECDDownloadsCount, lines[0].ECDDownloadsRemaining });
+            var link = EAP.GetOrderedECDFileLinks("M1")[0];
+            Assert.Equal(new long[] { 1, 1 }, new[] { link.DownloadsCount, link.DownloadsRemaining });
+            Assert.NotNull(EB.Download("M1", 0, files, 1, 7, "127.0.0.1"));
+            Assert.Null(EB.Download("M1", 0, files, 1, 7, "127.0.0.1"));   // past the two purchased
+            Assert.Equal(2, EAP.GetECDFileLinks(files)[0].DownloadCount);
+            Assert.Equal("notes.pdf", EB.Downloads("M1", 0).Single().FileName);
+        }
+
+        // ---- data: a meeting (500) with a workshop (501), two books (600, 601), two files (700, 701) of 2 downloads, list prices
 
         static void Products()
         {
@@ -57,13 +127,15 @@ namespace Tests
             Product(501, "MTG", 50m);
             Product(600, "INV", 20m);
             Product(601, "INV", 30m);
+            File(700, 7, "talk.pdf");
+            File(701, 8, "notes.pdf");
             var structures = Data.Collection<IRateStructures>("RateStructures");
             var s = (IRateStructure)structures.AddNew();
             s.RateStructure = "LIST"; s.DefaultStructureFlag = true;
             structures.Save();
         }
 
-        static void Product(long id, string subsystem, decimal price)
+        static IProduct Product(long id, string subsystem, decimal price)
         {
             var products = Data.Collection<IProducts>("Products");
             var p = (IProduct)products.AddNew();
@@ -77,11 +149,40 @@ namespace Tests
             var pricing = (IProductPricing)r.PricingList.AddNew();
             VendorProxy.Of(pricing)["CurrencyCodeString"] = "USD"; pricing.IsActive = true; pricing.Price = price;
             rates.Save();
+            return p;
+        }
+
+        static void File(long productId, long fileId, string name)
+        {
+            var product = Product(productId, "ECD", 25m);
+            var file = (IDCDFileDetail)VendorProxy.Of(product.DCDFiles).AddNew();
+            file.FileId = fileId; file.FileName = name; file.DocumentTitle = name; file.DownloadsAllowed = 2; file.ProductId = productId;
+        }
+
+        /// <summary>An order of M1 saved through the vendor API as the portal makes it: one line per product, with its files.</summary>
+        static string Order(DateTime date, params long[] products)
+        {
+            var orders = Data.Collection<IOrderMasters>("OrderMasters");
+            var order = orders.CreateNewOrder("M1", 0);
+            order.OrderDate = date; order.Batch = "WEB";
+            foreach (long product in products)
+            {
+                order.AddProduct(product);
+                var line = order.Details[order.Details.GetMostRecentItemIndex];
+                if (line.Product.DCDFiles.Count > 0) line.AddDCDFiles(line.Product.DCDFiles.Cast<IDCDFile>().Select(f => f.FileId).ToArray());
+            }
+            orders.Save();
+            return order.OrderNumber;
+        }
+
+        static void Sql(string sql, params object[] values)
+        {
+            Stubs.SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
         }
 
         static OrderEntryParameters Line(long productId)
         {
-            return new OrderEntryParameters { MasterCustomerId = "M1", ProductId = productId, RateStructure = "LIST", RateCode = "STD", Price = productId == 600 ? 20m : 30m };
+            return new OrderEntryParameters { MasterCustomerId = "M1", ProductId = productId, RateStructure = "LIST", RateCode = "STD", Price = productId == 600 ? 20m : productId == 601 ? 30m : 25m };
         }
     }
 }

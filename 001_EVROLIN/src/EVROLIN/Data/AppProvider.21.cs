@@ -330,9 +330,9 @@ namespace EVROLIN.Data
                                 ProductImage = productImage,
                                 ECDFileId = ecdfi,
                                 ECDFileName = ecdfn,
-                                ECDDownloadsAllowed = dc,
-                                ECDDownloadsCount = dpr,
-                                ECDDownloadsRemaining = dc - dpr,
+                                ECDDownloadsAllowed = dpr,
+                                ECDDownloadsCount = dc,
+                                ECDDownloadsRemaining = dpr - dc,
                                 ECDDownloadUntilDate = duf,
                                 ParentProduct = mainItems[index].ParentProduct,
                                 ProductCode = mainItems[index].ProductCode,
@@ -554,9 +554,9 @@ namespace EVROLIN.Data
                             ProductImage = productimage,
                             ECDFileId = ecdfi,
                             ECDFileName = ecdfn,
-                            ECDDownloadsAllowed = dc,
-                            ECDDownloadsCount = dpr,
-                            ECDDownloadsRemaining = dc - dpr,
+                            ECDDownloadsAllowed = dpr,
+                            ECDDownloadsCount = dc,
+                            ECDDownloadsRemaining = dpr - dc,
                             ECDDownloadUntilDate = duf
                         });
                     }
@@ -660,13 +660,13 @@ namespace EVROLIN.Data
                     {
                         // Only the first file detail of each ECD line is read. A line with no file
                         // details throws and is rethrown. Remaining downloads equal allowed minus
-                        // purchased, so 5 allowed and 2 purchased gives 3.
+                        // downloaded, so 5 allowed and 2 downloaded gives 3.
                         files.Add(new ECDFileInfo
                         {
                             DocumentTitle = orderecd[i].DCDFileDetails[0].DocumentTitle,
                             DownloadsAllowed = orderecd[i].DCDFileDetails[0].DownloadsAllowed,
-                            DownloadsCount = orderecd[i].NumberOfDownloadsPurchased,
-                            DownloadsRemaining = orderecd[i].DCDFileDetails[0].DownloadsAllowed - orderecd[i].NumberOfDownloadsPurchased,
+                            DownloadsCount = orderecd[i].DownloadCount,
+                            DownloadsRemaining = orderecd[i].DCDFileDetails[0].DownloadsAllowed - orderecd[i].DownloadCount,
                             DownloadUntilDate = orderecd[i].DownloadUntilDate,
                             FileId = orderecd[i].DCDFileDetails[0].FileId,
                             FileName = orderecd[i].DCDFileDetails[0].FileName,

@@ -507,18 +507,13 @@ namespace EVROLIN.Data
                         {
                             if (orderEcds != null && orderEcds.Count > 0)
                             {
-                                // Every ECD line gets the first download record, whichever line it
-                                // belongs to.
-                                IOrderDetailECDInfo ecd = orderEcds[0];
+                                IOrderDetailECDInfo ecd = orderEcds.Cast<IOrderDetailECDInfo>().FirstOrDefault(x => x.OrderLineNumber == orderitems[itemIndex].OrderLineNumber);
                                 if (ecd != null)
                                 {
                                     orderecdfileId = ecd.FileId;
                                     orderecfilename = ecd.FileName;
                                     orderecddownloadcount = ecd.DownloadCount;
-                                    // Allowed counts downloads purchased plus downloads used. For
-                                    // example, 3 purchased and 2 used gives 5 allowed, so 3
-                                    // remain.
-                                    orderecdfiledownloadsAllowed = ecd.NumberOfDownloadsPurchased + ecd.DownloadCount;
+                                    orderecdfiledownloadsAllowed = ecd.NumberOfDownloadsPurchased;
                                     orderecdfiledownloaduntildate = ecd.DownloadUntilDate;
                                 }
                             }
