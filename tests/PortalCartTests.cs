@@ -4,6 +4,7 @@ using System.Linq;
 using App.BO;
 using EVROLIN.Business;
 using EVROLIN.Data;
+using Stubs;
 using TIMSS.API.OrderInfo;
 using TIMSS.API.ProductInfo;
 using VendorStandIn;
@@ -73,6 +74,10 @@ namespace Tests
             Assert.Equal(new object[] { 475m, 0m, "************1111" }, new object[] { paid.TotalAmount, paid.BalanceAmount, paid.PartialCrediCardNumber });
             Assert.Equal(new long?[] { 2, 0, 2 }, new[] { paid.Products[1].ECDDownloadsAllowed, paid.Products[1].ECDDownloadsCount, paid.Products[1].ECDDownloadsRemaining });
             Assert.Empty(EB.GetWebShoppingCartItems("M1", 0, null, null));
+            FileService.Start();
+            FileService.Put("DCDFiles/700/talk.pdf", new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2, 3 }, new EAP().DownLoadFile("talk.pdf", "700", "7", paid.OrderNumber, "2"));   // from the confirmation page
+            Assert.Equal(1, EAP.GetECDFileLinks(paid.OrderNumber)[0].DownloadCount);
 
             session["OrderProducts"] = null;
             Assert.True(EAP.MyCartOrderSummary().Status);
@@ -177,7 +182,7 @@ namespace Tests
 
         static void Sql(string sql, params object[] values)
         {
-            Stubs.SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
+            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
         }
 
         static OrderEntryParameters Line(long productId)
