@@ -9,6 +9,8 @@ namespace VendorStandIn
         static partial void Receipts();
         static partial void Meetings();
         static partial void Accounts();
+        static partial void ShopCustomers();
+        static partial void PortalCart();
 
         internal static void Register()
         {
@@ -17,6 +19,8 @@ namespace VendorStandIn
             Receipts();
             Meetings();
             Accounts();
+            ShopCustomers();
+            PortalCart();
         }
     }
 }
