@@ -195,7 +195,7 @@ namespace Tests
             file.FileId = 7; file.FileName = "talk.mp4"; file.DocumentTitle = "Talk"; file.DownloadsAllowed = 3; file.ProductId = 2001;
             FileService.Start();
             FileService.Put("DCDFiles/2001/talk.mp4", new byte[] { 1, 2, 3 });
-            string o1 = Order("M1", new DateTime(2024, 1, 10), 1001), o2 = Order("M1", new DateTime(2024, 2, 10), 2001), o3 = Order("M1", new DateTime(2024, 3, 10), 1001, 2001);
+            string o1 = Order("M1", new DateTime(2024, 1, 10), 1001), o2 = Order("M1", new DateTime(2024, 2, 10), 2001), o3 = Order("M1", new DateTime(2024, 3, 10), 2001, 1001, 2001);
             Order("N1", new DateTime(2024, 2, 1), 1001);
             var op = new OrderProvider();
 
@@ -204,22 +204,22 @@ namespace Tests
             Assert.Equal(new[] { o1, o2 }, op.GetSearchedOrderHistroyByDates("01/01/2024", "02/29/2024", "M1", 0, 2).Select(o => o.OrderNumber));
             var byText = op.GetSearchedOrderHistroy("Webinar", "ProductDesc", "M1", 0, 2);
             Assert.Equal(new[] { o2, o3 }, byText.Select(o => o.OrderNumber));
-            Assert.Equal(new long[] { 2001 }, byText[1].Products.Select(p => p.ProductID));
+            Assert.Equal(new long[] { 2001, 2001 }, byText[1].Products.Select(p => p.ProductID));
 
             session.Remove("OrderHistory");
             var page = op.GetOrderHistroy("M1", 0, 2);
             Assert.Equal(new[] { o1, o2, o3 }, page.Select(o => o.OrderNumber));
             Assert.Equal(new[] { true, true, false }, page.Select(o => o.Products != null));
-            Assert.Equal(55m, op.GetOrderHistroy("M1", 1, 2)[2].TotalAmount);
+            Assert.Equal(70m, op.GetOrderHistroy("M1", 1, 2)[2].TotalAmount);
 
-            var link = op.GetOrderedECDFileLinks("M1").Single(l => l.OrderNumber == o3);
-            Assert.Equal(new object[] { "talk.mp4", 2, 0L, 3L }, new object[] { link.FileName, link.OrderLineNumber, link.DownloadsCount, link.DownloadsRemaining });
-            Assert.Equal(new byte[] { 1, 2, 3 }, op.DownLoadFile(link.FileName, "2001", "7", o3, "2"));
-            link = op.GetOrderedECDFileLinks("M1").Single(l => l.OrderNumber == o3);
+            var link = op.GetOrderedECDFileLinks("M1").Single(l => l.OrderNumber == o3 && l.OrderLineNumber == 3);
+            Assert.Equal(new object[] { "talk.mp4", 2001L, 0L, 3L }, new object[] { link.FileName, link.ProductId, link.DownloadsCount, link.DownloadsRemaining });
+            Assert.Equal(new byte[] { 1, 2, 3 }, op.DownLoadFile(link.FileName, "2001", "7", o3, "3"));
+            link = op.GetOrderedECDFileLinks("M1").Single(l => l.OrderNumber == o3 && l.OrderLineNumber == 3);
             Assert.Equal(new[] { 1L, 2L }, new[] { link.DownloadsCount, link.DownloadsRemaining });
-            var line = op.GetOrderSummary(o3, null, "M1").Products[1];
+            var line = op.GetOrderSummary(o3, null, "M1").Products[2];
             Assert.Equal(new long?[] { 7, 3, 1, 2 }, new[] { line.ECDFileId, line.ECDDownloadsAllowed, line.ECDDownloadsCount, line.ECDDownloadsRemaining });
-            Assert.Null(op.DownLoadFile("missing.mp4", "2001", "7", o3, "2"));
+            Assert.Null(op.DownLoadFile("missing.mp4", "2001", "7", o3, "3"));
         }
 
         [Fact]

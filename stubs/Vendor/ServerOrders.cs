@@ -105,8 +105,9 @@ namespace VendorStandIn
             return (p, a) =>
             {
                 object v;
-                if (p.Bag.TryGetValue(property, out v)) return v;
+                if (p.Bag.TryGetValue(property, out v) || p.Type == null) return v ?? p.GetValue(property);
                 PropertyInfo pi = new[] { p.Type }.Concat(p.Type.GetInterfaces()).Select(t => t.GetProperty(property)).FirstOrDefault(x => x != null);
+                if (pi != null && pi.PropertyType == typeof(ICode)) return new CodeValue(p, property);
                 if (pi == null || !pi.PropertyType.IsInterface || pi.PropertyType.Namespace.StartsWith("System", StringComparison.Ordinal)) return p.GetValue(property);
                 return p.Bag[property] = VendorProxy.New(pi.PropertyType);
             };

@@ -56,16 +56,20 @@ namespace VendorStandIn
         {
             foreach (Tuple<string, int> l in lines.Where(x => x != null))
             {
-                IOrderDetail line = VendorStore.Get("OrderMasters").Cast<IOrderMaster>().Where(m => m.OrderNumber == l.Item1)
-                    .SelectMany(m => m.Details.Cast<IOrderDetail>()).FirstOrDefault(d => d.OrderLineNumber == l.Item2);
-                if (line != null) AddTransaction(r, line);
+                IARTransaction t = (IARTransaction)VendorProxy.Of(r.Transactions).AddNew();
+                t.OrderNumber = l.Item1;
+                t.OrderLineNumber = l.Item2;
             }
             return null;
         }
 
+        /// <summary>The order line a receipt transaction pays: the one it was made for, else the saved line with its numbers.</summary>
         static IOrderDetail LineOf(IARTransaction t)
         {
-            return (IOrderDetail)VendorProxy.Of(t).Bag["_line"];
+            object line;
+            if (VendorProxy.Of(t).Bag.TryGetValue("_line", out line)) return (IOrderDetail)line;
+            return VendorStore.Get("OrderMasters").Cast<IOrderMaster>().Where(m => m.OrderNumber == t.OrderNumber)
+                .SelectMany(m => m.Details.Cast<IOrderDetail>()).FirstOrDefault(d => d.OrderLineNumber == t.OrderLineNumber);
         }
 
         static decimal PaidOn(IOrderDetail line)
@@ -79,7 +83,7 @@ namespace VendorStandIn
         static object Spread(IARReceipt r, decimal amount)
         {
             r.PaymentAmount = amount;
-            List<IARTransaction> transactions = r.Transactions.Cast<IARTransaction>().ToList();
+            List<IARTransaction> transactions = r.Transactions.Cast<IARTransaction>().Where(t => LineOf(t) != null).ToList();
             foreach (IARTransaction t in transactions)
             {
                 IOrderDetail line = LineOf(t);
@@ -133,10 +137,10 @@ namespace VendorStandIn
                 foreach (IARTransaction t in r.Transactions)
                 {
                     IOrderDetail line = LineOf(t);
-                    IOrderMaster m = MasterOf(line);
+                    IOrderMaster m = line == null ? null : MasterOf(line);
                     decimal pay = Convert.ToDecimal(VendorProxy.Of(t)["PaymentAmount"]);
-                    t.OrderNumber = line.OrderNumber;
                     if (m == null || pay == 0) continue;
+                    t.OrderNumber = line.OrderNumber;
                     IOrderTransaction paid = (IOrderTransaction)VendorProxy.Of(m.Transactions).AddNew();
                     paid.ReceiptNumber = long.Parse(r.ReceiptNumber);
                     paid.OrderLineNumber = line.OrderLineNumber;
