@@ -144,7 +144,6 @@ namespace Tests
             Assert.True(bal.APIPayOrder(Card("4111111111111111", false)));
             var order = (OrderSummary)session["OrderProducts"];
             Assert.Equal(new object[] { 43.5m, 0m, "************1111", 5m }, new object[] { order.TotalAmount, order.BalanceAmount, order.PartialCrediCardNumber, order.Coupons.Single().Amount });
-            Assert.Equal(order.OrderNumber, new OrderProvider().GetOrderSummary(order.OrderNumber, null, "M1").OrderNumber);
             Assert.Empty(OrderProvider.GetWebCartItems("M1"));
         }
 

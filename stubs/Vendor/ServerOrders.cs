@@ -100,7 +100,14 @@ namespace VendorStandIn
             if (name == "AddNew") return (p, a) => p.AddNew();
             if (name == "Save") return (p, a) => p.Valid() && p.Save();
             string property = name.Substring(name.IndexOf('_') + 1);
-            if (name.StartsWith("set_", StringComparison.Ordinal)) return (p, a) => p[property] = a[a.Length - 1];
+            if (name.StartsWith("set_", StringComparison.Ordinal))
+                return (p, a) =>
+                {
+                    ICode code = a[a.Length - 1] as ICode;
+                    if (code == null) return p[property] = a[a.Length - 1];
+                    p.Bag.Remove(property);
+                    return p[property + "String"] = code.Code;
+                };
             if (!name.StartsWith("get_", StringComparison.Ordinal)) return (p, a) => null;
             return (p, a) =>
             {
