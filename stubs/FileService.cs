@@ -14,11 +14,14 @@ namespace Stubs
     {
         public static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files");
         static HttpListener listener;
+        static string user, password;
 
-        /// <summary>Starts listening (once) on the port of svcUri_Base.</summary>
+        /// <summary>Starts listening (once) on the port of svcUri_Base, with the credentials of the settings.</summary>
         public static void Start()
         {
             if (listener != null) return;
+            user = ConfigurationManager.AppSettings["UserName_Base"];
+            password = ConfigurationManager.AppSettings["Password_Base"];
             listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + new Uri(ConfigurationManager.AppSettings["svcUri_Base"]).Port + "/");
             listener.AuthenticationSchemeSelectorDelegate = r => r.Url.AbsolutePath.StartsWith("/FileDownload", StringComparison.OrdinalIgnoreCase) ? AuthenticationSchemes.Basic : AuthenticationSchemes.Anonymous;
@@ -61,7 +64,7 @@ namespace Stubs
             if (path.Equals("FileDownload", StringComparison.OrdinalIgnoreCase))
             {
                 HttpListenerBasicIdentity who = c.User == null ? null : c.User.Identity as HttpListenerBasicIdentity;
-                if (who == null || who.Name != ConfigurationManager.AppSettings["UserName_Base"] || who.Password != ConfigurationManager.AppSettings["Password_Base"])
+                if (who == null || who.Name != user || who.Password != password)
                 {
                     c.Response.StatusCode = 401;
                     return;
