@@ -100,13 +100,21 @@ namespace VendorStandIn
             if (name == "AddNew") return (p, a) => p.AddNew();
             if (name == "Save") return (p, a) => p.Valid() && p.Save();
             string property = name.Substring(name.IndexOf('_') + 1);
-            if (name.StartsWith("set_", StringComparison.Ordinal)) return (p, a) => p[property] = a[a.Length - 1];
+            if (name.StartsWith("set_", StringComparison.Ordinal))
+                return (p, a) =>
+                {
+                    ICode code = a[a.Length - 1] as ICode;
+                    if (code == null) return p[property] = a[a.Length - 1];
+                    p.Bag.Remove(property);
+                    return p[property + "String"] = code.Code;
+                };
             if (!name.StartsWith("get_", StringComparison.Ordinal)) return (p, a) => null;
             return (p, a) =>
             {
                 object v;
-                if (p.Bag.TryGetValue(property, out v)) return v;
+                if (p.Bag.TryGetValue(property, out v) || p.Type == null) return v ?? p.GetValue(property);
                 PropertyInfo pi = new[] { p.Type }.Concat(p.Type.GetInterfaces()).Select(t => t.GetProperty(property)).FirstOrDefault(x => x != null);
+                if (pi != null && pi.PropertyType == typeof(ICode)) return new CodeValue(p, property);
                 if (pi == null || !pi.PropertyType.IsInterface || pi.PropertyType.Namespace.StartsWith("System", StringComparison.Ordinal)) return p.GetValue(property);
                 return p.Bag[property] = VendorProxy.New(pi.PropertyType);
             };
