@@ -29,6 +29,12 @@ namespace Tests
             Member("M1");
             Code("ORD", "DISCLAIMER", "500", instruction: "No refunds");
             Code("ORD", "MINSESSIONS", "500", option1: "2");
+            Product(600, "FM30", "FM30", "Fall Meeting", Start.AddDays(-30));
+            FileService.Start();
+            FileService.Put("meetings/an30", new byte[] { 1 });   // AN30 has a meeting page, FM30 has none
+            var listing = EB.GetListing();
+            Assert.Equal(new[] { "FM30", "AN30" }, listing.Select(m => m.ProductCode));
+            Assert.Equal(new[] { Setting("siamorgmtgcalendarurl"), Setting("siamorgmtgbaseurl") + "an30" }, listing.Select(m => m.MeetingUrl));
 
             var detail = EB.GetMeetingDetailInfo(500, "M1", 0);
             Assert.Equal("Annual Meeting", detail.ProductName);
@@ -143,10 +149,10 @@ namespace Tests
             var cart = VendorStore.Get("WebShoppingCartItems").Cast<IWebShoppingCartItem>().ToList();
             Assert.Equal(new long[] { 502, 500, 501 }, cart.Select(c => c.ProductId));
             Assert.Equal(new[] { 0, 0, cart[1].WebShoppingCartItemId }, cart.Select(c => c.RelatedWebShoppingCartItemId));
-            Assert.Equal(new[] { 0m, 400m, 50m }, cart.Select(c => c.Amount));   // the opening session has no price
+            Assert.Equal(new[] { 0m, 400m, 50m }, cart.Select(c => c.Amount));   // the opening session is free
             Assert.Equal(new[] { "Mia Moss" }, cart[1].ShoppingCartBadges.Cast<IWebShoppingCartBadge>().Select(b => b.FullName));
 
-            Order("R1", "M1", (1, 1, 500, 400m), (2, 1, 501, 50m));
+            Order("R1", "M1", 500, 501);
             user.OrderNo = "R1";
             meeting.SubProducts.Add(new SubProductsInfo { ProductId = 502 });
             user.Products = new List<ProductInfo> { meeting };
@@ -157,6 +163,51 @@ namespace Tests
             Assert.Equal(new long[] { 501 }, product.SubProducts.Select(s => s.ProductId));
             Assert.Equal(450m, review.Total);
         }
+
+        [Fact]
+        public void PaymentByCardOrPurchaseOrderConfirmsTheRegistrationAndMailsIt()
+        {
+            var session = Host.Begin();
+            Meeting();
+            var batch = Receipts(("VISA", "Visa", true), ("CHK", "Check", false));
+            Code("ORD", "MARKET", "SPRING");
+            Order("R1", "M1", 500, 501);
+            Assert.Equal(450m, EB.APIGetOrderSummary("R1").TotalAmountDue);   // the review reads the order into the session
+            Assert.True(EB.ApplyPromoCode("SPRING").Status);
+            Assert.False(EB.ApplyPromoCode("NOPE").Status);
+            string error = null;
+            Assert.Equal(new[] { "VISA" }, EB.GetCCTypes(ref error).Select(c => c.ReceiptCode));
+
+            Assert.Equal("Card does not authorize.", Card().Message);
+            VendorProxy.ApproveCards = true;
+            var paid = Card();
+            Assert.Equal(new object[] { "R1", "Visa", 450m, 0m, Start.ToString("M/d/yyyy") }, new object[] { paid.OrderNo, paid.CreditCard, paid.TotalPaid, paid.TotalDue, paid.EventDate });
+
+            session.Remove("OrderMasters");
+            Order("R2", "M1", 500);
+            EB.APIGetOrderSummary("R2");
+            var billed = EB.SavePayment(false, null, null, null, null, null, null, null, null, null, null, null, null, "PO-77");
+            Assert.Equal(new object[] { "R2", "PURCHASE ORDER", 400m }, new object[] { billed.OrderNo, billed.CreditCard, billed.TotalDue });
+            Assert.Equal("PO-77", VendorStore.Get("OrderMasters").Cast<IOrderMaster>().Single(o => o.OrderNumber == "R2").PONumber);
+
+            session.Remove("OrderMasters");
+            Order("R3", "M1", 502);
+            EB.APIGetOrderSummary("R3");
+            Assert.Equal("R3", EB.ZeroBalance(new UserInfo { OrderNo = "R3" }).OrderNo);
+
+            string mail = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mail");
+            if (System.IO.Directory.Exists(mail)) System.IO.Directory.Delete(mail, true);
+            Assert.True(EB.Send("R1", "mia@example.org").Status);
+            string sent = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(mail).Single());
+            Assert.Contains("To: mia@example.org", sent);
+            Assert.Contains("R1", sent);
+
+            VendorProxy.Of(batch).AddIssue("BatchClosed", "The batch is closed.");
+            Assert.Null(EB.GetCCTypes(ref error));
+            Assert.Equal("The batch is closed.<br/>", error);
+        }
+
+        static ConfirmationInfo Card() => EB.SavePayment(false, "VISA", "4111111111111111", "2030", "7", "123", "Mia Moss", "1 Main St", "", "Austin", "TX", "78701", "USA", null);
 
         // ---- data: a meeting AN30 (500) with two sessions, list and member rates, a member
 
@@ -172,6 +223,7 @@ namespace Tests
             Rate(500, "MEMBER", 300m, 2);
             Rate(501, "LIST", 50m, 0);
             Rate(501, "MEMBER", 40m, 0);
+            Rate(502, "LIST", 0m, 0);
             Sql("INSERT INTO PRODUCT (PRODUCT_ID, PRODUCT_CODE, PARENT_PRODUCT, PRODUCT_STATUS_CODE, AVAILABLE_DATE) VALUES (500, 'AN30', 'AN30', 'A', '2020-01-01'), (501, 'AN30-W', 'AN30', 'A', '2020-01-01'), (502, 'AN30-O', 'AN30', 'A', '2020-01-01')");
             Sql("INSERT INTO MTG_PRODUCT VALUES (501, @p0), (502, @p1)", Start.AddHours(3), Start.AddHours(1));
         }
@@ -242,19 +294,31 @@ namespace Tests
             return d;
         }
 
-        static void Order(string number, string mcid, params (int line, int related, long product, decimal amount)[] lines)
+        static IOrderMasters Order(string number, string mcid, long product, params long[] sessions)
         {
             var orders = Data.Collection<IOrderMasters>("OrderMasters");
-            var order = orders.AddNew();
-            order.OrderNumber = number; order.ShipMasterCustomerId = order.BillMasterCustomerId = mcid;
-            foreach (var l in lines)
-            {
-                var d = order.Details.AddNew();
-                d.OrderNumber = number; d.OrderLineNumber = l.line; d.RelatedLineNumber = l.related; d.ProductId = l.product;
-                d.ShipMasterCustomerId = mcid; d.Subsystem = "MTG"; d.OrderQuantity = 1; d.BaseExtendedAmount = l.amount;
-                order.OrderBalance += l.amount;
-            }
+            var order = orders.CreateNewOrder(mcid, 0);
+            order.OrderNumber = number;
+            order.AddProduct(product);
+            foreach (long session in sessions) order.AddSubProduct(session, 1);
             orders.Save();
+            return orders;
+        }
+
+        static TIMSS.API.AccountingInfo.IARBatch Receipts(params (string code, string description, bool card)[] types)
+        {
+            var units = Data.Collection<IApplicationOrganizationUnits>("ApplicationOrganizationUnits");
+            var unit = (IApplicationOrganizationUnit)units.AddNew();
+            VendorProxy.Of(unit)["OrganizationId"] = VendorProxy.Of(unit)["OrganizationUnitId"] = "ATA";
+            units.Save();
+            var batch = unit.SetCurrentECommerceBatch()[0];
+            foreach (var t in types)
+            {
+                var d = (TIMSS.API.AccountingInfo.IARBatchDetail)batch.Details.AddNew();
+                d.CurrencyCodeString = "USD"; VendorProxy.Of(d)["ReceiptTypeCodeString"] = t.code;
+                d.ReceiptTypeInfo.WebDescription = t.description; d.ReceiptTypeInfo.CreditCardReceiptFlag = t.card;
+            }
+            return batch;
         }
 
         static void Code(string subsystem, string type, string code, string instruction = null, string option1 = null, string description = null)
@@ -265,6 +329,8 @@ namespace Tests
             c.UserInstruction = instruction; c.Option1 = option1;
             codes.Save();
         }
+
+        static string Setting(string name) => System.Configuration.ConfigurationManager.AppSettings[name];
 
         static void Sql(string sql, params object[] values)
         {

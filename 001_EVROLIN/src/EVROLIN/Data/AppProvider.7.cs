@@ -623,19 +623,40 @@ namespace EVROLIN.Data
             return result;
         }
 
+        /// <summary>
+        /// Mails the order's confirmation to the address with the site's mail settings
+        /// (system.net/mailSettings/smtp: the sender, and the server or a pickup folder; a relative
+        /// pickup folder is taken under the application's base folder and created when missing).
+        /// </summary>
         public static MessageResult Send(string OrderNumber, string Email)
         {
             try
             {
                 if (!string.IsNullOrEmpty(OrderNumber) && !string.IsNullOrEmpty(Email))
                 {
+                    System.Net.Configuration.SmtpSection settings = (System.Net.Configuration.SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                    using (System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient())
+                    using (System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage())
+                    {
+                        mail.To.Add(Email);
+                        mail.Subject = "Order confirmation " + OrderNumber;
+                        mail.Body = "Thank you for your registration. Your order number is " + OrderNumber + ".";
+                        if (settings.DeliveryMethod == System.Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                        {
+                            smtp.DeliveryMethod = settings.DeliveryMethod;
+                            Directory.CreateDirectory(smtp.PickupDirectoryLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, settings.SpecifiedPickupDirectory.PickupDirectoryLocation));
+                        }
+                        smtp.Send(mail);
+                    }
+                    return new MessageResult() { Status = true };
                 }
             }
             catch (Exception ex)
             {
                 new LogWriter(LogWriter.Level.Debug, "Send result:\n" + ex.Message.ToString());
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
-            return null;
+            return new MessageResult() { Status = false, ErrorMessage = "An order number and an e-mail address are needed." };
         }
 
         public static byte[] APIGetVCard(CustomerOutputParameters oCustomer)
