@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using System.Reflection;
 using System.Web.SessionState;
 using App.BAL;
 using App.BAL.Providers;
@@ -21,17 +20,6 @@ namespace Tests
     /// <summary>The shop's cart, checkout, orders with downloads, and customer (J10-J13).</summary>
     public class ShopOrderTests
     {
-        /// <summary>Host.Begin, then the settings back: under Mono the HttpContext brings in the web configuration
-        /// system, which reads no app settings, so the client one (the test's config file) is put back.</summary>
-        static HttpSessionState Begin()
-        {
-            var session = Host.Begin();
-            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
-            if (!client.IsInstanceOfType(system.GetValue(null))) system.SetValue(null, Activator.CreateInstance(client, true));
-            return session;
-        }
-
         static T Add<T>(string collection, Action<T> set)
         {
             var rows = Data.Collection<IBusinessObjectCollection>(collection);
@@ -98,7 +86,7 @@ namespace Tests
         [Fact]
         public void CartHoldsItemsAtTheCustomersPriceAndEmptiesByIdsOrWhole()
         {
-            var session = Begin();
+            var session = Host.Begin();
             Shop();
             var bal = new BusinessLayer();
             long member = long.Parse(bal.AddItemToCart(1001, 0, "M1", "M1").WebShoppingCartItemId);
@@ -126,7 +114,7 @@ namespace Tests
         [Fact]
         public void CheckoutGivesTotalsTakesACouponAndIsPaidOnlyByAnApprovedCard()
         {
-            var session = Begin();
+            var session = Host.Begin();
             Shop();
             Assert.True(Address("M1", "1 Main St", true));
             Add<IOrderCoupon>("Coupons", c => { c.CouponCode = "SAVE5"; c.Description = "Five off"; c.CouponAmount = 5; });
@@ -150,7 +138,7 @@ namespace Tests
         [Fact]
         public void ACardSavedOnFilePaysTheNextOrderAndADirectOrderKeepsItsRate()
         {
-            var session = Begin();
+            var session = Host.Begin();
             Shop();
             Assert.True(Address("M1", "1 Main St", true));
             new CustomerProvider().GetCustomerInfo("M1");
@@ -187,7 +175,7 @@ namespace Tests
         [Fact]
         public void OrderHistoryPagesSearchesSummariesAndCountedDownloads()
         {
-            var session = Begin();
+            var session = Host.Begin();
             Shop();
             var webinar = Product(2001, "Webinar Recording", "ECD", 20, 15);
             var file = (IDCDFileDetail)VendorProxy.Of(webinar.DCDFiles).AddNew();
@@ -224,7 +212,7 @@ namespace Tests
         [Fact]
         public void CustomerInfoAddressesAndDemographicsAreReadAndSaved()
         {
-            var session = Begin();
+            var session = Host.Begin();
             Shop();
             var info = (Customer)new CustomerProvider().GetCustomerInfo("M1");
             Assert.Equal(new object[] { true, 1, "Ann Lee", "Lee" }, new object[] { info.IsMember, session["CustomerIsMember"], session["CustomerName"], info.LastName });
