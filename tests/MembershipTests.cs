@@ -140,6 +140,78 @@ namespace Tests
         }
 
         [Fact]
+        public void OpenBalancesShowAsDuesAndAnApprovedCardPaysTheLinesNamed()
+        {
+            Host.Begin();
+            Balance("M1", "O1", 1, "MBR", 150m);
+            Balance("M1", "O1", 2, "MBR", 12000m);
+            Balance("M1", "O8", 1, "MISC", 25m);
+            Balance("M2", "O9", 1, "MBR", 15000m);
+            Assert.True(EAP.IsOutstandingBalanceExists("M1", 0));
+            Assert.False(EAP.IsOutstandingBalanceExists("M2", 0));
+            Assert.Equal("O1-1 150 USD, O8-1 25 USD", string.Join(", ", EAP.GetDues("M1", 0).Select(d => $"{d.OrderNumber}-{d.OrderLineNumber} {d.Amount:0} {d.CurrencyCodeString}")));
+            Assert.Empty(EAP.GetDues("M1", 0, "O1", "2"));
+
+            Product(10, "MBR", "INDIVIDUAL", "REG");
+            Product(50, "MISC", null, null);
+            RateCode(10, "MEMBER", "1YEAR", 150m, 12);
+            RateCode(50, "LIST", "GIFT", 25m, 0);
+            Order("M1", "O1", (10, "MEMBER", "1YEAR"));
+            Order("M1", "O8", (50, "LIST", "GIFT"));
+            Data.AppCode("FAR", "RECEIPT_TYPE", "VISA", "Visa");
+            var unit = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("ApplicationOrganizationUnits");
+            VendorProxy.Of(unit.AddNew())["OrganizationId"] = "ATA";
+            VendorProxy.Of(unit[0])["OrganizationUnitId"] = "ATA";
+            unit.Save();
+            Func<AccountConfirmationInfo> pay = () => EB.PayBalanceDue("M1", 0, "1 Main St", "Dallas", "TX", "75001", "USA", "O1-1|O8-1", 175m, "VISA", "Ann Lee", "4111111111111111", "123", 12, Today.Year + 2);
+            Assert.Equal("Cannot open eCommerce batch", pay().Message);
+            var batches = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("FinancialBatches");
+            VendorProxy.Of(batches.AddNew())["OrganizationId"] = "ATA";
+            VendorProxy.Of(batches[0])["OrganizationUnitId"] = "ATA";
+            batches.Save();
+            Assert.Equal("Card does not authorize.", pay().Message);
+
+            VendorProxy.ApproveCards = true;
+            var paid = pay();
+            Assert.Equal(("Visa", "************1111", 175m.ToString("C")), (paid.ReceiptType, paid.PartialCCAccountNumber, paid.Amount));
+            Assert.False(string.IsNullOrEmpty(paid.ReceiptNumber));
+            Assert.Equal($"O1-1 {150m:C}, O8-1 {25m:C}", string.Join(", ", paid.Lines.Select(l => $"{l.OrderNumber}-{l.OrderLineNumber} {l.ActualAmount}")));
+            Assert.All(VendorStore.Get("OrderMasters").Cast<IOrderMaster>(), o => Assert.Equal(0m, o.OrderBalance));
+        }
+
+        [Fact]
+        public void ARenewalOrderIsReadChangedShortenedAndRepriced()
+        {
+            var session = Host.Begin();
+            Product(10, "MBR", "INDIVIDUAL", "REG");
+            Product(50, "MISC", null, null);
+            Product(60, "INV", null, null);
+            RateCode(10, "MEMBER", "1YEAR", 150m, 12);
+            RateCode(10, "MEMBER", "2YEAR", 280m, 24);
+            RateCode(50, "LIST", "GIFT", 25m, 0);
+            RateCode(60, "LIST", "STD", 5m, 0);
+            Order("M1", "O1", (10, "MEMBER", "1YEAR"), (50, "LIST", "GIFT"), (60, "LIST", "STD"));
+            var user = new EVROLIN.Business.UserInfo();
+            EB.ReadRenewalOrder(user, "O1");
+            Assert.Equal(("10 150", "50 25"), (Prices(user.MBRProducts), Prices(user.Donations)));
+
+            session["OrderMasters"] = null;
+            var donation = new EVROLIN.Business.ProductInfo { ProductId = 50, Price = 40m, RateStructure = "LIST", RateCode = "GIFT" };
+            Assert.True(EB.UpdateRenewal("O1", "M1", 0, new List<EVROLIN.Business.ProductInfo> { donation }, "Donations").Status);
+            Assert.Equal("10 150, 50 25", Summary("O1"));
+            VendorStore.Get("Products").Cast<IProduct>().Single(p => p.ProductId == 50).DirectPriceUpdateFlag = true;
+            Assert.True(EB.UpdateRenewal("O1", "M1", 0, new List<EVROLIN.Business.ProductInfo> { donation }, "Donations").Status);
+            Assert.Equal("10 150, 50 40", Summary("O1"));
+            Assert.True(EB.RemoveLine("O1", "50").Status);
+            Assert.Equal("10 150", Summary("O1"));
+
+            Assert.True(EB.SavePrice(10, "M1", 0, "MEMBER", "2YEAR", 280m).Status);
+            Assert.Equal("10 280", Summary(""));
+            Assert.True(EB.SavePrice(10, "M1", 0, "MEMBER", "2YEAR", 250m).Status);
+            Assert.Equal("10 250", Summary(""));
+        }
+
+        [Fact]
         public void AnEmployeeSubscribesToJournalsOnTheCompanysMembershipLine()
         {
             Host.Begin();
@@ -175,6 +247,40 @@ namespace Tests
         static string Offers(EAP.Response response)
         {
             return string.Join("; ", ((List<ProductListingInfo>)response.Data).Select(p => $"{p.ProductId} {p.ShortName}: " + string.Join(", ", p.prices.Select(x => x.FormattedRateCodePrice))));
+        }
+
+        static string Prices(List<EVROLIN.Business.ProductInfo> products)
+        {
+            return string.Join(", ", products.Select(p => $"{p.ProductId} {p.Price:0}"));
+        }
+
+        /// <summary>The order's lines as a page shows them after reading the order afresh ("" for the session's order).</summary>
+        static string Summary(string order)
+        {
+            if (order != "") System.Web.HttpContext.Current.Session["OrderMasters"] = null;
+            return string.Join(", ", EB.APIGetOrderSummary(order).Details.Select(d => $"{d.ProductId} {d.UnitPrice:0}"));
+        }
+
+        static void Order(string customer, string number, params (long product, string structure, string code)[] lines)
+        {
+            var orders = Data.Collection<IOrderMasters>("OrderMasters");
+            var m = orders.AddNew();
+            m.OrderNumber = number; m.ShipMasterCustomerId = customer;
+            foreach (var l in lines)
+            {
+                var d = m.Details.AddNew();
+                d.RateStructureString = l.structure; d.RateCodeString = l.code; d.ProductId = l.product;
+            }
+            orders.Save();
+        }
+
+        static void Balance(string customer, string order, int line, string subsystem, decimal amount)
+        {
+            Row<IOrderBalanceView>("OrderBalanceViewList", customer, b =>
+            {
+                b.OrderNumber = order; b.OrderLineNumber = line; b.Subsystem = subsystem; b.ParentProduct = "ATA"; b.ActualBalanceAmount = amount;
+                VendorProxy.Of(b)["LineStatusCode"] = "P";
+            });
         }
 
         /// <summary>A row of a customer's view (membership, subscription, renewal), stored under the ship-to customer.</summary>
