@@ -115,6 +115,7 @@ namespace EVROLIN.Data
                                         int OrderLineNo = OrderMasters[0].Details[i].OrderLineNumber;
                                         OrderMasters[0].Details.Remove(OrderMasters[0].Details[i]);
                                         var removeResult = RemoveWebShoppingCartItemByOrderNo(productIdToBeDeleted, OrderParams[0].MasterCustomerId, OrderParams[0].MasterCustomerId, OrderNo, OrderLineNo);
+                                        i--;
                                     }
                                 }
                             }
@@ -330,6 +331,7 @@ namespace EVROLIN.Data
                                     int OrderLineNo = OrderMasters[0].Details[i].OrderLineNumber;
                                     OrderMasters[0].Details.Remove(OrderMasters[0].Details[i]);
                                     var removeResult = RemoveWebShoppingCartItemByOrderNo(productIdToBeDeleted, OrderParams[0].MasterCustomerId, OrderParams[0].MasterCustomerId, OrderNo, OrderLineNo);
+                                    i--;
                                 }
                             }
                         }

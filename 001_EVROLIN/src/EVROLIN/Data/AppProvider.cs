@@ -146,13 +146,12 @@ using TIMSS.Enumerations;
                 coll.Filter.Add("OrderNumber", orderno);
             }
             coll.Fill();
-            // Removing inside a forward index loop shifts the next element into the current index,
-            // so two matching rows in a row can leave one behind.
             for (int i = 0; i < coll.Count; i++)
             {
                 if (coll[i].ProductId == ProductId)
                 {
                     coll.Remove(coll[i]);
+                    i--;
                 }
             }
 
