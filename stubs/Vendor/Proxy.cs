@@ -621,6 +621,9 @@ namespace VendorStandIn
 
         public string Code { get { return owner == null ? Value : VendorProxy.Text(owner.GetValue(property + "String")); } }
 
+        /// <summary>A code reads as its text, as callers that call ToString() on it expect.</summary>
+        public override string ToString() { return Code; }
+
         /// <summary>The description from the stored "ApplicationCodes" row of this code's type (PropertyNameCode -> PROPERTY_NAME).</summary>
         public string Description
         {
