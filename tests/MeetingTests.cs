@@ -280,7 +280,7 @@ namespace Tests
             var customers = Data.Collection<TIMSS.API.CustomerInfo.ICustomers>("Customers");
             var c = (TIMSS.API.CustomerInfo.ICustomer)customers.AddNew();
             c.MasterCustomerId = mcid; c.FirstName = first; c.LastName = last; c.LabelName = first + " " + last;
-            c.PrimaryEmailAddress = email; c.CustomerStatusCodeString = "ACTIVE";
+            c.PrimaryEmailAddress = email; c.CustomerStatusCodeString = "ACTIVE"; c.CustomerClassCodeString = "INDIV";
             customers.Save();
         }
 

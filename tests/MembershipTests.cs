@@ -29,7 +29,7 @@ namespace Tests
             Membership("M2", "O0", 10, Today.AddDays(-665), Today.AddDays(-300), "E");
             Membership("M3", "O2", 10, Today.AddDays(30), Today.AddDays(395));
             Line("M3", "O2", 10, "A", "LIST", "2YEAR");
-            Line("M1", "O5", 20, "A");
+            Row<IOrderDetail>("OrderDetails", "M1", d => { d.OrderNumber = "O5"; d.OrderLineNumber = 1; d.ProductId = 20; d.LineStatusCodeString = "A"; d.CycleBeginDate = Today.AddDays(-30); d.CycleEndDate = Today.AddDays(335); });
             Line("M2", "O3", 10, "P");
             Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail')");
             Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_ACTIVE_SIAM_MEMBERSHIP_VW VALUES ('M1', 0)");

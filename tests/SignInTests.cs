@@ -31,7 +31,7 @@ namespace Tests
             var customers = (ICustomers)TIMSS.Global.GetCollection("ATA", "ATA", NamespaceEnum.CustomerInfo, "Customers");
             ICustomer c = customers.AddNew();
             c.MasterCustomerId = mcid; c.FirstName = first; c.LastName = last; c.LabelName = first + " " + last;
-            c.PrimaryEmailAddress = email; c.CustomerStatusCodeString = status; c.RecordType = "I";
+            c.PrimaryEmailAddress = email; c.CustomerStatusCodeString = status; c.RecordType = "I"; c.CustomerClassCodeString = "INDIV";
             Assert.True(customers.Save());
             return c;
         }

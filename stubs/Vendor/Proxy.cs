@@ -13,6 +13,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
 using TIMSS.API.Core;
 using TIMSS.API.Core.Validation;
 using TIMSS.Enumerations;
@@ -490,6 +491,7 @@ namespace VendorStandIn
 
         internal static bool Matches(object row, Condition c)
         {
+            if (c.Sql != null) return SqlMatches(row, c.Sql);
             if (c.Property == null) return true;
             object v = Value(row, c.Property);
             string text = Text(v).Trim(), want = (c.Value ?? "").Trim();
@@ -505,6 +507,40 @@ namespace VendorStandIn
             }
         }
 
+        static readonly SqliteConnection Sqlite = new SqliteConnection("Data Source=:memory:");
+
+        /// <summary>A raw SQL condition, run on SQLite with each column the row has as a parameter holding its value
+        /// (columns with underscores dropped, or their "...String" twin); one naming a column the row lacks matches.</summary>
+        static bool SqlMatches(object row, string sql)
+        {
+            VendorProxy p = Of(row);
+            if (p == null) return true;
+            Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            string[] parts = Regex.Split(Stubs.TSql.Rewrite(sql), "('(?:[^']|'')*')");
+            for (int i = 0; i < parts.Length; i += 2)
+                parts[i] = Regex.Replace(parts[i], @"\b[A-Za-z_]\w*\b(?!\s*\()", m =>
+                {
+                    string bare = m.Value.Replace("_", ""), prop = new[] { bare, bare + "String" }.FirstOrDefault(n => p.FindProperty(n) != null || p.Bag.ContainsKey(n));
+                    if (prop == null) return m.Value;
+                    object v = Value(row, prop);
+                    values["@" + bare] = v == null || (v is DateTime && (DateTime)v == DateTime.MinValue) ? DBNull.Value
+                        : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                        : v is bool ? ((bool)v ? "Y" : "N") : v is decimal ? (object)Convert.ToDouble(v) : v;
+                    return "@" + bare + " COLLATE NOCASE";
+                });
+            lock (Sqlite)
+                try
+                {
+                    if (Sqlite.State != System.Data.ConnectionState.Open) Sqlite.Open();
+                    using (SqliteCommand command = new SqliteCommand("SELECT CASE WHEN (" + string.Concat(parts) + ") THEN 1 ELSE 0 END", Sqlite))
+                    {
+                        foreach (KeyValuePair<string, object> v in values) command.Parameters.AddWithValue(v.Key, v.Value);
+                        return Convert.ToInt64(command.ExecuteScalar()) == 1;
+                    }
+                }
+                catch (SqliteException e) when (e.Message.Contains("no such column")) { return true; }
+        }
+
         static bool Same(object v, string text, string want)
         {
             if (v is bool) return (bool)v == Flag(want);
@@ -516,10 +552,10 @@ namespace VendorStandIn
         }
     }
 
-    /// <summary>One filter condition; a raw SQL FilterItem of another form than COLUMN = 'v' or COLUMN like 'v' has no property and matches all.</summary>
+    /// <summary>One filter condition: a property, operator and value, or a raw SQL FilterItem's text (Sql).</summary>
     public class Condition
     {
-        public string Property;
+        public string Property, Sql;
         public QueryOperatorEnum Operator;
         public string Value;
 
@@ -534,22 +570,12 @@ namespace VendorStandIn
     public class Filters : IFilter
     {
         public readonly List<Condition> Conditions = new List<Condition>();
-        static readonly Regex simple = new Regex(@"^\s*\(*\s*([A-Za-z0-9_]+)\s*(=|like)\s*('([^']*)'|[0-9.]+)(\s+COLLATE\s+\w+)?\s*\)*\s*$", RegexOptions.IgnoreCase);
 
         public void Add(string propertyName, string value) { Conditions.Add(new Condition(propertyName, QueryOperatorEnum.Equals, value)); }
 
         public void Add(string propertyName, QueryOperatorEnum queryOperator, string value) { Conditions.Add(new Condition(propertyName, queryOperator, value)); }
 
-        public void Add(IFilterItem item)
-        {
-            string raw = item.Value ?? "";
-            if (Regex.IsMatch(raw, @"\bor\b", RegexOptions.IgnoreCase)) return;
-            foreach (string part in Regex.Split(raw, @"\band\b", RegexOptions.IgnoreCase))
-            {
-                Match m = simple.Match(part);
-                if (m.Success) Conditions.Add(new Condition(m.Groups[1].Value.Replace("_", ""), m.Groups[2].Value == "=" ? QueryOperatorEnum.Equals : QueryOperatorEnum.Like, m.Groups[4].Success ? m.Groups[4].Value : m.Groups[3].Value));
-            }
-        }
+        public void Add(IFilterItem item) { Conditions.Add(new Condition(null, QueryOperatorEnum.Equals, null) { Sql = item.Value ?? "" }); }
 
         public void Clear() { Conditions.Clear(); }
     }
