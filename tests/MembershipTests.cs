@@ -26,6 +26,7 @@ namespace Tests
             Host.Begin();
             Product(10, "MBR", "INDIVIDUAL", "REG");
             Membership("M1", "O1", 10, Today.AddDays(-300), Today.AddDays(65));
+            Membership("M1", "O9", 10, Today.AddDays(-800), Today.AddDays(-435));   // lapsed: left out of the active ones by its grace date
             Membership("M2", "O0", 10, Today.AddDays(-665), Today.AddDays(-300), "E");
             Membership("M3", "O2", 10, Today.AddDays(30), Today.AddDays(395));
             Line("M3", "O2", 10, "A", "LIST", "2YEAR");
@@ -56,7 +57,7 @@ namespace Tests
             var future = EAP.GetFutureMemberships("M3", 0, true).Single();
             Assert.Equal(("O2", "LIST", "2YEAR"), (future.OrderNumber, future.RateStructure, future.RateCode));
             Assert.Equal("O0", EAP.GetPastMemberships("M2", 0, true).Single().OrderNumber);
-            Assert.Empty(EAP.GetPastMemberships("M1", 0, true));
+            Assert.Equal(new[] { "O9" }, EAP.GetPastMemberships("M1", 0, true).Select(m => m.OrderNumber));
             Assert.Equal("O4", EAP.GetCustomerMembershipRenewalInfo("M1", 0).Single().OrderNumber);
         }
 

@@ -99,6 +99,7 @@ namespace Tests
                 var views = Data.Collection<IOrderDetailInfoViewList>("OrderDetailInfoViewList");
                 var v = (IOrderDetailInfoView)views.AddNew();
                 v.OrderNumber = o.Item1; VendorProxy.Of(v)["BillMasterCustomerId"] = "M1"; VendorProxy.Of(v)["Subsystem"] = o.Item2;
+                VendorProxy.Of(v)["OrderDate"] = o.Item1 == book ? new DateTime(2024, 1, 10) : new DateTime(2024, 3, 10);
                 views.Save();
             }
             var stored = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("DownloadFiles");
@@ -108,6 +109,7 @@ namespace Tests
 
             Assert.Equal(new[] { files, book }, EB.GetPurchaseHistory("M1", 0).Select(o => o.OrderNumber));
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "PAID", "ECD", 0, false).Select(o => o.OrderNumber));
+            Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "ALL", "ALL", (DateTime.Today - new DateTime(2024, 2, 10)).Days, false).Select(o => o.OrderNumber));
             var docs = EB.Downloads("M1", 0);
             Assert.Equal(new[] { "talk.pdf", "notes.pdf" }, docs.Select(d => d.FileName));
             Assert.Equal(new long[] { 0, 2 }, new[] { docs[0].Downloaded, docs[0].DownloadAvailable });
