@@ -26,10 +26,11 @@ namespace Tests
             Host.Begin();
             Product(10, "MBR", "INDIVIDUAL", "REG");
             Membership("M1", "O1", 10, Today.AddDays(-300), Today.AddDays(65));
+            Membership("M1", "O9", 10, Today.AddDays(-800), Today.AddDays(-435));   // lapsed: left out of the active ones by its grace date
             Membership("M2", "O0", 10, Today.AddDays(-665), Today.AddDays(-300), "E");
             Membership("M3", "O2", 10, Today.AddDays(30), Today.AddDays(395));
             Line("M3", "O2", 10, "A", "LIST", "2YEAR");
-            Line("M1", "O5", 20, "A");
+            Row<IOrderDetail>("OrderDetails", "M1", d => { d.OrderNumber = "O5"; d.OrderLineNumber = 1; d.ProductId = 20; d.LineStatusCodeString = "A"; d.CycleBeginDate = Today.AddDays(-30); d.CycleEndDate = Today.AddDays(335); });
             Line("M2", "O3", 10, "P");
             Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail')");
             Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_ACTIVE_SIAM_MEMBERSHIP_VW VALUES ('M1', 0)");
@@ -56,7 +57,7 @@ namespace Tests
             var future = EAP.GetFutureMemberships("M3", 0, true).Single();
             Assert.Equal(("O2", "LIST", "2YEAR"), (future.OrderNumber, future.RateStructure, future.RateCode));
             Assert.Equal("O0", EAP.GetPastMemberships("M2", 0, true).Single().OrderNumber);
-            Assert.Empty(EAP.GetPastMemberships("M1", 0, true));
+            Assert.Equal(new[] { "O9" }, EAP.GetPastMemberships("M1", 0, true).Select(m => m.OrderNumber));
             Assert.Equal("O4", EAP.GetCustomerMembershipRenewalInfo("M1", 0).Single().OrderNumber);
         }
 
