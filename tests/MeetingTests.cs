@@ -51,6 +51,9 @@ namespace Tests
             Assert.Equal(new[] { "Mia Moss", "" }, member.Badges.Select(b => b.FullName));
             Assert.Equal(new[] { "Opening", "Workshop" }, member.SubProducts.Select(s => s.Description));
             Assert.Equal(new[] { 40m, 50m }, new[] { member.SubProducts[1].Price, guest.SubProducts[1].Price });
+            var slots = EB.GetBadges(new UserInfo { MasterCustomerId = "M1", LabelName = "Mia Moss", OrderNo = "" }, 500, 3);   // no order: the user, then blanks
+            Assert.Equal(new[] { "Mia Moss", "", "" }, slots.Select(b => b.FullName));
+            Assert.All(slots, b => Assert.Equal((500L, "M1"), (b.ProductId, b.MasterCustomerId)));
 
             var sessions = EAP.APIGetMeetingSessionsInfo(500, "AN30", "M1", 0);
             Assert.Equal("Dr. Ada Lane, Bo Reyes", sessions.Sessions[1].SessionPresenters);
@@ -108,6 +111,8 @@ namespace Tests
 
             Assert.Equal(new[] { "Mia Moss", "Guest One" }, EB.GetOrderBadges("R1", 500).Select(b => b.FullName));
             Assert.Equal(new[] { "Mia Moss", "Guest One" }, EB.GetProducts(500, new List<UserInfo> { user }, false)[0].Badges.Select(b => b.FullName));
+            var badges = EB.GetBadges(user, 500, 3);   // the saved badges, then slots from the profile up to 3
+            Assert.Equal(new[] { "Mia Moss:R1", "Guest One:R1", "Mia Moss:" }, badges.Select(b => b.FullName + ":" + b.OrderNo));
             Assert.Equal(2, session.Badges.Count);
             Assert.True(EAP.APISaveBadgesInExistingOrder("R1", 2, new List<SavedBadgeParameters> { new SavedBadgeParameters { FullName = "Guest Two" } }));
         }
@@ -177,6 +182,7 @@ namespace Tests
             Assert.False(EB.ApplyPromoCode("NOPE").Status);
             string error = null;
             Assert.Equal(new[] { "VISA" }, EB.GetCCTypes(ref error).Select(c => c.ReceiptCode));
+            Assert.Equal(new[] { "Visa", "CHK" }, new[] { EB.GetCreditCardDescription("visa"), EB.GetCreditCardDescription("CHK") });   // a code not among the cards stays as is
 
             Assert.Equal("Card does not authorize.", Card().Message);
             VendorProxy.ApproveCards = true;
