@@ -154,6 +154,14 @@ namespace Tests
             var lines = new List<OrderEntryParameters> { new OrderEntryParameters { MasterCustomerId = "M1", ProductId = 1001, AdditionalLines = new List<AdditionalOrderLineParameters> { new AdditionalOrderLineParameters { RateStructure = "LIST", RateCode = "STD" } } } };
             var direct = SAP.APICreateOrder(lines, "M1", 0);
             Assert.Equal(new[] { 0m, 5m, 55m }, new[] { direct.TotalShipping, direct.TotalTax, ((IOrderMasters)session["OrderMasters"])[0].TotalOrderAmount });
+            Assert.False(SAP.APISaveOrderIfZeroDollar().Status);   // 55 due: not saved without payment
+
+            Product(1002, "Free Guide", "INV", 0, 0);
+            SAP.APICreateOrder(new List<OrderEntryParameters> { new OrderEntryParameters { MasterCustomerId = "M1", ProductId = 1002 } }, "M1", 0);
+            Assert.True(SAP.APISaveOrderIfZeroDollar().Status);
+            var free = ((IOrderMasters)session["OrderMasters"])[0];
+            Assert.Contains(free, VendorStore.Get("OrderMasters").Cast<IOrderMaster>());
+            Assert.Equal(new[] { "A" }, free.Details.Cast<IOrderDetail>().Select(d => d.LineStatusCodeString));
         }
 
         /// <summary>An order saved through the vendor API as the portal does it: one line per product, with the product's files.</summary>
