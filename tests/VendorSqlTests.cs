@@ -72,6 +72,16 @@ namespace Tests
             Assert.Equal(new[] { "Mover One" }, EAP.SearchMOSMembers("mover", parent, state).Select(r => r["AgentName"]));
             Assert.Equal(new[] { "Movers Inc", "Mover Solo" }, EAP.SearchMOSMembers(null, "Independ", null).Select(r => r["AgentName"]));
             Assert.Equal(new[] { "Movers Inc" }, EAP.SearchProMoverMembers("mover", "", "TX", "5002").Select(r => r["AgentName"]));
+            Assert.Equal(new[] { "A1", "A2", "A3", "A4", "A5" }, EAP.GetAllMOSMembers().Select(r => r["AgentMCID"]));
+            Sql("UPDATE VW_ATA_User_Mbr_Directory_MOV SET Prd_Description = 'Moving ' || AgentMCID; UPDATE VW_ATA_User_Directory_PROMOVER_Sub SET Long_Name = 'Pro ' || AgentMCID");
+            Sql("INSERT INTO CUS_BIOGRAPHY VALUES ('A1', 'Since 1950'), ('A1', 'Family owned')");
+            Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, FACEBOOK) VALUES (1, 'A1', 'fb/moverone')");
+            var details = EAP.GetMOSMemberDetails("A1").Single();
+            Assert.Equal(("Mover One", "fb/moverone"), (details["AgentName"], details["FACEBOOK"]));
+            Assert.Contains(details["COMMENTS"], new[] { "Since 1950", "Family owned" });
+            Assert.Equal("Moving A2", EAP.GetMOSMemberDetails("A2").Single()["COMMENTS"]);
+            Assert.Equal("Pro A2", EAP.GetProMoverMemberDetails("A2").Single()["COMMENTS"]);
+            Assert.Empty(EAP.GetMOSMemberDetails("A9"));
             Sql("INSERT INTO VIew_ATA_subscription_boc3 VALUES ('A1', 'Mover One'), ('A5', 'Haulers')");
             Sql("INSERT INTO CUS_ADDRESS_DETAIL VALUES ('A1', 11, 0, 'Mover One LLC'), ('A5', 15, 0, 'Haulers Ltd'), ('A5', 16, 1, 'Zed')");
             Sql("INSERT INTO CUS_ADDRESS (CUS_ADDRESS_ID, CITY) VALUES (11, 'Dallas'), (15, 'Tulsa'), (16, 'Waco')");
@@ -85,6 +95,9 @@ namespace Tests
             var council = EAP.GetCouncilMembers("SMC", new Dictionary<string, object> { { "Letter", "S" } });
             Assert.Equal(new[] { "Smith", "Stone" }, council.Select(r => r["LastName"]));
             Assert.Equal("Stone", EAP.GetCouncilMember("SMC", "S2").Single()["LastName"]);
+            Sql("INSERT INTO PRODUCT (PRODUCT_ID, PARENT_PRODUCT, VALID_FLAG) VALUES (1, 'TMC', 'Y'), (2, 'TMC', 'Y'), (3, 'TMC', 'N'), (4, 'SMC', 'Y'), (5, 'TMC', 'Y')");
+            Sql("INSERT INTO MBR_PRODUCT VALUES (1, 'OO', 'A'), (2, 'OO', 'B'), (3, 'SE', NULL), (4, 'SP', NULL), (5, 'GOLD', NULL)");
+            Assert.Equal(new[] { "GOLD GOLD", "OO Owner Operator" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
         }
 
         [Fact]
