@@ -122,6 +122,10 @@ namespace Tests
             Assert.Equal("P10", EB.GetProductCode(10));
             Assert.Equal("", EB.GetProductCode(99));
             Assert.Equal(10, EAP.GetMBRProduct(10)[0].ProductId);
+            Sql("INSERT INTO USR_VELNEVEX_WEB_SUBSCRIPTIONS_VW VALUES (40, 'Rail Journal'), (41, 'Air Journal')");
+            Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail'), (21, 'Rail SIAG'), (10, 'Individual')");
+            Assert.Equal(new[] { 40m, 41m }, EAP.GetAllJournals());
+            Assert.Equal(new[] { 20m, 21m }, EAP.GetAllGroups());
             Assert.True(EB.isOutreachMembership(12) && !EB.isOutreachMembership(10));
             Assert.True(EAP.IsLoggedInCustomerDomestic("usa") && !EAP.IsLoggedInCustomerDomestic("CAN"));
             Assert.True(EAP.ShippingAddressIsOutreach(EAP.GetCustomer("M2", 0)) && !EAP.ShippingAddressIsOutreach(EAP.GetCustomer("M1", 0)));
