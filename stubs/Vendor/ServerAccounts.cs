@@ -16,8 +16,7 @@ namespace VendorStandIn
     {
         static partial void Accounts()
         {
-            Func<VendorProxy, object[], object> save;
-            if (!VendorProxy.Handlers.TryGetValue("Save", out save)) save = (p, a) => Stored(p);
+            Func<VendorProxy, object[], object> save = VendorProxy.Handlers["Save"];
             VendorProxy.Handlers["Save"] = (p, a) =>
             {
                 if (!string.Equals(p.Name, "Customers", StringComparison.OrdinalIgnoreCase)) return save(p, a);
@@ -28,9 +27,6 @@ namespace VendorStandIn
                 return true;
             };
         }
-
-        /// <summary>The engine's own Save (validate, then keep the rows), which a "Save" handler stands in front of.</summary>
-        static object Stored(VendorProxy p) => p.Valid() && p.Save();
 
         static string Email(ICustomer c) => c.Communications.Cast<ICustomerCommunication>()
             .Where(m => m.CommTypeCodeString == "EMAIL" && m.ActiveFlag).OrderByDescending(m => m.PrimaryFlag)
