@@ -94,7 +94,7 @@ namespace Tests
             Meeting();
             Customer("M1", "Mia", "Moss", "mia@example.org");
             new EVROLIN.Data.SSOLoginWS.service().SSOCustomerRegister("v", "v", "mia@example.org", "pw", "mia@example.org", "Mia", "Moss");
-            Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, LINE_STATUS_CODE, SHIP_MASTER_CUSTOMER_ID) VALUES ('R1', 1, 500, 'A', 'M1')");
+            Data.Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, LINE_STATUS_CODE, SHIP_MASTER_CUSTOMER_ID) VALUES ('R1', 1, 500, 'A', 'M1')");
             var user = EB.SearchUserByEmail(true, 500, "mia@example.org", null, null, null).userinfos.Single();
             Assert.Equal(new[] { "M1", "R1", "Mia Moss" }, new[] { user.MasterCustomerId, user.OrderNo, user.LabelName });
             Assert.Null(EB.VerifyIfAlreadyRegistered(500, "N1", 0));
@@ -122,8 +122,8 @@ namespace Tests
         {
             Host.Begin();
             Code("USR", "QUESTION_CATEGORY", "GEN", description: "General");
-            Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 8, 'SHIRT', 'GEN', 'Shirt size?', 2, 'RADIO', 'SIZES', 'N', 'Y'), (500, 7, 'MEAL', 'GEN', 'Meals?', 1, 'CHECKBOX', 'MEALS', 'Y', 'Y')");
-            Sql("INSERT INTO APP_SUBCODE VALUES ('MTG', 'Q', 'MEALS', 'VEG', 'Vegetarian', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'GF', 'Gluten free', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'FISH', 'Fish', 'Y', 'Y'), "
+            Data.Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 8, 'SHIRT', 'GEN', 'Shirt size?', 2, 'RADIO', 'SIZES', 'N', 'Y'), (500, 7, 'MEAL', 'GEN', 'Meals?', 1, 'CHECKBOX', 'MEALS', 'Y', 'Y')");
+            Data.Sql("INSERT INTO APP_SUBCODE VALUES ('MTG', 'Q', 'MEALS', 'VEG', 'Vegetarian', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'GF', 'Gluten free', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'FISH', 'Fish', 'Y', 'Y'), "
                 + "('MTG', 'Q', 'SIZES', 'M', 'Medium', 'Y', 'Y'), ('MTG', 'Q', 'SIZES', 'L', 'Large', 'Y', 'Y')");
             Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 7, "Meals?", 1, "MEAL", "", "VEG GF", "", 500, null));
             Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 8, "Shirt size?", 2, "SHIRT", "L", "Large", "", 500, null));
@@ -230,8 +230,8 @@ namespace Tests
             Rate(501, "LIST", 50m, 0);
             Rate(501, "MEMBER", 40m, 0);
             Rate(502, "LIST", 0m, 0);
-            Sql("INSERT INTO PRODUCT (PRODUCT_ID, PRODUCT_CODE, PARENT_PRODUCT, PRODUCT_STATUS_CODE, AVAILABLE_DATE) VALUES (500, 'AN30', 'AN30', 'A', '2020-01-01'), (501, 'AN30-W', 'AN30', 'A', '2020-01-01'), (502, 'AN30-O', 'AN30', 'A', '2020-01-01')");
-            Sql("INSERT INTO MTG_PRODUCT VALUES (501, @p0), (502, @p1)", Start.AddHours(3), Start.AddHours(1));
+            Data.Sql("INSERT INTO PRODUCT (PRODUCT_ID, PRODUCT_CODE, PARENT_PRODUCT, PRODUCT_STATUS_CODE, AVAILABLE_DATE) VALUES (500, 'AN30', 'AN30', 'A', '2020-01-01'), (501, 'AN30-W', 'AN30', 'A', '2020-01-01'), (502, 'AN30-O', 'AN30', 'A', '2020-01-01')");
+            Data.Sql("INSERT INTO MTG_PRODUCT VALUES (501, @p0), (502, @p1)", Start.AddHours(3), Start.AddHours(1));
         }
 
         static IProduct Product(long id, string code, string parent, string name, DateTime start, params string[] speakers)
@@ -338,9 +338,5 @@ namespace Tests
 
         static string Setting(string name) => System.Configuration.ConfigurationManager.AppSettings[name];
 
-        static void Sql(string sql, params object[] values)
-        {
-            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
-        }
     }
 }

@@ -32,9 +32,9 @@ namespace Tests
             Line("M3", "O2", 10, "A", "LIST", "2YEAR");
             Row<IOrderDetail>("OrderDetails", "M1", d => { d.OrderNumber = "O5"; d.OrderLineNumber = 1; d.ProductId = 20; d.LineStatusCodeString = "A"; d.CycleBeginDate = Today.AddDays(-30); d.CycleEndDate = Today.AddDays(335); });
             Line("M2", "O3", 10, "P");
-            Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail')");
-            Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_ACTIVE_SIAM_MEMBERSHIP_VW VALUES ('M1', 0)");
-            Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_FUTURE_SIAM_MEMBERSHIP_VW VALUES ('M3', 0)");
+            Data.Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail')");
+            Data.Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_ACTIVE_SIAM_MEMBERSHIP_VW VALUES ('M1', 0)");
+            Data.Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_FUTURE_SIAM_MEMBERSHIP_VW VALUES ('M3', 0)");
             Row<IMembershipInfoView>("MembershipInfoViewList", "M1", v => { v.OrderNumber = "O1"; v.ProductTypeCodeString = "INDIV"; v.CycleEndDate = Today.AddDays(65); });
             Row<IMembershipInfoView>("MembershipInfoViewList", "M2", v => v.OrderNumber = "O3");
             Row<ICustomerSubscriptionInfoView>("CustomerSubscriptionInfoViewList", "M1", s => { s.ShortName = "Rail Journal"; s.CycleEndDate = Today.AddDays(100); });
@@ -70,11 +70,11 @@ namespace Tests
             Domestic("USA");
             Product(10, "MBR", "INDIVIDUAL", "REG");
             RateCode(10, "MEMBER", "1YEAR", 150m, 12);
-            Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE) VALUES (10, 'MEMBER', '1YEAR', 12, 150)");
+            Data.Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE) VALUES (10, 'MEMBER', '1YEAR', 12, 150)");
             var renewal = Today.AddDays(65);
-            Sql("INSERT INTO PRODUCT VALUES (20, 'SIAG-R', 'ATA', 'MBR', 'SIAG', 'Rail group', 'Rail interest group', 'A', 'Y', NULL, NULL)," +
+            Data.Sql("INSERT INTO PRODUCT VALUES (20, 'SIAG-R', 'ATA', 'MBR', 'SIAG', 'Rail group', 'Rail interest group', 'A', 'Y', NULL, NULL)," +
                 " (40, 'J-RAIL', 'ATA', 'SUB', 'JOURNAL', 'Rail Journal - 18 Month', 'Rail Journal', 'A', 'Y', NULL, NULL)");
-            Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE, BEGIN_DATE, END_DATE) VALUES" +
+            Data.Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE, BEGIN_DATE, END_DATE) VALUES" +
                 " (20, 'MEMBER', '12MD', 12, 25, NULL, @p0), (20, 'MEMBER', '12MF', 12, 35, NULL, @p0), (20, 'MEMBER', '12MD', 12, 30, @p1, NULL)," +
                 " (40, 'MEMBER', '12MD', 12, 36, NULL, NULL), (40, 'MEMBER', '15MD', 15, 45, NULL, NULL), (40, 'MEMBER', '18MD', 18, 54, NULL, NULL)",
                 renewal.AddDays(-1), renewal);
@@ -122,8 +122,8 @@ namespace Tests
             Assert.Equal("P10", EB.GetProductCode(10));
             Assert.Equal("", EB.GetProductCode(99));
             Assert.Equal(10, EAP.GetMBRProduct(10)[0].ProductId);
-            Sql("INSERT INTO USR_VELNEVEX_WEB_SUBSCRIPTIONS_VW VALUES (40, 'Rail Journal'), (41, 'Air Journal')");
-            Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail'), (21, 'Rail SIAG'), (10, 'Individual')");
+            Data.Sql("INSERT INTO USR_VELNEVEX_WEB_SUBSCRIPTIONS_VW VALUES (40, 'Rail Journal'), (41, 'Air Journal')");
+            Data.Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail'), (21, 'Rail SIAG'), (10, 'Individual')");
             Assert.Equal(new[] { 40m, 41m }, EAP.GetAllJournals());
             Assert.Equal(new[] { 20m, 21m }, EAP.GetAllGroups());
             Assert.True(EB.isOutreachMembership(12) && !EB.isOutreachMembership(10));
@@ -243,11 +243,6 @@ namespace Tests
         }
 
         // ---- data the tests put into the stand-ins
-
-        static void Sql(string sql, params object[] values)
-        {
-            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
-        }
 
         static string Offers(EAP.Response response)
         {

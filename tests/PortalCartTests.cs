@@ -92,8 +92,8 @@ namespace Tests
             Host.Begin();
             Products();
             string book = Order(new DateTime(2024, 1, 10), 600), files = Order(new DateTime(2024, 3, 10), 700, 701);
-            Sql("INSERT INTO ORDER_MASTER VALUES (@p0, 'M1', 0, 'M1', 0)", files);
-            Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, SUBSYSTEM, LINE_STATUS_CODE) VALUES (@p0, 1, 700, 'ECD', 'A'), (@p0, 2, 701, 'ECD', 'A')", files);
+            Data.Sql("INSERT INTO ORDER_MASTER VALUES (@p0, 'M1', 0, 'M1', 0)", files);
+            Data.Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, SUBSYSTEM, LINE_STATUS_CODE) VALUES (@p0, 1, 700, 'ECD', 'A'), (@p0, 2, 701, 'ECD', 'A')", files);
             foreach (var o in new[] { Tuple.Create(book, "INV"), Tuple.Create(files, "ECD") })
             {
                 var views = Data.Collection<IOrderDetailInfoViewList>("OrderDetailInfoViewList");
@@ -180,11 +180,6 @@ namespace Tests
             }
             orders.Save();
             return order.OrderNumber;
-        }
-
-        static void Sql(string sql, params object[] values)
-        {
-            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
         }
 
         static OrderEntryParameters Line(long productId)

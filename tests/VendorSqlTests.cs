@@ -34,11 +34,11 @@ namespace Tests
             Member("1002", "Acme Tools", "Equipment", "Tools");
             Member("1003", "Beta Freight", "Freight Services", "Rail");
             Member("1004", "Acme Freight West", "Freight Services", "Trucking", line: "C");
-            Sql("INSERT INTO APP_CODE VALUES ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'Freight Services', 'DIR')");
-            Sql("INSERT INTO APP_SUBCODE VALUES ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'TRUCK', 'Trucking', 'Y', 'Y'), ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'RAIL', 'Rail', 'Y', 'Y')");
-            Sql("INSERT INTO CUS_DEMOGRAPHIC VALUES ('1001', 0, 'FOCUS', 'TRUCK'), ('1003', 0, 'FOCUS', 'RAIL')");
-            Sql("INSERT INTO ORD_MEMBERSHIP_INFO_VW VALUES ('E1', 0, 1, 'ATA', 'A', @p0, @p1), ('E1', 0, 2, 'TMC', 'A', '2001-01-01', '2001-12-31')", YearStart, YearEnd);
-            Sql("INSERT INTO VW_ATA_User_Mbr_IMS_Directory_Movers VALUES ('E1', '1001', 'Acme Freight')");
+            Data.Sql("INSERT INTO APP_CODE VALUES ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'Freight Services', 'DIR')");
+            Data.Sql("INSERT INTO APP_SUBCODE VALUES ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'TRUCK', 'Trucking', 'Y', 'Y'), ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'RAIL', 'Rail', 'Y', 'Y')");
+            Data.Sql("INSERT INTO CUS_DEMOGRAPHIC VALUES ('1001', 0, 'FOCUS', 'TRUCK'), ('1003', 0, 'FOCUS', 'RAIL')");
+            Data.Sql("INSERT INTO ORD_MEMBERSHIP_INFO_VW VALUES ('E1', 0, 1, 'ATA', 'A', @p0, @p1), ('E1', 0, 2, 'TMC', 'A', '2001-01-01', '2001-12-31')", YearStart, YearEnd);
+            Data.Sql("INSERT INTO VW_ATA_User_Mbr_IMS_Directory_Movers VALUES ('E1', '1001', 'Acme Freight')");
             Assert.Equal("ATA", EAP.GetParentProduct("E1").Single()["PARENT_PRODUCT"]);
             Assert.Equal("1001", EAP.IsUserMOVMember("E1").Single()["AgentMCID"]);
 
@@ -66,25 +66,25 @@ namespace Tests
             Mover("A3", "Movers Inc", "Independ", "Independent", "TX", "75002");
             Mover("A4", "Mover Solo", null, "Independent", "KS", "66002");
             Mover("A5", "Haulers", "P2", "Other Co", "TX", "75003");
-            Sql("INSERT INTO APP_STATE VALUES ('USA', 'TX', 'Texas'), ('CAN', 'ON', 'Ontario')");
+            Data.Sql("INSERT INTO APP_STATE VALUES ('USA', 'TX', 'Texas'), ('CAN', 'ON', 'Ontario')");
             var parent = (string)EAP.GetMOSParentCompanies().First(r => (string)r["ParentName"] == "Parent Co")["ParentMCID"];
             var state = (string)EAP.GetMOSCompanyStates().Single()["STATE_CODE"];
             Assert.Equal(new[] { "Mover One" }, EAP.SearchMOSMembers("mover", parent, state).Select(r => r["AgentName"]));
             Assert.Equal(new[] { "Movers Inc", "Mover Solo" }, EAP.SearchMOSMembers(null, "Independ", null).Select(r => r["AgentName"]));
             Assert.Equal(new[] { "Movers Inc" }, EAP.SearchProMoverMembers("mover", "", "TX", "5002").Select(r => r["AgentName"]));
             Assert.Equal(new[] { "A1", "A2", "A3", "A4", "A5" }, EAP.GetAllMOSMembers().Select(r => r["AgentMCID"]));
-            Sql("UPDATE VW_ATA_User_Mbr_Directory_MOV SET Prd_Description = 'Moving ' || AgentMCID; UPDATE VW_ATA_User_Directory_PROMOVER_Sub SET Long_Name = 'Pro ' || AgentMCID");
-            Sql("INSERT INTO CUS_BIOGRAPHY VALUES ('A1', 'Since 1950'), ('A1', 'Family owned')");
-            Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, FACEBOOK) VALUES (1, 'A1', 'fb/moverone')");
+            Data.Sql("UPDATE VW_ATA_User_Mbr_Directory_MOV SET Prd_Description = 'Moving ' || AgentMCID; UPDATE VW_ATA_User_Directory_PROMOVER_Sub SET Long_Name = 'Pro ' || AgentMCID");
+            Data.Sql("INSERT INTO CUS_BIOGRAPHY VALUES ('A1', 'Since 1950'), ('A1', 'Family owned')");
+            Data.Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, FACEBOOK) VALUES (1, 'A1', 'fb/moverone')");
             var details = EAP.GetMOSMemberDetails("A1").Single();
             Assert.Equal(("Mover One", "fb/moverone"), (details["AgentName"], details["FACEBOOK"]));
             Assert.Contains(details["COMMENTS"], new[] { "Since 1950", "Family owned" });
             Assert.Equal("Moving A2", EAP.GetMOSMemberDetails("A2").Single()["COMMENTS"]);
             Assert.Equal("Pro A2", EAP.GetProMoverMemberDetails("A2").Single()["COMMENTS"]);
             Assert.Empty(EAP.GetMOSMemberDetails("A9"));
-            Sql("INSERT INTO VIew_ATA_subscription_boc3 VALUES ('A1', 'Mover One'), ('A5', 'Haulers')");
-            Sql("INSERT INTO CUS_ADDRESS_DETAIL VALUES ('A1', 11, 0, 'Mover One LLC'), ('A5', 15, 0, 'Haulers Ltd'), ('A5', 16, 1, 'Zed')");
-            Sql("INSERT INTO CUS_ADDRESS (CUS_ADDRESS_ID, CITY) VALUES (11, 'Dallas'), (15, 'Tulsa'), (16, 'Waco')");
+            Data.Sql("INSERT INTO VIew_ATA_subscription_boc3 VALUES ('A1', 'Mover One'), ('A5', 'Haulers')");
+            Data.Sql("INSERT INTO CUS_ADDRESS_DETAIL VALUES ('A1', 11, 0, 'Mover One LLC'), ('A5', 15, 0, 'Haulers Ltd'), ('A5', 16, 1, 'Zed')");
+            Data.Sql("INSERT INTO CUS_ADDRESS (CUS_ADDRESS_ID, CITY) VALUES (11, 'Dallas'), (15, 'Tulsa'), (16, 'Waco')");
             Assert.Equal(new[] { "Haulers Ltd", "Mover One LLC" }, EAP.GetAllBOC3Members().Select(r => r["CNAME"]));
 
             Councillor("S1", "Ann", "Smith", "SMC");
@@ -95,8 +95,8 @@ namespace Tests
             var council = EAP.GetCouncilMembers("SMC", new Dictionary<string, object> { { "Letter", "S" } });
             Assert.Equal(new[] { "Smith", "Stone" }, council.Select(r => r["LastName"]));
             Assert.Equal("Stone", EAP.GetCouncilMember("SMC", "S2").Single()["LastName"]);
-            Sql("INSERT INTO PRODUCT (PRODUCT_ID, PARENT_PRODUCT, VALID_FLAG) VALUES (1, 'TMC', 'Y'), (2, 'TMC', 'Y'), (3, 'TMC', 'N'), (4, 'SMC', 'Y'), (5, 'TMC', 'Y')");
-            Sql("INSERT INTO MBR_PRODUCT VALUES (1, 'OO', 'A'), (2, 'OO', 'B'), (3, 'SE', NULL), (4, 'SP', NULL), (5, 'GOLD', NULL)");
+            Data.Sql("INSERT INTO PRODUCT (PRODUCT_ID, PARENT_PRODUCT, VALID_FLAG) VALUES (1, 'TMC', 'Y'), (2, 'TMC', 'Y'), (3, 'TMC', 'N'), (4, 'SMC', 'Y'), (5, 'TMC', 'Y')");
+            Data.Sql("INSERT INTO MBR_PRODUCT VALUES (1, 'OO', 'A'), (2, 'OO', 'B'), (3, 'SE', NULL), (4, 'SP', NULL), (5, 'GOLD', NULL)");
             Assert.Equal(new[] { "GOLD GOLD", "OO Owner Operator" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
         }
 
@@ -142,35 +142,30 @@ namespace Tests
         static string YearEnd => System.DateTime.Now.Year + "-12-31 00:00:00";
 
         /// <summary>Runs SQL with values bound as @p0, @p1, ...</summary>
-        static void Sql(string sql, params object[] values)
-        {
-            SqlEngine.Execute(sql, values.Select((v, i) => new { v, i }).ToDictionary(x => "p" + x.i, x => x.v));
-        }
-
         static IEnumerable<object> Names(IEnumerable<System.Data.DataRow> rows) => rows.Select(r => r["Company_Label_Name"]);
 
         /// <summary>A member company of the current cycle, with its address and business focus.</summary>
         static void Member(string id, string name, string focus, string subfocus, string web = null, string line = "A")
         {
-            Sql("INSERT INTO View_ATA_MBR_LIST (SHIP_MASTER_CUSTOMER_ID, LABEL_NAME, SHIP_ADDRESS_ID, PARENT_PRODUCT, LINE_STATUS_CODE, ORDER_STATUS_CODE, LEVEL2, LEVEL3, CYCLE_BEGIN_DATE, CYCLE_END_DATE) "
+            Data.Sql("INSERT INTO View_ATA_MBR_LIST (SHIP_MASTER_CUSTOMER_ID, LABEL_NAME, SHIP_ADDRESS_ID, PARENT_PRODUCT, LINE_STATUS_CODE, ORDER_STATUS_CODE, LEVEL2, LEVEL3, CYCLE_BEGIN_DATE, CYCLE_END_DATE) "
                 + "VALUES (@p0, @p1, 1, 'ATA', @p2, 'A', 'AL', 'REG', @p3, @p4)", id, name, line, YearStart, YearEnd);
-            Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, ADDRESS_1, WEB) VALUES (1, @p0, '1 Main St', @p1)", id, web);
-            Sql("INSERT INTO View_ATA_NT_ALBusinessFocus_New VALUES (@p0, @p1, @p2)", id, focus, subfocus);
+            Data.Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, ADDRESS_1, WEB) VALUES (1, @p0, '1 Main St', @p1)", id, web);
+            Data.Sql("INSERT INTO View_ATA_NT_ALBusinessFocus_New VALUES (@p0, @p1, @p2)", id, focus, subfocus);
         }
 
         /// <summary>A company in the movers' and the ProMover directories.</summary>
         static void Mover(string id, string name, string parentId, string parent, string state, string zip)
         {
             foreach (var view in new[] { "VW_ATA_User_Mbr_Directory_MOV", "VW_ATA_User_Directory_PROMOVER_Sub" })
-                Sql("INSERT INTO " + view + " (AgentMCID, AgentName, ParentMCID, ParentName, State, POSTAL_CODE) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", id, name, parentId, parent, state, zip);
+                Data.Sql("INSERT INTO " + view + " (AgentMCID, AgentName, ParentMCID, ParentName, State, POSTAL_CODE) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", id, name, parentId, parent, state, zip);
         }
 
         /// <summary>A council member: a current-year membership order of the council's parent product.</summary>
         static void Councillor(string id, string first, string last, string council, string status = "A", string company = null, string state = "TX", string level1 = "FLEET")
         {
-            Sql("INSERT INTO View_ATA_PKG_ORDER (ORDER_NO, SHIP_MASTER_CUSTOMER_ID, SHIP_ADDRESS_ID, FIRST_NAME, LAST_NAME, COMPANY_NAME, SUBSYSTEM, PARENT_PRODUCT, ORDER_STATUS_CODE, LINE_STATUS_CODE, LEVEL1, CYCLE_BEGIN_DATE, CYCLE_END_DATE) "
+            Data.Sql("INSERT INTO View_ATA_PKG_ORDER (ORDER_NO, SHIP_MASTER_CUSTOMER_ID, SHIP_ADDRESS_ID, FIRST_NAME, LAST_NAME, COMPANY_NAME, SUBSYSTEM, PARENT_PRODUCT, ORDER_STATUS_CODE, LINE_STATUS_CODE, LEVEL1, CYCLE_BEGIN_DATE, CYCLE_END_DATE) "
                 + "VALUES ('O' || @p0, @p0, 7, @p1, @p2, @p3, 'MBR', @p4, @p5, 'A', @p6, @p7, @p8)", id, first, last, company, council, status, level1, YearStart, YearEnd);
-            Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, COMPANY_NAME, STATE) VALUES (7, @p0, @p1, @p2)", id, company, state);
+            Data.Sql("INSERT INTO [View_ATA_PKG_ADDR_PFE V2] (CUS_ADDRESS_ID, MASTER_CUSTOMER_ID, COMPANY_NAME, STATE) VALUES (7, @p0, @p1, @p2)", id, company, state);
         }
     }
 }
