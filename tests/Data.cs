@@ -1,5 +1,6 @@
 using System.Linq;
 using TIMSS.API.ApplicationInfo;
+using TIMSS.API.CustomerInfo;
 using TIMSS.Enumerations;
 
 namespace Tests
@@ -22,6 +23,26 @@ namespace Tests
             c.SubsystemString = subsystem; c.Type = type; c.Code = code; c.Description = description;
             c.ActiveFlag = true; c.AvailableToWebFlag = web;
             codes.Save();
+        }
+
+        /// <summary>The code lists that the customer jobs set: address, communication, phone and relationship types, the
+        /// address status GOOD, the class INDIV and status ACTIVE of a new customer, the relationship codes of chapters, employers and referrals, and the country USA.</summary>
+        public static void CustomerCodes()
+        {
+            foreach (string code in new[] { "ADDRESS_TYPE HOME", "ADDRESS_TYPE WORK", "ADDRESS_TYPE BLANK", "ADDRESS_STATUS GOOD", "COMM_TYPE PHONE", "COMM_TYPE EMAIL", "COMM_LOCATION HOME",
+                "COMM_LOCATION WORK", "COMM_LOCATION BUSINESS", "PHONE_TYPE MOBILE", "PHONE_TYPE HOME", "PREFERRED_COMM_METHOD EMAIL", "CUSTOMER_CLASS INDIV", "CUSTOMER_STATUS ACTIVE", "RELATIONSHIP_TYPE CHAPTER", "RELATIONSHIP_TYPE EMPLOYMENT", "RELATIONSHIP_TYPE MGAM" })
+                AppCode("CUS", code.Split(' ')[0], code.Split(' ')[1], code.Split(' ')[1]);
+            var relationships = Collection<ICustomerRelationshipCodes>("CustomerRelationshipCodes");
+            foreach (string code in new[] { "CHAPTER MEMBER Member", "CHAPTER CHAPTER Chapter", "EMPLOYMENT EMPLOYEE Employee", "Employment Employer Employer", "MGAM MNOMINEE1 Nominee", "MGAM MNOMINATOR Nominator" })
+            {
+                var r = (ICustomerRelationshipCode)relationships.AddNew();
+                r.RelationshipType = code.Split(' ')[0]; r.RelationshipCode = code.Split(' ')[1]; r.RelationshipCodeDescription = code.Split(' ')[2]; r.ActiveFlag = true;
+            }
+            relationships.Save();
+            var countries = Collection<IApplicationCountries>("ApplicationCountries");
+            var usa = (IApplicationCountry)countries.AddNew();
+            usa.CountryCode = "USA"; usa.CountryDescription = "United States"; usa.ActiveFlag = true;
+            countries.Save();
         }
     }
 }

@@ -100,7 +100,7 @@ namespace Tests
             Assert.Null(EB.VerifyIfAlreadyRegistered(500, "N1", 0));
 
             Line("R1", 1, 500, "AN30");
-            var session = Line("R1", 2, 501, "AN30-W");
+            Line("R1", 2, 501, "AN30-W");
             var meeting = EB.GetProducts(500, new List<UserInfo> { user }, false).Single();
             Assert.Equal(2, meeting.Badges.Count(b => b.FullName == "Mia Moss"));   // an order with no saved badges: all slots from the profile
             meeting.Badges[1].FullName = "Guest One";
@@ -113,7 +113,9 @@ namespace Tests
             Assert.Equal(new[] { "Mia Moss", "Guest One" }, EB.GetProducts(500, new List<UserInfo> { user }, false)[0].Badges.Select(b => b.FullName));
             var badges = EB.GetBadges(user, 500, 3);   // the saved badges, then slots from the profile up to 3
             Assert.Equal(new[] { "Mia Moss:R1", "Guest One:R1", "Mia Moss:" }, badges.Select(b => b.FullName + ":" + b.OrderNo));
-            Assert.Equal(2, session.Badges.Count);
+            var lines = Data.Collection<IOrderDetails>("OrderDetails");
+            lines.Fill();
+            Assert.Equal(new[] { 2, 2 }, lines.Cast<IOrderDetail>().Select(l => l.Badges.Count));   // each line's badges, saved once
             Assert.True(EAP.APISaveBadgesInExistingOrder("R1", 2, new List<SavedBadgeParameters> { new SavedBadgeParameters { FullName = "Guest Two" } }));
         }
 
@@ -175,6 +177,7 @@ namespace Tests
             var session = Host.Begin();
             Meeting();
             var batch = Receipts(("VISA", "Visa", true), ("CHK", "Check", false));
+            Data.AppCode("FAR", "RECEIPT_TYPE", "VISA", "Visa");
             Code("ORD", "MARKET", "SPRING");
             Order("R1", "M1", 500, 501);
             Assert.Equal(450m, EB.APIGetOrderSummary("R1").TotalAmountDue);   // the review reads the order into the session
@@ -219,9 +222,8 @@ namespace Tests
 
         static void Meeting()
         {
-            var meeting = Product(500, "AN30", "AN30", "Annual Meeting", Start);
-            meeting.WebControl.WebLongText.Text = "Three days of talks";
-            Product(501, "AN30-W", "AN30", "Workshop", Start.AddHours(3), "Dr. Ada Lane", "Bo Reyes").WebControl.WebShortText.Text = "Hands-on";
+            Product(500, "AN30", "AN30", "Annual Meeting", Start, p => p.WebControl.WebLongText.Text = "Three days of talks");
+            Product(501, "AN30-W", "AN30", "Workshop", Start.AddHours(3), p => p.WebControl.WebShortText.Text = "Hands-on", "Dr. Ada Lane", "Bo Reyes");
             Product(502, "AN30-O", "AN30", "Opening", Start.AddHours(1));
             Structure("LIST", false);
             Structure("MEMBER", true);
@@ -234,13 +236,13 @@ namespace Tests
             Data.Sql("INSERT INTO MTG_PRODUCT VALUES (501, @p0), (502, @p1)", Start.AddHours(3), Start.AddHours(1));
         }
 
-        static IProduct Product(long id, string code, string parent, string name, DateTime start, params string[] speakers)
+        static IProduct Product(long id, string code, string parent, string name, DateTime start, Action<IProduct> set = null, params string[] speakers)
         {
             var products = Data.Collection<IProducts>("Products");
             var p = (IProduct)products.AddNew();
             p.ProductId = id; p.ProductCode = code; p.ParentProduct = parent; p.LongName = name; p.ShortName = code;
             p.SubsystemString = "MTG"; p.MasterProductFlag = code == parent; p.ProductTypeCodeString = "MEETING";
-            VendorProxy.Of(p)["ProductStatusCode"] = "A";
+            VendorProxy.Of(p)["ProductStatusCode"] = "A"; p.AvailableDate = new DateTime(2020, 1, 1);
             p.MeetingStartDate = p.MeetingProduct.StartDate = start; p.MeetingProduct.EndDate = start.AddHours(2);
             p.MeetingProduct.FacilityLabelName = "Hall A"; p.MeetingProduct.Capacity = 100;
             p.WebControl.EcommerceFlag = true; p.WebControl.EcommerceBeginDate = DateTime.Today.AddDays(-1);
@@ -249,6 +251,7 @@ namespace Tests
                 var c = (IProductRelatedCustomer)p.RelatedCustomers.AddNew();
                 c.CusrelationCodeString = "Speaker"; c.LabelName = speaker;
             }
+            set?.Invoke(p);
             products.Save();
             return p;
         }
@@ -317,14 +320,15 @@ namespace Tests
             var unit = (IApplicationOrganizationUnit)units.AddNew();
             VendorProxy.Of(unit)["OrganizationId"] = VendorProxy.Of(unit)["OrganizationUnitId"] = "ATA";
             units.Save();
-            var batch = unit.SetCurrentECommerceBatch()[0];
+            var batches = unit.SetCurrentECommerceBatch();
             foreach (var t in types)
             {
-                var d = (TIMSS.API.AccountingInfo.IARBatchDetail)batch.Details.AddNew();
+                var d = (TIMSS.API.AccountingInfo.IARBatchDetail)batches[0].Details.AddNew();
                 d.CurrencyCodeString = "USD"; VendorProxy.Of(d)["ReceiptTypeCodeString"] = t.code;
                 d.ReceiptTypeInfo.WebDescription = t.description; d.ReceiptTypeInfo.CreditCardReceiptFlag = t.card;
             }
-            return batch;
+            batches.Save();
+            return (TIMSS.API.AccountingInfo.IARBatch)VendorStore.Get("FinancialBatches").Single();
         }
 
         static void Code(string subsystem, string type, string code, string instruction = null, string option1 = null, string description = null)

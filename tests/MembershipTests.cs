@@ -35,8 +35,8 @@ namespace Tests
             Data.Sql("INSERT INTO USR_VELNEVEX_WEB_MBR_PRODUCT_VW VALUES (20, 'SIAG Rail')");
             Data.Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_ACTIVE_SIAM_MEMBERSHIP_VW VALUES ('M1', 0)");
             Data.Sql("INSERT INTO USR_SIAM_WEB_USERS_WITH_FUTURE_SIAM_MEMBERSHIP_VW VALUES ('M3', 0)");
-            Row<IMembershipInfoView>("MembershipInfoViewList", "M1", v => { v.OrderNumber = "O1"; v.ProductTypeCodeString = "INDIV"; v.CycleEndDate = Today.AddDays(65); });
-            Row<IMembershipInfoView>("MembershipInfoViewList", "M2", v => v.OrderNumber = "O3");
+            MembershipView("M1", "O1", "A", Today.AddDays(65));
+            MembershipView("M2", "O3", "P", Today.AddDays(65));
             Row<ICustomerSubscriptionInfoView>("CustomerSubscriptionInfoViewList", "M1", s => { s.ShortName = "Rail Journal"; s.CycleEndDate = Today.AddDays(100); });
             Row<ICustomerSubscriptionInfoView>("CustomerSubscriptionInfoViewList", "M1", s => { s.ShortName = "Air Journal"; s.CycleEndDate = Today.AddDays(100); s.OptedOutDate = Today.AddDays(-1); });
             Row<TIMSS.API.Generated.WebInfo.IWebMembershipRenewalOrderView>("WebMembershipRenewalOrderViewList", "M1", r => { r.OrderNumber = "O4"; r.RateCodeString = "1YEAR"; });
@@ -106,8 +106,8 @@ namespace Tests
             outreach.Save();
             Product(10, "MBR", "INDIVIDUAL", "REG");
             Product(12, "MBR", "INDIVIDUAL", "OUT");
-            WebProduct(10, "MBR", "Individual", "INDIVIDUAL", 2);
-            WebProduct(11, "MBR", "Student", "INDIVIDUAL", 1);
+            WebProduct(10, "MBR", "Individual", "INDIVIDUAL", 2, "REG");
+            WebProduct(11, "MBR", "Student", "INDIVIDUAL", 1, "STU");
             WebProduct(30, "MBR", "Corporate", "CORPORATE", 3);
             WebProduct(50, "FND", "Scholarship fund", null, 0);
             WebProduct(51, "FND", "Building fund", null, 0);
@@ -229,6 +229,10 @@ namespace Tests
             Assert.Equal(("Acme Freight", "C9", "Corporate membership"), (order.LabelName, order.ShipMasterCustomerId, order.ProductName));
             Assert.Null(EB.GetSubcriptionOrderbyNumber("O7", 2));
 
+            var structures = Data.Collection<IRateStructures>("RateStructures");
+            ((IRateStructure)structures.AddNew()).RateStructure = "MEMBER";
+            structures.Save();
+            RateCode(40, "MEMBER", "GOOD", 0m, 12);   // the journals' rate for members
             Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 40, 41 }));
             Assert.Equal("O7 1 E1 EMPLOYEE", string.Join(" ", SqlEngine.Execute("SELECT * FROM ORDER_MBR_ASSOCIATE").Tables[0].Rows[0].ItemArray.Where((v, i) => i < 3 || i == 7)));
             var line = (IOrderDetail)VendorStore.Get("OrderDetails").Single();
@@ -294,6 +298,16 @@ namespace Tests
             rows.Save();
         }
 
+        /// <summary>A row of the customer's membership view: a primary-level MBR line of the order, fulfilled.</summary>
+        static void MembershipView(string customer, string order, string status, DateTime end)
+        {
+            Row<IMembershipInfoView>("MembershipInfoViewList", customer, v =>
+            {
+                v.OrderNumber = order; v.ProductTypeCodeString = "INDIV"; v.CycleEndDate = end;
+                foreach (var column in new[] { "Subsystem MBR", "FulfillStatusCode A", "LineStatusCode " + status, "PrimaryLevel1Flag Y" }) VendorProxy.Of(v)[column.Split(' ')[0]] = column.Split(' ')[1];
+            });
+        }
+
         /// <summary>A customer's primary membership line (grace period 30 days after the cycle).</summary>
         static void Membership(string customer, string order, long product, DateTime begin, DateTime end, string fulfill = "A")
         {
@@ -328,16 +342,16 @@ namespace Tests
             var p = (IProduct)products.AddNew();
             p.ProductId = id; p.ProductCode = "P" + id; p.SubsystemString = subsystem;
             p.MembershipProduct.Level1 = level1; p.MembershipProduct.Level2 = level2;
-            VendorProxy.Of(p)["ProductStatusCode"] = "A";
+            VendorProxy.Of(p)["ProductStatusCode"] = "A"; p.AvailableDate = new DateTime(2020, 1, 1);
             products.Save();
         }
 
-        static void WebProduct(long id, string subsystem, string name, string level1, int sort)
+        static void WebProduct(long id, string subsystem, string name, string level1, int sort, string level2 = null)
         {
             var products = Data.Collection<ITmarWebProductViewList>("TmarWebProductViewList");
             var p = (ITmarWebProductView)products.AddNew();
             p.ProductId = id; p.ShortName = name; p.LongName = name + " membership";
-            VendorProxy.Of(p)["SubSystem"] = subsystem; VendorProxy.Of(p)["Level1"] = level1; VendorProxy.Of(p)["SpecialFeatureSort"] = sort;
+            VendorProxy.Of(p)["SubSystem"] = subsystem; VendorProxy.Of(p)["Level1"] = level1; VendorProxy.Of(p)["Level2"] = level2; VendorProxy.Of(p)["SpecialFeatureSort"] = sort;
             products.Save();
         }
 

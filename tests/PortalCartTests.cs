@@ -98,7 +98,7 @@ namespace Tests
             {
                 var views = Data.Collection<IOrderDetailInfoViewList>("OrderDetailInfoViewList");
                 var v = (IOrderDetailInfoView)views.AddNew();
-                v.OrderNumber = o.Item1; VendorProxy.Of(v)["BillMasterCustomerId"] = "M1"; VendorProxy.Of(v)["Subsystem"] = o.Item2;
+                v.OrderNumber = o.Item1; VendorProxy.Of(v)["BillMasterCustomerId"] = VendorProxy.Of(v)["ShipMasterCustomerId"] = "M1"; VendorProxy.Of(v)["Subsystem"] = o.Item2;
                 VendorProxy.Of(v)["OrderDate"] = o.Item1 == book ? new DateTime(2024, 1, 10) : new DateTime(2024, 3, 10);
                 views.Save();
             }
@@ -130,6 +130,8 @@ namespace Tests
 
         static void Products()
         {
+            Data.AppCode("FAR", "RECEIPT_TYPE", "VISA", "Visa");
+            Data.AppCode("ECD", "STATUS", "AVAILABLE", "Available"); Data.AppCode("ECD", "STATUS", "NOT_AVAILABLE", "Not available");
             Product(500, "MTG", 400m);
             Product(501, "MTG", 50m);
             Product(600, "INV", 20m);
@@ -142,12 +144,13 @@ namespace Tests
             structures.Save();
         }
 
-        static IProduct Product(long id, string subsystem, decimal price)
+        static IProduct Product(long id, string subsystem, decimal price, Action<IProduct> set = null)
         {
             var products = Data.Collection<IProducts>("Products");
             var p = (IProduct)products.AddNew();
             p.ProductId = id; p.ProductCode = "P" + id; p.ShortName = "Product " + id; p.SubsystemString = subsystem;
-            VendorProxy.Of(p)["ProductStatusCode"] = "A";
+            VendorProxy.Of(p)["ProductStatusCode"] = "A"; p.AvailableDate = new DateTime(2020, 1, 1);
+            set?.Invoke(p);
             products.Save();
             var rates = Data.Collection<IProductRateCodes>("ProductRateCodes");
             var r = (IProductRateCode)rates.AddNew();
@@ -161,9 +164,11 @@ namespace Tests
 
         static void File(long productId, long fileId, string name)
         {
-            var product = Product(productId, "ECD", 25m);
-            var file = (IDCDFileDetail)VendorProxy.Of(product.DCDFiles).AddNew();
-            file.FileId = fileId; file.FileName = name; file.DocumentTitle = name; file.DownloadsAllowed = 2; file.ProductId = productId;
+            Product(productId, "ECD", 25m, p =>
+            {
+                var file = (IDCDFileDetail)VendorProxy.Of(p.DCDFiles).AddNew();
+                file.FileId = fileId; file.FileName = name; file.DocumentTitle = name; file.DownloadsAllowed = 2; file.ProductId = productId;
+            });
         }
 
         /// <summary>An order of M1 saved through the vendor API as the portal makes it: one line per product, with its files.</summary>

@@ -15,17 +15,28 @@ namespace Tests
     /// <summary>Portal profile jobs (J17-J25), each on a customer stored in the vendor stand-in.</summary>
     public class ProfileTests
     {
-        static ICustomer Customer(string id, string label = "Pat Lee")
+        public ProfileTests()
+        {
+            Host.Begin();
+            Data.CustomerCodes();
+        }
+
+        static ICustomer Customer(string id, string label = "Pat Lee", Action<ICustomer> set = null)
         {
             var customers = Data.Collection<ICustomers>("Customers");
             var c = customers.AddNew();
             c.MasterCustomerId = id; c.FirstName = "Pat"; c.LastName = "Lee"; c.LabelName = label;
+            set?.Invoke(c);
             customers.Save();
             return c;
         }
 
         static void Demographic(string code, string subcode, string option1 = null)
         {
+            var known = Data.Collection<IApplicationCodes>("ApplicationCodes");
+            known.Filter.Add("Code", code);
+            known.Fill();
+            if (known.Count == 0) Data.AppCode("CUS", "DEMOGRAPHIC", code, code);
             var codes = Data.Collection<IApplicationSubcodes>("ApplicationSubcodes");
             var s = (IApplicationSubcode)codes.AddNew();
             s.Subsystem = "CUS"; s.Type = "DEMOGRAPHIC"; s.Code = code; s.Subcode = s.Description = subcode; s.Option1 = option1;
@@ -40,7 +51,6 @@ namespace Tests
         [Fact]
         public void AddressesAreAddedMadeDefaultEditedAndRemoved()
         {
-            Host.Begin();
             Customer("C1");
             Assert.True(EB.AddAddress(0, "C1", 0, "", "", "HOME", "1 Main St", "", "", "", "Springfield", "IL", "USA", "62701", false, false, true, "", false, "").Status);
             Assert.True(EB.AddAddress(0, "C1", 0, "", "", "WORK", "2 Oak Ave", "", "", "", "Peoria", "IL", "USA", "61602", false, false, true, "Acme", false, "").Status);
@@ -59,7 +69,6 @@ namespace Tests
         [Fact]
         public void ContactsKeepOnePrimaryAndPreferencesAndConsentAreRead()
         {
-            Host.Begin();
             Customer("C1");
             ContactInfo Phone(string location) => new ContactInfo { Type = "PHONE", Location = location, CountryCode = "USA", PhoneAreaCode = "555", PhoneNumber = "1234567", IsPrimary = true };
             Assert.True(AppProvider.SaveContact("C1", 0, Phone("WORK")).Status);
@@ -72,6 +81,7 @@ namespace Tests
             Assert.True(AppProvider.RemoveContact("C1", 0, Phone("WORK")).Status);
             Assert.Equal(2, AppProvider.GetContacts("C1", 0).Count);
 
+            Demographic("BALLOT", "PAPER");
             Assert.True(AppProvider.SaveCommPreferences("C1", 0, new CommunicationPreferences { AllowEmailFlag = true, PreferredCommMethodCode = "EMAIL", PreferredElectionMethodPaper = true }));
             var prefs = AppProvider.GetCusCommunicationPreferences("C1", 0);
             Assert.True(prefs.AllowEmailFlag && prefs.PreferredElectionMethodPaper);
@@ -83,7 +93,6 @@ namespace Tests
         [Fact]
         public void GdprConsentIsSavedThroughItsProcedure()
         {
-            Host.Begin();
             Customer("C1");
             Assert.False(EB.GetGDPR("C1", 0));
             Assert.True(EB.SaveGDPR("C1", 0));
@@ -93,7 +102,6 @@ namespace Tests
         [Fact]
         public void EmergencyContactsAreAddedReorderedAndRemoved()
         {
-            Host.Begin();
             Customer("C1");
             Assert.True(EB.AddEmergingContacts(0, "C1", 0, "Ann", "Sister", "MOBILE", "555-0101", 1, ""));
             Assert.True(EB.AddEmergingContacts(0, "C1", 0, "Bob", "Friend", "HOME", "555-0102", 2, ""));
@@ -104,6 +112,7 @@ namespace Tests
             Assert.True(AppProvider.RemoveEmergingContact(contacts[1].EmergencyContactId, "C1", 0));
             Assert.Equal("Bob", AppProvider.GetEmergingContacts("C1", 0).Single().ContactName);
 
+            Demographic("MTG_EC", "NAME");
             Assert.True(AppProvider.SaveDemographicEC("C1", 0, DemographicText: "Ann 555-0101").Success);
             Assert.True(AppProvider.SaveDemographicEC("C1", 0, DemographicText: "Bob 555-0102").Success);
             Assert.Equal("Bob 555-0102", AppProvider.GetDemographicEC("C1", 0));
@@ -112,9 +121,9 @@ namespace Tests
         [Fact]
         public void PersonalProfileIsSavedWithOneBirthYear()
         {
-            Host.Begin();
             Customer("C1");
             Data.AppCode("CUS", "GENDER", "F", "Female");
+            Demographic("BIRTHYEAR", "1979"); Demographic("BIRTHYEAR", "1980");
             var profile = new App.BO.Customer { MasterCustomerId = "C1", FirstName = "Patricia", LastName = "Lee", JobTitle = "Engineer", JobFunction = "ENG", Gender = "F", BirthYear = "1979" };
             Assert.True(EB.SaveCustomerDemographics(profile).Status);
             profile.BirthYear = "1980";
@@ -127,7 +136,6 @@ namespace Tests
         [Fact]
         public void SocietiesInterestsAndBallotAreCheckedAfterSaving()
         {
-            Host.Begin();
             Customer("C1");
             Demographic("SOCIETYMBR", "AGU", "RECIPROCAL"); Demographic("SOCIETYMBR", "GSA", "RECIPROCAL"); Demographic("SOCIETYMBR", "XYZ");
             Demographic("SCC", "WEB"); Demographic("SCC", "MAIL");
@@ -145,7 +153,6 @@ namespace Tests
         [Fact]
         public void EducationIsSavedListedAndDeleted()
         {
-            Host.Begin();
             Customer("C1");
             Data.AppCode("CUS", "PROG_DEGREE", "BS", "Bachelor of Science");
             Data.AppCode("CUS", "PROG_TYPE", "FT", "Full time");
@@ -160,29 +167,20 @@ namespace Tests
         [Fact]
         public void StudentChapterIsSavedListedAndDeleted()
         {
-            Host.Begin();
             Customer("C1");
-            var chapter = Customer("CH1", "Metro Chapter");
-            chapter.CustomerClassCodeString = "CHAPTER"; chapter.RecordType = "T"; chapter.CustomerStatusCodeString = "ACTIVE"; chapter.LastFirstName = "Metro Chapter";
+            Customer("CH1", "Metro Chapter", c => { c.CustomerClassCodeString = "CHAPTER"; c.RecordType = "T"; c.CustomerStatusCodeString = "ACTIVE"; c.LastFirstName = "Metro Chapter"; });
             var saved = EB.SaveStudentChapterMemberships("C1", 0, 0, "CH1", DateTime.Today.AddYears(-1), DateTime.Today.AddYears(1));
             var current = ((List<Chapter>)saved.Data).Single();
             Assert.Equal("CH1|Metro Chapter", current.RelatedMasterCustomerId + "|" + current.RelatedName);
             Assert.Equal("CH1", Prop(AppProvider.GetChapters().Single(), "value"));
             Assert.Equal("CH1", AppProvider.GetCustomerCurrentChapter("C1", 0)[0].RelatedMasterCustomerId);
             Assert.Empty((List<Chapter>)EB.DeleteRelationship("C1", 0, long.Parse(current.CustomerRelationshipId)).Data);
-
-            var codes = Data.Collection<ICustomerRelationshipCodes>("CustomerRelationshipCodes");
-            var code = (ICustomerRelationshipCode)codes.AddNew();
-            code.RelationshipCode = "Employer"; code.RelationshipCodeDescription = "Employer";
-            VendorProxy.Of(code)["RelationshipType"] = "Employment"; VendorProxy.Of(code)["ActiveFlag"] = true;
-            codes.Save();
             Assert.Equal("Employer", Prop(AppProvider.GetEmploymentTypes().Single(), "Type"));
         }
 
         [Fact]
         public void EmployerIsSavedListedAndEnded()
         {
-            Host.Begin();
             Customer("C1");
             Demographic("INDUSTRYCL", "TECH");   // the form's industry list
             var saved = EB.SaveEmployer("C1", 0, 0, "", "Acme", DateTime.Today.AddYears(-2), DateTime.MinValue, "", "", "", "", true);
@@ -195,27 +193,30 @@ namespace Tests
         [Fact]
         public void CommitteePositionsAreSplitIntoCurrentPastAndFuture()
         {
-            Host.Begin();
-            var member = Customer("C1");
-            Customer("COM1", "Budget Committee");
-            void Position(string code, DateTime begin, DateTime end)
+            void Position(ICustomer member, string code, DateTime begin, DateTime end)
             {
                 var p = (ICommitteeMember)member.CommitteeMemberships.AddNew();
                 p.CommitteeMasterCustomer = "COM1"; p.PositionCode = code; p.BeginDate = begin; p.EndDate = end;
             }
-            Position("CHAIR", DateTime.Today.AddYears(-1), DateTime.MinValue);   // no end date: current
-            Position("MEMBER", DateTime.Today.AddYears(-3), DateTime.Today.AddYears(-2));
-            Position("SECRETARY", DateTime.Today.AddMonths(1), DateTime.Today.AddYears(1));
+            Customer("C1", set: c =>
+            {
+                Position(c, "CHAIR", DateTime.Today.AddYears(-1), DateTime.MinValue);   // no end date: current
+                Position(c, "MEMBER", DateTime.Today.AddYears(-3), DateTime.Today.AddYears(-2));
+                Position(c, "SECRETARY", DateTime.Today.AddMonths(1), DateTime.Today.AddYears(1));
+            });
+            Customer("COM1", "Budget Committee");
             var info = AppProvider.GetCusCommitteesInfo("C1", 0);
             Assert.Equal("Budget Committee:CHAIR", info.CurrentPositions.Select(p => p.CommitteeName + ":" + p.Position).Single());
             Assert.Equal("MEMBER", info.PastPositions.Single().Position);
             Assert.Equal("SECRETARY", info.FuturePositions.Single().Position);
+            var stored = Data.Collection<ICustomers>("Customers");
+            stored.Fill("C1", 0);
+            Assert.Equal(DateTime.MinValue, stored[0].CommitteeMemberships[0].EndDate);   // the open end set in memory only, never saved
         }
 
         [Fact]
         public void ReferralIsCreatedAndReplaced()
         {
-            Host.Begin();
             Customer("C1");
             Assert.Null(EB.GetReferral("C1", 0));
             Assert.True(EB.CreateReferral("C1", 0, "Ann Bell", "ann@example.org").Success);

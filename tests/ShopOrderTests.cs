@@ -30,9 +30,9 @@ namespace Tests
         }
 
         /// <summary>A product with a LIST and a MEMBER rate STD (both shipped by UPS), in the vendor API and the shop database.</summary>
-        static IProduct Product(long id, string name, string subsystem, decimal list, decimal member)
+        static IProduct Product(long id, string name, string subsystem, decimal list, decimal member, Action<IProduct> set = null)
         {
-            var product = Add<IProduct>("Products", p => { p.ProductId = id; p.ShortName = name; p.SubsystemString = subsystem; VendorProxy.Of(p)["ProductStatusCode"] = "A"; });
+            var product = Add<IProduct>("Products", p => { p.ProductId = id; p.ShortName = name; p.SubsystemString = subsystem; VendorProxy.Of(p)["ProductStatusCode"] = "A"; p.AvailableDate = new DateTime(2020, 1, 1); set?.Invoke(p); });
             foreach (var rate in new[] { Tuple.Create("LIST", list), Tuple.Create("MEMBER", member) })
                 Add<IProductRateCode>("ProductRateCodes", r =>
                 {
@@ -63,12 +63,15 @@ namespace Tests
         /// <summary>Rate structures, product 1001 (list 50, member 40), member M1 and non-member N1, UPS at 5 a unit, 10% tax in the USA.</summary>
         static void Shop()
         {
+            Data.CustomerCodes();
+            Add<IBusinessObject>("ApplicationCurrencies", c => VendorProxy.Of(c)["CurrencyCode"] = "USD");
             Add<IRateStructure>("RateStructures", s => { s.RateStructure = "LIST"; s.DefaultStructureFlag = true; });
             Add<IRateStructure>("RateStructures", s => { s.RateStructure = "MEMBER"; s.MemberPriceFlag = true; });
             Product(1001, "Field Guide", "INV", 50, 40);
             Customer("M1", true);
             Customer("N1", false);
             Data.AppCode("ORD", "SHIP_VIA", "UPS", "UPS Ground");
+            Data.AppCode("FAR", "RECEIPT_TYPE", "VISA", "Visa");
             Add<IBusinessObject>("ShippingRates", r => { VendorProxy.Of(r)["ShipViaCode"] = "UPS"; VendorProxy.Of(r)["Amount"] = 5m; });
             Add<IBusinessObject>("TaxRates", r => { VendorProxy.Of(r)["CountryCode"] = "USA"; VendorProxy.Of(r)["Rate"] = 10m; });
         }
@@ -185,9 +188,11 @@ namespace Tests
         {
             var session = Host.Begin();
             Shop();
-            var webinar = Product(2001, "Webinar Recording", "ECD", 20, 15);
-            var file = (IDCDFileDetail)VendorProxy.Of(webinar.DCDFiles).AddNew();
-            file.FileId = 7; file.FileName = "talk.mp4"; file.DocumentTitle = "Talk"; file.DownloadsAllowed = 3; file.ProductId = 2001;
+            Product(2001, "Webinar Recording", "ECD", 20, 15, p =>
+            {
+                var file = (IDCDFileDetail)VendorProxy.Of(p.DCDFiles).AddNew();
+                file.FileId = 7; file.FileName = "talk.mp4"; file.DocumentTitle = "Talk"; file.DownloadsAllowed = 3; file.ProductId = 2001;
+            });
             FileService.Start();
             FileService.Put("DCDFiles/2001/talk.mp4", new byte[] { 1, 2, 3 });
             string o1 = Order("M1", new DateTime(2024, 1, 10), 1001), o2 = Order("M1", new DateTime(2024, 2, 10), 2001), o3 = Order("M1", new DateTime(2024, 3, 10), 2001, 1001, 2001);
@@ -231,12 +236,13 @@ namespace Tests
             Assert.Single(BusinessLayer.GetCustomerAddresses("M1", 0));
             Assert.True(Address("M1", "2 Mill Rd", false));
             var addresses = BusinessLayer.GetCustomerAddresses("M1", 0);
-            Assert.Equal(new[] { "1 Main St:True:True", "2 Mill Rd:False:True" }, addresses.Select(a => a.Address1 + ":" + a.ShipToFlag + ":" + a.BillToFlag));
+            Assert.Equal(new[] { "1 Main St:True:False", "2 Mill Rd:False:True" }, addresses.Select(a => a.Address1 + ":" + a.ShipToFlag + ":" + a.BillToFlag));   // the bill-to flag moved
             var mill = addresses[1];
             mill.ShipToFlag = true;
             Assert.True(new BusinessLayer().ChangeDefaultAddress(mill));
-            Assert.True(BusinessLayer.GetCustomerAddresses("M1", 0)[1].ShipToFlag);
+            Assert.Equal(new[] { "1 Main St:False:False", "2 Mill Rd:True:True" }, BusinessLayer.GetCustomerAddresses("M1", 0).Select(a => a.Address1 + ":" + a.ShipToFlag + ":" + a.BillToFlag));
 
+            Data.AppCode("CUS", "GENDER", "F", "Female");
             Assert.True(BusinessLayer.SaveCustomerDemographics(new Customer { MasterCustomerId = "M1", FirstName = "Ann", MiddleName = "B", LastName = "Smith", Prefix = "", Suffix = "", DOB = "05/17/1980", Race = "", Gender = "F", JobTitle = "Editor" }));
             info = (Customer)new CustomerProvider().GetCustomerInfo("M1");
             Assert.Equal(new object[] { "Smith", "B", "F", "Editor", 1980 }, new object[] { info.LastName, info.MiddleName, info.Gender, info.JobTitle, DateTime.Parse(info.DOB).Year });

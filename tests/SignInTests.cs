@@ -26,12 +26,13 @@ namespace Tests
             Assert.True(sso.TIMSSCustomerIdentifierSet("vendor", null, user, customerId).Result);
         }
 
-        static ICustomer Customer(string mcid, string first, string last, string email, string status = "ACTIVE")
+        static ICustomer Customer(string mcid, string first, string last, string email, string status = "ACTIVE", Action<ICustomer> set = null)
         {
             var customers = (ICustomers)TIMSS.Global.GetCollection("ATA", "ATA", NamespaceEnum.CustomerInfo, "Customers");
             ICustomer c = customers.AddNew();
             c.MasterCustomerId = mcid; c.FirstName = first; c.LastName = last; c.LabelName = first + " " + last;
             c.PrimaryEmailAddress = email; c.CustomerStatusCodeString = status; c.RecordType = "I"; c.CustomerClassCodeString = "INDIV";
+            set?.Invoke(c);
             Assert.True(customers.Save());
             return c;
         }
@@ -98,8 +99,7 @@ namespace Tests
         {
             Host.Begin();
             Data.AppCode("CUS", "GENDER", "F", "Female");
-            ICustomer jane = Customer("000123", "Jane", "Doe", "jane@example.org");
-            jane.GenderCodeString = "F"; jane.SSOWebUserID = "jdoe"; jane.PrimaryJobTitle = "Editor"; jane.BirthDate = new DateTime(1900, 1, 1);
+            Customer("000123", "Jane", "Doe", "jane@example.org", set: jane => { jane.GenderCodeString = "F"; jane.SSOWebUserID = "jdoe"; jane.PrimaryJobTitle = "Editor"; jane.BirthDate = new DateTime(1900, 1, 1); });
             Customer("000124", "Bob", "Roe", "bob@example.org", "INACTIVE");
             Account("jdoe", "Secret1!", "jane@example.org", "000123|0");
 
@@ -129,6 +129,7 @@ namespace Tests
         public void NewAccountsCreateTheCustomerAndTheSignInAccount()
         {
             Host.Begin();
+            Data.CustomerCodes();
             Data.AppCode("CUS", "GENDER", "F", "Female");
             Data.AppCode("CUS", "NAME_PREFIX", "DR", "Dr.");
             string error = null;

@@ -266,8 +266,10 @@ namespace TIMSS.API.CustomerInfo
 
     public interface ICustomerRelationshipCode : IBusinessObject
     {
+        string RelationshipType { get; set; }
         string RelationshipCode { get; set; }
         string RelationshipCodeDescription { get; set; }
+        bool ActiveFlag { get; set; }
     }
 
     public interface ICustomerEducationList : IBusinessObjectCollection

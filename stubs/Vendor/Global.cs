@@ -1,6 +1,7 @@
 // Stand-in for the vendor association-management API: the static entry points (start-up, collections by
 // name, SQL requests, financial batches), the enumerations, filter/sort/issue-response classes and the
-// small server helpers the data layers call. Collections are VendorProxy objects over VendorStore.
+// small server helpers the data layers call. Collections are VendorProxy objects over VendorStore. Nothing
+// works before the start-up (PersonifyInitializer.Initialize with a seat): GetCollection and App refuse.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,6 +15,7 @@ namespace TIMSS
     {
         public static IBusinessObjectCollection GetCollection(string organizationId, string organizationUnitId, NamespaceEnum ns, string collectionName)
         {
+            PersonifyInitializer.Check();
             return VendorProxy.New<IBusinessObjectCollection>(collectionName);
         }
 
@@ -22,7 +24,16 @@ namespace TIMSS
             return GetCollection(organizationId, organizationUnitId, ns, collectionName);
         }
 
-        public static readonly Application App = new Application();
+        static readonly Application app = new Application();
+
+        public static Application App
+        {
+            get
+            {
+                PersonifyInitializer.Check();
+                return app;
+            }
+        }
 
         public static DateTime ServerDateTime { get { return DateTime.Now; } }
 
@@ -103,7 +114,13 @@ namespace TIMSS
         {
             ConfigPath = configPath;
             Seat = seat;
-            Initialized = true;
+            Initialized = seat != null && seat.GetSeatInformation() != null && !string.IsNullOrEmpty(seat.GetSeatInformation().Login);
+        }
+
+        /// <summary>The API's refusal before the start-up.</summary>
+        internal static void Check()
+        {
+            if (!Initialized) throw new InvalidOperationException("The API has not been initialized: call PersonifyInitializer.Initialize with a seat first.");
         }
     }
 

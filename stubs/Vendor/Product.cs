@@ -24,6 +24,8 @@ namespace TIMSS.API.ProductInfo
         bool MasterProductFlag { get; set; }
         bool RenewableFlag { get; set; }
         bool DirectPriceUpdateFlag { get; set; }
+        DateTime AvailableDate { get; set; }
+        DateTime ExpirationDate { get; set; }
         DateTime MeetingStartDate { get; set; }
         IMeetingProduct MeetingProduct { get; }
         IMembershipProduct MembershipProduct { get; }

@@ -1,6 +1,9 @@
 // Stand-in for the vendor association-management API: the generic engine. One RealProxy serves every
 // declared vendor interface: properties live in a bag, collections hold rows, Fill reads and Save writes
 // the in-memory VendorStore by collection name, and server operations are handlers by method name.
+// As from the server, a read hands out copies of the stored objects (Fill, a copy's child objects); only Save
+// writes a copy's changes back. Filters name properties or the database's columns (ORDER_NO: OrderNumber); a
+// column that no property holds is an error. Validation rules (Rules) add issues when an object is validated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +23,7 @@ using TIMSS.Enumerations;
 
 namespace VendorStandIn
 {
+    static class Dbg { public static Exception T(Exception e) { System.IO.File.AppendAllText("/tmp/fce.log", e.Message + "\n" + string.Join("\n", new System.Diagnostics.StackTrace(1, false).ToString().Split('\n').Where(l => l.Contains("EVROLIN") || l.Contains("Shopping") || l.Contains("App.") || l.Contains("Tests.")).Take(2)) + "\n"); return e; } }
     /// <summary>The in-memory data of the stand-in: rows by collection name.</summary>
     public static class VendorStore
     {
@@ -33,6 +37,15 @@ namespace VendorStandIn
             List<object> rows;
             if (!Rows.TryGetValue(collectionName, out rows)) Rows[collectionName] = rows = new List<object>();
             return rows;
+        }
+
+        /// <summary>Stores a row in a collection, as a server operation writes it (a copy's changes go to its stored row).</summary>
+        public static object Put(string collectionName, object row)
+        {
+            object stored = VendorProxy.Store(row, new Dictionary<VendorProxy, VendorProxy>());
+            List<object> rows = Get(collectionName);
+            if (!rows.Contains(stored)) rows.Add(stored);
+            return stored;
         }
 
         /// <summary>Forgets all data and the card approval (for tests).</summary>
@@ -64,15 +77,28 @@ namespace VendorStandIn
         public static readonly Dictionary<string, Func<VendorProxy, object[], object>> Handlers = new Dictionary<string, Func<VendorProxy, object[], object>>();
         /// <summary>The card processor: AuthorizeCreditCard approves only when a test sets this.</summary>
         public static bool ApproveCards;
+        /// <summary>Validation rules: each may add issues to the object being validated (or its rows).</summary>
+        public static readonly List<Action<VendorProxy, bool>> Rules = new List<Action<VendorProxy, bool>>();
 
         public Type Type;
+        /// <summary>The stored object that this copy was read from or saved to.</summary>
+        public VendorProxy Origin;
+        /// <summary>Part of the stored data (VendorStore), never handed out itself.</summary>
+        public bool IsStored;
+        /// <summary>Changed since it was read or saved: Save writes only the changed objects' values.</summary>
+        public bool Dirty;
+        /// <summary>The collection whose row this is.</summary>
+        public VendorProxy Parent;
+        /// <summary>The object whose property (OwnerProperty) this child object was made for on first read.</summary>
+        VendorProxy owner;
+        string ownerProperty;
         public string Name;
         public readonly Dictionary<string, object> Bag = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         public readonly List<object> Items = new List<object>();
         public readonly Filters Filter = new Filters();
         public readonly Issues Issues = new Issues();
         public readonly SortProperties SortProperties = new SortProperties();
-        readonly List<object> removed = new List<object>();
+        internal readonly List<object> removed = new List<object>();
         readonly HashSet<Type> types = new HashSet<Type>();
         object proxy;
 
@@ -108,7 +134,11 @@ namespace VendorStandIn
         public object this[string property]
         {
             get { return GetValue(property); }
-            set { Bag[property] = value is DBNull ? null : value; }
+            set
+            {
+                Bag[property] = value is DBNull ? null : value;
+                Dirty = true;
+            }
         }
 
         public Type ElementType { get { return ElementOf(Type); } }
@@ -117,6 +147,8 @@ namespace VendorStandIn
         {
             object item = New(ElementType);
             Items.Add(item);
+            Of(item).Parent = this;
+            Dirty = true;
             return item;
         }
 
@@ -172,6 +204,7 @@ namespace VendorStandIn
             }
             catch (Exception e)
             {
+                Dbg.T(new Exception("DISPATCH " + m.Name + ": " + e));
                 return new ReturnMessage(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e, call);
             }
         }
@@ -191,18 +224,19 @@ namespace VendorStandIn
                     default: return null;
                 }
             }
+            if (m.IsSpecialName && name.StartsWith("set_", StringComparison.Ordinal)) Dirty = true;
             Func<VendorProxy, object[], object> handler;
-            if (Handlers.TryGetValue(name, out handler)) return Retyped(handler(this, a), rt);
+            if (Handlers.TryGetValue(name, out handler)) return Retyped(Out(handler(this, a)), rt);
 
             if (rt == typeof(IIssuesCollection)) return name == "get_ValidationIssuesForMe" ? Issues : AllIssues();
             if (m.IsSpecialName && name.StartsWith("get_", StringComparison.Ordinal))
             {
                 string prop = name.Substring(4);
-                if (prop == "Item" && a.Length == 1 && a[0] is int) return Retyped(Items[(int)a[0]], rt);
+                if (prop == "Item" && a.Length == 1 && a[0] is int) return Retyped(Row((int)a[0]), rt);
                 if (prop == "Item" && a.Length == 1 && a[0] is string)
                 {
                     if (m.DeclaringType == typeof(IChildCollections)) return Child((string)a[0], rt);
-                    return GetValue(Column((string)a[0]));
+                    return GetValue(Known((string)a[0]));
                 }
                 if (a.Length > 0) return Default(rt);
                 switch (prop)
@@ -222,7 +256,7 @@ namespace VendorStandIn
             {
                 string prop = name.Substring(4);
                 object v = a[a.Length - 1];
-                if (prop == "Item" && a.Length == 2 && a[0] is string) prop = Column((string)a[0]);
+                if (prop == "Item" && a.Length == 2 && a[0] is string) prop = Column((string)a[0]) ?? PropertyForm((string)a[0]);
                 if (v is DBNull) v = null;
                 if (v is ICode || m.GetParameters()[a.Length - 1].ParameterType == typeof(ICode))
                 {
@@ -238,35 +272,119 @@ namespace VendorStandIn
                     if (rt.IsGenericType)
                     {
                         MethodInfo cast = typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(rt.GetGenericArguments()[0]);
-                        return ((IEnumerable)cast.Invoke(null, new object[] { Items.ToList() })).GetEnumerator();
+                        return ((IEnumerable)cast.Invoke(null, new object[] { Rows() })).GetEnumerator();
                     }
-                    return Items.ToList().GetEnumerator();
+                    return Rows().GetEnumerator();
                 case "Fill": Fill(m, a); return true;
                 case "AddNew": return Retyped(AddNew(), rt);
                 case "CreateNew": return New(rt.IsInterface && rt != typeof(IBusinessObject) ? rt : ElementType);
                 case "Add":
-                    if (a.Length == 1 && Of(a[0]) != null) { Items.Add(a[0]); return null; }
+                    if (a.Length == 1 && Of(a[0]) != null) { Items.Add(a[0]); Of(a[0]).Parent = this; Dirty = true; return null; }
                     break;
                 case "Contains": if (a.Length == 1) return Items.Contains(a[0]); break;
-                case "Remove": if (a.Length == 1 && Items.Remove(a[0])) removed.Add(a[0]); return true;
-                case "RemoveAt": removed.Add(Items[(int)a[0]]); Items.RemoveAt((int)a[0]); return null;
-                case "RemoveAll": removed.AddRange(Items); Items.Clear(); return null;
-                case "Clear": Items.Clear(); return null;
+                case "Remove": if (a.Length == 1 && Items.Remove(a[0])) { removed.Add(a[0]); Dirty = true; } return true;
+                case "RemoveAt": removed.Add(Items[(int)a[0]]); Items.RemoveAt((int)a[0]); Dirty = true; return null;
+                case "RemoveAll": removed.AddRange(Items); Items.Clear(); Dirty = true; return null;
+                case "Clear": Items.Clear(); Dirty = true; return null;
                 case "ClearAll": Items.Clear(); removed.Clear(); Filter.Clear(); SortProperties.Clear(); Bag.Remove("IsFilled"); return null;
                 case "CopyTo": Items.ToArray().CopyTo((Array)a[0], (int)a[1]); return null;
-                case "Save": return Valid() && Save();
+                case "Save": return Valid(true) && Save();
                 case "Validate":
                 case "IsValid": return Valid();
                 case "Sort": Sort(a); return null;
-                case "FindObject": return Retyped(Items.FirstOrDefault(r => Matches(r, new Condition((string)a[0], QueryOperatorEnum.Equals, Text(a[1])))), rt);
+                case "FindObject": return Retyped(Rows().FirstOrDefault(r => Matches(r, new Condition((string)a[0], QueryOperatorEnum.Equals, Text(a[1])))), rt);
             }
             return Default(rt);
         }
 
-        /// <summary>Valid while every error issue of the object, its rows and child collections has a response.</summary>
-        public bool Valid()
+        /// <summary>Valid while every error issue of the object, its rows and child collections has a response, after the
+        /// rules have run (saving: the rules also do what the responses to their issues ask).</summary>
+        public bool Valid(bool saving = false)
         {
+            foreach (Action<VendorProxy, bool> rule in Rules) rule(this, saving);
             return AllIssues().All(i => i.Severity != IssueSeverityEnum.Error || i.Responded);
+        }
+
+        /// <summary>The object and every object reachable from it through its rows and properties.</summary>
+        public List<VendorProxy> Graph()
+        {
+            List<VendorProxy> all = new List<VendorProxy> { this };
+            HashSet<VendorProxy> seen = new HashSet<VendorProxy> { this };
+            for (int i = 0; i < all.Count; i++)
+                foreach (VendorProxy p in all[i].Items.Concat(all[i].Bag.Values).Select(Of))
+                    if (p != null && seen.Add(p)) all.Add(p);
+            return all;
+        }
+
+        // ---- copies: what a read hands out, and what Save writes back
+        /// <summary>A deep copy of the object (its child objects and rows too) that remembers what it was copied from.</summary>
+        public static object Copy(object o, Dictionary<VendorProxy, VendorProxy> memo = null)
+        {
+            VendorProxy p = Of(o), c;
+            if (p == null) return o;
+            memo = memo ?? new Dictionary<VendorProxy, VendorProxy>();
+            if (memo.TryGetValue(p, out c)) return c.Object;
+            memo[p] = c = new VendorProxy(p.Type, p.Name) { Origin = p.IsStored ? p : p.Origin };
+            c.types.UnionWith(p.types);
+            foreach (IIssue i in p.Issues) c.Issues.Add(i);
+            foreach (KeyValuePair<string, object> v in p.Bag.ToList()) c.Bag[v.Key] = Copy(v.Value, memo);
+            foreach (object item in p.Items.ToList())
+            {
+                object copy = Copy(item, memo);
+                c.Items.Add(copy);
+                Of(copy).Parent = c;
+            }
+            return c.Object;
+        }
+
+        /// <summary>Writes a copy (its child objects and rows too) into the stored object it came from, or a new stored
+        /// object; returns the stored object. Only what changed since the read is written: a new or changed object's
+        /// values and rows, an unchanged object's new child objects. A child collection that is a stored collection of
+        /// its own (it has a name) is left to its own Save.</summary>
+        public static object Store(object o, Dictionary<VendorProxy, VendorProxy> memo)
+        {
+            VendorProxy p = Of(o), t;
+            if (p == null || p.IsStored) return o;
+            if (memo.TryGetValue(p, out t)) return t.Object;
+            bool whole = p.Origin == null || p.Dirty;
+            t = p.Origin ?? new VendorProxy(p.Type, p.Name) { IsStored = true };
+            p.Origin = t;
+            p.Dirty = false;
+            memo[p] = t;
+            t.Type = p.Type;
+            t.types.UnionWith(p.types);
+            Dictionary<string, object> bag = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (KeyValuePair<string, object> v in p.Bag.ToList())
+                if (Of(v.Value) == null || Of(v.Value).Name == null || !typeof(IBusinessObjectCollection).IsAssignableFrom(Of(v.Value).Type))
+                    if (whole || Of(v.Value) != null) bag[v.Key] = Store(v.Value, memo);
+            List<object> items = p.Items.Select(i => Store(i, memo)).ToList();
+            if (whole) foreach (string key in t.Bag.Keys.Where(k => Of(t.Bag[k]) == null).ToList()) t.Bag.Remove(key);
+            foreach (KeyValuePair<string, object> v in bag) t.Bag[v.Key] = v.Value;
+            if (!whole) return t.Object;
+            t.Items.Clear();
+            t.Items.AddRange(items);
+            foreach (object i in items) Of(i).Parent = t;
+            return t.Object;
+        }
+
+        /// <summary>What a read of this (a copy, or a new object) hands out: a copy in place of a stored object.</summary>
+        object Out(object v)
+        {
+            VendorProxy p = Of(v);
+            return p != null && p.IsStored && !IsStored ? Copy(v) : v;
+        }
+
+        object Row(int index)
+        {
+            object v = Out(Items[index]);
+            if (!ReferenceEquals(v, Items[index])) { Items[index] = v; Of(v).Parent = this; }
+            return v;
+        }
+
+        List<object> Rows()
+        {
+            for (int i = 0; i < Items.Count; i++) Row(i);
+            return Items.ToList();
         }
 
         Issues AllIssues()
@@ -291,19 +409,24 @@ namespace VendorStandIn
         object Child(string prop, Type rt)
         {
             object v;
-            if (Bag.TryGetValue(prop, out v)) return Retyped(v, rt);
+            if (Bag.TryGetValue(prop, out v))
+            {
+                if (!ReferenceEquals(Out(v), v)) Bag[prop] = v = Out(v);
+                return Retyped(v, rt);
+            }
             if (rt == typeof(ICode)) return new CodeValue(this, prop);
             if (rt == typeof(string)) return GetValue(prop);
             if (IsVendor(rt))
             {
-                VendorProxy child = new VendorProxy(rt);
+                VendorProxy child = new VendorProxy(rt) { owner = this, ownerProperty = prop };
                 Bag[prop] = child.Object;
                 return child.Object;
             }
             return GetValue(prop);
         }
 
-        /// <summary>A property's value: the bag, the "...String" twin of a code, or the declared type's default.</summary>
+        /// <summary>A property's value: the bag, the "...String" twin of a code, or the declared type's default (empty text
+        /// for text never set).</summary>
         public object GetValue(string prop)
         {
             object v;
@@ -311,7 +434,7 @@ namespace VendorStandIn
             if (Bag.TryGetValue(prop + "String", out v)) return v;
             if (prop.EndsWith("String", StringComparison.Ordinal) && Bag.TryGetValue(prop.Substring(0, prop.Length - 6), out v)) return v is ICode ? ((ICode)v).Code : v;
             PropertyInfo pi = FindProperty(prop);
-            return pi == null || pi.PropertyType == typeof(ICode) ? null : Default(pi.PropertyType, false);
+            return pi == null || pi.PropertyType == typeof(ICode) ? null : pi.PropertyType == typeof(string) ? "" : Default(pi.PropertyType, false);
         }
 
         PropertyInfo FindProperty(string prop)
@@ -325,12 +448,35 @@ namespace VendorStandIn
             return null;
         }
 
-        /// <summary>A database column name (LINE_STATUS_CODE) as the property name (LineStatusCode).</summary>
-        string Column(string column)
+        static readonly Dictionary<string, string> Words = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "NO", "Number" }, { "CUS", "Customer" }, { "DESCR", "Description" } };
+
+        /// <summary>A database column's name in property form (ORDER_LINE_NO: ORDERLINENumber; names compare without case).</summary>
+        static string PropertyForm(string column)
         {
-            string bare = column.Replace("_", "");
-            PropertyInfo pi = FindProperty(bare);
-            return pi != null ? pi.Name : bare;
+            if (column.IndexOf('_') < 0 && column != column.ToUpperInvariant()) return column;
+            return string.Concat(column.Split('_').Select(w => Words.TryGetValue(w, out string word) ? word : w));
+        }
+
+        /// <summary>The property that holds a property or database column (LINE_STATUS_CODE: LineStatusCode or its
+        /// "...String" twin), declared by the object's type or set on it; null when none holds it.</summary>
+        internal string Column(string column)
+        {
+            string name = PropertyForm(column.Trim());
+            foreach (string n in new[] { name, name + "String" })
+            {
+                PropertyInfo pi = FindProperty(n);
+                if (pi != null) return pi.Name;
+                if (Bag.ContainsKey(n)) return n;
+            }
+            return null;
+        }
+
+        /// <summary>Column(column), or the server's error for a column that no property holds.</summary>
+        string Known(string column)
+        {
+            string name = Column(column);
+            if (name == null) throw Dbg.T(new ArgumentException("Invalid column name '" + column + "'."));
+            return name;
         }
 
         object Default(Type t, bool makeObjects = true)
@@ -386,23 +532,40 @@ namespace VendorStandIn
             if (Name != null)
             {
                 Items.Clear();
-                Items.AddRange(VendorStore.Get(Name).Where(r => conditions.All(c => Matches(r, c))));
+                Dictionary<VendorProxy, VendorProxy> memo = new Dictionary<VendorProxy, VendorProxy>();
+                foreach (object r in VendorStore.Get(Name).Where(r => conditions.All(c => Matches(r, c))).ToList())
+                {
+                    object copy = Copy(r, memo);
+                    Items.Add(copy);
+                    Of(copy).Parent = this;
+                }
             }
             removed.Clear();
+            Dirty = false;
             Bag["IsFilled"] = true;
             if (SortProperties.List.Count > 0) Sort(new object[] { SortProperties.List.ToArray() });
         }
 
+        /// <summary>Writes the rows into the store: a named collection's rows are its stored rows (removed rows leave
+        /// it); another collection's changes go to the stored collection or rows it was read from.</summary>
         public bool Save()
         {
+            SaveRows(this);
+            Dictionary<VendorProxy, VendorProxy> memo = new Dictionary<VendorProxy, VendorProxy>();
             if (Name != null)
             {
                 List<object> rows = VendorStore.Get(Name);
-                foreach (object r in removed) rows.Remove(r);
-                foreach (object r in Items) if (!rows.Contains(r)) rows.Add(r);
+                foreach (object r in removed) rows.Remove(Of(r) != null && Of(r).Origin != null ? Of(r).Origin.Object : r);
+                foreach (object r in Items)
+                {
+                    object stored = Store(r, memo);
+                    if (!rows.Contains(stored)) rows.Add(stored);
+                }
             }
+            else if (Origin != null) Store(Object, memo);
+            else if (owner != null && owner.Origin != null) owner.Origin.Bag[ownerProperty] = Store(Object, memo);
+            else foreach (object r in Items.Where(r => Of(r) != null && Of(r).Origin != null)) Store(r, memo);
             removed.Clear();
-            SaveRows(this);
             return true;
         }
 
@@ -422,8 +585,17 @@ namespace VendorStandIn
                 foreach (object child in row.Bag.Values.ToList())
                 {
                     VendorProxy c = Of(child);
-                    // A child collection that stands for a stored collection (it has a name) is saved to the store with its owner.
-                    if (c != null && c.Name != null && (c.removed.Count > 0 || c.Items.Except(VendorStore.Get(c.Name)).Any())) c.Save();
+                    // A child collection that stands for a stored collection (it has a name) is saved to the store with its
+                    // owner; its new rows take the owner's customer ids.
+                    if (c != null && c.Name != null && (c.removed.Count > 0 || c.Items.Count > 0))
+                    {
+                        foreach (VendorProxy r2 in c.Items.Select(Of).Where(x => x != null && Text(x.GetValue("MasterCustomerId")) == "" && Text(row.GetValue("MasterCustomerId")) != ""))
+                        {
+                            r2["MasterCustomerId"] = row.GetValue("MasterCustomerId");
+                            r2["SubCustomerId"] = row.GetValue("SubCustomerId");
+                        }
+                        c.Save();
+                    }
                     else if (c != null && c.Name == null && c.Items.Count > 0) SaveRows(c);
                 }
             }
@@ -432,7 +604,8 @@ namespace VendorStandIn
         static string IdProperty(VendorProxy row, string collectionName)
         {
             List<string> names = new List<string>();
-            if (row.Type != null && row.Type != typeof(IBusinessObject)) names.Add(row.Type.Name.Substring(1) + "Id");
+            if (row.Type != null && row.Type != typeof(IBusinessObject))
+                names.Add((Regex.IsMatch(row.Type.Name, "^I[A-Z]") && row.Type.IsInterface ? row.Type.Name.Substring(1) : row.Type.Name) + "Id");
             if (collectionName != null)
             {
                 string s = collectionName;
@@ -472,11 +645,11 @@ namespace VendorStandIn
             return string.Compare(Text(x), Text(y), StringComparison.OrdinalIgnoreCase);
         });
 
-        static object Value(object row, string prop)
+        static object Value(object row, string prop, bool known = false)
         {
             VendorProxy p = Of(row);
             if (p == null) return null;
-            object v = p.GetValue(p.Column(prop));
+            object v = p.GetValue(known ? p.Known(prop) : p.Column(prop) ?? prop);
             return v is ICode ? ((ICode)v).Code : v;
         }
 
@@ -493,7 +666,7 @@ namespace VendorStandIn
         {
             if (c.Sql != null) return SqlMatches(row, c.Sql);
             if (c.Property == null) return true;
-            object v = Value(row, c.Property);
+            object v = Value(row, c.Property, true);
             string text = Text(v).Trim(), want = (c.Value ?? "").Trim();
             switch (c.Operator)
             {
@@ -509,8 +682,8 @@ namespace VendorStandIn
 
         static readonly SqliteConnection Sqlite = new SqliteConnection("Data Source=:memory:");
 
-        /// <summary>A raw SQL condition, run on SQLite with each column the row has as a parameter holding its value
-        /// (columns with underscores dropped, or their "...String" twin); one naming a column the row lacks matches.</summary>
+        /// <summary>A raw SQL condition, run on SQLite with each column that a property holds (Column) as a parameter
+        /// holding its value; a column that no property holds is an error.</summary>
         static bool SqlMatches(object row, string sql)
         {
             VendorProxy p = Of(row);
@@ -520,13 +693,13 @@ namespace VendorStandIn
             for (int i = 0; i < parts.Length; i += 2)
                 parts[i] = Regex.Replace(parts[i], @"\b[A-Za-z_]\w*\b(?!\s*\()", m =>
                 {
-                    string bare = m.Value.Replace("_", ""), prop = new[] { bare, bare + "String" }.FirstOrDefault(n => p.FindProperty(n) != null || p.Bag.ContainsKey(n));
+                    string prop = p.Column(m.Value);
                     if (prop == null) return m.Value;
                     object v = Value(row, prop);
-                    values["@" + bare] = v == null || (v is DateTime && (DateTime)v == DateTime.MinValue) ? DBNull.Value
+                    values["@" + prop] = v == null || (v is DateTime && (DateTime)v == DateTime.MinValue) ? DBNull.Value
                         : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                         : v is bool ? ((bool)v ? "Y" : "N") : v is decimal ? (object)Convert.ToDouble(v) : v;
-                    return "@" + bare + " COLLATE NOCASE";
+                    return "@" + prop + " COLLATE NOCASE";
                 });
             lock (Sqlite)
                 try
@@ -538,7 +711,7 @@ namespace VendorStandIn
                         return Convert.ToInt64(command.ExecuteScalar()) == 1;
                     }
                 }
-                catch (SqliteException e) when (e.Message.Contains("no such column")) { return true; }
+                catch (SqliteException e) when (e.Message.Contains("no such column")) { throw Dbg.T(new ArgumentException("Invalid column name in '" + sql + "'." + string.Concat(parts) + "/" + e.Message + "/" + p.Type + "/" + string.Join(",", p.Bag.Keys), e)); }
         }
 
         static bool Same(object v, string text, string want)
@@ -650,7 +823,7 @@ namespace VendorStandIn
         /// <summary>A code reads as its text, as callers that call ToString() on it expect.</summary>
         public override string ToString() { return Code; }
 
-        /// <summary>The description from the stored "ApplicationCodes" row of this code's type (PropertyNameCode -> PROPERTY_NAME).</summary>
+        /// <summary>The description of the code in its list (Codes).</summary>
         public string Description
         {
             get
@@ -671,7 +844,11 @@ namespace VendorStandIn
 
         public ICodeListItem this[string code]
         {
-            get { return Codes().FirstOrDefault(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)) ?? new CodeValue(null, property) { Value = code }; }
+            get
+            {
+                if (string.IsNullOrEmpty(code)) return new CodeValue(null, property) { Value = "" };   // the list's blank entry: no code
+                return Codes().FirstOrDefault(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)) ?? throw Dbg.T(new KeyNotFoundException("'" + code + "' is not a code of " + property + "."));
+            }
         }
 
         public bool Contains(string code) { return Codes().Any(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)); }
@@ -682,12 +859,37 @@ namespace VendorStandIn
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
+        /// <summary>The stored codes of this property's list: the countries, currencies, rate structures, rate codes or
+        /// relationship codes for those properties (RelationshipCode, ReciprocalCode), the demographic code's subcodes for a DemographicSubcode, else the
+        /// "ApplicationCodes" rows of the property's type (PropertyNameCode: PROPERTY_NAME).</summary>
         List<CodeValue> Codes()
         {
-            if (property == null) return new List<CodeValue>();
+            string demographic = owner == null ? "" : VendorProxy.Text(owner.GetValue("DemographicCodeString"));
+            switch (Regex.Replace(property ?? "", "^Sub(?=Rate)", ""))
+            {
+                case "": return new List<CodeValue>();
+                case "CountryCode": return Stored("ApplicationCountries", r => true, "CountryCode", "CountryDescription");
+                case "CurrencyCode": return Stored("ApplicationCurrencies", r => true, "CurrencyCode", "Description");
+                case "RateStructure": return Stored("RateStructures", r => true, "RateStructure", "Description");
+                case "RateCode": return Stored("ProductRateCodes", r => true, "RateCodeString", "Description");
+                case "RelationshipCode":
+                case "ReciprocalCode": return Stored("CustomerRelationshipCodes", r => true, "RelationshipCode", "RelationshipCodeDescription");
+                case "DemographicSubcode":
+                    return Stored("ApplicationSubcodes", r => Is(r, "Type", "DEMOGRAPHIC") && Is(r, "Code", demographic), "Subcode", "Description");
+            }
             string type = Regex.Replace(Regex.Replace(property, "Code$", ""), "(?<=[a-z0-9])(?=[A-Z])", "_").ToUpperInvariant();
-            return VendorStore.Get("ApplicationCodes").Select(VendorProxy.Of).Where(r => r != null && string.Equals(VendorProxy.Text(r.GetValue("Type")), type, StringComparison.OrdinalIgnoreCase))
-                .Select(r => new CodeValue(null, property) { Value = VendorProxy.Text(r.GetValue("Code")), description = (string)r.GetValue("Description") }).ToList();
+            return Stored("ApplicationCodes", r => Is(r, "Type", type), "Code", "Description");
+        }
+
+        static bool Is(VendorProxy row, string property, string value)
+        {
+            return string.Equals(VendorProxy.Text(row.GetValue(property)), value, StringComparison.OrdinalIgnoreCase);
+        }
+
+        List<CodeValue> Stored(string collection, Func<VendorProxy, bool> where, string code, string description)
+        {
+            return VendorStore.Get(collection).Select(VendorProxy.Of).Where(r => r != null && where(r))
+                .Select(r => new CodeValue(null, property) { Value = VendorProxy.Text(r.GetValue(code)), description = r.GetValue(description) as string }).ToList();
         }
     }
 }

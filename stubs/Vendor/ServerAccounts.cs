@@ -17,14 +17,17 @@ namespace VendorStandIn
         static partial void Accounts()
         {
             Func<VendorProxy, object[], object> save = VendorProxy.Handlers["Save"];
+            // A communication's customer is the stored customer with its ids.
+            Computed("CustomerInfo", p => VendorStore.Get("Customers").Cast<ICustomer>().FirstOrDefault(c => c.MasterCustomerId == VendorProxy.Text(p.GetValue("MasterCustomerId"))
+                && c.SubCustomerId == Convert.ToInt32(p.GetValue("SubCustomerId"))), typeof(ICustomerCommunication));
             VendorProxy.Handlers["Save"] = (p, a) =>
             {
                 if (!string.Equals(p.Name, "Customers", StringComparison.OrdinalIgnoreCase)) return save(p, a);
                 List<ICustomer> fresh = p.Items.Cast<ICustomer>().Where(c => string.IsNullOrEmpty(c.MasterCustomerId)).ToList();
                 fresh.ForEach(Check);
-                if (!(bool)save(p, a)) return false;
+                if (!p.Valid(true)) return false;
                 foreach (ICustomer c in p.Items.Cast<ICustomer>()) File(c, fresh.Contains(c));
-                return true;
+                return save(p, a);
             };
         }
 
@@ -53,13 +56,11 @@ namespace VendorStandIn
             string email = Email(c);
             if (string.IsNullOrEmpty(c.PrimaryEmailAddress)) c.PrimaryEmailAddress = email;
             VendorProxy.Of(c).Bag["SearchName"] = c.LastName + ";" + c.FirstName;
-            List<object> comms = VendorStore.Get("CustomerCommunications");
             foreach (ICustomerCommunication m in c.Communications.Cast<ICustomerCommunication>())
             {
                 m.MasterCustomerId = c.MasterCustomerId;
                 m.SubCustomerId = c.SubCustomerId;
-                VendorProxy.Of(m).Bag["CustomerInfo"] = c;
-                if (!comms.Contains(m)) comms.Add(m);
+                VendorStore.Put("CustomerCommunications", m);
             }
             if (isNew && !string.IsNullOrEmpty(c.WebUserID) && !string.IsNullOrEmpty(c.WebPassword))
             {

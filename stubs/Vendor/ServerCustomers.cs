@@ -1,19 +1,19 @@
 // Stand-in for the vendor association-management API: the server operations on customers. A customer's
 // addresses and relationships are its rows of the stored "CustomerAddresses" and "CustomerRelationships"
 // collections; a new address joins them when the customer is saved. Emergency contacts move by priority.
+// An address marked bill-to or ship-to while another address of the customer holds that flag gives the issue
+// MarkAddressAsBillToORShipToIssue; once a response is selected, saving moves the flag.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using TIMSS.API.CustomerInfo;
+using TIMSS.API.Core.Validation;
 using TIMSS.Enumerations;
 
 namespace VendorStandIn
 {
     static partial class Server
     {
-        static readonly ConditionalWeakTable<VendorProxy, HashSet<object>> Seen = new ConditionalWeakTable<VendorProxy, HashSet<object>>();
-
         static partial void Customers()
         {
             // The consent procedure's opt-in row is what the customer's opt-ins then hold.
@@ -35,9 +35,15 @@ namespace VendorStandIn
                     r["MasterCustomerId"] = p.GetValue("MasterCustomerId");
                     r["SubCustomerId"] = p.GetValue("SubCustomerId");
                 }
-                object addresses = Linked(p, "Addresses", typeof(ICustomerAddresses), "CustomerAddresses");
-                pending.Items.RemoveAll(VendorStore.Get("CustomerAddresses").Contains);
-                return addresses;
+                VendorProxy addresses = VendorProxy.Of(Linked(p, "Addresses", typeof(ICustomerAddresses), "CustomerAddresses"));
+                // A new address, once saved, is among them as it is.
+                foreach (object saved in pending.Items.Where(r => VendorProxy.Of(r).Origin != null).ToList())
+                {
+                    pending.Items.Remove(saved);
+                    addresses.Items.RemoveAll(r => VendorProxy.Of(r).Origin == VendorProxy.Of(saved).Origin);
+                    addresses.Items.Add(saved);
+                }
+                return addresses.Object;
             };
             // All details of the customer's addresses.
             VendorProxy.Handlers["get_AddressDetails"] = (p, a) =>
@@ -67,10 +73,10 @@ namespace VendorStandIn
                 object hit = addresses.Items.FirstOrDefault(r => ((ICustomerAddress)r).CustomerAddressId == (long)a[0]
                     && VendorProxy.Of(((ICustomerAddress)r).Details).Items.Any(d => ((ICustomerAddressDetail)d).AddressTypeCodeString == (string)a[1]));
                 if (hit == null) return false;
-                addresses.Items.Remove(hit);
-                VendorStore.Get("CustomerAddresses").Remove(hit);
+                ((TIMSS.API.Core.IBusinessObjectCollection)addresses.Object).Remove((TIMSS.API.Core.IBusinessObject)hit);
                 return true;
             };
+            VendorProxy.Rules.Add(MarkAddress);
             VendorProxy.Handlers["MovePriorityUp"] = (p, a) => Move(p, -1);
             VendorProxy.Handlers["MovePriorityDown"] = (p, a) => Move(p, 1);
             VendorProxy.Handlers["get_PreferredCommMethodCodeList"] = (p, a) => new CodeValue(p, "PreferredCommMethodCode");
@@ -85,8 +91,9 @@ namespace VendorStandIn
         }
 
         /// <summary>
-        /// The customer's child collection of a stored collection: its stored rows, kept in step with the store on each
-        /// read (rows added there appear, rows deleted there go), with the rows added here and not saved yet.
+        /// The customer's child collection of a stored collection: copies of its stored rows, kept in step with the store
+        /// on each read (rows added there appear, rows deleted there go), with the rows added or removed here and not
+        /// saved yet.
         /// </summary>
         static object Linked(VendorProxy customer, string property, Type type, string name)
         {
@@ -98,12 +105,54 @@ namespace VendorStandIn
             child.Name = name;
             Condition master = new Condition("MasterCustomerId", QueryOperatorEnum.Equals, mcid);
             Condition sub = new Condition("SubCustomerId", QueryOperatorEnum.Equals, VendorProxy.Text(customer.GetValue("SubCustomerId")));
-            List<object> stored = VendorStore.Get(name).Where(r => VendorProxy.Matches(r, master) && VendorProxy.Matches(r, sub)).ToList();
-            HashSet<object> seen = Seen.GetOrCreateValue(child);
-            child.Items.RemoveAll(r => seen.Contains(r) && !stored.Contains(r));
-            child.Items.AddRange(stored.Where(r => !seen.Contains(r) && !child.Items.Contains(r)));
-            seen.UnionWith(stored);
+            List<VendorProxy> stored = VendorStore.Get(name).Where(r => VendorProxy.Matches(r, master) && VendorProxy.Matches(r, sub)).Select(VendorProxy.Of).ToList();
+            child.Items.RemoveAll(r => VendorProxy.Of(r).Origin != null && !stored.Contains(VendorProxy.Of(r).Origin));
+            Dictionary<VendorProxy, VendorProxy> memo = new Dictionary<VendorProxy, VendorProxy>();
+            foreach (VendorProxy r in stored.Where(r => !child.Items.Concat(child.removed).Any(i => VendorProxy.Of(i).Origin == r)))
+            {
+                object copy = VendorProxy.Copy(r.Object, memo);
+                child.Items.Add(copy);
+                VendorProxy.Of(copy).Parent = child;
+            }
             return child.Object;
+        }
+
+        /// <summary>The rule of the bill-to and ship-to flags: a detail that now holds a flag that another address of its
+        /// customer holds gets the issue; saving with a response selected takes the flag from the others.</summary>
+        static void MarkAddress(VendorProxy validated, bool saving)
+        {
+            List<VendorProxy> graph = validated.Graph();
+            foreach (VendorProxy detail in graph.Where(d => d.Type != null && typeof(ICustomerAddressDetail).IsAssignableFrom(d.Type)).ToList())
+                foreach (string flag in new[] { "ShipToFlag", "BillToFlag" })
+                {
+                    if (!Convert.ToBoolean(detail.GetValue(flag)) || (detail.Origin != null && Convert.ToBoolean(detail.Origin.GetValue(flag)))) continue;
+                    VendorProxy address = AddressOf(detail, graph);
+                    if (address == null) continue;
+                    string mcid = VendorProxy.Text(address.GetValue("MasterCustomerId")), sub = VendorProxy.Text(address.GetValue("SubCustomerId"));
+                    List<VendorProxy> holders = VendorStore.Get("CustomerAddresses").Select(VendorProxy.Of)
+                        .Where(a => mcid.Length > 0 && VendorProxy.Text(a.GetValue("MasterCustomerId")) == mcid && VendorProxy.Text(a.GetValue("SubCustomerId")) == sub)
+                        .SelectMany(a => VendorProxy.Of(((ICustomerAddress)a.Object).Details).Items.Select(VendorProxy.Of))
+                        .Where(d => d != detail.Origin && Convert.ToBoolean(d.GetValue(flag))).ToList();
+                    holders = holders.Concat(graph.Where(d => holders.Contains(d.Origin))).ToList();
+                    if (holders.Count == 0) continue;
+                    IIssue issue = detail.Issues.FirstOrDefault(i => i.Key == "MarkAddressAsBillToORShipToIssue");
+                    if (issue == null)
+                        detail.AddIssue("MarkAddressAsBillToORShipToIssue", "Another address of the customer is the " + (flag == "ShipToFlag" ? "ship-to" : "bill-to") + " address.",
+                            IssueSeverityEnum.Error, "OKDotDot", "OverrideIssue", "YesToAll");
+                    else if (issue.Responded && saving)
+                        foreach (VendorProxy holder in holders) holder[flag] = false;
+                }
+        }
+
+        /// <summary>The address of a detail: its own, the one in the graph or the store whose details hold it.</summary>
+        static VendorProxy AddressOf(VendorProxy detail, List<VendorProxy> graph)
+        {
+            object o;
+            if (detail.Bag.TryGetValue("Address", out o) && VendorProxy.Of(o) != null) return VendorProxy.Of(o);
+            Func<VendorProxy, VendorProxy, bool> holds = (a, d) => a.Type != null && typeof(ICustomerAddress).IsAssignableFrom(a.Type)
+                && a.Bag.TryGetValue("Details", out o) && VendorProxy.Of(o).Items.Contains(d.Object);
+            return graph.FirstOrDefault(a => holds(a, detail))
+                ?? VendorStore.Get("CustomerAddresses").Select(VendorProxy.Of).FirstOrDefault(a => detail.Origin != null && holds(a, detail.Origin));
         }
 
         static VendorProxy NewAddresses(VendorProxy customer)
@@ -116,10 +165,7 @@ namespace VendorStandIn
         /// <summary>Swaps the contact with its neighbour in priority order; priorities become 1..n in the new order.</summary>
         static object Move(VendorProxy contact, int step)
         {
-            object o = null;
-            VendorProxy list = VendorStore.Get("Customers").Select(VendorProxy.Of)
-                .Select(c => c != null && c.Bag.TryGetValue("CommunicationEmergencyContacts", out o) ? VendorProxy.Of(o) : null)
-                .FirstOrDefault(l => l != null && l.Items.Contains(contact.Object));
+            VendorProxy list = contact.Parent;
             if (list == null) return null;
             List<object> order = list.Items.OrderBy(r => ((ICustomerCommunicationEmergencyContact)r).Priority).ToList();
             int i = order.IndexOf(contact.Object), j = i + step;
@@ -130,6 +176,7 @@ namespace VendorStandIn
             }
             list.Items.Clear();
             list.Items.AddRange(order);
+            list.Dirty = true;
             for (int k = 0; k < order.Count; k++) ((ICustomerCommunicationEmergencyContact)order[k]).Priority = k + 1;
             return null;
         }

@@ -32,7 +32,7 @@ namespace VendorStandIn
                 return m;
             }, typeof(IOrderMasters));
             On("get_GetMostRecentItemIndex", (p, a) => p.Items.Count - 1, typeof(IOrderDetails));
-            On("Save", (p, a) => p.Valid() && SaveOrders(p) && p.Save(), typeof(IOrderMasters));
+            On("Save", (p, a) => p.Valid(true) && SaveOrders(p) && p.Save(), typeof(IOrderMasters));
 
             On("AddProduct", (p, a) => AddLine(p, (long)a[0], 0), typeof(IOrderMaster));
             On("AddSubProduct", (p, a) => AddLine(p, (long)a[0], (int)a[1]), typeof(IOrderMaster));
@@ -69,9 +69,6 @@ namespace VendorStandIn
             Computed("Coupon", p => Coupon((IOrderDetail)p.Object), typeof(IOrderDetail));
             On("AddDCDFiles", (p, a) => AddFiles((IOrderDetail)p.Object, (long[])a[0]), typeof(IOrderDetail));
 
-            // A cart row's order number and market code read as empty, not null, until set (callers take their Length).
-            Computed("OrderNumber", p => "", typeof(TIMSS.API.WebInfo.IWebShoppingCartItem));
-            Computed("MarketCode", p => "", typeof(TIMSS.API.WebInfo.IWebShoppingCartItem));
             On("SetCurrentECommerceBatch", (p, a) => CurrentBatch(p), typeof(TIMSS.API.ApplicationInfo.IApplicationOrganizationUnit));
         }
 
@@ -98,7 +95,7 @@ namespace VendorStandIn
         static Func<VendorProxy, object[], object> Plain(string name)
         {
             if (name == "AddNew") return (p, a) => p.AddNew();
-            if (name == "Save") return (p, a) => p.Valid() && p.Save();
+            if (name == "Save") return (p, a) => p.Valid(true) && p.Save();
             string property = name.Substring(name.IndexOf('_') + 1);
             if (name.StartsWith("set_", StringComparison.Ordinal))
                 return (p, a) =>
@@ -351,7 +348,7 @@ namespace VendorStandIn
                         ecd.OrderLineNumber = d.OrderLineNumber;
                         VendorProxy.Of(ecd)["BillMasterCustomerId"] = m.BillMasterCustomerId;
                         VendorProxy.Of(ecd)["BillSubCustomerId"] = m.BillSubCustomerId;
-                        if (!VendorStore.Get("OrderDetailECDInfoList").Contains(ecd)) VendorStore.Get("OrderDetailECDInfoList").Add(ecd);
+                        VendorStore.Put("OrderDetailECDInfoList", ecd);
                     }
                 }
             }
@@ -395,7 +392,7 @@ namespace VendorStandIn
                 batch["OrganizationId"] = org;
                 batch["OrganizationUnitId"] = orgUnit;
                 batch["BatchId"] = VendorStore.NextId("BatchId").ToString();
-                VendorStore.Get("FinancialBatches").Add(batch.Object);
+                VendorStore.Put("FinancialBatches", batch.Object);
             }
             VendorProxy batches = new VendorProxy(typeof(TIMSS.API.AccountingInfo.IARBatches));
             batches.Items.Add(batch.Object);

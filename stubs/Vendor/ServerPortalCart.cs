@@ -14,8 +14,6 @@ namespace VendorStandIn
         static partial void PortalCart()
         {
             Computed("ReceiptInfo", p => ReceiptRows((IOrderMaster)p.Object), typeof(IOrderMaster));
-            // As its order number and market code (ServerOrders.cs): callers take ToLower() of it.
-            Computed("WorkflowId", p => "", typeof(TIMSS.API.WebInfo.IWebShoppingCartItem));
             Func<VendorProxy, object[], object> save = VendorProxy.Handlers["Save"];
             VendorProxy.Handlers["Save"] = (p, a) =>
             {
@@ -31,7 +29,7 @@ namespace VendorStandIn
         {
             List<object> rows = VendorStore.Get("OrderDetails");
             foreach (IOrderDetail line in m.Details)
-                if (!rows.Cast<IOrderDetail>().Any(r => r.OrderNumber == line.OrderNumber && r.OrderLineNumber == line.OrderLineNumber)) rows.Add(line);
+                if (!rows.Cast<IOrderDetail>().Any(r => r.OrderNumber == line.OrderNumber && r.OrderLineNumber == line.OrderLineNumber)) VendorStore.Put("OrderDetails", line);
         }
 
         /// <summary>The receipts recorded in the order's transactions: card number, amount paid on the order, currency, date, type.</summary>

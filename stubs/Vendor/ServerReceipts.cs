@@ -22,7 +22,9 @@ namespace VendorStandIn
             On("AddOrderLineToPayWithReceipt", (p, a) => AddLines((IARReceipt)p.Object, (Tuple<string, int>[])a[0]), typeof(IARReceipt));
             On("ApplyCash", (p, a) => Spread((IARReceipt)p.Object, (decimal)a[0]), typeof(IARReceipt));
             On("RetrieveCreditCardOfRecord", (p, a) => CardOfRecord((IARReceipt)p.Object), typeof(IARReceipt));
-            On("Save", (p, a) => p.Valid() && SaveReceipts(p) && p.Save(), typeof(IARReceipts));
+            On("Save", (p, a) => p.Valid(true) && SaveReceipts(p) && p.Save(), typeof(IARReceipts));
+            // A payment's receipt is the stored receipt of its number.
+            Computed("ReceiptInfo", p => VendorStore.Get("ARReceipts").Cast<IARReceipt>().FirstOrDefault(r => r.ReceiptNumber == VendorProxy.Text(p.GetValue("ReceiptNumber"))), typeof(IOrderTransaction));
         }
 
         static object NewReceipt(VendorProxy receipts, List<IOrderMaster> orders, string receiptType, decimal amount)
@@ -141,11 +143,15 @@ namespace VendorStandIn
                     decimal pay = Convert.ToDecimal(VendorProxy.Of(t)["PaymentAmount"]);
                     if (m == null || pay == 0) continue;
                     t.OrderNumber = line.OrderNumber;
-                    IOrderTransaction paid = (IOrderTransaction)VendorProxy.Of(m.Transactions).AddNew();
-                    paid.ReceiptNumber = long.Parse(r.ReceiptNumber);
-                    paid.OrderLineNumber = line.OrderLineNumber;
-                    paid.PaymentAmount = pay;
-                    VendorProxy.Of(paid).Bag["ReceiptInfo"] = r;
+                    // The payment is on the stored order, and on the copy of it that paid (an order saved before).
+                    VendorProxy stored = VendorProxy.Of(m).Origin;
+                    foreach (IOrderMaster order in new[] { m, stored == null ? null : (IOrderMaster)stored.Object }.Where(o => o != null))
+                    {
+                        IOrderTransaction paid = (IOrderTransaction)VendorProxy.Of(order.Transactions).AddNew();
+                        paid.ReceiptNumber = long.Parse(r.ReceiptNumber);
+                        paid.OrderLineNumber = line.OrderLineNumber;
+                        paid.PaymentAmount = pay;
+                    }
                     IAROrderlineSummaryView view = (IAROrderlineSummaryView)VendorProxy.Of(r.ReceiptOrderlineInfo).AddNew();
                     view.OrderNumber = line.OrderNumber;
                     view.OrderLineNumber = line.OrderLineNumber;
