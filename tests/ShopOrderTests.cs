@@ -97,7 +97,9 @@ namespace Tests
             bal.UpdateCartItem(member, "", 3);
             var cart = OrderProvider.GetWebCartItems("M1").Single();
             Assert.Equal(new object[] { member, 3, "Field Guide", 40f }, new object[] { cart.WebCartItemId, cart.Quantity, cart.product.ProductName, cart.product.MemberPrice });
-            bal.AddItemToCart(1001, 0, "M1", "M1");
+            long second = long.Parse(bal.AddItemToCart(1001, 0, "M1", "M1").WebShoppingCartItemId);
+            var updated = bal.UpdateCartItem(second, "PST");
+            Assert.Equal(new[] { second.ToString(), "PST" }, new[] { updated.WebShoppingCartItemId, updated.DeliveryMethodCode });   // the updated row, not the cart's first
             bal.RemoveWebCartItems(new List<long> { member }, "M1");
             Assert.NotEqual(member, OrderProvider.GetWebCartItems("M1").Single().WebCartItemId);
             bal.RemoveWebCartItems(null, "N1");
@@ -120,11 +122,13 @@ namespace Tests
             Add<IOrderCoupon>("Coupons", c => { c.CouponCode = "SAVE5"; c.Description = "Five off"; c.CouponAmount = 5; });
             var bal = new BusinessLayer();
             bal.AddItemToCart(1001, 0, "M1", "M1");
+            Add<IBusinessObject>("TaxRates", r => { VendorProxy.Of(r)["CountryCode"] = "CAN"; VendorProxy.Of(r)["Rate"] = 5m; });
+            Assert.Equal(2m, bal.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, true, "K1A 0B1", "CAN").TotalTax);   // taxed by the preview's ship-to
 
             var totals = bal.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, false, null, null);
             Assert.Equal(new[] { 5m, 4m }, new[] { totals.TotalShipping, totals.TotalTax });
             var coupon = (TaxAndShippingResult)new OrderProvider().ApplyCouponforOrder("SAVE5");
-            Assert.Equal(new[] { 5m, 3.5m }, new[] { coupon.Coupons.Single().Amount, coupon.TotalTax });
+            Assert.Equal(new object[] { "SAVE5", 5m, 3.5m }, new object[] { coupon.Coupons.Single().Code, coupon.Coupons.Single().Amount, coupon.TotalTax });
 
             Assert.False(bal.APIPayOrder(Card("4111111111111111", false)));
             Assert.Single(OrderProvider.GetWebCartItems("M1"));
@@ -214,6 +218,8 @@ namespace Tests
             Assert.Equal(new[] { 1L, 2L }, new[] { link.DownloadsCount, link.DownloadsRemaining });
             var line = op.GetOrderSummary(o3, null, "M1").Products[2];
             Assert.Equal(new long?[] { 7, 3, 1, 2 }, new[] { line.ECDFileId, line.ECDDownloadsAllowed, line.ECDDownloadsCount, line.ECDDownloadsRemaining });
+            line = op.GetOrderHistroy("M1", 1, 2)[2].Products[2];   // the history page counts the download too
+            Assert.Equal(new long?[] { 1, 2 }, new[] { line.ECDDownloadsCount, line.ECDDownloadsRemaining });
             Assert.Null(op.DownLoadFile("missing.mp4", "2001", "7", o3, "3"));
         }
 

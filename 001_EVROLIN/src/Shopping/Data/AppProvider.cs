@@ -1210,8 +1210,8 @@ namespace Shopping.Data
                             if (oldShoppingCartItems != null && oldShoppingCartItems.Count > 0)
                             {
                                 bool status = true;
-                                long itemId = oldShoppingCartItems[0].WebShoppingCartItemId;
-                                return new ShoppingCartOperationResult(status, itemId.ToString(), oldShoppingCartItems[0].DeliveryMethodCode);
+                                long itemId = shoppingCart[0].WebShoppingCartItemId;
+                                return new ShoppingCartOperationResult(status, itemId.ToString(), shoppingCart[0].DeliveryMethodCode);
                             }
                         }
                     }
@@ -1305,7 +1305,7 @@ namespace Shopping.Data
                             taxResult.Coupons.Add(new CouponDetails()
                             {
                                 Amount = detail.ActualUnitDiscount,
-                                Code = detail.MarketCode,
+                                Code = detail.CouponCode,
                                 Description = detail.Description
                             });
                         }
@@ -1777,6 +1777,7 @@ namespace Shopping.Data
             {
                 // create an empty order masters collection object
                 masters = (TIMSS.API.OrderInfo.IOrderMasters)TIMSS.Global.GetCollection("ATA", "ATA", TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
+                masters.CreateOrderInPreviewMode = PreviewMode;
 
                 // retrieve order number if associted with cart items. all cart items are for the same order hence we can safely get the first available order number.
                 orderNumber = shoppingCartItems.Cast<TIMSS.API.WebInfo.IWebShoppingCartItem>().Where(cartItem => cartItem.OrderNumber.Length > 0).Select(cartItem => cartItem.OrderNumber).FirstOrDefault();
@@ -2941,6 +2942,7 @@ namespace Shopping.Data
                 using (Stream stream = DownloadFileStream("DCDFiles", fileName, productId))
                 {
                     UpdateDownloadsCount(Convert.ToInt64(fileid), ordernumber, Convert.ToDecimal(orderlinenumber), 1);
+                    HttpContext.Current.Session["FileDownloaded"] = true;
                     return ReadFully(stream);
                 }
             }
