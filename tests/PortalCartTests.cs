@@ -61,6 +61,10 @@ namespace Tests
             long parent = EB.AddProductToWebCart(500, 0, "M1", "M1");
             EB.AddProductToWebCart(501, parent, "M1", "M1");
             EB.AddToShoppingCart(new List<OrderEntryParameters> { Line(700) }, null, null, 0);   // no workflow
+            var rates = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("TaxRates");
+            VendorProxy.Of(rates.AddNew())["CountryCode"] = "CAN"; VendorProxy.Of(rates[0])["Rate"] = 10m;
+            rates.Save();
+            Assert.Equal(47.5m, EB.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, true, "K1A 0B1", "CAN").TotalTaxAmount);   // a preview ships to Canada
             var order = EB.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, false, null, null);
             Assert.Equal(new long[] { 500, 700, 501 }, order.Details.Select(d => d.ProductId));
             Assert.Equal(475m, order.TotalOrderAmount);
@@ -77,7 +81,7 @@ namespace Tests
             FileService.Start();
             FileService.Put("DCDFiles/700/talk.pdf", new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, new EAP().DownLoadFile("talk.pdf", "700", "7", paid.OrderNumber, "2"));   // from the confirmation page
-            Assert.Equal(1, EAP.GetECDFileLinks(paid.OrderNumber)[0].DownloadCount);
+            Assert.Equal(1, EAP.GetECDFileLinks(paid.OrderNumber)[0].DownloadCount);   // the count is saved
 
             session["OrderProducts"] = null;
             Assert.True(EAP.MyCartOrderSummary().Status);
@@ -92,6 +96,7 @@ namespace Tests
             Host.Begin();
             Products();
             string book = Order(new DateTime(2024, 1, 10), 600), files = Order(new DateTime(2024, 3, 10), 700, 701);
+            VendorStore.Get("OrderMasters").Cast<IOrderMaster>().First().Details[0].OrderQuantity = 2;   // two books at 20
             Data.Sql("INSERT INTO ORDER_MASTER VALUES (@p0, 'M1', 0, 'M1', 0)", files);
             Data.Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, SUBSYSTEM, LINE_STATUS_CODE) VALUES (@p0, 1, 700, 'ECD', 'A'), (@p0, 2, 701, 'ECD', 'A')", files);
             foreach (var o in new[] { Tuple.Create(book, "INV"), Tuple.Create(files, "ECD") })
@@ -103,11 +108,14 @@ namespace Tests
                 views.Save();
             }
             var stored = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("DownloadFiles");
-            var content = VendorProxy.Of(stored.AddNew());
-            content["FileName"] = "talk.pdf"; content["ProductId"] = 700L; content["Content"] = new byte[] { 1, 2, 3 };
+            foreach (var f in new[] { ("talk.pdf", 700L), ("notes.pdf", 701L) })
+            {
+                var content = VendorProxy.Of(stored.AddNew());
+                content["FileName"] = f.Item1; content["ProductId"] = f.Item2; content["Content"] = new byte[] { 1, 2, 3 };
+            }
             stored.Save();
 
-            Assert.Equal(new[] { files, book }, EB.GetPurchaseHistory("M1", 0).Select(o => o.OrderNumber));
+            Assert.Equal(new[] { (files, 50m), (book, 40m) }, EB.GetPurchaseHistory("M1", 0).Select(o => (o.OrderNumber, o.TotalAmount)));
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "PAID", "ECD", 0, false).Select(o => o.OrderNumber));
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "ALL", "ALL", (DateTime.Today - new DateTime(2024, 2, 10)).Days, false).Select(o => o.OrderNumber));
             var docs = EB.Downloads("M1", 0);
@@ -115,6 +123,7 @@ namespace Tests
             Assert.Equal(new long[] { 0, 2 }, new[] { docs[0].Downloaded, docs[0].DownloadAvailable });
 
             Assert.Equal(new byte[] { 1, 2, 3 }, EB.Download("M1", 0, files, 1, 7, "127.0.0.1").filebytes);
+            Assert.Equal("notes.pdf", EB.Download("M1", 0, files, 2, 8, "127.0.0.1").Document);
             var lines = EB.GetOrderSummary(files, null, "M1").Products;
             Assert.Equal(new[] { "talk.pdf", "notes.pdf" }, lines.Select(p => p.ECDFileName));
             Assert.Equal(new long?[] { 2, 1, 1 }, new[] { lines[0].ECDDownloadsAllowed, lines[0].ECDDownloadsCount, lines[0].ECDDownloadsRemaining });
@@ -123,7 +132,8 @@ namespace Tests
             Assert.NotNull(EB.Download("M1", 0, files, 1, 7, "127.0.0.1"));
             Assert.Null(EB.Download("M1", 0, files, 1, 7, "127.0.0.1"));   // past the two purchased
             Assert.Equal(2, EAP.GetECDFileLinks(files)[0].DownloadCount);
-            Assert.Equal("notes.pdf", EB.Downloads("M1", 0).Single().FileName);
+            var left = EB.Downloads("M1", 0).Single();
+            Assert.Equal(("notes.pdf", 1L), (left.FileName, left.Downloaded));
         }
 
         // ---- data: a meeting (500) with a workshop (501), two books (600, 601), two files (700, 701) of 2 downloads, list prices

@@ -4,8 +4,8 @@
 // "ProductRateCodes"; prices, discounts and totals computed from the lines when read; coupons ("Coupons" rows) and
 // market codes (application codes of type MARKET) accepted only when stored; shipping from "ShippingRates" rows
 // (ShipViaCode, Amount per unit) and tax from "TaxRates" rows (CountryCode, Rate in percent) of the ship-to country;
-// saving an order (next order number, its download rights into "OrderDetailECDInfoList"); download files of a line
-// (AddDCDFiles); the e-commerce batch (SetCurrentECommerceBatch).
+// saving an order (next order number, its download rights written to rows of their own in "OrderDetailECDInfoList");
+// download files of a line (AddDCDFiles); the e-commerce batch (SetCurrentECommerceBatch).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +33,7 @@ namespace VendorStandIn
             }, typeof(IOrderMasters));
             On("get_GetMostRecentItemIndex", (p, a) => p.Items.Count - 1, typeof(IOrderDetails));
             On("Save", (p, a) => p.Valid() && SaveOrders(p) && p.Save(), typeof(IOrderMasters));
+            On("Save", (p, a) => p.Valid() && WriteBackRights(p) && p.Save(), typeof(IOrderDetailECDInfoList));
 
             On("AddProduct", (p, a) => AddLine(p, (long)a[0], 0), typeof(IOrderMaster));
             On("AddSubProduct", (p, a) => AddLine(p, (long)a[0], (int)a[1]), typeof(IOrderMaster));
@@ -332,7 +333,7 @@ namespace VendorStandIn
         }
 
         /// <summary>Saving orders: each new order gets the next order number, its lines the number and date, and their
-        /// download rights go to the stored "OrderDetailECDInfoList" with the bill-to customer.</summary>
+        /// download rights are stored (StoreRight) with the bill-to customer.</summary>
         static bool SaveOrders(VendorProxy masters)
         {
             foreach (IOrderMaster m in masters.Items)
@@ -351,11 +352,38 @@ namespace VendorStandIn
                         ecd.OrderLineNumber = d.OrderLineNumber;
                         VendorProxy.Of(ecd)["BillMasterCustomerId"] = m.BillMasterCustomerId;
                         VendorProxy.Of(ecd)["BillSubCustomerId"] = m.BillSubCustomerId;
-                        if (!VendorStore.Get("OrderDetailECDInfoList").Contains(ecd)) VendorStore.Get("OrderDetailECDInfoList").Add(ecd);
+                        StoreRight(ecd);
                     }
                 }
             }
             return true;
+        }
+
+        /// <summary>A download right as stored: a row of its own in "OrderDetailECDInfoList", to which each save of its order
+        /// writes the line's values (and a save of that list writes them back to the line), so an unsaved change stays unstored.</summary>
+        static void StoreRight(IOrderDetailECDInfo ecd)
+        {
+            object row;
+            if (!VendorProxy.Of(ecd).Bag.TryGetValue("_stored", out row))
+            {
+                row = VendorProxy.Of(ecd).Bag["_stored"] = VendorProxy.New(typeof(IOrderDetailECDInfo));
+                VendorProxy.Of(row).Bag["_line"] = ecd;
+                VendorStore.Get("OrderDetailECDInfoList").Add(row);
+            }
+            CopyValues(ecd, row);
+        }
+
+        static bool WriteBackRights(VendorProxy rights)
+        {
+            object line;
+            foreach (object row in rights.Items)
+                if (VendorProxy.Of(row).Bag.TryGetValue("_line", out line)) CopyValues(row, line);
+            return true;
+        }
+
+        static void CopyValues(object from, object to)
+        {
+            foreach (KeyValuePair<string, object> v in VendorProxy.Of(from).Bag.Where(v => !v.Key.StartsWith("_", StringComparison.Ordinal)).ToList()) VendorProxy.Of(to).Bag[v.Key] = v.Value;
         }
 
         /// <summary>Download rights of a line for the product's files with those ids: the purchased downloads are the

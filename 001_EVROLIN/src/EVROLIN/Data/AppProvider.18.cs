@@ -319,10 +319,8 @@ namespace EVROLIN.Data
         public static DownloadFile Download(string MasterCustomerId, int SubCustomerId, string OrderNumber, int OrderLine, long FileId, string IP)
         {
             IOrderDetailECDInfoList oColl = TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderDetailECDInfoList") as IOrderDetailECDInfoList;
-            // Filters by order, line and file before the unfiltered Fill, so the collection holds
-            // just that file's record.
+            // Filters by order, line and file, so the collection holds just that file's record.
             oColl.Fill(OrderNumber, OrderLine, FileId);
-            oColl.Fill();
 
             if (oColl != null && oColl.Count > 0 && oColl[0] != null && oColl[0].DCDFileDetails != null && oColl[0].DCDFileDetails.Count > 0 && oColl[0].DCDFileDetails[0] != null)
             {

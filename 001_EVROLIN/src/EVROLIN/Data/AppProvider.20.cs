@@ -42,6 +42,7 @@ namespace EVROLIN.Data
             if (!(shoppingCarts == null || shoppingCarts.Count == 0))
             {
                 io = (IOrderMasters)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
+                io.CreateOrderInPreviewMode = PreviewMode;
                 existingOrderNumber = shoppingCarts.Where(cartItem => cartItem.OrderNumber.Length > 0)
                     .Select(cartItem => cartItem.OrderNumber)
 

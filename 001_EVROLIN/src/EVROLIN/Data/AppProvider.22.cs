@@ -122,6 +122,7 @@ namespace EVROLIN.Data
                             }
                         }
                     }
+                    oMasters.Save();
                 }
             }
             catch (System.Exception ex)

@@ -443,7 +443,7 @@ namespace EVROLIN.Data
                                 {
                                     OrderDate = order[itemIndex].OrderDate,
                                     OrderNumber = order[itemIndex].OrderNumber,
-                                    TotalAmount = order[itemIndex].TotalUnitPrice,
+                                    TotalAmount = order[itemIndex].TotalOrderAmount,
                                     BalanceAmount = order[itemIndex].OrderBalance,
                                     CurrencyCode = order[itemIndex].CurrencyCodeString,
                                     Products = null,
