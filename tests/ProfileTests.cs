@@ -43,6 +43,7 @@ namespace Tests
             Host.Begin();
             Customer("C1");
             Assert.True(EB.AddAddress(0, "C1", 0, "", "", "HOME", "1 Main St", "", "", "", "Springfield", "IL", "USA", "62701", false, false, true, "", false, "").Status);
+            Assert.Single(EB.GetCustomerAddresses("C1", 0));   // the session's list is read again after each change
             Assert.True(EB.AddAddress(0, "C1", 0, "", "", "WORK", "2 Oak Ave", "", "", "", "Peoria", "IL", "USA", "61602", false, false, true, "Acme", false, "").Status);
             var home = EB.GetCustomerAddresses("C1", 0).Single(a => a.AddressTypeCodeString == "HOME");
             var work = EB.GetCustomerAddresses("C1", 0).Single(a => a.AddressTypeCodeString == "WORK");
@@ -51,9 +52,11 @@ namespace Tests
             Assert.True(EB.ChangeDefaultAddress("C1", 0, work.CustomerAddressId.ToString(), true));
             Assert.True(EB.GetCustomerAddresses("C1", 0).Single(a => a.AddressTypeCodeString == "WORK").ShipToFlag);
             Assert.True(EB.RemoveAddress("C1", 0, home.CustomerAddressId).Status);
+            Assert.Equal("WORK", EB.GetCustomerAddresses("C1", 0).Single().AddressTypeCodeString);
             string error = null;
             var user = EB.SaveAddress("C1", 0, work.CustomerAddressId, "USA", "3 Elm St", "", "", "", "Chicago", "IL", "60601", ref error);
             Assert.Equal("3 Elm St|Chicago", user.BillingAddress1 + "|" + user.BillingCity);   // the one address left
+            Assert.Equal("3 Elm St", EB.GetCustomerAddresses("C1", 0).Single().Address1);
         }
 
         [Fact]
@@ -61,10 +64,11 @@ namespace Tests
         {
             Host.Begin();
             Customer("C1");
-            ContactInfo Phone(string location) => new ContactInfo { Type = "PHONE", Location = location, CountryCode = "USA", PhoneAreaCode = "555", PhoneNumber = "1234567", IsPrimary = true };
-            Assert.True(AppProvider.SaveContact("C1", 0, Phone("WORK")).Status);
+            ContactInfo Phone(string location, bool primary = true) => new ContactInfo { Type = "PHONE", Location = location, CountryCode = "USA", PhoneAreaCode = "555", PhoneNumber = "1234567", IsPrimary = primary };
+            Assert.True(AppProvider.SaveContact("C1", 0, Phone("WORK", false)).Status);
+            Assert.True(AppProvider.GetContacts("C1", 0).Single().IsPrimary);   // a first phone or e-mail is primary
             Assert.True(AppProvider.SaveContact("C1", 0, Phone("HOME")).Status);
-            Assert.True(AppProvider.SaveContact("C1", 0, new ContactInfo { Type = "EMAIL", Location = "HOME", Contact = "pat@example.org", IsPrimary = true }).Status);
+            Assert.True(AppProvider.SaveContact("C1", 0, new ContactInfo { Type = "EMAIL", Location = "HOME", Contact = "pat@example.org" }).Status);
             var contacts = AppProvider.GetContacts("C1", 0);
             Assert.Equal("HOME", contacts.Single(c => c.Type == "PHONE" && c.IsPrimary).Location);   // the new primary phone demoted the old one
             Assert.Equal("5551234567", contacts.Single(c => c.Location == "WORK").Contact);

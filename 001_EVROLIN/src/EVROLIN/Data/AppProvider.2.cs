@@ -221,6 +221,7 @@ namespace EVROLIN.Data
                     // second is edited as primary, the sequences become 1, 0, 1.
                     if (Primary) v.PrioritySeq = 0;
 
+                    System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
                     // A successful first save returns at once. The issue handling runs only when
                     // the save fails and issues are present. A failed save with no issues falls
                     // through to a false result with no message.
@@ -298,6 +299,7 @@ namespace EVROLIN.Data
                             }
                         }
                     }
+                    System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
                     // Success needs both a successful save and an empty issue list. A save that
                     // reports issues goes to the override-and-retry path.
                     if (customer.Save() && customer.ValidationIssues.Count == 0)

@@ -66,6 +66,7 @@ namespace EVROLIN.Data
                     #endregion
 
                     #region Add new Communication
+                    bool isFirst = comms.Count == 0;
                     if (comm == null)
                     {
                         comm = comms.AddNew();
@@ -74,10 +75,8 @@ namespace EVROLIN.Data
                         comm.ActiveFlag = true;
                     }
                     // When the member has no active record of this type the new one is forced
-                    // primary, so a first contact always becomes primary. The record added by
-                    // AddNew may already count here, so this check can be false even for a first
-                    // contact.
-                    comm.PrimaryFlag = comms.Count == 0 || contact.IsPrimary;
+                    // primary, so a first contact always becomes primary (counted before AddNew).
+                    comm.PrimaryFlag = isFirst || contact.IsPrimary;
                     // The type and location strings must be keys in the code lists; an unknown key
                     // throws, and the catch below turns it into an error message.
                     comm.CommTypeCode = comm.CommTypeCode.List[contact.Type].ToCodeObject();

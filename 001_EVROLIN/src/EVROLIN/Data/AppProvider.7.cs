@@ -233,6 +233,7 @@ namespace EVROLIN.Data
                     a.City = city ?? string.Empty;
                     a.State = state ?? string.Empty;
                     a.PostalCode = postal_code ?? string.Empty;
+                    System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
                     return new MessageResult { Status = newCustomerCollection.Save() };
                 }
 
