@@ -82,6 +82,12 @@ namespace Tests
             Assert.Equal(new[] { "Alpha", "Beta" }, EB.GetSubCodes("CUS", "DEMOGRAPHIC", "SOCIETYMBR").Select(o => o.TEXT));
             Assert.Equal("Y", EB.GetSubCodes("CUS", "DEMOGRAPHIC", "BALLOT").Single().VALUE);
 
+            // The data layers' sub-code lists are kept per subsystem, type and code, the portal's apart from the shop's.
+            SubCode("DIET", "VEG", "Vegetarian"); SubCode("DIET", "HALAL", "Halal"); SubCode("DIET", "GF", "Gluten free", "SPECIAL_NEEDS");
+            Assert.Equal(2, AppProvider.APIGetAppSubCodes("CUS", "DEMOGRAPHIC", "DIET").Count);   // the shop layer reads it first
+            Assert.Equal(new[] { "HALAL", "VEG" }, EVROLIN.Data.AppProvider.APIGetAppSubCodes("CUS", "DEMOGRAPHIC", "DIET").Select(c => c.SubCode));
+            Assert.Equal("GF", EVROLIN.Data.AppProvider.APIGetAppSubCodes("CUS", "SPECIAL_NEEDS", "DIET").Single().SubCode);
+
             Data.AppCode("CUS", "COMM_LOCATION", "WORK", "Work"); Data.AppCode("CUS", "COMM_LOCATION", "HOME", "Home");
             Data.AppCode("CUS", "COMM_LOCATION", "WEB", "Web site");
             foreach (var row in VendorStore.Get("ApplicationCodes").Cast<IApplicationCode>().Where(c => c.Code != "WEB")) row.Option5 = "PHONE,EMAIL";
@@ -147,11 +153,11 @@ namespace Tests
             all.Save();
         }
 
-        static void SubCode(string code, string subcode, string description)
+        static void SubCode(string code, string subcode, string description, string type = "DEMOGRAPHIC")
         {
             var all = Data.Collection<IApplicationSubcodes>("ApplicationSubcodes");
             var s = (IApplicationSubcode)all.AddNew();
-            s.Subsystem = "CUS"; s.Type = "DEMOGRAPHIC"; s.Code = code; s.Subcode = subcode; s.Description = description; s.ActiveFlag = true; s.AvailableToWebFlag = true;
+            s.Subsystem = "CUS"; s.Type = type; s.Code = code; s.Subcode = subcode; s.Description = description; s.ActiveFlag = true; s.AvailableToWebFlag = true;
             all.Save();
         }
     }

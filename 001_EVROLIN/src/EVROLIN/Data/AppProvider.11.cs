@@ -704,14 +704,14 @@ namespace EVROLIN.Data
 
         }
         /// <summary>
-        /// The cache key includes only Code. Calls that differ only in Subsystem or Type share one
-        /// entry.
+        /// Cached per Subsystem, Type and Code, under a key apart from the shop layer's list of the
+        /// same codes.
         /// </summary>
         public static List<AppSubCodeParameters> APIGetAppSubCodes(string Subsystem, string Type, string Code)
         {
             #region Cache
             Cache appCache = HttpRuntime.Cache;
-            string sCacheKey = "ApplicationSubCode - CUS || SPECIAL_NEEDS || " + Code;
+            string sCacheKey = "PortalApplicationSubCode - " + Subsystem + " || " + Type + " || " + Code;
 
             IApplicationSubcodes iappsubcodes = (IApplicationSubcodes)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OMApplication, "ApplicationSubcodes");
             #endregion
