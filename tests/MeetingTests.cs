@@ -156,6 +156,7 @@ namespace Tests
             Assert.Equal(new[] { 0, 0, cart[1].WebShoppingCartItemId }, cart.Select(c => c.RelatedWebShoppingCartItemId));
             Assert.Equal(new[] { 0m, 400m, 50m }, cart.Select(c => c.Amount));   // the opening session is free
             Assert.Equal(new[] { "Mia Moss" }, cart[1].ShoppingCartBadges.Cast<IWebShoppingCartBadge>().Select(b => b.FullName));
+            Assert.Equal(450m, EB.APIGetOrderSummary("").TotalAmountDue);   // the order made from those rows
 
             Order("R1", "M1", 500, 501);
             user.OrderNo = "R1";
@@ -211,6 +212,23 @@ namespace Tests
             VendorProxy.Of(batch).AddIssue("BatchClosed", "The batch is closed.");
             Assert.Null(EB.GetCCTypes(ref error));
             Assert.Equal("The batch is closed.<br/>", error);
+        }
+
+        [Fact]
+        public void ANewRegistrationIsReviewedAsOneOrderAndPaid()
+        {
+            Host.Begin();
+            Meeting();
+            Receipts(("VISA", "Visa", true));
+            var users = new List<UserInfo> { new UserInfo { MasterCustomerId = "M1", LabelName = "Mia Moss" } };
+            users[0].Products = EB.GetProducts(500, users, false);
+            var review = EB.GetReviewInfo_Working_ForCreateFlow("500", users, false);
+            Assert.Equal(new long[] { 502, 501 }, review.Users.Single().Products.Single().SubProducts.Select(p => p.ProductId));
+            Assert.Equal(450m, review.Total);
+            VendorProxy.ApproveCards = true;
+            var paid = Card();
+            Assert.Equal(new object[] { 450m, 0m }, new object[] { paid.TotalPaid, paid.TotalDue });
+            Assert.Equal(paid.OrderNo, VendorStore.Get("OrderMasters").Cast<IOrderMaster>().Single().OrderNumber);
         }
 
         static ConfirmationInfo Card() => EB.SavePayment(false, "VISA", "4111111111111111", "2030", "7", "123", "Mia Moss", "1 Main St", "", "Austin", "TX", "78701", "USA", null);

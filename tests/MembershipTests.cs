@@ -214,6 +214,19 @@ namespace Tests
             Assert.Equal("10 280", Summary(""));
             Assert.True(EB.SavePrice(10, "M1", 0, "MEMBER", "2YEAR", 250m).Status);
             Assert.Equal("10 250", Summary(""));
+
+            // A journal selected under the membership joins the order under its line.
+            Product(40, "SUB", null, null);
+            RateCode(40, "LIST", "STD", 36m, 12);
+            var structures = Data.Collection<IRateStructures>("RateStructures");
+            ((IRateStructure)structures.AddNew()).RateStructure = "LIST";
+            structures.Save();
+            Data.Sql("INSERT INTO USR_VELNEVEX_WEB_SUBSCRIPTIONS_VW VALUES (40, 'Rail Journal')");
+            var journals = new List<EVROLIN.Business.SubProductsInfo> { new EVROLIN.Business.SubProductsInfo { ProductId = 40, Selected = true }, new EVROLIN.Business.SubProductsInfo { ProductId = 41 } };
+            var membership = new EVROLIN.Business.ProductInfo { ProductId = 10, RateStructure = "MEMBER", RateCode = "2YEAR", SubProducts = journals };
+            Assert.True(EB.UpdateRenewal("O1", "M1", 0, new List<EVROLIN.Business.ProductInfo> { membership }, "Journals").Status);
+            Assert.Equal("10 250, 40 36", Summary("O1"));
+            Assert.Equal(1, EB.APIGetOrderSummary("O1").Details[1].RelatedLineNumber);
         }
 
         [Fact]

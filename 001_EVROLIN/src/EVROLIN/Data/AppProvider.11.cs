@@ -335,6 +335,11 @@ namespace EVROLIN.Data
                         }
                         #endregion
 
+                        // Each selected sub-product the order lacks is added under its product's line.
+                        if (oParam.SubProducts != null)
+                            foreach (SubProductOrderEntryParameters subProduct in oParam.SubProducts)
+                                if (!iomasters[0].Details.Cast<IOrderDetail>().Any(d => d.ProductId == subProduct.ProductId))
+                                    iomasters[0].AddSubProduct(subProduct.ProductId, iomasters[0].Details.Cast<IOrderDetail>().First(d => d.ProductId == oParam.ProductId).OrderLineNumber);
                     }
                 }
 
@@ -355,8 +360,8 @@ namespace EVROLIN.Data
                     {
                         // bFound means "keep this line". Each page keeps every line outside its
                         // own area. A line inside the page's area is kept only when a requested
-                        // parameter has the same ProductId. Any line left with bFound false is
-                        // removed.
+                        // parameter has the same ProductId or selects it as a sub-product. Any line
+                        // left with bFound false is removed.
                         bool bFound = false;
                         if (page == "Donations")
                         {
@@ -396,7 +401,7 @@ namespace EVROLIN.Data
                         {
                             foreach (OrderEntryParameters oParam in oParams)
                             {
-                                if (oParam.ProductId == iomasters[0].Details[i].ProductId)
+                                if (oParam.ProductId == iomasters[0].Details[i].ProductId || (oParam.SubProducts != null && oParam.SubProducts.Exists(s => s.ProductId == iomasters[0].Details[i].ProductId)))
                                 {
                                     bFound = true;
                                     break;

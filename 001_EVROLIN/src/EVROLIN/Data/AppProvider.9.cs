@@ -60,6 +60,9 @@ namespace EVROLIN.Data
                             }
                         }
                     }
+                    // The order is created once from the cart rows above and kept in the session,
+                    // where the review's summary and the payment read it.
+                    CreateOrderFromShoppingCart(OrderParams[0].MasterCustomerId, 0, null, null, null, null, null, true, null, null);
                     return new MessageResult { Status = true };
                 }
             }
