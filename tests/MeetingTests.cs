@@ -79,6 +79,9 @@ namespace Tests
                 Assert.NotEqual(Start, TimeZoneInfo.ConvertTimeToUtc(Start));
                 Assert.Contains("SUMMARY:Annual Meeting", ics);
                 Assert.Contains("LOCATION:Hall A", ics);
+                Product(510, "WK31", "WK31", "Winter Workshop", Start, p => VendorProxy.Of(p.MeetingProduct).Bag.Remove("FacilityLabelName"));   // no facility
+                user.MTGProducts[0].ProductId = 510;
+                Assert.Contains("LOCATION:" + Environment.NewLine, Encoding.UTF8.GetString(EB.GetCalendar(user)));
             }
             finally
             {
@@ -137,7 +140,11 @@ namespace Tests
             Assert.Equal(new[] { "L" }, infos[1].AdditionalSubCodes.Where(o => o.Selected).Select(o => o.OptionCode));
 
             EB.UpdateOrderNoToAdditionlInfo("M1", "0", "R1");
-            Assert.All(VendorStore.Get("ApplicationQuestionAnswers").Cast<IApplicationQuestionAnswer>(), a => Assert.Equal("R1", a.OrderNumber));
+            Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 9, "Badge note?", 3, "NOTE", "", "Hi", "", 500, null));
+            EB.UpdateOrderNoToAdditionlInfo("M1", "0", "R2");   // the answers of no order yet only
+            var answers = Data.Collection<IApplicationQuestionAnswers>("ApplicationQuestionAnswers");
+            answers.Fill();
+            Assert.Equal(new[] { "MEAL:R1", "SHIRT:R1", "NOTE:R2" }, answers.Cast<IApplicationQuestionAnswer>().Select(x => x.ApplicationQuestionCode + ":" + x.OrderNumber));
             Assert.True(EB.RemoveAdditionalOrderInfo("M1", 0, "SHIRT", "L"));
             Assert.False(EB.GetAdditionalOrderInfo("500", "M1", 0)[1].IsAnswered);
         }
@@ -178,7 +185,6 @@ namespace Tests
             var session = Host.Begin();
             Meeting();
             var batch = Receipts(("VISA", "Visa", true), ("CHK", "Check", false));
-            Data.AppCode("FAR", "RECEIPT_TYPE", "VISA", "Visa");
             Code("ORD", "MARKET", "SPRING");
             Order("R1", "M1", 500, 501);
             Assert.Equal(450m, EB.APIGetOrderSummary("R1").TotalAmountDue);   // the review reads the order into the session
@@ -341,6 +347,7 @@ namespace Tests
             var batches = unit.SetCurrentECommerceBatch();
             foreach (var t in types)
             {
+                Data.AppCode("FAR", "RECEIPT_TYPE", t.code, t.description);
                 var d = (TIMSS.API.AccountingInfo.IARBatchDetail)batches[0].Details.AddNew();
                 d.CurrencyCodeString = "USD"; VendorProxy.Of(d)["ReceiptTypeCodeString"] = t.code;
                 d.ReceiptTypeInfo.WebDescription = t.description; d.ReceiptTypeInfo.CreditCardReceiptFlag = t.card;

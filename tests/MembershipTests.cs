@@ -225,7 +225,7 @@ namespace Tests
             var journals = new List<EVROLIN.Business.SubProductsInfo> { new EVROLIN.Business.SubProductsInfo { ProductId = 40, Selected = true }, new EVROLIN.Business.SubProductsInfo { ProductId = 41 } };
             var membership = new EVROLIN.Business.ProductInfo { ProductId = 10, RateStructure = "MEMBER", RateCode = "2YEAR", SubProducts = journals };
             Assert.True(EB.UpdateRenewal("O1", "M1", 0, new List<EVROLIN.Business.ProductInfo> { membership }, "Journals").Status);
-            Assert.Equal("10 250, 40 36", Summary("O1"));
+            Assert.Equal("10 280, 40 36", Summary("O1"));   // the session's price change was never saved
             Assert.Equal(1, EB.APIGetOrderSummary("O1").Details[1].RelatedLineNumber);
         }
 

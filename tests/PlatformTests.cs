@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using App.BAL;
 using TIMSS;
@@ -11,12 +12,16 @@ namespace Tests
         public void StartUpUsesTheSeatFromSettingsAndBothLayersReachTheApi()
         {
             Host.Begin();
+            Data.AppCode("CUS", "ADDRESS_TYPE", "HOME", "Home");
+            PersonifyInitializer.Initialized = false;   // as before the start-up
+            Assert.ThrowsAny<Exception>(() => Shopping.Data.AppProvider.APIGetAppCodes("CUS", "ADDRESS_TYPE"));
+            Assert.ThrowsAny<Exception>(() => EVROLIN.Data.AppProvider.APIGetAppCodes("CUS", "ADDRESS_TYPE"));
+            BusinessLayer.Connection_Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Personify.Config"));
             Assert.True(PersonifyInitializer.Initialized);
             var seat = PersonifyInitializer.Seat.GetSeatInformation();
             Assert.Equal("TESTASSOC", seat.AssociationName);
             Assert.Equal("webuser", seat.Login);
             Assert.Equal("webpass", PersonifyInitializer.Seat.GetPassword());
-            Data.AppCode("CUS", "ADDRESS_TYPE", "HOME", "Home");
             Assert.Equal("HOME", Shopping.Data.AppProvider.APIGetAppCodes("CUS", "ADDRESS_TYPE").Single().Code);
             Assert.Equal("Home", EVROLIN.Data.AppProvider.APIGetAppCodes("CUS", "ADDRESS_TYPE").Single().Description);
         }

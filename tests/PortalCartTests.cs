@@ -117,6 +117,7 @@ namespace Tests
 
             Assert.Equal(new[] { (files, 50m), (book, 40m) }, EB.GetPurchaseHistory("M1", 0).Select(o => (o.OrderNumber, o.TotalAmount)));
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "PAID", "ECD", 0, false).Select(o => o.OrderNumber));
+            Assert.Equal(new[] { book }, EAP.SearchedOrders("M1", book, "ALL", "ALL", 0, false).Select(o => o.OrderNumber));   // by order number
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "ALL", "ALL", (DateTime.Today - new DateTime(2024, 2, 10)).Days, false).Select(o => o.OrderNumber));
             var docs = EB.Downloads("M1", 0);
             Assert.Equal(new[] { "talk.pdf", "notes.pdf" }, docs.Select(d => d.FileName));

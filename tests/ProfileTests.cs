@@ -60,7 +60,7 @@ namespace Tests
             Assert.True(home.ShipToFlag && home.BillToFlag);   // the first address is both ship-to and bill-to
             Assert.False(work.ShipToFlag || work.BillToFlag);
             Assert.True(EB.ChangeDefaultAddress("C1", 0, work.CustomerAddressId.ToString(), true));
-            Assert.True(EB.GetCustomerAddresses("C1", 0).Single(a => a.AddressTypeCodeString == "WORK").ShipToFlag);
+            Assert.Equal(new[] { "HOME:False", "WORK:True" }, EB.GetCustomerAddresses("C1", 0).Select(a => a.AddressTypeCodeString + ":" + a.ShipToFlag));   // the ship-to flag moved
             Assert.True(EB.RemoveAddress("C1", 0, home.CustomerAddressId).Status);
             Assert.Equal("WORK", EB.GetCustomerAddresses("C1", 0).Single().AddressTypeCodeString);
             string error = null;
@@ -165,7 +165,10 @@ namespace Tests
             var row = ((List<object>)saved.Data).Single();
             Assert.Equal("Bachelor of Science|06/01/2004", Prop(row, "ProgDegreeDescription") + "|" + Prop(row, "EndDate"));
             Assert.Equal("State 'U'", Prop(((List<object>)Prop(saved.StaticData, "Institutions")).Single(), "LabelName"));
-            Assert.Empty((List<object>)EB.DeleteCustomerEducations("C1", 0, (long)Prop(row, "CustomerEducationId")).Data);
+            var both = (List<object>)EB.SaveCustomerEducations("C1", 0, 0, "BS", "FT", "U1", "State U", new DateTime(2005, 9, 1), new DateTime(2007, 6, 1)).Data;
+            Assert.Equal(new[] { "06/01/2004", "06/01/2007" }, both.Select(e => Prop(e, "EndDate")).OrderBy(d => d));   // a second education keeps the first
+            var left = (List<object>)EB.DeleteCustomerEducations("C1", 0, (long)Prop(row, "CustomerEducationId")).Data;
+            Assert.Equal("06/01/2007", Prop(left.Single(), "EndDate"));
         }
 
         [Fact]

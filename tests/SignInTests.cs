@@ -153,6 +153,10 @@ namespace Tests
             Assert.False(EB.CreateNewUser("bo@example.org", "bo3", "Pw2!", "Bo", null, "Ray", "", null, null, "HOME", "USA",
                 "2 Oak St", null, null, null, "City", "NY", "10001", "WORK", null, null, null, null, null, ref error).Status);
 
+            error = null;
+            Assert.Null(EB.CreateNewUser("cy@example.org", "cy", "Pw1!", "", "", "Cy", null, "Ng", "", null, null, "NOSUCHTYPE", "XX-NONE",
+                "3 Elm St", null, null, null, "Town", "VA", "22000", "WORK", null, null, null, null, null, null, ref error));   // an unknown code
+            Assert.Contains("NOSUCHTYPE", error);
             var sub = EB.CreateSubscriber("sub@example.org", "Sam", "Sub", "", "Reader", null, "Acme", null, null, null, null, null);
             Assert.True(sub.Status);
             Assert.Equal(sub.mcid, EB.PersonifyUserExistsByEmail("sub@example.org"));

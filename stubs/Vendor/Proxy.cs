@@ -23,7 +23,6 @@ using TIMSS.Enumerations;
 
 namespace VendorStandIn
 {
-    static class Dbg { public static Exception T(Exception e) { System.IO.File.AppendAllText("/tmp/fce.log", e.Message + "\n" + string.Join("\n", new System.Diagnostics.StackTrace(1, false).ToString().Split('\n').Where(l => l.Contains("EVROLIN") || l.Contains("Shopping") || l.Contains("App.") || l.Contains("Tests.")).Take(2)) + "\n"); return e; } }
     /// <summary>The in-memory data of the stand-in: rows by collection name.</summary>
     public static class VendorStore
     {
@@ -89,7 +88,7 @@ namespace VendorStandIn
         public bool Dirty;
         /// <summary>The collection whose row this is.</summary>
         public VendorProxy Parent;
-        /// <summary>The object whose property (OwnerProperty) this child object was made for on first read.</summary>
+        /// <summary>The object, and its property, that this child object was made for on first read.</summary>
         VendorProxy owner;
         string ownerProperty;
         public string Name;
@@ -204,7 +203,6 @@ namespace VendorStandIn
             }
             catch (Exception e)
             {
-                Dbg.T(new Exception("DISPATCH " + m.Name + ": " + e));
                 return new ReturnMessage(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e, call);
             }
         }
@@ -475,7 +473,7 @@ namespace VendorStandIn
         string Known(string column)
         {
             string name = Column(column);
-            if (name == null) throw Dbg.T(new ArgumentException("Invalid column name '" + column + "'."));
+            if (name == null) throw new ArgumentException("Invalid column name '" + column + "'.");
             return name;
         }
 
@@ -711,7 +709,7 @@ namespace VendorStandIn
                         return Convert.ToInt64(command.ExecuteScalar()) == 1;
                     }
                 }
-                catch (SqliteException e) when (e.Message.Contains("no such column")) { throw Dbg.T(new ArgumentException("Invalid column name in '" + sql + "'." + string.Concat(parts) + "/" + e.Message + "/" + p.Type + "/" + string.Join(",", p.Bag.Keys), e)); }
+                catch (SqliteException e) when (e.Message.Contains("no such column")) { throw new ArgumentException("Invalid column name in '" + sql + "'.", e); }
         }
 
         static bool Same(object v, string text, string want)
@@ -847,7 +845,7 @@ namespace VendorStandIn
             get
             {
                 if (string.IsNullOrEmpty(code)) return new CodeValue(null, property) { Value = "" };   // the list's blank entry: no code
-                return Codes().FirstOrDefault(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)) ?? throw Dbg.T(new KeyNotFoundException("'" + code + "' is not a code of " + property + "."));
+                return Codes().FirstOrDefault(x => string.Equals(x.Value, code, StringComparison.OrdinalIgnoreCase)) ?? throw new KeyNotFoundException("'" + code + "' is not a code of " + property + ".");
             }
         }
 

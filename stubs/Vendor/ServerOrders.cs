@@ -4,7 +4,7 @@
 // "ProductRateCodes"; prices, discounts and totals computed from the lines when read; coupons ("Coupons" rows) and
 // market codes (application codes of type MARKET) accepted only when stored; shipping from "ShippingRates" rows
 // (ShipViaCode, Amount per unit) and tax from "TaxRates" rows (CountryCode, Rate in percent) of the ship-to country;
-// saving an order (next order number, its download rights into "OrderDetailECDInfoList"); download files of a line
+// saving an order (the next order number, of ten digits; its download rights into "OrderDetailECDInfoList"); download files of a line
 // (AddDCDFiles); the e-commerce batch (SetCurrentECommerceBatch).
 using System;
 using System.Collections.Generic;
@@ -334,7 +334,7 @@ namespace VendorStandIn
         {
             foreach (IOrderMaster m in masters.Items)
             {
-                if (string.IsNullOrEmpty(m.OrderNumber)) m.OrderNumber = VendorStore.NextId("OrderNumber").ToString();
+                if (string.IsNullOrEmpty(m.OrderNumber)) m.OrderNumber = VendorStore.NextId("OrderNumber").ToString("D10");
                 else VendorStore.SeeId("OrderNumber", m.OrderNumber);
                 m.BillMasterCustomerId = m.BillMasterCustomerId;
                 m.BillSubCustomerId = m.BillSubCustomerId;

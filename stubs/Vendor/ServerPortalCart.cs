@@ -1,6 +1,6 @@
 // Stand-in for the vendor association-management API: what the portal's cart checkout, order summaries and downloads
 // read besides the order and receipt operations: the lines of saved orders as rows of "OrderDetails" (the order-line
-// table), an order's receipt information (one row per receipt that paid it), a cart row's workflow id empty until set.
+// table) and an order's receipt information (one row per receipt that paid it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,9 +36,9 @@ namespace VendorStandIn
         static object ReceiptRows(IOrderMaster order)
         {
             VendorProxy rows = new VendorProxy(typeof(IOrderReceiptInfoViews));
-            foreach (var paid in order.Transactions.Cast<IOrderTransaction>().Where(t => t.ReceiptInfo != null).GroupBy(t => t.ReceiptInfo))
+            foreach (var paid in order.Transactions.Cast<IOrderTransaction>().Where(t => t.ReceiptInfo != null).GroupBy(t => t.ReceiptNumber))
             {
-                IARReceipt r = paid.Key;
+                IARReceipt r = paid.First().ReceiptInfo;
                 IOrderReceiptInfoView row = (IOrderReceiptInfoView)rows.AddNew();
                 row.CreditCardIssuerNumber = r.PartialCCAccountNumber;
                 row.BaseDeferredAmount = paid.Sum(t => t.PaymentAmount);

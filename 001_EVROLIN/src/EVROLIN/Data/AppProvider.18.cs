@@ -458,6 +458,7 @@ namespace EVROLIN.Data
                     RateStructure = item.RateStructure,
                     RateCode = item.RateCode,
                     MarketCode = item.MarketCode,
+                    DeliveryMethodCode = item.DeliveryMethodCode,
                     PreferredCurrency = item.PreferredCurrency,
                     AlwaysRenewFlag = item.AlwaysRenewFlag,
                     MembersOnlyFlag = item.MembersOnlyFlag,

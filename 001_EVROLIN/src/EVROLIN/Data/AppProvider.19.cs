@@ -341,16 +341,16 @@ namespace EVROLIN.Data
 											if (item.ShippableFlag)
 											{
 														new LogWriter(LogWriter.Level.Debug, "AddProductsToOrder 11:" + Convert.ToString(shipPostalCode) + "\n");
-														if (!string.IsNullOrEmpty(shipPostalCode))
+														if (!string.IsNullOrEmpty(item.DeliveryMethodCode))
 														{
-															if (detail.ShipViaCode.List[shipPostalCode] != null)
+															if (detail.ShipViaCode.List[item.DeliveryMethodCode] != null)
 															{
-																	detail.ShipViaCode = detail.ShipViaCode.List[shipPostalCode].ToCodeObject();
-																	detail.ShipViaCodeString = shipPostalCode;
+																	detail.ShipViaCode = detail.ShipViaCode.List[item.DeliveryMethodCode].ToCodeObject();
+																	detail.ShipViaCodeString = item.DeliveryMethodCode;
 															}
 															else
 															{
-																detail.ShipViaCodeString = shipPostalCode;
+																detail.ShipViaCodeString = item.DeliveryMethodCode;
 																new LogWriter(LogWriter.Level.Debug, "AddProductsToOrder 13:" + Convert.ToString(shipPostalCode) + "\n");
 															}
 														}
