@@ -28,6 +28,8 @@ namespace VendorStandIn
     {
         internal static readonly Dictionary<string, List<object>> Rows = new Dictionary<string, List<object>>(StringComparer.OrdinalIgnoreCase);
         internal static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Views: collections whose rows are computed from the stored data when read, by collection name.</summary>
+        public static readonly Dictionary<string, Func<IEnumerable<object>>> Views = new Dictionary<string, Func<IEnumerable<object>>>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, long> ids = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>The stored rows of a collection (the live list).</summary>
@@ -531,7 +533,9 @@ namespace VendorStandIn
             {
                 Items.Clear();
                 Dictionary<VendorProxy, VendorProxy> memo = new Dictionary<VendorProxy, VendorProxy>();
-                foreach (object r in VendorStore.Get(Name).Where(r => conditions.All(c => Matches(r, c))).ToList())
+                Func<IEnumerable<object>> view;
+                IEnumerable<object> source = VendorStore.Views.TryGetValue(Name, out view) ? view() : VendorStore.Get(Name);
+                foreach (object r in source.Where(r => conditions.All(c => Matches(r, c))).ToList())
                 {
                     object copy = Copy(r, memo);
                     Items.Add(copy);
