@@ -16,12 +16,21 @@ namespace Tests
 
         public static T Collection<T>(string name) => (T)TIMSS.Global.GetCollection("ATA", "ATA", NamespaceEnum.ApplicationInfo, name);
 
-        public static void AppCode(string subsystem, string type, string code, string description, bool web = true)
+        public static void AppCode(string subsystem, string type, string code, string description, bool web = true, string option1 = null)
         {
             var codes = Collection<IApplicationCodes>("ApplicationCodes");
             var c = (IApplicationCode)codes.AddNew();
-            c.SubsystemString = subsystem; c.Type = type; c.Code = code; c.Description = description;
+            c.SubsystemString = subsystem; c.Type = type; c.Code = code; c.Description = description; c.Option1 = option1;
             c.ActiveFlag = true; c.AvailableToWebFlag = web;
+            codes.Save();
+        }
+
+        public static void SubCode(string subsystem, string type, string code, string subcode, string description, string option1 = null)
+        {
+            var codes = Collection<IApplicationSubcodes>("ApplicationSubcodes");
+            var s = (IApplicationSubcode)codes.AddNew();
+            s.Subsystem = subsystem; s.Type = type; s.Code = code; s.Subcode = subcode; s.Description = description; s.Option1 = option1;
+            s.ActiveFlag = s.AvailableToWebFlag = true;
             codes.Save();
         }
 
@@ -33,7 +42,7 @@ namespace Tests
                 "COMM_LOCATION WORK", "COMM_LOCATION BUSINESS", "PHONE_TYPE MOBILE", "PHONE_TYPE HOME", "PREFERRED_COMM_METHOD EMAIL", "CUSTOMER_CLASS INDIV", "CUSTOMER_STATUS ACTIVE", "RELATIONSHIP_TYPE CHAPTER", "RELATIONSHIP_TYPE EMPLOYMENT", "RELATIONSHIP_TYPE MGAM" })
                 AppCode("CUS", code.Split(' ')[0], code.Split(' ')[1], code.Split(' ')[1]);
             var relationships = Collection<ICustomerRelationshipCodes>("CustomerRelationshipCodes");
-            foreach (string code in new[] { "CHAPTER MEMBER Member", "CHAPTER CHAPTER Chapter", "EMPLOYMENT EMPLOYEE Employee", "Employment Employer Employer", "MGAM MNOMINEE1 Nominee", "MGAM MNOMINATOR Nominator" })
+            foreach (string code in new[] { "CHAPTER MEMBER Member", "CHAPTER CHAPTER Chapter", "EMPLOYMENT EMPLOYEE Employee", "EMPLOYMENT EMPLOYER Employer", "MGAM MNOMINEE1 Nominee", "MGAM MNOMINATOR Nominator" })
             {
                 var r = (ICustomerRelationshipCode)relationships.AddNew();
                 r.RelationshipType = code.Split(' ')[0]; r.RelationshipCode = code.Split(' ')[1]; r.RelationshipCodeDescription = code.Split(' ')[2]; r.ActiveFlag = true;

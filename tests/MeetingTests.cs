@@ -97,13 +97,12 @@ namespace Tests
             Meeting();
             Customer("M1", "Mia", "Moss", "mia@example.org");
             new EVROLIN.Data.SSOLoginWS.service().SSOCustomerRegister("v", "v", "mia@example.org", "pw", "mia@example.org", "Mia", "Moss");
-            Data.Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, LINE_STATUS_CODE, SHIP_MASTER_CUSTOMER_ID) VALUES ('R1', 1, 500, 'A', 'M1')");
+            Line("R1", 1, 500, "AN30");
+            Line("R1", 2, 501, "AN30-W");
             var user = EB.SearchUserByEmail(true, 500, "mia@example.org", null, null, null).userinfos.Single();
             Assert.Equal(new[] { "M1", "R1", "Mia Moss" }, new[] { user.MasterCustomerId, user.OrderNo, user.LabelName });
             Assert.Null(EB.VerifyIfAlreadyRegistered(500, "N1", 0));
 
-            Line("R1", 1, 500, "AN30");
-            Line("R1", 2, 501, "AN30-W");
             var meeting = EB.GetProducts(500, new List<UserInfo> { user }, false).Single();
             Assert.Equal(2, meeting.Badges.Count(b => b.FullName == "Mia Moss"));   // an order with no saved badges: all slots from the profile
             meeting.Badges[1].FullName = "Guest One";
@@ -128,8 +127,8 @@ namespace Tests
             Host.Begin();
             Code("USR", "QUESTION_CATEGORY", "GEN", description: "General");
             Data.Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 8, 'SHIRT', 'GEN', 'Shirt size?', 2, 'RADIO', 'SIZES', 'N', 'Y'), (500, 7, 'MEAL', 'GEN', 'Meals?', 1, 'CHECKBOX', 'MEALS', 'Y', 'Y')");
-            Data.Sql("INSERT INTO APP_SUBCODE VALUES ('MTG', 'Q', 'MEALS', 'VEG', 'Vegetarian', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'GF', 'Gluten free', 'Y', 'Y'), ('MTG', 'Q', 'MEALS', 'FISH', 'Fish', 'Y', 'Y'), "
-                + "('MTG', 'Q', 'SIZES', 'M', 'Medium', 'Y', 'Y'), ('MTG', 'Q', 'SIZES', 'L', 'Large', 'Y', 'Y')");
+            foreach (var s in new[] { "MEALS VEG Vegetarian", "MEALS GF Gluten-free", "MEALS FISH Fish", "SIZES M Medium", "SIZES L Large" })
+                Data.SubCode("MTG", "Q", s.Split(' ')[0], s.Split(' ')[1], s.Split(' ')[2]);
             Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 7, "Meals?", 1, "MEAL", "", "VEG GF", "", 500, null));
             Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 8, "Shirt size?", 2, "SHIRT", "L", "Large", "", 500, null));
 
@@ -256,8 +255,6 @@ namespace Tests
             Rate(501, "LIST", 50m, 0);
             Rate(501, "MEMBER", 40m, 0);
             Rate(502, "LIST", 0m, 0);
-            Data.Sql("INSERT INTO PRODUCT (PRODUCT_ID, PRODUCT_CODE, PARENT_PRODUCT, PRODUCT_STATUS_CODE, AVAILABLE_DATE) VALUES (500, 'AN30', 'AN30', 'A', '2020-01-01'), (501, 'AN30-W', 'AN30', 'A', '2020-01-01'), (502, 'AN30-O', 'AN30', 'A', '2020-01-01')");
-            Data.Sql("INSERT INTO MTG_PRODUCT VALUES (501, @p0), (502, @p1)", Start.AddHours(3), Start.AddHours(1));
         }
 
         static IProduct Product(long id, string code, string parent, string name, DateTime start, Action<IProduct> set = null, params string[] speakers)
@@ -322,7 +319,7 @@ namespace Tests
             var details = Data.Collection<IOrderDetails>("OrderDetails");
             var d = details.AddNew();
             d.OrderNumber = order; d.OrderLineNumber = line; d.RelatedLineNumber = 1; d.ProductId = productId;
-            d.ProductCode = code; d.ParentProduct = "AN30"; d.ShipMasterCustomerId = "M1";
+            d.ProductCode = code; d.ParentProduct = "AN30"; d.ShipMasterCustomerId = "M1"; d.LineStatusCodeString = "A";
             details.Save();
             return d;
         }

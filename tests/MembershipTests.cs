@@ -70,14 +70,15 @@ namespace Tests
             Domestic("USA");
             Product(10, "MBR", "INDIVIDUAL", "REG");
             RateCode(10, "MEMBER", "1YEAR", 150m, 12);
-            Data.Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE) VALUES (10, 'MEMBER', '1YEAR', 12, 150)");
             var renewal = Today.AddDays(65);
-            Data.Sql("INSERT INTO PRODUCT VALUES (20, 'SIAG-R', 'ATA', 'MBR', 'SIAG', 'Rail group', 'Rail interest group', 'A', 'Y', NULL, NULL)," +
-                " (40, 'J-RAIL', 'ATA', 'SUB', 'JOURNAL', 'Rail Journal - 18 Month', 'Rail Journal', 'A', 'Y', NULL, NULL)");
-            Data.Sql("INSERT INTO PRODUCT_RATE (PRODUCT_ID, RATE_STRUCTURE, RATE_CODE, NUMBER_OF_UNITS, PRICE, BEGIN_DATE, END_DATE) VALUES" +
-                " (20, 'MEMBER', '12MD', 12, 25, NULL, @p0), (20, 'MEMBER', '12MF', 12, 35, NULL, @p0), (20, 'MEMBER', '12MD', 12, 30, @p1, NULL)," +
-                " (40, 'MEMBER', '12MD', 12, 36, NULL, NULL), (40, 'MEMBER', '15MD', 15, 45, NULL, NULL), (40, 'MEMBER', '18MD', 18, 54, NULL, NULL)",
-                renewal.AddDays(-1), renewal);
+            Product(20, "MBR", null, null, p => { p.ProductCode = "SIAG-R"; p.ParentProduct = "ATA"; p.ProductClassCodeString = "SIAG"; p.ShortName = "Rail group"; p.LongName = "Rail interest group"; });
+            Product(40, "SUB", null, null, p => { p.ProductCode = "J-RAIL"; p.ParentProduct = "ATA"; p.ProductClassCodeString = "JOURNAL"; p.ShortName = "Rail Journal - 18 Month"; p.LongName = "Rail Journal"; });
+            RateCode(20, "MEMBER", "12MD", 25m, 12, end: renewal.AddDays(-1));
+            RateCode(20, "MEMBER", "12MF", 35m, 12, end: renewal.AddDays(-1));
+            RateCode(20, "MEMBER", "12MD", 30m, 12, begin: renewal);
+            RateCode(40, "MEMBER", "12MD", 36m, 12);
+            RateCode(40, "MEMBER", "15MD", 45m, 15);
+            RateCode(40, "MEMBER", "18MD", 54m, 18);
 
             var join = Offers(EB.GetGroupProductsWithPrice("JOINRENEW", null, "SIAG", "M1", 0, 10, "MEMBER", "1YEAR", Today, Today, ""));
             Assert.Equal("20 Rail group: 12MD $25.00|MEMBER", join);
@@ -247,15 +248,16 @@ namespace Tests
             structures.Save();
             RateCode(40, "MEMBER", "GOOD", 0m, 12);   // the journals' rate for members
             Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 40, 41 }));
-            Assert.Equal("O7 1 E1 EMPLOYEE", string.Join(" ", SqlEngine.Execute("SELECT * FROM ORDER_MBR_ASSOCIATE").Tables[0].Rows[0].ItemArray.Where((v, i) => i < 3 || i == 7)));
-            var line = (IOrderDetail)VendorStore.Get("OrderDetails").Single();
-            VendorProxy.Of(line.MembershipAssociates).Items.Add(Associate("E1"));
             Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 41 }));
+            var lines = Data.Collection<IOrderDetails>("OrderDetails");
+            lines.Fill();
+            var line = lines[0];
+            Assert.Equal("E1 EMPLOYEE", line.MembershipAssociates.Cast<IOrderMembershipAssociate>().Select(a => a.MasterCustomerId + " " + VendorProxy.Of(a)["AssociateClassCode"]).Single());   // inserted once, by SQL
             Assert.Equal("40 True 41 False", string.Join(" ", line.MembershipSubscriptions.Cast<IOrderMembershipSubscription>().Select(x => $"{x.SubProductId} {x.OptedOut}")));
             Assert.Equal(Today, line.MembershipSubscriptions[0].OptedOutDate);
             Assert.Equal("MEMBER GOOD", line.MembershipSubscriptions[1].SubRateStructure.Code + " " + line.MembershipSubscriptions[1].SubRateCode.Code);
-            Assert.Single(SqlEngine.Execute("SELECT * FROM ORDER_MBR_ASSOCIATE").Tables[0].Rows);
             line.LineStatusCodeString = "C";
+            lines.Save();
             Assert.Equal("Order not found (3)", EB.AddSubcription(order, "E1", 0, new List<long> { 41 }));
         }
 
@@ -342,20 +344,14 @@ namespace Tests
             });
         }
 
-        static IOrderMembershipAssociate Associate(string customer)
-        {
-            var a = VendorProxy.New<IOrderMembershipAssociate>();
-            a.MasterCustomerId = customer;
-            return a;
-        }
-
-        static void Product(long id, string subsystem, string level1, string level2)
+        static void Product(long id, string subsystem, string level1, string level2, Action<IProduct> set = null)
         {
             var products = Data.Collection<IProducts>("Products");
             var p = (IProduct)products.AddNew();
             p.ProductId = id; p.ProductCode = "P" + id; p.SubsystemString = subsystem;
             p.MembershipProduct.Level1 = level1; p.MembershipProduct.Level2 = level2;
-            VendorProxy.Of(p)["ProductStatusCode"] = "A"; p.AvailableDate = new DateTime(2020, 1, 1);
+            VendorProxy.Of(p)["ProductStatusCode"] = "A"; VendorProxy.Of(p)["ValidFlag"] = "Y"; p.AvailableDate = new DateTime(2020, 1, 1);
+            set?.Invoke(p);
             products.Save();
         }
 
@@ -368,7 +364,8 @@ namespace Tests
             products.Save();
         }
 
-        static void RateCode(long product, string structure, string code, decimal price, int units)
+        /// <summary>A rate code of the product with one price, for the given dates (null: always).</summary>
+        static void RateCode(long product, string structure, string code, decimal price, int units, DateTime? begin = null, DateTime? end = null)
         {
             var rates = Data.Collection<IProductRateCodes>("ProductRateCodes");
             var r = (IProductRateCode)rates.AddNew();
@@ -376,6 +373,7 @@ namespace Tests
             VendorProxy.Of(r)["ProductId"] = product; VendorProxy.Of(r)["EcommerceFlag"] = "Y";
             var pricing = (IProductPricing)VendorProxy.Of(r.PricingList).AddNew();
             pricing.Price = price; pricing.IsActive = true; VendorProxy.Of(pricing)["CurrencyCodeString"] = "USD";
+            VendorProxy.Of(pricing)["BeginDate"] = begin; VendorProxy.Of(pricing)["EndDate"] = end;
             rates.Save();
         }
 

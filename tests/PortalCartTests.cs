@@ -78,6 +78,7 @@ namespace Tests
             Assert.Equal(new object[] { 475m, 0m, "************1111" }, new object[] { paid.TotalAmount, paid.BalanceAmount, paid.PartialCrediCardNumber });
             Assert.Equal(new long?[] { 2, 0, 2 }, new[] { paid.Products[1].ECDDownloadsAllowed, paid.Products[1].ECDDownloadsCount, paid.Products[1].ECDDownloadsRemaining });
             Assert.Empty(EB.GetWebShoppingCartItems("M1", 0, null, null));
+            Assert.Equal("talk.pdf", EB.Downloads("M1", 0).Single().FileName);   // the file bought
             FileService.Start();
             FileService.Put("DCDFiles/700/talk.pdf", new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, new EAP().DownLoadFile("talk.pdf", "700", "7", paid.OrderNumber, "2"));   // from the confirmation page
@@ -97,8 +98,6 @@ namespace Tests
             Products();
             string book = Order(new DateTime(2024, 1, 10), 600), files = Order(new DateTime(2024, 3, 10), 700, 701);
             VendorStore.Get("OrderMasters").Cast<IOrderMaster>().First().Details[0].OrderQuantity = 2;   // two books at 20
-            Data.Sql("INSERT INTO ORDER_MASTER VALUES (@p0, 'M1', 0, 'M1', 0)", files);
-            Data.Sql("INSERT INTO ORDER_DETAIL (ORDER_NO, ORDER_LINE_NO, PRODUCT_ID, SUBSYSTEM, LINE_STATUS_CODE) VALUES (@p0, 1, 700, 'ECD', 'A'), (@p0, 2, 701, 'ECD', 'A')", files);
             foreach (var o in new[] { Tuple.Create(book, "INV"), Tuple.Create(files, "ECD") })
             {
                 var views = Data.Collection<IOrderDetailInfoViewList>("OrderDetailInfoViewList");

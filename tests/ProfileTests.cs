@@ -37,11 +37,7 @@ namespace Tests
             known.Filter.Add("Code", code);
             known.Fill();
             if (known.Count == 0) Data.AppCode("CUS", "DEMOGRAPHIC", code, code);
-            var codes = Data.Collection<IApplicationSubcodes>("ApplicationSubcodes");
-            var s = (IApplicationSubcode)codes.AddNew();
-            s.Subsystem = "CUS"; s.Type = "DEMOGRAPHIC"; s.Code = code; s.Subcode = s.Description = subcode; s.Option1 = option1;
-            s.ActiveFlag = s.AvailableToWebFlag = true;
-            codes.Save();
+            Data.SubCode("CUS", "DEMOGRAPHIC", code, subcode, subcode, option1);
         }
 
         static string Checked(AppProvider.Response r) => string.Join(",", ((List<SELECTOPTION>)r.Data).Where(o => o.SELECTED == "checked").Select(o => o.VALUE));
@@ -101,6 +97,9 @@ namespace Tests
             Assert.False(EB.GetGDPR("C1", 0));
             Assert.True(EB.SaveGDPR("C1", 0));
             Assert.True(EB.GetGDPR("C1", 0));
+            var optIns = Data.Collection<ICustomerOptIns>("CustomerOptIns");
+            optIns.Fill();
+            Assert.Single(optIns);   // the procedure's row, written once
         }
 
         [Fact]
@@ -195,6 +194,9 @@ namespace Tests
             Assert.Equal("Acme", Prop(employer, "RelatedName"));
             Assert.Equal("Acme", EB.APIGetUserInfoById("C1", 0).Company);   // the current primary employer
             Assert.Empty((List<object>)EB.DeleteEmployer("C1", 0, (long)Prop(employer, "CustomerRelationshipId")).Data);
+            Customer("CO1", "Beta Corp");
+            EB.SaveEmployer("C1", 0, 0, "CO1", "", DateTime.Today.AddYears(-1), DateTime.MinValue, "", "", "", "", true);
+            Assert.Equal("Beta Corp", Prop(((List<object>)Prop(EB.GetEmployer("C1", 0).StaticData, "Employers")).Single(), "LabelName"));   // the employers' list of the form
         }
 
         [Fact]

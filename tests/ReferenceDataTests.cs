@@ -155,10 +155,7 @@ namespace Tests
 
         static void SubCode(string code, string subcode, string description, string type = "DEMOGRAPHIC")
         {
-            var all = Data.Collection<IApplicationSubcodes>("ApplicationSubcodes");
-            var s = (IApplicationSubcode)all.AddNew();
-            s.Subsystem = "CUS"; s.Type = type; s.Code = code; s.Subcode = subcode; s.Description = description; s.ActiveFlag = true; s.AvailableToWebFlag = true;
-            all.Save();
+            Data.SubCode("CUS", type, code, subcode, description);
         }
     }
 }

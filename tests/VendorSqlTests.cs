@@ -2,6 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using EVROLIN.Data;
 using Stubs;
+using TIMSS.API.ApplicationInfo;
+using TIMSS.API.CustomerInfo;
+using TIMSS.API.OrderInfo;
+using TIMSS.API.ProductInfo;
+using VendorStandIn;
 using Xunit;
 using EAP = EVROLIN.Data.AppProvider;
 
@@ -34,10 +39,24 @@ namespace Tests
             Member("1002", "Acme Tools", "Equipment", "Tools");
             Member("1003", "Beta Freight", "Freight Services", "Rail");
             Member("1004", "Acme Freight West", "Freight Services", "Trucking", line: "C");
-            Data.Sql("INSERT INTO APP_CODE VALUES ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'Freight Services', 'DIR')");
-            Data.Sql("INSERT INTO APP_SUBCODE VALUES ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'TRUCK', 'Trucking', 'Y', 'Y'), ('CUS', 'DEMOGRAPHIC', 'FOCUS', 'RAIL', 'Rail', 'Y', 'Y')");
-            Data.Sql("INSERT INTO CUS_DEMOGRAPHIC VALUES ('1001', 0, 'FOCUS', 'TRUCK'), ('1003', 0, 'FOCUS', 'RAIL')");
-            Data.Sql("INSERT INTO ORD_MEMBERSHIP_INFO_VW VALUES ('E1', 0, 1, 'ATA', 'A', @p0, @p1), ('E1', 0, 2, 'TMC', 'A', '2001-01-01', '2001-12-31')", YearStart, YearEnd);
+            Data.AppCode("CUS", "DEMOGRAPHIC", "FOCUS", "Freight Services", option1: "DIR");
+            Data.SubCode("CUS", "DEMOGRAPHIC", "FOCUS", "TRUCK", "Trucking");
+            Data.SubCode("CUS", "DEMOGRAPHIC", "FOCUS", "RAIL", "Rail");
+            var focus = Data.Collection<ICustomerDemographics>("CustomerDemographics");
+            foreach (var f in new[] { "1001 TRUCK", "1003 RAIL" })
+            {
+                var d = focus.AddNew();
+                d.MasterCustomerId = f.Split(' ')[0]; VendorProxy.Of(d)["DemographicCodeString"] = "FOCUS"; d.DemographicSubcodeString = f.Split(' ')[1];
+            }
+            focus.Save();
+            var memberships = Data.Collection<IOrderMembershipInfoViewList>("OrderMembershipInfoViewList");
+            foreach (var m in new[] { (1L, "ATA", System.DateTime.Parse(YearStart), System.DateTime.Parse(YearEnd)), (2L, "TMC", new System.DateTime(2001, 1, 1), new System.DateTime(2001, 12, 31)) })
+            {
+                var v = (IOrderMembershipInfoView)memberships.AddNew();
+                VendorProxy.Of(v)["ShipMasterCustomerId"] = "E1"; VendorProxy.Of(v)["ShipSubCustomerId"] = 0;
+                v.ProductId = m.Item1; v.ParentProduct = m.Item2; v.LineStatusCode = "A"; v.CycleBeginDate = m.Item3; v.CycleEndDate = m.Item4;
+            }
+            memberships.Save();
             Data.Sql("INSERT INTO VW_ATA_User_Mbr_IMS_Directory_Movers VALUES ('E1', '1001', 'Acme Freight')");
             Assert.Equal("ATA", EAP.GetParentProduct("E1").Single()["PARENT_PRODUCT"]);
             Assert.Equal("1001", EAP.IsUserMOVMember("E1").Single()["AgentMCID"]);
@@ -66,7 +85,13 @@ namespace Tests
             Mover("A3", "Movers Inc", "Independ", "Independent", "TX", "75002");
             Mover("A4", "Mover Solo", null, "Independent", "KS", "66002");
             Mover("A5", "Haulers", "P2", "Other Co", "TX", "75003");
-            Data.Sql("INSERT INTO APP_STATE VALUES ('USA', 'TX', 'Texas'), ('CAN', 'ON', 'Ontario')");
+            var states = Data.Collection<IApplicationStates>("ApplicationStates");
+            foreach (var s in new[] { "USA TX Texas", "CAN ON Ontario" })
+            {
+                var row = (IApplicationState)states.AddNew();
+                row.CountryCode = s.Split(' ')[0]; row.StateCode = s.Split(' ')[1]; row.StateDescription = s.Split(' ')[2];
+            }
+            states.Save();
             var parent = (string)EAP.GetMOSParentCompanies().First(r => (string)r["ParentName"] == "Parent Co")["ParentMCID"];
             var state = (string)EAP.GetMOSCompanyStates().Single()["STATE_CODE"];
             Assert.Equal(new[] { "Mover One" }, EAP.SearchMOSMembers("mover", parent, state).Select(r => r["AgentName"]));
@@ -83,8 +108,15 @@ namespace Tests
             Assert.Equal("Pro A2", EAP.GetProMoverMemberDetails("A2").Single()["COMMENTS"]);
             Assert.Empty(EAP.GetMOSMemberDetails("A9"));
             Data.Sql("INSERT INTO VIew_ATA_subscription_boc3 VALUES ('A1', 'Mover One'), ('A5', 'Haulers')");
-            Data.Sql("INSERT INTO CUS_ADDRESS_DETAIL VALUES ('A1', 11, 0, 'Mover One LLC'), ('A5', 15, 0, 'Haulers Ltd'), ('A5', 16, 1, 'Zed')");
-            Data.Sql("INSERT INTO CUS_ADDRESS (CUS_ADDRESS_ID, CITY) VALUES (11, 'Dallas'), (15, 'Tulsa'), (16, 'Waco')");
+            foreach (var a in new[] { ("A1", 11L, "Dallas", 0, "Mover One LLC"), ("A5", 15L, "Tulsa", 0, "Haulers Ltd"), ("A5", 16L, "Waco", 1, "Zed") })
+            {
+                var addresses = Data.Collection<ICustomerAddresses>("CustomerAddresses");
+                var address = addresses.AddNew();
+                VendorProxy.Of(address)["MasterCustomerId"] = a.Item1; address.CustomerAddressId = a.Item2; address.City = a.Item3;
+                var detail = (ICustomerAddressDetail)VendorProxy.Of(address.Details).AddNew();
+                detail.CustomerAddressId = a.Item2; detail.PrioritySeq = a.Item4; detail.CompanyName = a.Item5;
+                addresses.Save();
+            }
             Assert.Equal(new[] { "Haulers Ltd", "Mover One LLC" }, EAP.GetAllBOC3Members().Select(r => r["CNAME"]));
 
             Councillor("S1", "Ann", "Smith", "SMC");
@@ -95,8 +127,15 @@ namespace Tests
             var council = EAP.GetCouncilMembers("SMC", new Dictionary<string, object> { { "Letter", "S" } });
             Assert.Equal(new[] { "Smith", "Stone" }, council.Select(r => r["LastName"]));
             Assert.Equal("Stone", EAP.GetCouncilMember("SMC", "S2").Single()["LastName"]);
-            Data.Sql("INSERT INTO PRODUCT (PRODUCT_ID, PARENT_PRODUCT, VALID_FLAG) VALUES (1, 'TMC', 'Y'), (2, 'TMC', 'Y'), (3, 'TMC', 'N'), (4, 'SMC', 'Y'), (5, 'TMC', 'Y')");
-            Data.Sql("INSERT INTO MBR_PRODUCT VALUES (1, 'OO', 'A'), (2, 'OO', 'B'), (3, 'SE', NULL), (4, 'SP', NULL), (5, 'GOLD', NULL)");
+            var products = Data.Collection<IProducts>("Products");
+            foreach (var p in new[] { "1 TMC Y OO A", "2 TMC Y OO B", "3 TMC N SE", "4 SMC Y SP", "5 TMC Y GOLD" })
+            {
+                var v = p.Split(' ');
+                var product = (IProduct)products.AddNew();
+                product.ProductId = long.Parse(v[0]); product.ParentProduct = v[1]; VendorProxy.Of(product)["ValidFlag"] = v[2];
+                product.MembershipProduct.Level1 = v[3]; product.MembershipProduct.Level2 = v.Length > 4 ? v[4] : null;
+            }
+            products.Save();
             Assert.Equal(new[] { "GOLD GOLD", "OO Owner Operator" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
         }
 
@@ -141,7 +180,6 @@ namespace Tests
         static string YearStart => System.DateTime.Now.Year + "-01-01 00:00:00";
         static string YearEnd => System.DateTime.Now.Year + "-12-31 00:00:00";
 
-        /// <summary>Runs SQL with values bound as @p0, @p1, ...</summary>
         static IEnumerable<object> Names(IEnumerable<System.Data.DataRow> rows) => rows.Select(r => r["Company_Label_Name"]);
 
         /// <summary>A member company of the current cycle, with its address and business focus.</summary>

@@ -7,6 +7,8 @@
 // - Output parameters: a SELECT whose columns are all named "@<parameter>", e.g. SELECT 1 AS "@opreturn_status",
 //   is no result set: its first row gives those output values.
 // - Tests put rows in with Execute("INSERT INTO ... VALUES (@a, ...)", parameters).
+// - Session(body) runs several calls on one connection in one transaction (the vendor API's calls, with the tables
+//   that it fills from its stored rows before and reads back after).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -30,6 +32,27 @@ namespace Stubs
         public static string DatabasePath = ConfigurationManager.AppSettings["StubDatabase"];
         public static string SqlFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql");
         static readonly object Gate = new object();
+        [ThreadStatic] static SqliteConnection current;
+
+        /// <summary>Runs the body's calls on one connection in one transaction.</summary>
+        public static T Session<T>(Func<T> body)
+        {
+            lock (Gate)
+            {
+                using (current = Open())
+                using (var transaction = current.BeginTransaction())
+                    try
+                    {
+                        T result = body();
+                        transaction.Commit();
+                        return result;
+                    }
+                    finally
+                    {
+                        current = null;
+                    }
+            }
+        }
 
         /// <summary>Deletes the database file and creates it again from schema.sql.</summary>
         public static void Reset()
@@ -52,8 +75,8 @@ namespace Stubs
         {
             lock (Gate)
             {
-                using (var connection = Open())
-                using (var command = connection.CreateCommand())
+                using (var connection = current == null ? Open() : null)
+                using (var command = (connection ?? current).CreateCommand())
                 {
                     command.CommandText = sql;
                     foreach (var parameter in parameters ?? new Dictionary<string, object>())

@@ -40,7 +40,8 @@ namespace TIMSS
         public static readonly FinancialBatchList FinancialBatches = new FinancialBatchList();
 
         /// <summary>The vendor database's SQL: a request's T-SQL text (rewritten by TSql) or stored procedure (the file
-        /// sql/&lt;name&gt;.sql, parameters bound by name) runs on SqlEngine; its result sets come back as a DataSet.</summary>
+        /// sql/&lt;name&gt;.sql, parameters bound by name) runs on SqlEngine, on the tables that hold the collections' rows
+        /// (Tables); its result sets come back as a DataSet.</summary>
         public sealed class Application
         {
             public DateTime ServerDateTime { get { return DateTime.Now; } }
@@ -48,7 +49,8 @@ namespace TIMSS
             /// <summary>Runs the request's SQL text; an error in it throws, as from the server.</summary>
             public TIMSS.Interfaces.IResultSet GetData(TIMSS.DataAccess.SimpleRequest request)
             {
-                return new TIMSS.SqlObjects.QueryResult(Stubs.SqlEngine.Execute(Stubs.TSql.Rewrite(request.Sql)));
+                string sql = Stubs.TSql.Rewrite(request.Sql);
+                return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.Execute(sql), Writes(sql)));
             }
 
             public TIMSS.SqlObjects.IQueryResult Execute(TIMSS.SqlObjects.IQueryRequest request)
@@ -64,17 +66,19 @@ namespace TIMSS
                 try
                 {
                     string name = ((TIMSS.SqlObjects.StoredProcedureRequest)request).Name;
-                    var result = new TIMSS.SqlObjects.QueryResult(Stubs.SqlEngine.RunProcedure(name, parameters));
-                    // What a procedure also changes in the server's business objects is a handler by its name.
-                    Func<VendorStandIn.VendorProxy, object[], object> handler;
-                    if (VendorStandIn.VendorProxy.Handlers.TryGetValue(name, out handler)) handler(null, new object[] { parameters });
-                    return result;
+                    bool writes = Writes(System.IO.File.ReadAllText(System.IO.Path.Combine(Stubs.SqlEngine.SqlFolder, name + ".sql")));
+                    return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.RunProcedure(name, parameters), writes));
                 }
                 catch (Exception ex)
                 {
                     return new TIMSS.SqlObjects.QueryResult(null) { Error = ex.Message };
                 }
             }
+        }
+
+        static bool Writes(string sql)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(sql, @"\b(INSERT|UPDATE|DELETE)\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         /// <summary>The open financial batches: stored "FinancialBatches" rows (OrganizationId, OrganizationUnitId, BatchId).</summary>

@@ -28,6 +28,8 @@ namespace VendorStandIn
     {
         internal static readonly Dictionary<string, List<object>> Rows = new Dictionary<string, List<object>>(StringComparer.OrdinalIgnoreCase);
         internal static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>What the server also does when rows of the named collection are saved (the saved and the removed rows).</summary>
+        public static readonly Dictionary<string, Action<List<VendorProxy>, List<VendorProxy>>> Saved = new Dictionary<string, Action<List<VendorProxy>, List<VendorProxy>>>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Views: collections whose rows are computed from the stored data when read, by collection name.</summary>
         public static readonly Dictionary<string, Func<IEnumerable<object>>> Views = new Dictionary<string, Func<IEnumerable<object>>>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, long> ids = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
@@ -356,7 +358,7 @@ namespace VendorStandIn
             Dictionary<string, object> bag = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (KeyValuePair<string, object> v in p.Bag.ToList())
                 if (Of(v.Value) == null || Of(v.Value).Name == null || !typeof(IBusinessObjectCollection).IsAssignableFrom(Of(v.Value).Type))
-                    if (whole || Of(v.Value) != null) bag[v.Key] = Store(v.Value, memo);
+                    if ((whole && Of(v.Value) == null) || (Of(v.Value) != null && !Untouched(Of(v.Value)))) bag[v.Key] = Store(v.Value, memo);
             List<object> items = p.Items.Select(i => Store(i, memo)).ToList();
             if (whole) foreach (string key in t.Bag.Keys.Where(k => Of(t.Bag[k]) == null).ToList()) t.Bag.Remove(key);
             foreach (KeyValuePair<string, object> v in bag) t.Bag[v.Key] = v.Value;
@@ -365,6 +367,12 @@ namespace VendorStandIn
             t.Items.AddRange(items);
             foreach (object i in items) Of(i).Parent = t;
             return t.Object;
+        }
+
+        /// <summary>A child object made on first read and never changed: nothing to store (it leaves the stored one).</summary>
+        static bool Untouched(VendorProxy p)
+        {
+            return p.Origin == null && !p.IsStored && !p.Dirty && p.Items.Count == 0 && p.Bag.Values.All(v => Of(v) != null && Untouched(Of(v)));
         }
 
         /// <summary>What a read of this (a copy, or a new object) hands out: a copy in place of a stored object.</summary>
@@ -437,7 +445,7 @@ namespace VendorStandIn
             return pi == null || pi.PropertyType == typeof(ICode) ? null : pi.PropertyType == typeof(string) ? "" : Default(pi.PropertyType, false);
         }
 
-        PropertyInfo FindProperty(string prop)
+        internal PropertyInfo FindProperty(string prop)
         {
             foreach (Type t in types)
                 foreach (Type i in new[] { t }.Concat(t.GetInterfaces()))
@@ -469,6 +477,32 @@ namespace VendorStandIn
                 if (Bag.ContainsKey(n)) return n;
             }
             return null;
+        }
+
+        /// <summary>A database column's value from the property that holds it (computed members too); null when none does.</summary>
+        internal object Read(string column)
+        {
+            string prop = Column(column);
+            PropertyInfo pi = prop == null ? null : FindProperty(prop);
+            object v = prop == null ? null : pi != null && pi.GetIndexParameters().Length == 0 ? pi.GetValue(Object) : GetValue(prop);
+            return v is ICode ? ((ICode)v).Code : v;
+        }
+
+        /// <summary>Sets the property that holds a database column (a code's "...String" twin) to the column's value.</summary>
+        internal void Write(string column, object value)
+        {
+            string prop = Column(column) ?? PropertyForm(column);
+            PropertyInfo pi = FindProperty(prop);
+            if (pi != null && pi.PropertyType == typeof(ICode)) prop += "String";
+            this[prop] = pi == null || pi.PropertyType == typeof(ICode) ? value : ConvertTo(value, pi.PropertyType);
+        }
+
+        /// <summary>A new row for the named collection, of its rows' type.</summary>
+        internal static VendorProxy NewRow(string collectionName)
+        {
+            Type type;
+            VendorStore.Types.TryGetValue(collectionName, out type);
+            return new VendorProxy(type == null ? typeof(IBusinessObject) : ElementOf(type));
         }
 
         /// <summary>Column(column), or the server's error for a column that no property holds.</summary>
@@ -557,12 +591,16 @@ namespace VendorStandIn
             if (Name != null)
             {
                 List<object> rows = VendorStore.Get(Name);
-                foreach (object r in removed) rows.Remove(Of(r) != null && Of(r).Origin != null ? Of(r).Origin.Object : r);
+                List<VendorProxy> gone = removed.Select(r => Of(r) != null && Of(r).Origin != null ? Of(r).Origin : Of(r)).Where(r => r != null && rows.Remove(r.Object)).ToList();
+                List<VendorProxy> saved = new List<VendorProxy>();
                 foreach (object r in Items)
                 {
                     object stored = Store(r, memo);
                     if (!rows.Contains(stored)) rows.Add(stored);
+                    saved.Add(Of(stored));
                 }
+                Action<List<VendorProxy>, List<VendorProxy>> also;
+                if (VendorStore.Saved.TryGetValue(Name, out also)) also(saved, gone);
             }
             else if (Origin != null) Store(Object, memo);
             else if (owner != null && owner.Origin != null) owner.Origin.Bag[ownerProperty] = Store(Object, memo);

@@ -2,7 +2,8 @@
 // addresses and relationships are its rows of the stored "CustomerAddresses" and "CustomerRelationships"
 // collections; a new address joins them when the customer is saved. Emergency contacts move by priority.
 // An address marked bill-to or ship-to while another address of the customer holds that flag gives the issue
-// MarkAddressAsBillToORShipToIssue; once a response is selected, saving moves the flag.
+// MarkAddressAsBillToORShipToIssue; once a response is selected, saving moves the flag. A relationship to another
+// customer has its reciprocal on that customer (its reciprocal code, saved and removed with it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,16 +17,6 @@ namespace VendorStandIn
     {
         static partial void Customers()
         {
-            // The consent procedure's opt-in row is what the customer's opt-ins then hold.
-            VendorProxy.Handlers["se_post_gdpr_consent_sp"] = (p, a) =>
-            {
-                var values = (IDictionary<string, object>)a[0];
-                var optIns = (ICustomerOptIns)TIMSS.Global.GetCollection(null, null, NamespaceEnum.CustomerInfo, "CustomerOptIns");
-                var optIn = (ICustomerOptIn)optIns.AddNew();
-                optIn.MasterCustomerId = (string)values["MASTER_CUSTOMER_ID"]; optIn.SubCustomerId = Convert.ToInt32(values["SUB_CUSTOMER_ID"]);
-                optIn.OptionTypeCode = "INTEREST_AREA"; optIn.OptionShortName = "GDPR_CONSENT"; optIn.OptedInFlag = (string)values["GDPR_CONSENT"] == "Y";
-                return optIns.Save();
-            };
             VendorProxy.Handlers["get_Relationships"] = (p, a) => Linked(p, "Relationships", typeof(ICustomerRelationships), "CustomerRelationships");
             VendorProxy.Handlers["get_Addresses"] = (p, a) =>
             {
@@ -77,6 +68,7 @@ namespace VendorStandIn
                 return true;
             };
             VendorProxy.Rules.Add(MarkAddress);
+            VendorStore.Saved["CustomerRelationships"] = Reciprocals;
             VendorProxy.Handlers["MovePriorityUp"] = (p, a) => Move(p, -1);
             VendorProxy.Handlers["MovePriorityDown"] = (p, a) => Move(p, 1);
             VendorProxy.Handlers["get_PreferredCommMethodCodeList"] = (p, a) => new CodeValue(p, "PreferredCommMethodCode");
@@ -153,6 +145,36 @@ namespace VendorStandIn
                 && a.Bag.TryGetValue("Details", out o) && VendorProxy.Of(o).Items.Contains(d.Object);
             return graph.FirstOrDefault(a => holds(a, detail))
                 ?? VendorStore.Get("CustomerAddresses").Select(VendorProxy.Of).FirstOrDefault(a => detail.Origin != null && holds(a, detail.Origin));
+        }
+
+        /// <summary>Saved relationships to another customer get (or update) their reciprocal on it; removed ones lose it.</summary>
+        static void Reciprocals(List<VendorProxy> saved, List<VendorProxy> removed)
+        {
+            List<object> rows = VendorStore.Get("CustomerRelationships");
+            foreach (ICustomerRelationship r in saved.Concat(removed).Select(p => (ICustomerRelationship)p.Object).Where(r => r.RelatedMasterCustomerId != "" && r.ReciprocalCodeString != ""))
+            {
+                ICustomerRelationship back = rows.Cast<ICustomerRelationship>().FirstOrDefault(o => o.MasterCustomerId == r.RelatedMasterCustomerId
+                    && o.RelatedMasterCustomerId == r.MasterCustomerId && o.RelationshipCodeString == r.ReciprocalCodeString);
+                if (removed.Contains(VendorProxy.Of(r)))
+                {
+                    if (back != null) rows.Remove(back);
+                    continue;
+                }
+                if (back == null)
+                {
+                    back = VendorProxy.New<ICustomerRelationship>();
+                    back.MasterCustomerId = r.RelatedMasterCustomerId;
+                    back.RelatedMasterCustomerId = r.MasterCustomerId;
+                    back.RelationshipCodeString = r.ReciprocalCodeString;
+                    back.ReciprocalCodeString = r.RelationshipCodeString;
+                    back.CustomerRelationshipId = VendorStore.NextId("CustomerRelationshipId");
+                    back = (ICustomerRelationship)VendorStore.Put("CustomerRelationships", back);
+                }
+                back.RelationshipTypeString = r.RelationshipTypeString;
+                back.BeginDate = r.BeginDate;
+                back.EndDate = r.EndDate;
+                back.ActiveFlag = r.ActiveFlag;
+            }
         }
 
         static VendorProxy NewAddresses(VendorProxy customer)
