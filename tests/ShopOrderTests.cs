@@ -158,6 +158,13 @@ namespace Tests
             var order = (OrderSummary)session["OrderProducts"];
             Assert.Equal(new object[] { "************0004", "VISA", 49m }, new object[] { order.PartialCrediCardNumber, order.ReceiptType, order.TotalAmount });
 
+            // A second card saved replaces the card of record: paying with the card on file names the second card.
+            Assert.True(bal.SaveCreditCardForCustomer(new CreditCardInput { MasterCustomerId = "M1", SubCustomerId = 0, ReceiptType = "VISA", CreditCardNumber = "4111111111111111", NameOnCard = "Ann Lee", Cvv2 = "456", ExpirationMonth = 3, ExpirationYear = 2031 }));
+            bal.AddItemToCart(1001, 0, "M1", "M1");
+            bal.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, true, null, null);
+            Assert.True(bal.APIPayOrder(Card("1111", true)));
+            Assert.Equal("************1111", ((OrderSummary)session["OrderProducts"]).PartialCrediCardNumber);
+
             var lines = new List<OrderEntryParameters> { new OrderEntryParameters { MasterCustomerId = "M1", ProductId = 1001, AdditionalLines = new List<AdditionalOrderLineParameters> { new AdditionalOrderLineParameters { RateStructure = "LIST", RateCode = "STD" } } } };
             var direct = SAP.APICreateOrder(lines, "M1", 0);
             Assert.Equal(new[] { 0m, 5m, 55m }, new[] { direct.TotalShipping, direct.TotalTax, ((IOrderMasters)session["OrderMasters"])[0].TotalOrderAmount });

@@ -1,6 +1,8 @@
 // Stand-in for the vendor association-management API: the card of record that the shop's jobs need
-// (CreateCreditCardOfRecord: added to the customer's CreditCards with the next profile id and its masked number).
+// (CreateCreditCardOfRecord: added to the customer's CreditCards with the next profile id and its masked number;
+// saving customers masks each card's number anew, so a card of record given another number names that one).
 using System;
+using System.Linq;
 using TIMSS.API.CustomerInfo;
 
 namespace VendorStandIn
@@ -10,6 +12,13 @@ namespace VendorStandIn
         static partial void ShopCustomers()
         {
             On("CreateCreditCardOfRecord", (p, a) => NewCard((ICustomer)p.Object, a), typeof(ICustomer));
+            Func<VendorProxy, object[], object> save = VendorProxy.Handlers["Save"];
+            On("Save", (p, a) =>
+            {
+                foreach (ICustomerCreditCard card in p.Items.Cast<ICustomer>().SelectMany(c => c.CreditCards.Cast<ICustomerCreditCard>()))
+                    if (!string.IsNullOrEmpty(card.CCReferenceDecrypted)) card.PartialCCAccountNumber = Masked(card.CCReferenceDecrypted);
+                return save(p, a);
+            }, typeof(ICustomers));
         }
 
         static object NewCard(ICustomer customer, object[] a)
