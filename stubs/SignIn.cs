@@ -1,5 +1,6 @@
 // Stand-in for the sign-in web service (the SOAP proxy EVROLIN.Data.SSOLoginWS that the data layers call): a plain
-// in-memory service that keeps accounts, customer ids and tokens. The sign-in pages themselves are not rebuilt:
+// in-memory service that keeps accounts, customer ids and tokens; an account the service disables (Disable) is kept
+// but signs in no more and reads with DisableAccountFlag. The sign-in pages themselves are not rebuilt:
 // SignInPage.Login does what their form does, handing back the customer token the site receives.
 using System;
 using System.Collections.Generic;
@@ -140,6 +141,9 @@ namespace EVROLIN.Data.SSOLoginWS
                 return encrypted;
             }
         }
+
+        /// <summary>What the service's own administration does to an account: it is kept, disabled.</summary>
+        public static void Disable(string userName) { lock (Accounts) ByName(userName).Disabled = true; }
 
         public static void Reset() { lock (Accounts) { Accounts.Clear(); CustomerTokens.Clear(); EncryptedTokens.Clear(); } }
     }

@@ -58,6 +58,11 @@ namespace Tests
             Assert.Equal("000123", me.MasterCustomerId);
             Assert.Equal(0, me.SubCustomerId);
             Assert.Null(cp.Login("jdoe", "wrong"));
+            Account("mroe", "Secret2!", "mroe@example.org", "000124|0");
+            service.Disable("mroe");   // disabled by the service: no sign-in, not found for login, the name still taken
+            Assert.Null(cp.Login("mroe", "Secret2!"));
+            Assert.False(EB.SearchUserByForLogin("mroe"));
+            Assert.True(cp.CheckUserName("mroe"));
 
             string url = cp.GetSSORedirectURL(null, "http://127.0.0.1/back", null, null, null, null);
             Assert.StartsWith(ConfigurationManager.AppSettings["SSO_BASE_URL"] + "Login.aspx?vi=7&vt=", url);
