@@ -1,7 +1,8 @@
 // Stand-in for the shop's SQL Server database (reached by clsProductsDAL through System.Data.SqlClient): a small TDS
 // endpoint on 127.0.0.1. It answers PRELOGIN (no encryption), LOGIN7 (any user and password), SQL batches (with an
 // empty DONE) and RPC calls of stored procedures by name, which run sql/<name>.sql on SqlEngine and come back as result
-// sets, row counts and output parameters. Connection string: "Data Source=127.0.0.1,<port>;Initial Catalog=Shop;
+// sets, row counts and output parameters (a procedure with INSERT, UPDATE or DELETE statements sends the count of rows
+// they changed, 0 included, as SQL Server does). Connection string: "Data Source=127.0.0.1,<port>;Initial Catalog=Shop;
 // User ID=sa;Password=x;Encrypt=false". Written from the protocol's documentation (TDS 7.4).
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Stubs
@@ -233,7 +235,7 @@ namespace Stubs
                 }
                 Done(w, 0xFF, 0x11, 0xC1, table.Rows.Count);   // more, count; SELECT
             }
-            if (result.RowsAffected > 0)
+            if (ChangesRows(name))
                 Done(w, 0xFF, 0x11, 0xC5, result.RowsAffected);   // more, count; UPDATE
             w.Write((byte)0x79);
             w.Write(0);   // return status
@@ -254,6 +256,13 @@ namespace Stubs
                 WriteValue(w, parameters[i].Type, value);
             }
             Done(w, 0xFE, 0, 0xE0, 0);
+        }
+
+        /// <summary>Whether the procedure's file has an INSERT, UPDATE or DELETE statement (outside its comments).</summary>
+        static bool ChangesRows(string name)
+        {
+            string sql = Regex.Replace(File.ReadAllText(Path.Combine(SqlEngine.SqlFolder, name + ".sql")), "--.*", "");
+            return Regex.IsMatch(sql, @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
         }
 
         static TdsType ColumnType(DataColumn column, DataTable table)

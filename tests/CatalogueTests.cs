@@ -104,6 +104,7 @@ namespace Tests
             Assert.Equal(2, favourites[1].Quantity);
             Assert.Equal(1, bal.RemoveFavouriteItem("2", "C1"));
             Assert.Equal(1, bal.GetFavouriteItems("C1").Single().ProductId);
+            Assert.Equal(0, bal.RemoveFavouriteItem("2", "C1"));   // no favourite any more: no rows
         }
 
         [Fact]
