@@ -95,9 +95,9 @@ namespace Tests
             var council = EAP.GetCouncilMembers("SMC", new Dictionary<string, object> { { "Letter", "S" } });
             Assert.Equal(new[] { "Smith", "Stone" }, council.Select(r => r["LastName"]));
             Assert.Equal("Stone", EAP.GetCouncilMember("SMC", "S2").Single()["LastName"]);
-            Data.Sql("INSERT INTO PRODUCT (PRODUCT_ID, PARENT_PRODUCT, VALID_FLAG) VALUES (1, 'TMC', 'Y'), (2, 'TMC', 'Y'), (3, 'TMC', 'N'), (4, 'SMC', 'Y'), (5, 'TMC', 'Y')");
-            Data.Sql("INSERT INTO MBR_PRODUCT VALUES (1, 'OO', 'A'), (2, 'OO', 'B'), (3, 'SE', NULL), (4, 'SP', NULL), (5, 'GOLD', NULL)");
-            Assert.Equal(new[] { "GOLD GOLD", "OO Owner Operator" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
+            Data.Sql("INSERT INTO PRODUCT (PRODUCT_ID, PARENT_PRODUCT, VALID_FLAG) VALUES (1, 'TMC', 'Y'), (2, 'TMC', 'Y'), (3, 'TMC', 'N'), (4, 'SMC', 'Y'), (5, 'TMC', 'Y'), (6, 'TMC', 'Y'), (7, 'TMC', 'Y')");
+            Data.Sql("INSERT INTO MBR_PRODUCT VALUES (1, 'OO', 'A'), (2, 'OO', 'B'), (3, 'SE', NULL), (4, 'SP', NULL), (5, 'GOLD', NULL), (6, 'FLEET', NULL), (7, 'TECH', NULL)");
+            Assert.Equal(new[] { "FLEET Fleet", "GOLD GOLD", "OO Owner Operator", "TECH Technician" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ FROM Products p;
 -- vendor database: the tables and views that the portal's SQL (vendor API GetData/Execute) and the vendor stored
 -- procedures (sql/USP_*.sql, USR_*.sql, usr_*.sql, se_*.sql) read and write, as plain tables with the columns used.
 -- The vendor database compares text case-insensitively: columns that queries compare with literals in another case
--- ('y', 'mbr', 'a') are COLLATE NOCASE.
+-- ('y', 'mbr', 'a', 'Fleet') are COLLATE NOCASE.
 CREATE TABLE CUSTOMER (MASTER_CUSTOMER_ID nvarchar(24), SUB_CUSTOMER_ID int NOT NULL DEFAULT 0, LABEL_NAME nvarchar(100));
 CREATE TABLE CUS_RELATIONSHIP (MASTER_CUSTOMER_ID nvarchar(24), SUB_CUSTOMER_ID int NOT NULL DEFAULT 0, RELATIONSHIP_CODE nvarchar(24));
 CREATE TABLE CUS_DEMOGRAPHIC (MASTER_CUSTOMER_ID nvarchar(24), SUB_CUSTOMER_ID int NOT NULL DEFAULT 0,
@@ -66,7 +66,7 @@ CREATE TABLE APP_PRODUCT_QUESTION (PRODUCT_ID decimal(15,0), APP_QUESTION_ID big
 CREATE TABLE PRODUCT (PRODUCT_ID decimal(15,0), PRODUCT_CODE nvarchar(24), PARENT_PRODUCT nvarchar(24), SUBSYSTEM nvarchar(10),
     PRODUCT_CLASS_CODE nvarchar(24), SHORT_NAME nvarchar(100), LONG_NAME nvarchar(200), PRODUCT_STATUS_CODE nvarchar(1),
     VALID_FLAG nvarchar(1) COLLATE NOCASE, AVAILABLE_DATE datetime, EXPIRATION_DATE datetime);
-CREATE TABLE MBR_PRODUCT (PRODUCT_ID decimal(15,0), LEVEL1 nvarchar(24), LEVEL2 nvarchar(24));
+CREATE TABLE MBR_PRODUCT (PRODUCT_ID decimal(15,0), LEVEL1 nvarchar(24) COLLATE NOCASE, LEVEL2 nvarchar(24));
 CREATE TABLE MTG_PRODUCT (PRODUCT_ID decimal(15,0), START_DATE datetime);
 -- A product's prices by rate structure and rate code (NUMBER_OF_UNITS: months of a membership or subscription term;
 -- BEGIN_DATE/END_DATE: when the price applies, NULL for always).
