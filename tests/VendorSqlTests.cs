@@ -128,7 +128,7 @@ namespace Tests
             Assert.Equal(new[] { "Smith", "Stone" }, council.Select(r => r["LastName"]));
             Assert.Equal("Stone", EAP.GetCouncilMember("SMC", "S2").Single()["LastName"]);
             var products = Data.Collection<IProducts>("Products");
-            foreach (var p in new[] { "1 TMC Y OO A", "2 TMC Y OO B", "3 TMC N SE", "4 SMC Y SP", "5 TMC Y GOLD" })
+            foreach (var p in new[] { "1 TMC Y OO A", "2 TMC Y OO B", "3 TMC N SE", "4 SMC Y SP", "5 TMC Y GOLD", "6 TMC Y FLEET", "7 TMC Y TECH" })
             {
                 var v = p.Split(' ');
                 var product = (IProduct)products.AddNew();
@@ -136,7 +136,7 @@ namespace Tests
                 product.MembershipProduct.Level1 = v[3]; product.MembershipProduct.Level2 = v.Length > 4 ? v[4] : null;
             }
             products.Save();
-            Assert.Equal(new[] { "GOLD GOLD", "OO Owner Operator" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
+            Assert.Equal(new[] { "FLEET Fleet", "GOLD GOLD", "OO Owner Operator", "TECH Technician" }, EAP.GetCouncilLevels1().Select(r => r["LEVEL1"] + " " + r["LEVEL1_DESCR"]).OrderBy(x => x));
         }
 
         [Fact]
