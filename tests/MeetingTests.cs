@@ -197,7 +197,7 @@ namespace Tests
             Assert.Equal("Card does not authorize.", Card().Message);
             VendorProxy.ApproveCards = true;
             var paid = Card();
-            Assert.Equal(new object[] { "R1", "Visa", 450m, 0m, Start.ToString("M/d/yyyy") }, new object[] { paid.OrderNo, paid.CreditCard, paid.TotalPaid, paid.TotalDue, paid.EventDate });
+            Assert.Equal(new object[] { "R1", "Visa", 450m, 0m, "Annual Meeting", Start.ToString("M/d/yyyy") }, new object[] { paid.OrderNo, paid.CreditCard, paid.TotalPaid, paid.TotalDue, paid.EventName, paid.EventDate });
 
             session.Remove("OrderMasters");
             Order("R2", "M1", 500);
@@ -209,7 +209,8 @@ namespace Tests
             session.Remove("OrderMasters");
             Order("R3", "M1", 502);
             EB.APIGetOrderSummary("R3");
-            Assert.Equal("R3", EB.ZeroBalance(new UserInfo { OrderNo = "R3" }).OrderNo);
+            var free = EB.ZeroBalance(new UserInfo { OrderNo = "R3" });
+            Assert.Equal(("R3", "Opening"), (free.OrderNo, free.EventName));
 
             string mail = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mail");
             if (System.IO.Directory.Exists(mail)) System.IO.Directory.Delete(mail, true);

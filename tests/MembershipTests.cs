@@ -148,21 +148,20 @@ namespace Tests
         public void OpenBalancesShowAsDuesAndAnApprovedCardPaysTheLinesNamed()
         {
             Host.Begin();
-            Balance("M1", "O1", 1, "MBR", 150m);
-            Balance("M1", "O1", 2, "MBR", 12000m);
-            Balance("M1", "O8", 1, "MISC", 25m);
-            Balance("M2", "O9", 1, "MBR", 15000m);
+            Product(10, "MBR", "INDIVIDUAL", "REG", "ATA");
+            Product(11, "MBR", "CORPORATE", null, "ATA");
+            Product(50, "MISC", null, null);
+            RateCode(10, "MEMBER", "1YEAR", 150m, 12);
+            RateCode(11, "MEMBER", "1YEAR", 12000m, 12);
+            RateCode(50, "LIST", "GIFT", 25m, 0);
+            Order("M1", "O1", (10, "MEMBER", "1YEAR"), (11, "MEMBER", "1YEAR"));
+            Order("M1", "O8", (50, "LIST", "GIFT"));
+            Order("M2", "O9", (11, "MEMBER", "1YEAR"));
             Assert.True(EAP.IsOutstandingBalanceExists("M1", 0));
             Assert.False(EAP.IsOutstandingBalanceExists("M2", 0));
             Assert.Equal("O1-1 150 USD, O8-1 25 USD", string.Join(", ", EAP.GetDues("M1", 0).Select(d => $"{d.OrderNumber}-{d.OrderLineNumber} {d.Amount:0} {d.CurrencyCodeString}")));
             Assert.Empty(EAP.GetDues("M1", 0, "O1", "2"));
 
-            Product(10, "MBR", "INDIVIDUAL", "REG");
-            Product(50, "MISC", null, null);
-            RateCode(10, "MEMBER", "1YEAR", 150m, 12);
-            RateCode(50, "LIST", "GIFT", 25m, 0);
-            Order("M1", "O1", (10, "MEMBER", "1YEAR"));
-            Order("M1", "O8", (50, "LIST", "GIFT"));
             Data.AppCode("FAR", "RECEIPT_TYPE", "VISA", "Visa");
             var unit = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>("ApplicationOrganizationUnits");
             VendorProxy.Of(unit.AddNew())["OrganizationId"] = "ATA";
@@ -181,7 +180,8 @@ namespace Tests
             Assert.Equal(("Visa", "************1111", 175m.ToString("C")), (paid.ReceiptType, paid.PartialCCAccountNumber, paid.Amount));
             Assert.False(string.IsNullOrEmpty(paid.ReceiptNumber));
             Assert.Equal($"O1-1 {150m:C}, O8-1 {25m:C}", string.Join(", ", paid.Lines.Select(l => $"{l.OrderNumber}-{l.OrderLineNumber} {l.ActualAmount}")));
-            Assert.All(VendorStore.Get("OrderMasters").Cast<IOrderMaster>(), o => Assert.Equal(0m, o.OrderBalance));
+            Assert.False(EAP.IsOutstandingBalanceExists("M1", 0));
+            Assert.Empty(EAP.GetDues("M1", 0));   // the paid lines are gone, the large membership balance is left out
         }
 
         [Fact]
@@ -199,6 +199,7 @@ namespace Tests
             var user = new EVROLIN.Business.UserInfo();
             EB.ReadRenewalOrder(user, "O1");
             Assert.Equal(("10 150", "50 25"), (Prices(user.MBRProducts), Prices(user.Donations)));
+            Assert.Equal("Product 50", user.Donations.Single().Description);
 
             session["OrderMasters"] = null;
             var donation = new EVROLIN.Business.ProductInfo { ProductId = 50, Price = 40m, RateStructure = "LIST", RateCode = "GIFT" };
@@ -233,13 +234,17 @@ namespace Tests
         public void AnEmployeeSubscribesToJournalsOnTheCompanysMembershipLine()
         {
             Host.Begin();
+            var customers = Data.Collection<ICustomers>("Customers");
+            var company = customers.AddNew();
+            company.MasterCustomerId = "C9"; company.LastFirstName = company.LabelName = "Acme Freight";
+            customers.Save();
+            Product(30, "MBR", "CORPORATE", null);
             Row<IOrderDetail>("OrderDetails", "C9", d =>
             {
-                d.OrderNumber = "O7"; d.OrderLineNumber = 1; d.Subsystem = "MBR"; d.LineStatusCodeString = "A"; d.ProductDescription = "Corporate membership";
-                VendorProxy.Of(d)["ShipCustomerLastFirstName"] = "Acme Freight";
+                d.OrderNumber = "O7"; d.OrderLineNumber = 1; d.Subsystem = "MBR"; d.LineStatusCodeString = "A"; d.ProductId = 30;
             });
             var order = EB.GetSubcriptionOrderbyNumber("O7", 1);
-            Assert.Equal(("Acme Freight", "C9", "Corporate membership"), (order.LabelName, order.ShipMasterCustomerId, order.ProductName));
+            Assert.Equal(("Acme Freight", "C9", "Product 30"), (order.LabelName, order.ShipMasterCustomerId, order.ProductName));
             Assert.Null(EB.GetSubcriptionOrderbyNumber("O7", 2));
 
             var structures = Data.Collection<IRateStructures>("RateStructures");
@@ -278,6 +283,7 @@ namespace Tests
             return string.Join(", ", EB.APIGetOrderSummary(order).Details.Select(d => $"{d.ProductId} {d.UnitPrice:0}"));
         }
 
+        /// <summary>A proforma order (lines of status P) of the customer.</summary>
         static void Order(string customer, string number, params (long product, string structure, string code)[] lines)
         {
             var orders = Data.Collection<IOrderMasters>("OrderMasters");
@@ -286,18 +292,9 @@ namespace Tests
             foreach (var l in lines)
             {
                 var d = m.Details.AddNew();
-                d.RateStructureString = l.structure; d.RateCodeString = l.code; d.ProductId = l.product;
+                d.RateStructureString = l.structure; d.RateCodeString = l.code; d.ProductId = l.product; d.LineStatusCodeString = "P";
             }
             orders.Save();
-        }
-
-        static void Balance(string customer, string order, int line, string subsystem, decimal amount)
-        {
-            Row<IOrderBalanceView>("OrderBalanceViewList", customer, b =>
-            {
-                b.OrderNumber = order; b.OrderLineNumber = line; b.Subsystem = subsystem; b.ParentProduct = "ATA"; b.ActualBalanceAmount = amount;
-                VendorProxy.Of(b)["LineStatusCode"] = "P";
-            });
         }
 
         /// <summary>A row of a customer's view (membership, subscription, renewal), stored under the ship-to customer.</summary>
@@ -349,11 +346,11 @@ namespace Tests
             return a;
         }
 
-        static void Product(long id, string subsystem, string level1, string level2)
+        static void Product(long id, string subsystem, string level1, string level2, string parent = null)
         {
             var products = Data.Collection<IProducts>("Products");
             var p = (IProduct)products.AddNew();
-            p.ProductId = id; p.ProductCode = "P" + id; p.SubsystemString = subsystem;
+            p.ProductId = id; p.ProductCode = "P" + id; p.LongName = "Product " + id; p.SubsystemString = subsystem; p.ParentProduct = parent;
             p.MembershipProduct.Level1 = level1; p.MembershipProduct.Level2 = level2;
             VendorProxy.Of(p)["ProductStatusCode"] = "A"; p.AvailableDate = new DateTime(2020, 1, 1);
             products.Save();

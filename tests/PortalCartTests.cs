@@ -58,6 +58,7 @@ namespace Tests
         {
             var session = Host.Begin();
             Products();
+            Customer();
             long parent = EB.AddProductToWebCart(500, 0, "M1", "M1");
             EB.AddProductToWebCart(501, parent, "M1", "M1");
             EB.AddToShoppingCart(new List<OrderEntryParameters> { Line(700) }, null, null, 0);   // no workflow
@@ -153,6 +154,18 @@ namespace Tests
             var s = (IRateStructure)structures.AddNew();
             s.RateStructure = "LIST"; s.DefaultStructureFlag = true;
             structures.Save();
+        }
+
+        /// <summary>The customer M1 with one address, ship-to and bill-to.</summary>
+        static void Customer()
+        {
+            var customers = Data.Collection<TIMSS.API.CustomerInfo.ICustomers>("Customers");
+            var c = customers.AddNew();
+            c.MasterCustomerId = "M1"; c.LabelName = "Mia Moss";
+            var detail = c.CreateDefaultAddress();
+            detail.LabelName = c.LabelName; detail.ShipToFlag = detail.BillToFlag = true;
+            detail.Address.Address1 = "1 Main St"; detail.Address.City = "Austin"; detail.Address.CountryCodeString = "USA";
+            customers.Save();
         }
 
         static IProduct Product(long id, string subsystem, decimal price, Action<IProduct> set = null)

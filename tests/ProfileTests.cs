@@ -82,6 +82,7 @@ namespace Tests
             Assert.Equal("HOME", contacts.Single(c => c.Type == "PHONE" && c.IsPrimary).Location);   // the new primary phone demoted the old one
             Assert.Equal("5551234567", contacts.Single(c => c.Location == "WORK").Contact);
             Assert.Equal("pat@example.org", contacts.Single(c => c.Type == "EMAIL" && c.IsPrimary).Contact);
+            Assert.Equal("555 1234567", EB.APIGetUserInfoById("C1", 0).PrimaryPhone);
             Assert.True(AppProvider.RemoveContact("C1", 0, Phone("WORK")).Status);
             Assert.Equal(2, AppProvider.GetContacts("C1", 0).Count);
 

@@ -138,7 +138,9 @@ namespace Tests
             VendorProxy.ApproveCards = true;
             Assert.True(bal.APIPayOrder(Card("4111111111111111", false)));
             var order = (OrderSummary)session["OrderProducts"];
-            Assert.Equal(new object[] { 43.5m, 0m, "************1111", 5m }, new object[] { order.TotalAmount, order.BalanceAmount, order.PartialCrediCardNumber, order.Coupons.Single().Amount });
+            Assert.Equal(new object[] { 43.5m, 0m, 43.5m, "************1111", 5m }, new object[] { order.TotalAmount, order.BalanceAmount, order.ReceiptAmount, order.PartialCrediCardNumber, order.Coupons.Single().Amount });
+            Assert.Equal(new[] { "Ann Lee", "1 Main St", "Springfield, IL 62701", "USA" }, order.ShipAddress.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+            Assert.Equal(order.ShipAddress, order.BillAddress);   // the one address is ship-to and bill-to
             Assert.Empty(OrderProvider.GetWebCartItems("M1"));
         }
 
@@ -192,6 +194,7 @@ namespace Tests
         {
             var session = Host.Begin();
             Shop();
+            Assert.True(Address("M1", "1 Main St", true));
             Product(2001, "Webinar Recording", "ECD", 20, 15, p =>
             {
                 var file = (IDCDFileDetail)VendorProxy.Of(p.DCDFiles).AddNew();
@@ -214,7 +217,7 @@ namespace Tests
             var page = op.GetOrderHistroy("M1", 0, 2);
             Assert.Equal(new[] { o1, o2, o3 }, page.Select(o => o.OrderNumber));
             Assert.Equal(new[] { true, true, false }, page.Select(o => o.Products != null));
-            Assert.Equal(70m, op.GetOrderHistroy("M1", 1, 2)[2].TotalAmount);
+            Assert.Equal(77m, op.GetOrderHistroy("M1", 1, 2)[2].TotalAmount);   // with the tax of the ship-to address's country
 
             var link = op.GetOrderedECDFileLinks("M1").Single(l => l.OrderNumber == o3 && l.OrderLineNumber == 3);
             Assert.Equal(new object[] { "talk.mp4", 2001L, 0L, 3L }, new object[] { link.FileName, link.ProductId, link.DownloadsCount, link.DownloadsRemaining });

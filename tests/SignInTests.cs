@@ -135,9 +135,13 @@ namespace Tests
             string error = null;
             EVROLIN.Business.UserInfo ann = EB.CreateNewUser("ann@example.org", "ann", "Pw1!", "DR", "", "Ann", null, "Lee", "F", null, "Editor", "HOME", "USA",
                 "1 Main St", null, null, null, "Town", "VA", "22000", "WORK", null, null, null, null, null, "Acme", ref error);
-            Assert.Equal("Ann Lee", ann.LabelName);
+            Assert.Equal(("Ann Lee", "Acme"), (ann.LabelName, ann.Company));   // the company on the new address
             EVROLIN.Business.UserInfo read = EB.Login("ann", "Pw1!");
             Assert.Equal(new[] { ann.MasterCustomerId, "Female", "Dr.", "Editor" }, new[] { read.MasterCustomerId, read.Gender, read.Prefix, read.Title });
+            var byId = EB.APIGetUserInfoById(ann.MasterCustomerId, 0);
+            Assert.Equal(EB.GetCustomerAddresses(ann.MasterCustomerId, 0).Single().CustomerAddressId, byId.PrimaryAddressId);
+            Assert.Equal(new[] { "1 Main St", "Town, VA 22000", "USA" }, byId.BillingAddress.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+            Assert.Equal(byId.BillingAddress, EB.SearchUserByEmail(false, 500, "ann@example.org", null, null, null).userinfos.Single().BillingAddress);   // the bill-to customer's primary address
             Assert.Equal(ann.MasterCustomerId, EB.PersonifyUserExistsByEmail("ann@example.org"));
             Assert.Null(EB.CreateNewUser("ann@example.org", "ann2", "Pw1!", "", "", "Ann", null, "Lee", "", null, null, "HOME", "USA",
                 "1 Main St", null, null, null, "Town", "VA", "22000", "WORK", null, null, null, null, null, null, ref error));
@@ -157,8 +161,10 @@ namespace Tests
             Assert.Null(EB.CreateNewUser("cy@example.org", "cy", "Pw1!", "", "", "Cy", null, "Ng", "", null, null, "NOSUCHTYPE", "XX-NONE",
                 "3 Elm St", null, null, null, "Town", "VA", "22000", "WORK", null, null, null, null, null, null, ref error));   // an unknown code
             Assert.Contains("NOSUCHTYPE", error);
-            var sub = EB.CreateSubscriber("sub@example.org", "Sam", "Sub", "", "Reader", null, "Acme", null, null, null, null, null);
+            Customer("C9", "Acme", "Freight", "office@acme.example");
+            var sub = EB.CreateSubscriber("sub@example.org", "Sam", "Sub", "", "Reader", null, "Acme", "C9", null, null, null, null);
             Assert.True(sub.Status);
+            Assert.Equal("Acme Freight", EB.SearchUserByEmail(false, 500, "sub@example.org", null, null, null).userinfos.Single().Affiliate);   // the employer
             Assert.Equal(sub.mcid, EB.PersonifyUserExistsByEmail("sub@example.org"));
             Assert.Null(EB.PersonifyUserExistsByEmail("nobody@example.org"));
 

@@ -295,6 +295,9 @@ namespace TIMSS.API.OrderInfo
 
     public interface IOrderBalanceView : IBusinessObject
     {
+        string ShipMasterCustomerId { get; set; }
+        int ShipSubCustomerId { get; set; }
+        string LineStatusCode { get; set; }
         string OrderNumber { get; set; }
         int OrderLineNumber { get; set; }
         DateTime OrderDate { get; set; }

@@ -1,9 +1,10 @@
 // Stand-in for the vendor association-management API: the server side of saving customers ("Customers") and the
 // web accounts they name. A new customer gets the next master customer id (sub id 0) and, when it has none, a label
-// name; a saved customer's communications are filed under its ids in "CustomerCommunications", its primary e-mail
-// becomes its PrimaryEmailAddress and "last;first" its SEARCH_NAME column; a new customer with a web user id and
-// password gets that account in the sign-in service, linked to "master|sub". A new customer whose e-mail another
-// customer has, or whose web user id the sign-in service already holds, is refused with a validation issue.
+// name; a saved customer's communications are filed under its ids in "CustomerCommunications" (a new customer's
+// relationships in "CustomerRelationships"), its primary e-mail becomes its PrimaryEmailAddress and "last;first" its
+// SEARCH_NAME column; a new customer with a web user id and password gets that account in the sign-in service, linked
+// to "master|sub". A new customer whose e-mail another customer has, or whose web user id the sign-in service already
+// holds, is refused with a validation issue.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +63,13 @@ namespace VendorStandIn
                 m.SubCustomerId = c.SubCustomerId;
                 VendorStore.Put("CustomerCommunications", m);
             }
+            if (isNew)
+                foreach (ICustomerRelationship r in c.Relationships)
+                {
+                    r.MasterCustomerId = c.MasterCustomerId;
+                    r.SubCustomerId = c.SubCustomerId;
+                    VendorStore.Put("CustomerRelationships", r);
+                }
             if (isNew && !string.IsNullOrEmpty(c.WebUserID) && !string.IsNullOrEmpty(c.WebPassword))
             {
                 var sso = new service();

@@ -2,7 +2,11 @@
 // addresses and relationships are its rows of the stored "CustomerAddresses" and "CustomerRelationships"
 // collections; a new address joins them when the customer is saved. Emergency contacts move by priority.
 // An address marked bill-to or ship-to while another address of the customer holds that flag gives the issue
-// MarkAddressAsBillToORShipToIssue; once a response is selected, saving moves the flag.
+// MarkAddressAsBillToORShipToIssue; once a response is selected, saving moves the flag. Computed from the stored data:
+// a customer's primary address (the detail of its addresses with the lowest priority sequence), primary phone (its
+// active primary PHONE communication) and bill-to customer (itself); an address's formatted text (its lines, city,
+// state and postal code, country); a detail's label (name, company, formatted address); a relationship's related
+// customer (the stored customer of its related id) and name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,9 +89,48 @@ namespace VendorStandIn
             {
                 object name;
                 if (p.Bag.TryGetValue("RelatedName", out name) && name != null) return name;
-                string related = VendorProxy.Text(p.GetValue("RelatedMasterCustomerId"));
-                return VendorStore.Get("Customers").Cast<ICustomer>().Where(c => related.Length > 0 && c.MasterCustomerId == related).Select(c => c.LabelName).FirstOrDefault();
+                return Related(p)?.LabelName;
             };
+            Computed("RelatedCustomer", p => Related(p), typeof(ICustomerRelationship));
+            Computed("PrimaryAddress", p => ((ICustomer)p.Object).AddressDetails.Cast<ICustomerAddressDetail>().OrderBy(d => d.PrioritySeq).FirstOrDefault(), typeof(ICustomer));
+            Computed("PrimaryPhone", p => PrimaryPhone((ICustomer)p.Object), typeof(ICustomer));
+            Computed("BillToCustomer", p => p.Object, typeof(ICustomer));
+            Computed("FormattedAddress", p => Formatted((ICustomerAddress)p.Object), typeof(ICustomerAddress));
+            Computed("AddressLabelWithoutAddressTypeCode", p => Label((ICustomerAddressDetail)p.Object), typeof(ICustomerAddressDetail));
+        }
+
+        static ICustomer Related(VendorProxy relationship)
+        {
+            string related = VendorProxy.Text(relationship.GetValue("RelatedMasterCustomerId"));
+            return VendorStore.Get("Customers").Cast<ICustomer>().FirstOrDefault(c => related.Length > 0 && c.MasterCustomerId == related);
+        }
+
+        /// <summary>The customer's active primary phone: its formatted text, else its area code, number and extension.</summary>
+        static string PrimaryPhone(ICustomer c)
+        {
+            ICustomerCommunication phone = VendorStore.Get("CustomerCommunications").Cast<ICustomerCommunication>().FirstOrDefault(m => !string.IsNullOrEmpty(c.MasterCustomerId)
+                && m.MasterCustomerId == c.MasterCustomerId && m.SubCustomerId == c.SubCustomerId && m.CommTypeCodeString == "PHONE" && m.ActiveFlag && m.PrimaryFlag);
+            if (phone == null) return "";
+            if (!string.IsNullOrEmpty(phone.FormattedPhoneAddress)) return phone.FormattedPhoneAddress;
+            return Lines(" ", phone.PhoneAreaCode, phone.PhoneNumber, string.IsNullOrEmpty(phone.PhoneExtension) ? "" : "x" + phone.PhoneExtension);
+        }
+
+        /// <summary>An address as text: its lines, then city, state and postal code, then country, one to a line.</summary>
+        static string Formatted(ICustomerAddress a)
+        {
+            string place = Lines(" ", Lines(", ", a.City, a.State), a.PostalCode);
+            return Lines(Environment.NewLine, a.Address1, a.Address2, a.Address3, a.Address4, place, a.CountryCodeString);
+        }
+
+        /// <summary>A detail's label: the name and company on it, then its formatted address.</summary>
+        static string Label(ICustomerAddressDetail d)
+        {
+            return Lines(Environment.NewLine, d.LabelName, d.CompanyName, d.Address == null ? "" : d.Address.FormattedAddress);
+        }
+
+        static string Lines(string separator, params string[] parts)
+        {
+            return string.Join(separator, parts.Where(x => !string.IsNullOrEmpty(x)));
         }
 
         /// <summary>

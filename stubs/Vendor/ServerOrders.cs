@@ -4,8 +4,11 @@
 // "ProductRateCodes"; prices, discounts and totals computed from the lines when read; coupons ("Coupons" rows) and
 // market codes (application codes of type MARKET) accepted only when stored; shipping from "ShippingRates" rows
 // (ShipViaCode, Amount per unit) and tax from "TaxRates" rows (CountryCode, Rate in percent) of the ship-to country;
-// saving an order (the next order number, of ten digits; its download rights into "OrderDetailECDInfoList"); download files of a line
-// (AddDCDFiles); the e-commerce batch (SetCurrentECommerceBatch).
+// saving an order (the next order number, of ten digits; its download rights into "OrderDetailECDInfoList"); download
+// files of a line (AddDCDFiles); the e-commerce batch (SetCurrentECommerceBatch). Computed from the stored data: an
+// order's bill-to address (its bill-to customer's), ship-to address and detail (its ship-to customer's); a line's
+// product description (its product's long name, else short name) and ship-to customer's last-first name; the order
+// balance view "OrderBalanceViewList" (the stored orders' lines with a balance left, their total less what was paid).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,6 +58,11 @@ namespace VendorStandIn
             Computed("OrderBalance", p => Balance(p), typeof(IOrderMaster));
             Computed("TotalWebBillMeNowOrderAmount", p => Math.Max(0, Balance(p) - Lines(p).Where(d => d.IsBillMe).Sum(d => Total(d))), typeof(IOrderMaster));
             Computed("IsDirtyLineExists", p => DetailsOf(p).Items.Any(Dirty), typeof(IOrderMaster));
+            Computed("BillAddressInfo", p => FlaggedAddress(((IOrderMaster)p.Object).BillMasterCustomerId, ((IOrderMaster)p.Object).BillSubCustomerId, "BillToFlag"), typeof(IOrderMaster));
+            Computed("ShipAddressInfo", p => FlaggedAddress(((IOrderMaster)p.Object).ShipMasterCustomerId, ((IOrderMaster)p.Object).ShipSubCustomerId, "ShipToFlag"), typeof(IOrderMaster));
+            Computed("ShipAddressDetailInfo", p => ShipDetail((IOrderMaster)p.Object), typeof(IOrderMaster));
+            VendorStore.Views["OrderBalanceViewList"] = () => VendorStore.Get("OrderMasters").Cast<IOrderMaster>()
+                .SelectMany(m => Lines(VendorProxy.Of(m)).Select(d => BalanceRow(m, d))).Where(r => r.ActualBalanceAmount > 0);
 
             On("set_ProductId", (p, a) => SetProduct(p, Convert.ToInt64(a[0])), typeof(IOrderDetail));
             foreach (string price in new[] { "UnitAmount", "ActualUnitPrice", "BaseUnitPrice", "DisplayUnitPrice" })
@@ -67,6 +75,14 @@ namespace VendorStandIn
             Computed("IsLineValid", p => !Dirty(p.Object) && p.Issues.All(i => i.Severity != IssueSeverityEnum.Error), typeof(IOrderDetail));
             Computed("RateCodeItem", p => RateCode((IOrderDetail)p.Object), typeof(IOrderDetail));
             Computed("Coupon", p => Coupon((IOrderDetail)p.Object), typeof(IOrderDetail));
+            Computed("ProductDescription", p => Stored("Products", "ProductId", ((IOrderDetail)p.Object).ProductId).Select(r => (IProduct)r.Object)
+                .Select(x => string.IsNullOrEmpty(x.LongName) ? x.ShortName : x.LongName).FirstOrDefault(), typeof(IOrderDetail));
+            Computed("ShipCustomerLastFirstName", p =>
+            {
+                IOrderDetail d = (IOrderDetail)p.Object;
+                return VendorStore.Get("Customers").Cast<ICustomer>().Where(c => c.MasterCustomerId == d.ShipMasterCustomerId && c.SubCustomerId == d.ShipSubCustomerId)
+                    .Select(c => c.LastFirstName).FirstOrDefault();
+            }, typeof(IOrderDetail));
             On("AddDCDFiles", (p, a) => AddFiles((IOrderDetail)p.Object, (long[])a[0]), typeof(IOrderDetail));
 
             On("SetCurrentECommerceBatch", (p, a) => CurrentBatch(p), typeof(TIMSS.API.ApplicationInfo.IApplicationOrganizationUnit));
@@ -220,7 +236,7 @@ namespace VendorStandIn
                 d.RateStructureString = rate.RateStructureString;
                 d.RateCodeString = rate.RateCodeString;
             }
-            ICustomerAddress address = ShipAddress(d.ShipMasterCustomerId, d.ShipSubCustomerId);
+            ICustomerAddress address = FlaggedAddress(d.ShipMasterCustomerId, d.ShipSubCustomerId, "ShipToFlag");
             if (address != null) line.Bag["ShipAddress"] = address;
             return null;
         }
@@ -303,7 +319,7 @@ namespace VendorStandIn
             string country = VendorProxy.Text(master.GetValue("ShippingCountryCode"));
             if (country.Length == 0)
             {
-                ICustomerAddress address = ShipAddress(m.ShipMasterCustomerId, m.ShipSubCustomerId);
+                ICustomerAddress address = FlaggedAddress(m.ShipMasterCustomerId, m.ShipSubCustomerId, "ShipToFlag");
                 country = address == null ? "" : address.CountryCodeString;
             }
             decimal rate = Stored("TaxRates", "CountryCode", country).Select(r => Convert.ToDecimal(r.GetValue("Rate"))).FirstOrDefault();
@@ -320,12 +336,32 @@ namespace VendorStandIn
             return ((IOrderMaster)master.Object).TotalOrderAmount - Paid(master);
         }
 
-        /// <summary>A customer's ship-to address among the stored "CustomerAddresses" (else the first one).</summary>
-        static ICustomerAddress ShipAddress(string masterCustomerId, int subCustomerId)
+        /// <summary>A customer's address with a detail of that flag (ShipToFlag, BillToFlag) among the stored "CustomerAddresses"
+        /// (else the first one).</summary>
+        static ICustomerAddress FlaggedAddress(string masterCustomerId, int subCustomerId, string flag)
         {
             if (string.IsNullOrEmpty(masterCustomerId)) return null;
             List<ICustomerAddress> addresses = Stored("CustomerAddresses", "MasterCustomerId", masterCustomerId).Select(r => (ICustomerAddress)r.Object).Where(a => a.SubCustomerId == subCustomerId).ToList();
-            return addresses.FirstOrDefault(a => a.Details.Cast<ICustomerAddressDetail>().Any(x => x.ShipToFlag)) ?? addresses.FirstOrDefault();
+            return addresses.FirstOrDefault(a => VendorProxy.Of(a.Details).Items.Any(x => Convert.ToBoolean(VendorProxy.Of(x).GetValue(flag)))) ?? addresses.FirstOrDefault();
+        }
+
+        /// <summary>The ship-to detail of the order's ship-to address (else its first detail).</summary>
+        static ICustomerAddressDetail ShipDetail(IOrderMaster m)
+        {
+            ICustomerAddress address = FlaggedAddress(m.ShipMasterCustomerId, m.ShipSubCustomerId, "ShipToFlag");
+            return address == null ? null : address.Details.Cast<ICustomerAddressDetail>().OrderByDescending(d => d.ShipToFlag).FirstOrDefault();
+        }
+
+        /// <summary>A row of the order balance view: the line, its customer and status, its total less what was paid on it.</summary>
+        static IOrderBalanceView BalanceRow(IOrderMaster m, IOrderDetail d)
+        {
+            IOrderBalanceView row = VendorProxy.New<IOrderBalanceView>();
+            row.OrderNumber = m.OrderNumber; row.OrderLineNumber = d.OrderLineNumber; row.OrderDate = m.OrderDate; row.CurrencyCodeString = m.CurrencyCodeString;
+            row.ShipMasterCustomerId = d.ShipMasterCustomerId; row.ShipSubCustomerId = d.ShipSubCustomerId; row.LineStatusCode = d.LineStatusCodeString;
+            row.ProductId = d.ProductId; row.ProductCode = d.ProductCode; row.ParentProduct = d.ParentProduct; row.Subsystem = d.Subsystem;
+            row.Description = d.Description; row.OrderQuantity = d.OrderQuantity;
+            row.ActualBalanceAmount = d.ActualTotalAmount - m.Transactions.Cast<IOrderTransaction>().Where(t => t.OrderLineNumber == d.OrderLineNumber).Sum(t => t.PaymentAmount);
+            return row;
         }
 
         /// <summary>Saving orders: each new order gets the next order number, its lines the number and date, and their

@@ -2,8 +2,8 @@
 // orders (CreateReceiptForUnsavedOrder) or for saved order lines (AddOrderLineToPayWithReceipt, ApplyCash) spreads its
 // amount over the lines' open amounts; a card of record fills the receipt's card (RetrieveCreditCardOfRecord); saving
 // receipts gives each new one the next receipt number and the masked card number, and records its payments on the
-// orders (IOrderMaster.Transactions, which the order balance reads). AuthorizeCreditCard is the card processor in
-// Proxy.cs.
+// orders (IOrderMaster.Transactions, which the order balance reads); a receipt's BaseDeferredAmount is what it applied
+// (its transactions' payments). AuthorizeCreditCard is the card processor in Proxy.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,6 +23,7 @@ namespace VendorStandIn
             On("ApplyCash", (p, a) => Spread((IARReceipt)p.Object, (decimal)a[0]), typeof(IARReceipt));
             On("RetrieveCreditCardOfRecord", (p, a) => CardOfRecord((IARReceipt)p.Object), typeof(IARReceipt));
             On("Save", (p, a) => p.Valid(true) && SaveReceipts(p) && p.Save(), typeof(IARReceipts));
+            Computed("BaseDeferredAmount", p => ((IARReceipt)p.Object).Transactions.Cast<IARTransaction>().Sum(t => Convert.ToDecimal(VendorProxy.Of(t)["PaymentAmount"])), typeof(IARReceipt));
             // A payment's receipt is the stored receipt of its number.
             Computed("ReceiptInfo", p => VendorStore.Get("ARReceipts").Cast<IARReceipt>().FirstOrDefault(r => r.ReceiptNumber == VendorProxy.Text(p.GetValue("ReceiptNumber"))), typeof(IOrderTransaction));
         }
