@@ -59,6 +59,9 @@ namespace Tests
             var session = Host.Begin();
             Products();
             Customer();
+            var units = Data.Collection<TIMSS.API.ApplicationInfo.IApplicationOrganizationUnits>("ApplicationOrganizationUnits");
+            VendorProxy.Of(units.AddNew())["OrganizationId"] = VendorProxy.Of(units[0])["OrganizationUnitId"] = "ATA";   // the checkout opens its e-commerce batch
+            units.Save();
             long parent = EB.AddProductToWebCart(500, 0, "M1", "M1");
             EB.AddProductToWebCart(501, parent, "M1", "M1");
             EB.AddToShoppingCart(new List<OrderEntryParameters> { Line(700) }, null, null, 0);   // no workflow
@@ -79,6 +82,7 @@ namespace Tests
             Assert.Equal(new object[] { 475m, 0m, "************1111" }, new object[] { paid.TotalAmount, paid.BalanceAmount, paid.PartialCrediCardNumber });
             Assert.Equal(new long?[] { 2, 0, 2 }, new[] { paid.Products[1].ECDDownloadsAllowed, paid.Products[1].ECDDownloadsCount, paid.Products[1].ECDDownloadsRemaining });
             Assert.Empty(EB.GetWebShoppingCartItems("M1", 0, null, null));
+            Assert.Equal(new[] { paid.OrderNumber }, EB.GetPurchaseHistory("M1", 0).Select(o => o.OrderNumber));
             FileService.Start();
             FileService.Put("DCDFiles/700/talk.pdf", new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, new EAP().DownLoadFile("talk.pdf", "700", "7", paid.OrderNumber, "2"));   // from the confirmation page

@@ -4,11 +4,12 @@
 // "ProductRateCodes"; prices, discounts and totals computed from the lines when read; coupons ("Coupons" rows) and
 // market codes (application codes of type MARKET) accepted only when stored; shipping from "ShippingRates" rows
 // (ShipViaCode, Amount per unit) and tax from "TaxRates" rows (CountryCode, Rate in percent) of the ship-to country;
-// saving an order (the next order number, of ten digits; its download rights into "OrderDetailECDInfoList"); download
-// files of a line (AddDCDFiles); the e-commerce batch (SetCurrentECommerceBatch). Computed from the stored data: an
-// order's bill-to address (its bill-to customer's), ship-to address and detail (its ship-to customer's); a line's
-// product description (its product's long name, else short name) and ship-to customer's last-first name; the order
-// balance view "OrderBalanceViewList" (the stored orders' lines with a balance left, their total less what was paid).
+// saving an order (the next order number, of ten digits; the current e-commerce batch when it has none; its download
+// rights into "OrderDetailECDInfoList"); download files of a line (AddDCDFiles); the e-commerce batch
+// (SetCurrentECommerceBatch opens it and makes it current). Computed from the stored data: an order's bill-to address
+// (its bill-to customer's), ship-to address and detail (its ship-to customer's); a line's product description (its
+// product's long name, else short name) and ship-to customer's last-first name; the order balance view
+// "OrderBalanceViewList" (the stored orders' lines with a balance left, their total less what was paid).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -364,14 +365,17 @@ namespace VendorStandIn
             return row;
         }
 
-        /// <summary>Saving orders: each new order gets the next order number, its lines the number and date, and their
-        /// download rights go to the stored "OrderDetailECDInfoList" with the bill-to customer.</summary>
+        /// <summary>Saving orders: each new order gets the next order number, an order without a batch the current e-commerce
+        /// batch (none when no batch is current), its lines the number and date, and their download rights go to the stored
+        /// "OrderDetailECDInfoList" with the bill-to customer.</summary>
         static bool SaveOrders(VendorProxy masters)
         {
             foreach (IOrderMaster m in masters.Items)
             {
                 if (string.IsNullOrEmpty(m.OrderNumber)) m.OrderNumber = VendorStore.NextId("OrderNumber").ToString("D10");
                 else VendorStore.SeeId("OrderNumber", m.OrderNumber);
+                if (string.IsNullOrEmpty(m.Batch))
+                    m.Batch = VendorStore.Get("FinancialBatches").Select(VendorProxy.Of).Where(b => Equals(b.GetValue("Current"), true)).Select(b => VendorProxy.Text(b.GetValue("BatchId"))).FirstOrDefault();
                 m.BillMasterCustomerId = m.BillMasterCustomerId;
                 m.BillSubCustomerId = m.BillSubCustomerId;
                 foreach (IOrderDetail d in m.Details)
@@ -416,7 +420,8 @@ namespace VendorStandIn
             return null;
         }
 
-        /// <summary>The organization unit's current e-commerce batch: its stored "FinancialBatches" row, opened when missing.</summary>
+        /// <summary>The organization unit's current e-commerce batch: its stored "FinancialBatches" row, opened when missing, made
+        /// the current one (orders saved from now on carry it).</summary>
         static object CurrentBatch(VendorProxy unit)
         {
             string org = VendorProxy.Text(unit.GetValue("OrganizationId")), orgUnit = VendorProxy.Text(unit.GetValue("OrganizationUnitId"));
@@ -430,6 +435,7 @@ namespace VendorStandIn
                 batch["BatchId"] = VendorStore.NextId("BatchId").ToString();
                 VendorStore.Put("FinancialBatches", batch.Object);
             }
+            foreach (VendorProxy b in VendorStore.Get("FinancialBatches").Select(VendorProxy.Of)) b.Bag["Current"] = b == batch;
             VendorProxy batches = new VendorProxy(typeof(TIMSS.API.AccountingInfo.IARBatches));
             batches.Items.Add(batch.Object);
             return batches.Object;
