@@ -206,7 +206,11 @@ namespace Tests
             var donation = new EVROLIN.Business.ProductInfo { ProductId = 50, Price = 40m, RateStructure = "LIST", RateCode = "GIFT" };
             Assert.True(EB.UpdateRenewal("O1", "M1", 0, new List<EVROLIN.Business.ProductInfo> { donation }, "Donations").Status);
             Assert.Equal("10 150, 50 25", Summary("O1"));
-            VendorStore.Get("Products").Cast<IProduct>().Single(p => p.ProductId == 50).DirectPriceUpdateFlag = true;
+            var products = Data.Collection<IProducts>("Products");
+            products.Filter.Add("ProductId", "50");
+            products.Fill();
+            products[0].DirectPriceUpdateFlag = true;
+            products.Save();
             Assert.True(EB.UpdateRenewal("O1", "M1", 0, new List<EVROLIN.Business.ProductInfo> { donation }, "Donations").Status);
             Assert.Equal("10 150, 50 40", Summary("O1"));
             Assert.True(EB.RemoveLine("O1", "50").Status);

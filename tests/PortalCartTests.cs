@@ -101,8 +101,7 @@ namespace Tests
         {
             Host.Begin();
             Products();
-            string book = Order(new DateTime(2024, 1, 10), 600), files = Order(new DateTime(2024, 3, 10), 700, 701);
-            VendorStore.Get("OrderMasters").Cast<IOrderMaster>().First().Details[0].OrderQuantity = 2;   // two books at 20
+            string book = Order(new DateTime(2024, 1, 10), 600, 600), files = Order(new DateTime(2024, 3, 10), 700, 701);   // two books at 20
             foreach (var o in new[] { Tuple.Create(book, "INV"), Tuple.Create(files, "ECD") })
             {
                 var views = Data.Collection<IOrderDetailInfoViewList>("OrderDetailInfoViewList");

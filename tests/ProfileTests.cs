@@ -79,6 +79,7 @@ namespace Tests
             Assert.Equal("5551234567", contacts.Single(c => c.Location == "WORK").Contact);
             Assert.Equal("pat@example.org", contacts.Single(c => c.Type == "EMAIL" && c.IsPrimary).Contact);
             Assert.Equal("555 1234567", EB.APIGetUserInfoById("C1", 0).PrimaryPhone);
+            Assert.Equal("C1", AppProvider.APIGetUserInformation(null, null, null, "1234567").Single().MasterCustomerId);   // found by that phone
             Assert.True(AppProvider.RemoveContact("C1", 0, Phone("WORK")).Status);
             Assert.Equal(2, AppProvider.GetContacts("C1", 0).Count);
 

@@ -66,7 +66,7 @@ namespace Tests
             Assert.Equal("Acme Tools", companies.Single().CompanyName);
 
             Data.AppCode("CUS", "SHIPPINGCOUNTRY", "USA", "United States"); Data.AppCode("CUS", "SHIPPINGCOUNTRY", "GBR", "United Kingdom", web: false);
-            foreach (var row in VendorStore.Get("ApplicationCodes").Cast<IApplicationCode>()) row.Option5 = "PHONE";
+            Codes(c => c.Option5 = "PHONE");
             Assert.Equal("USA", EVROLIN.Data.AppProvider.GetShippingEligibleCountryCodes().Single().VALUE);
         }
 
@@ -76,7 +76,7 @@ namespace Tests
             Host.Begin();
             Data.AppCode("CUS", "DEMOGRAPHIC", "SOCIETYMBR", "Societies"); Data.AppCode("CUS", "DEMOGRAPHIC", "BALLOT", "Ballot");
             Data.AppCode("CUS", "DEMOGRAPHIC", "HIDDEN", "Hidden", web: false);
-            VendorStore.Get("ApplicationCodes").Cast<IApplicationCode>().Single(c => c.Code == "SOCIETYMBR").DisplayOrder = -1;
+            Codes(c => c.DisplayOrder = c.Code == "SOCIETYMBR" ? -1 : c.DisplayOrder);
             SubCode("SOCIETYMBR", "B", "Beta"); SubCode("SOCIETYMBR", "A", "Alpha"); SubCode("BALLOT", "Y", "Yes");
             Assert.Equal(new[] { "SOCIETYMBR", "BALLOT" }, EB.GetCodes("CUS", "DEMOGRAPHIC").Select(o => o.VALUE));
             Assert.Equal(new[] { "Alpha", "Beta" }, EB.GetSubCodes("CUS", "DEMOGRAPHIC", "SOCIETYMBR").Select(o => o.TEXT));
@@ -90,7 +90,7 @@ namespace Tests
 
             Data.AppCode("CUS", "COMM_LOCATION", "WORK", "Work"); Data.AppCode("CUS", "COMM_LOCATION", "HOME", "Home");
             Data.AppCode("CUS", "COMM_LOCATION", "WEB", "Web site");
-            foreach (var row in VendorStore.Get("ApplicationCodes").Cast<IApplicationCode>().Where(c => c.Code != "WEB")) row.Option5 = "PHONE,EMAIL";
+            Codes(c => c.Option5 = c.Code == "WEB" ? c.Option5 : "PHONE,EMAIL");
             Assert.Equal(new[] { "HOME", "WORK" }, EB.GetPhoneCodes().Select(o => o.VALUE).OrderBy(v => v));
 
             // The shop layer fills the list of a type first; the portal's list of that type stays sorted by description.
@@ -111,6 +111,15 @@ namespace Tests
             Assert.Contains("debug " + id, File.ReadAllText(file("debug")));
             Assert.False(File.Exists(file("info")) && File.ReadAllText(file("info")).Contains(id));
             Assert.Contains("Catalogue failed Tests.ReferenceDataTests: System.InvalidOperationException: boom " + id, File.ReadAllText(file("error")));
+        }
+
+        /// <summary>Changes every stored application code and saves them.</summary>
+        static void Codes(Action<IApplicationCode> change)
+        {
+            var all = Data.Collection<IApplicationCodes>("ApplicationCodes");
+            all.Fill();
+            foreach (IApplicationCode c in all) change(c);
+            all.Save();
         }
 
         static void Country(string code, string description, string phone, bool active = true)

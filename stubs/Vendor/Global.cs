@@ -50,7 +50,7 @@ namespace TIMSS
             public TIMSS.Interfaces.IResultSet GetData(TIMSS.DataAccess.SimpleRequest request)
             {
                 string sql = Stubs.TSql.Rewrite(request.Sql);
-                return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.Execute(sql), Writes(sql)));
+                return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.Execute(sql), sql));
             }
 
             public TIMSS.SqlObjects.IQueryResult Execute(TIMSS.SqlObjects.IQueryRequest request)
@@ -66,19 +66,14 @@ namespace TIMSS
                 try
                 {
                     string name = ((TIMSS.SqlObjects.StoredProcedureRequest)request).Name;
-                    bool writes = Writes(System.IO.File.ReadAllText(System.IO.Path.Combine(Stubs.SqlEngine.SqlFolder, name + ".sql")));
-                    return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.RunProcedure(name, parameters), writes));
+                    string text = System.IO.File.ReadAllText(System.IO.Path.Combine(Stubs.SqlEngine.SqlFolder, name + ".sql"));
+                    return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.RunProcedure(name, parameters), text));
                 }
                 catch (Exception ex)
                 {
                     return new TIMSS.SqlObjects.QueryResult(null) { Error = ex.Message };
                 }
             }
-        }
-
-        static bool Writes(string sql)
-        {
-            return System.Text.RegularExpressions.Regex.IsMatch(sql, @"\b(INSERT|UPDATE|DELETE)\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         /// <summary>The open financial batches: stored "FinancialBatches" rows (OrganizationId, OrganizationUnitId, BatchId).</summary>

@@ -685,12 +685,13 @@ namespace VendorStandIn
             return string.Compare(Text(x), Text(y), StringComparison.OrdinalIgnoreCase);
         });
 
+        /// <summary>A row's value of a property or column (computed members too); known: an error when no property holds it.</summary>
         static object Value(object row, string prop, bool known = false)
         {
             VendorProxy p = Of(row);
             if (p == null) return null;
-            object v = p.GetValue(known ? p.Known(prop) : p.Column(prop) ?? prop);
-            return v is ICode ? ((ICode)v).Code : v;
+            if (known) p.Known(prop);
+            return p.Column(prop) != null ? p.Read(prop) : p.GetValue(prop);
         }
 
         internal static string Text(object v)

@@ -1,14 +1,15 @@
 // Stand-in for the vendor association-management API's database: its tables that hold the same rows as the API's
-// collections (sql/schema.sql). Before the vendor SQL runs (Global.App), each such table is filled from the stored
-// rows, a row per stored object and each column from the property that holds it (VendorProxy.Read); after it ran, the
-// rows that the SQL added, changed or deleted go back to the stored objects. So the collections and the given SQL
-// read and write one data set. The other tables (the directory and membership views) are the SQL's alone.
+// collections (sql/schema.sql). Before the vendor SQL runs (Global.App), each such table that it names is filled from
+// the stored rows, a row per stored object and each column from the property that holds it (VendorProxy.Read); after
+// it ran, the rows that the SQL added, changed or deleted go back to the stored objects. So the collections and the
+// given SQL read and write one data set. The other tables (the directory and membership views) are the SQL's alone.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Stubs;
 using TIMSS.API.Core;
 
@@ -62,15 +63,17 @@ namespace VendorStandIn
             public string[] Values;
         }
 
-        /// <summary>Runs vendor SQL on the tables filled from the stored rows; when it writes, its changes go back.</summary>
-        public static SqlResult Around(Func<SqlResult> sql, bool writes)
+        /// <summary>Runs vendor SQL (its text given) on the tables it names, filled from the stored rows; when it writes,
+        /// its changes go back.</summary>
+        public static SqlResult Around(Func<SqlResult> sql, string text)
         {
+            bool writes = Regex.IsMatch(text, @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
             return SqlEngine.Session(() =>
             {
-                Dictionary<Table, List<Row>> filled = All.ToDictionary(t => t, Fill);
+                Dictionary<Table, List<Row>> filled = All.Where(t => Regex.IsMatch(text, @"\b" + t.Name + @"\b", RegexOptions.IgnoreCase)).ToDictionary(t => t, Fill);
                 SqlResult result = sql();
                 if (writes)
-                    foreach (Table t in All) ReadBack(t, filled[t]);
+                    foreach (KeyValuePair<Table, List<Row>> t in filled) ReadBack(t.Key, t.Value);
                 return result;
             });
         }
