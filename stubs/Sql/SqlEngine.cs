@@ -34,11 +34,13 @@ namespace Stubs
         static readonly object Gate = new object();
         [ThreadStatic] static SqliteConnection current;
 
-        /// <summary>Runs the body's calls on one connection in one transaction.</summary>
+        /// <summary>Runs the body's calls on one connection in one transaction (a session's own, within a session).</summary>
         public static T Session<T>(Func<T> body)
         {
             lock (Gate)
             {
+                if (current != null)
+                    return body();
                 using (current = Open())
                 using (var transaction = current.BeginTransaction())
                     try

@@ -370,9 +370,10 @@ namespace VendorStandIn
         }
 
         /// <summary>A child object made on first read and never changed: nothing to store (it leaves the stored one).</summary>
-        static bool Untouched(VendorProxy p)
+        static bool Untouched(VendorProxy p, HashSet<VendorProxy> seen = null)
         {
-            return p.Origin == null && !p.IsStored && !p.Dirty && p.Items.Count == 0 && p.Bag.Values.All(v => Of(v) != null && Untouched(Of(v)));
+            seen = seen ?? new HashSet<VendorProxy>();
+            return !seen.Add(p) || (p.Origin == null && !p.IsStored && !p.Dirty && p.Items.Count == 0 && p.Bag.Values.All(v => Of(v) != null && Untouched(Of(v), seen)));
         }
 
         /// <summary>What a read of this (a copy, or a new object) hands out: a copy in place of a stored object.</summary>
