@@ -13,7 +13,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Stubs
@@ -235,7 +234,7 @@ namespace Stubs
                 }
                 Done(w, 0xFF, 0x11, 0xC1, table.Rows.Count);   // more, count; SELECT
             }
-            if (ChangesRows(name))
+            if (SqlEngine.Changes(SqlEngine.Procedure(name)))
                 Done(w, 0xFF, 0x11, 0xC5, result.RowsAffected);   // more, count; UPDATE
             w.Write((byte)0x79);
             w.Write(0);   // return status
@@ -256,13 +255,6 @@ namespace Stubs
                 WriteValue(w, parameters[i].Type, value);
             }
             Done(w, 0xFE, 0, 0xE0, 0);
-        }
-
-        /// <summary>Whether the procedure's file has an INSERT, UPDATE or DELETE statement (outside its comments).</summary>
-        static bool ChangesRows(string name)
-        {
-            string sql = Regex.Replace(File.ReadAllText(Path.Combine(SqlEngine.SqlFolder, name + ".sql")), "--.*", "");
-            return Regex.IsMatch(sql, @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
         }
 
         static TdsType ColumnType(DataColumn column, DataTable table)

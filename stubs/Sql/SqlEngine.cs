@@ -15,6 +15,7 @@ using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace Stubs
@@ -69,7 +70,19 @@ namespace Stubs
         /// <summary>Runs the procedure file sql/&lt;name&gt;.sql with the given parameters.</summary>
         public static SqlResult RunProcedure(string name, IDictionary<string, object> parameters)
         {
-            return Execute(File.ReadAllText(Path.Combine(SqlFolder, name + ".sql")), parameters);
+            return Execute(Procedure(name), parameters);
+        }
+
+        /// <summary>The procedure file's SQL.</summary>
+        public static string Procedure(string name)
+        {
+            return File.ReadAllText(Path.Combine(SqlFolder, name + ".sql"));
+        }
+
+        /// <summary>Whether the SQL has an INSERT, UPDATE or DELETE statement (outside its comments).</summary>
+        public static bool Changes(string sql)
+        {
+            return Regex.IsMatch(Regex.Replace(sql, "--.*", ""), @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
         }
 
         /// <summary>Runs SQLite SQL (one or more statements) with the parameters bound by name.</summary>

@@ -66,8 +66,7 @@ namespace TIMSS
                 try
                 {
                     string name = ((TIMSS.SqlObjects.StoredProcedureRequest)request).Name;
-                    string text = System.IO.File.ReadAllText(System.IO.Path.Combine(Stubs.SqlEngine.SqlFolder, name + ".sql"));
-                    return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.RunProcedure(name, parameters), text));
+                    return new TIMSS.SqlObjects.QueryResult(Tables.Around(() => Stubs.SqlEngine.RunProcedure(name, parameters), Stubs.SqlEngine.Procedure(name)));
                 }
                 catch (Exception ex)
                 {

@@ -738,9 +738,7 @@ namespace VendorStandIn
                     string prop = p.Column(m.Value);
                     if (prop == null) return m.Value;
                     object v = Value(row, prop);
-                    values["@" + prop] = v == null || (v is DateTime && (DateTime)v == DateTime.MinValue) ? DBNull.Value
-                        : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
-                        : v is bool ? ((bool)v ? "Y" : "N") : v is decimal ? (object)Convert.ToDouble(v) : v;
+                    values["@" + prop] = SqlValue(v);
                     return "@" + prop + " COLLATE NOCASE";
                 });
             lock (Sqlite)
@@ -754,6 +752,14 @@ namespace VendorStandIn
                     }
                 }
                 catch (SqliteException e) when (e.Message.Contains("no such column")) { throw new ArgumentException("Invalid column name in '" + sql + "'.", e); }
+        }
+
+        /// <summary>A property's value as the vendor database holds it: flags 'Y'/'N', dates as text (none: NULL), money as a number.</summary>
+        internal static object SqlValue(object v)
+        {
+            return v == null || (v is DateTime && (DateTime)v == DateTime.MinValue) ? DBNull.Value
+                : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                : v is bool ? ((bool)v ? "Y" : "N") : v is decimal ? (object)Convert.ToDouble(v) : v;
         }
 
         static bool Same(object v, string text, string want)

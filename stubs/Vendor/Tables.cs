@@ -67,7 +67,7 @@ namespace VendorStandIn
         /// its changes go back.</summary>
         public static SqlResult Around(Func<SqlResult> sql, string text)
         {
-            bool writes = Regex.IsMatch(text, @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
+            bool writes = SqlEngine.Changes(text);
             return SqlEngine.Session(() =>
             {
                 Dictionary<Table, List<Row>> filled = All.Where(t => Regex.IsMatch(text, @"\b" + t.Name + @"\b", RegexOptions.IgnoreCase)).ToDictionary(t => t, Fill);
@@ -123,8 +123,7 @@ namespace VendorStandIn
         {
             object v = item.Read(column);
             if ((v == null || v as string == "") && holder != null && holder.Column(column) != null) v = holder.Read(column);
-            return v == null ? DBNull.Value : v is bool ? ((bool)v ? "Y" : "N") : v is decimal ? Convert.ToDouble(v)
-                : v is DateTime ? ((DateTime)v == DateTime.MinValue ? DBNull.Value : (object)((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)) : v;
+            return VendorProxy.SqlValue(v);
         }
 
         static string Key(object v)
