@@ -257,12 +257,13 @@ namespace Tests
             structures.Save();
             RateCode(40, "MEMBER", "GOOD", 0m, 12);   // the journals' rate for members
             Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 40, 41 }));
+            Assert.Null(EB.AddSubcription(order, "E2", 0, new List<long> { 41 }));   // a second employee on the same line
             Assert.Null(EB.AddSubcription(order, "E1", 0, new List<long> { 41 }));
             var lines = Data.Collection<IOrderDetails>("OrderDetails");
             lines.Fill();
             var line = lines[0];
-            Assert.Equal("E1 EMPLOYEE", line.MembershipAssociates.Cast<IOrderMembershipAssociate>().Select(a => a.MasterCustomerId + " " + VendorProxy.Of(a)["AssociateClassCode"]).Single());   // inserted once, by SQL
-            Assert.Equal("40 True 41 False", string.Join(" ", line.MembershipSubscriptions.Cast<IOrderMembershipSubscription>().Select(x => $"{x.SubProductId} {x.OptedOut}")));
+            Assert.Equal("E1 EMPLOYEE, E2 EMPLOYEE", string.Join(", ", line.MembershipAssociates.Cast<IOrderMembershipAssociate>().Select(a => a.MasterCustomerId + " " + VendorProxy.Of(a)["AssociateClassCode"])));   // each inserted once, by SQL
+            Assert.Equal("E1 40 True, E1 41 False, E2 41 False", string.Join(", ", line.MembershipSubscriptions.Cast<IOrderMembershipSubscription>().Select(x => $"{x.MasterCustomerId} {x.SubProductId} {x.OptedOut}")));
             Assert.Equal(Today, line.MembershipSubscriptions[0].OptedOutDate);
             Assert.Equal("MEMBER GOOD", line.MembershipSubscriptions[1].SubRateStructure.Code + " " + line.MembershipSubscriptions[1].SubRateCode.Code);
             line.LineStatusCodeString = "C";

@@ -341,8 +341,8 @@ namespace VendorStandIn
 
         /// <summary>Writes a copy (its child objects and rows too) into the stored object it came from, or a new stored
         /// object; returns the stored object. Only what changed since the read is written: a new or changed object's
-        /// values and rows, an unchanged object's new child objects. A child collection that is a stored collection of
-        /// its own (it has a name) is left to its own Save.</summary>
+        /// values and rows, an unchanged object's new child objects; stored rows that the copy did not remove stay. A
+        /// child collection that is a stored collection of its own (it has a name) is left to its own Save.</summary>
         public static object Store(object o, Dictionary<VendorProxy, VendorProxy> memo)
         {
             VendorProxy p = Of(o), t;
@@ -358,11 +358,20 @@ namespace VendorStandIn
             Dictionary<string, object> bag = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (KeyValuePair<string, object> v in p.Bag.ToList())
                 if (Of(v.Value) == null || Of(v.Value).Name == null || !typeof(IBusinessObjectCollection).IsAssignableFrom(Of(v.Value).Type))
-                    if ((whole && Of(v.Value) == null) || (Of(v.Value) != null && !Untouched(Of(v.Value)))) bag[v.Key] = Store(v.Value, memo);
+                    if ((whole && Of(v.Value) == null) || (Of(v.Value) != null && !Untouched(Of(v.Value))))
+                    {
+                        object was;   // a child made on this copy goes into the stored one made meanwhile
+                        if (Of(v.Value) != null && Of(v.Value).Origin == null && t.Bag.TryGetValue(v.Key, out was) && Of(was) != null && Of(was).IsStored) Of(v.Value).Origin = Of(was);
+                        bag[v.Key] = Store(v.Value, memo);
+                    }
             List<object> items = p.Items.Select(i => Store(i, memo)).ToList();
             if (whole) foreach (string key in t.Bag.Keys.Where(k => Of(t.Bag[k]) == null).ToList()) t.Bag.Remove(key);
             foreach (KeyValuePair<string, object> v in bag) t.Bag[v.Key] = v.Value;
             if (!whole) return t.Object;
+            // a stored row that the copy neither holds nor removed stays (written meanwhile, e.g. by the vendor SQL)
+            HashSet<object> read = new HashSet<object>(items.Concat(p.removed.Select(r => Of(r) != null && Of(r).Origin != null ? Of(r).Origin.Object : r)));
+            items.AddRange(t.Items.Where(i => !read.Contains(i)));
+            p.removed.Clear();
             t.Items.Clear();
             t.Items.AddRange(items);
             foreach (object i in items) Of(i).Parent = t;
@@ -427,7 +436,7 @@ namespace VendorStandIn
             if (rt == typeof(string)) return GetValue(prop);
             if (IsVendor(rt))
             {
-                VendorProxy child = new VendorProxy(rt) { owner = this, ownerProperty = prop };
+                VendorProxy child = new VendorProxy(rt) { owner = this, ownerProperty = prop, IsStored = IsStored };
                 Bag[prop] = child.Object;
                 return child.Object;
             }
