@@ -369,7 +369,7 @@ namespace VendorStandIn
             foreach (KeyValuePair<string, object> v in bag) t.Bag[v.Key] = v.Value;
             if (!whole) return t.Object;
             // a stored row that the copy neither holds nor removed stays (written meanwhile, e.g. by the vendor SQL)
-            HashSet<object> read = new HashSet<object>(items.Concat(p.removed.Select(r => Of(r) != null && Of(r).Origin != null ? Of(r).Origin.Object : r)));
+            HashSet<object> read = new HashSet<object>(items.Concat(p.Gone().Select(r => r.Object)));
             items.AddRange(t.Items.Where(i => !read.Contains(i)));
             p.removed.Clear();
             t.Items.Clear();
@@ -592,6 +592,12 @@ namespace VendorStandIn
             if (SortProperties.List.Count > 0) Sort(new object[] { SortProperties.List.ToArray() });
         }
 
+        /// <summary>The rows removed from this collection, as the stored rows they were read from.</summary>
+        IEnumerable<VendorProxy> Gone()
+        {
+            return removed.Select(r => Of(r) != null && Of(r).Origin != null ? Of(r).Origin : Of(r)).Where(r => r != null);
+        }
+
         /// <summary>Writes the rows into the store: a named collection's rows are its stored rows (removed rows leave
         /// it); another collection's changes go to the stored collection or rows it was read from.</summary>
         public bool Save()
@@ -601,7 +607,7 @@ namespace VendorStandIn
             if (Name != null)
             {
                 List<object> rows = VendorStore.Get(Name);
-                List<VendorProxy> gone = removed.Select(r => Of(r) != null && Of(r).Origin != null ? Of(r).Origin : Of(r)).Where(r => r != null && rows.Remove(r.Object)).ToList();
+                List<VendorProxy> gone = Gone().Where(r => rows.Remove(r.Object)).ToList();
                 List<VendorProxy> saved = new List<VendorProxy>();
                 foreach (object r in Items)
                 {
