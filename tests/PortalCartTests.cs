@@ -84,6 +84,10 @@ namespace Tests
             Assert.Empty(EB.GetWebShoppingCartItems("M1", 0, null, null));
             Assert.Equal("talk.pdf", EB.Downloads("M1", 0).Single().FileName);   // the file bought
             Assert.Equal(new[] { paid.OrderNumber }, EB.GetPurchaseHistory("M1", 0).Select(o => o.OrderNumber));
+            var saved = Data.Collection<IOrderMasters>("OrderMasters");
+            saved.Filter.Add("OrderNumber", paid.OrderNumber);
+            saved.Fill();
+            Assert.Equal(new object[] { 475m, 0m }, new object[] { saved[0].TotalOrderPaid, saved[0].OrderBalance });   // paid in full once
             FileService.Start();
             FileService.Put("DCDFiles/700/talk.pdf", new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, new EAP().DownLoadFile("talk.pdf", "700", "7", paid.OrderNumber, "2"));   // from the confirmation page

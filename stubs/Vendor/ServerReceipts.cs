@@ -144,14 +144,16 @@ namespace VendorStandIn
                     decimal pay = Convert.ToDecimal(VendorProxy.Of(t)["PaymentAmount"]);
                     if (m == null || pay == 0) continue;
                     t.OrderNumber = line.OrderNumber;
-                    // The payment is on the stored order, and on the copy of it that paid (an order saved before).
-                    VendorProxy stored = VendorProxy.Of(m).Origin;
-                    foreach (IOrderMaster order in new[] { m, stored == null ? null : (IOrderMaster)stored.Object }.Where(o => o != null))
+                    // The payment is one row of the stored order, also on the copy of it that paid (an order saved before).
+                    VendorProxy stored = VendorProxy.Of(m).Origin, row = null;
+                    foreach (IOrderMaster order in new[] { stored == null ? null : (IOrderMaster)stored.Object, m }.Where(o => o != null))
                     {
                         IOrderTransaction paid = (IOrderTransaction)VendorProxy.Of(order.Transactions).AddNew();
                         paid.ReceiptNumber = long.Parse(r.ReceiptNumber);
                         paid.OrderLineNumber = line.OrderLineNumber;
                         paid.PaymentAmount = pay;
+                        if (row != null) VendorProxy.Of(paid).Origin = row;
+                        row = VendorProxy.Of(paid);
                     }
                     IAROrderlineSummaryView view = (IAROrderlineSummaryView)VendorProxy.Of(r.ReceiptOrderlineInfo).AddNew();
                     view.OrderNumber = line.OrderNumber;
