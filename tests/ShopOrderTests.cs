@@ -245,8 +245,14 @@ namespace Tests
             Shop();
             var info = (Customer)new CustomerProvider().GetCustomerInfo("M1");
             Assert.Equal(new object[] { true, 1, "Ann Lee", "Lee" }, new object[] { info.IsMember, session["CustomerIsMember"], session["CustomerName"], info.LastName });
+            var customers = Data.Collection<TIMSS.API.CustomerInfo.ICustomers>("Customers");
+            customers.Fill("N1", 0);
+            customers[0].CreateDefaultAddress().Address.Address1 = "9 Elm St";   // neither ship-to nor bill-to
+            Assert.True(customers.Save());
             new CustomerProvider().GetCustomerInfo("N1");
             Assert.Equal(2, session["CustomerIsMember"]);
+            Assert.True(Address("N1", "1 Main St", true));   // valid as it is: no other ship-to address
+            Assert.Equal(new[] { "9 Elm St", "1 Main St" }, BusinessLayer.GetCustomerAddresses("N1", 0).Select(a => a.Address1));
 
             Assert.True(Address("M1", "1 Main St", true));
             Assert.Single(BusinessLayer.GetCustomerAddresses("M1", 0));

@@ -537,6 +537,7 @@ namespace Shopping.Data
 
                     if (customers.Validate())
                     {
+                        HttpContext.Current.Session["CustomerAddresses"] = null;
                         return customers.Save();
                     }
                     else
@@ -925,6 +926,7 @@ namespace Shopping.Data
                         strValidation = strValidation + cs.ValidationIssues[i].Message + Environment.NewLine;
                     }
                     new LogWriter(LogWriter.Level.Debug, "Save CC result:\n" + strValidation.ToString());
+                    return false;
                 }
                 else
                 {
@@ -1122,7 +1124,7 @@ namespace Shopping.Data
             }
             catch (Exception)
             {
-
+                throw;
             }
             shoppingCartItem.Amount = oProduct.YourPrice;
             shoppingCartItem.PreferredCurrency = currencycode;
@@ -1776,7 +1778,7 @@ namespace Shopping.Data
             if (shoppingCartItems != null && shoppingCartItems.Count > 0)
             {
                 // create an empty order masters collection object
-                masters = (TIMSS.API.OrderInfo.IOrderMasters)TIMSS.Global.GetCollection("ATA", "ATA", TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
+                masters = (TIMSS.API.OrderInfo.IOrderMasters)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
                 masters.CreateOrderInPreviewMode = PreviewMode;
 
                 // retrieve order number if associted with cart items. all cart items are for the same order hence we can safely get the first available order number.
@@ -1842,7 +1844,7 @@ namespace Shopping.Data
                             ResponseRequired = masters.ValidationIssues[i].ResponseRequired,
                             Severity = Convert.ToInt32(masters.ValidationIssues[i].Severity),
                             SeverityDescription = masters.ValidationIssues[i].Severity.ToString(),
-                            SelectedResponse = lstResponseOptions.Where(x => x.IsDefault == true).FirstOrDefault().Value,
+                            SelectedResponse = lstResponseOptions.Where(x => x.IsDefault == true).FirstOrDefault()?.Value,
                             Name = masters.ValidationIssues[i].Message,
                             Category = masters.ValidationIssues[i].Key
                         });
@@ -2247,7 +2249,7 @@ namespace Shopping.Data
         private static string ShipViaForWeb(TIMSS.API.OrderInfo.IOrderDetail oDetail)
         {
             string retVal = string.Empty;
-            var o = TIMSS.API.CachedApplicationData.ApplicationDataCache.get_ApplicationOrganizationUnits("ATA", "ATA");
+            var o = TIMSS.API.CachedApplicationData.ApplicationDataCache.get_ApplicationOrganizationUnits(OrgId, OrgUnitId);
             if (o.Count > 0 && oDetail.ShipAddress != null)
             {
                 var c = o[0].OrderDomesticShipCountries.Cast<TIMSS.API.OrderInfo.IOrderDomesticShipCountry>().Where(obj => obj.CountryCode == oDetail.ShipAddress.CountryCodeString).FirstOrDefault();
@@ -2319,8 +2321,7 @@ namespace Shopping.Data
                 HttpContext.Current.Session["OrderHistory"] = lstOrderSummary;
                 return lstOrderSummary;
             }
-            catch (Exception) { }
-            return null;
+            catch (Exception) { throw; }
         }
 
         /// <summary>
@@ -2520,8 +2521,7 @@ namespace Shopping.Data
                 }
                 return lstOrderSummary;
             }
-            catch (Exception) { }
-            return null;
+            catch (Exception) { throw; }
         }
         /// <summary>
         /// Return Orders between startDate and endDate
@@ -2602,8 +2602,7 @@ namespace Shopping.Data
                 }
                 return lstOrderSummary;
             }
-            catch (Exception) { }
-            return null;
+            catch (Exception) { throw; }
         }
 
         public List<OrderSummary> GetOrderReOrder(string searchWord, string searchType, string MasterCustomerID, int pageno = 0, int pagelength = 2)
@@ -2677,8 +2676,8 @@ namespace Shopping.Data
             }
             catch (Exception)
             {
+                throw;
             }
-            return null;
         }
         /// <summary>
         /// Get the OrderSummary Object for the given Ordernumber.
@@ -3016,7 +3015,7 @@ namespace Shopping.Data
                     {
                         if (oMaster.Details[i].OrderNumber == ordernumber && oMaster.Details[i].OrderLineNumber == orderlinenumber)
                         {
-                            TIMSS.API.DigitalContentDeliveryInfo.IDigitalContentDeliverySendLogs dList = oMaster.Details[i].DCDFileDownLoadInfoList;
+                            TIMSS.API.OrderInfo.IOrderDetailECDInfoList dList = oMaster.Details[i].DCDInfoList;
                             if (dList != null && dList.Count > 0)
                             {
                                 for (int j = 0; j < dList.Count; j++)
