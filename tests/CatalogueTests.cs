@@ -73,6 +73,10 @@ namespace Tests
             Assert.Equal("Flight manual", share.ShortDescription);
             Assert.Equal("Long  more", share.LongDescription);
             Assert.Equal("/images//p1.jpg", share.ProductImage);
+
+            session["token"] = "T2"; session["CustomerName"] = "Bo Ray"; session["CustomerDetails"] = new Customer { MasterCustomerId = "C2" };   // another customer
+            Assert.Equal("C2", bal.GetItems().SessionInfos.Single().CustomerId);
+            Assert.Equal("", items.SessionInfos.Single().CustomerId);   // the first caller's filter lists keep its own session
         }
 
         [Fact]

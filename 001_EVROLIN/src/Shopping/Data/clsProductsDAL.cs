@@ -133,9 +133,9 @@ namespace Shopping.Data
                     // after the cache lookup, on every call.
                     Cache.Insert(CacheKey, listitems);
                 }
-                // This sets the session data of the current caller on the same Items object held
-                // in the cache.
-                listitems.SessionInfos = GetCustomerSessionInfo();
+                // The session data of the current caller goes on a copy, never on the Items object
+                // held in the cache.
+                listitems = new Items() { Categories = listitems.Categories, Formats = listitems.Formats, Topics = listitems.Topics, SessionInfos = GetCustomerSessionInfo() };
                 return listitems;
             }
             catch (Exception ex)
