@@ -95,7 +95,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 // A bare throw keeps the original stack trace. Callers see any failure from the
-                // API here, unlike the membership checks, which swallow errors.
+                // API here, as in the membership checks.
                 throw;
             }
         }
@@ -121,9 +121,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                // Any failure reads as false, so an error looks the same as having no current
-                // membership.
-                return false;
+                throw;
             }
             return false;
         }
@@ -146,9 +144,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                // Any failure reads as false, so an error looks the same as having no future
-                // membership.
-                return false;
+                throw;
             }
             return false;
         }

@@ -40,8 +40,8 @@ namespace EVROLIN.Data
         /// <summary>
         /// Stores the card on the first customer loaded for the order's ship-to customer and copies
         /// it onto the first order line. Returns true only when that customer ends up with a first
-        /// card that has a positive profile id. It returns false when no customer is found or the
-        /// card still has no profile id, for example after validation blocked the save.
+        /// card that has a positive profile id. It returns false when no customer is found, when
+        /// validation blocks the save, or when the card still has no profile id.
         /// </summary>
         public static bool CreateCreditCardForCustomer(ref IOrderMaster master, CreditCardParameters input)
         {
@@ -78,8 +78,7 @@ namespace EVROLIN.Data
                 }
 
                 // The customer is only saved when validation reports no issues. When there are
-                // issues they are only written to the debug log, and the method goes on to the
-                // profile-id check below.
+                // issues they are written to the debug log and the method returns false.
                 customers.Validate();
                 if (customers.ValidationIssues != null && customers.ValidationIssues.Count > 0)
                 {
@@ -91,6 +90,7 @@ namespace EVROLIN.Data
                     }
 
                     new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + result);
+                    return false;
                 }
                 else
                 {
@@ -221,14 +221,12 @@ namespace EVROLIN.Data
                 {
                     if (oRateStructures[i].DefaultStructureFlag)
                     {
-                        // This insert uses a different key from the one read above, and it stores
-                        // the config-based property value, not the structure found in the row.
-                        webCache.Insert("strListCacheKey", ListRateStructure);// Insert in cache  
+                        webCache.Insert(ListCacheKey, oRateStructures[i].RateStructure);// Insert in cache  
                         _DefaultListRateStructure = oRateStructures[i].RateStructure;
                     }
                     if (oRateStructures[i].MemberPriceFlag)
                     {
-                        webCache.Insert("strMemberCacheKey", MemberRateStructure);// Insert in cache    
+                        webCache.Insert(MemberCacheKey, oRateStructures[i].RateStructure);// Insert in cache    
                         _DefaultMemberRateStructure = oRateStructures[i].RateStructure;
                     }
                 }
@@ -288,10 +286,9 @@ namespace EVROLIN.Data
 
                     }
 
-                    // Both keys are written even when one value is null. Assigning null through
-                    // the cache indexer throws ArgumentNullException.
-                    webCache[ListCacheKey] = ListRateStructure;
-                    webCache[MemberCacheKey] = MemberRateStructure;
+                    // A null value is not cached: the cache indexer takes no null.
+                    if (ListRateStructure != null) { webCache[ListCacheKey] = ListRateStructure; }
+                    if (MemberRateStructure != null) { webCache[MemberCacheKey] = MemberRateStructure; }
 
 
                 }

@@ -11,11 +11,7 @@ namespace EVROLIN.Data
     {
         public static bool IsNull(this string o) => o == null;
 
-        /// <summary>
-        /// The condition requires HasValue to be both false and true, so this overload always
-        /// returns false, even for a null int?.
-        /// </summary>
-        public static bool IsNull(this int? o) => (!o.HasValue && o.HasValue) && o.GetValueOrDefault() > 0;
+        public static bool IsNull(this int? o) => !o.HasValue;
 
         public static bool IsNull(this object o) => o == null;
 

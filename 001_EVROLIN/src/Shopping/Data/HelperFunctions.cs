@@ -74,7 +74,7 @@ namespace Shopping.Data
                 }
 
                 // Validation runs before saving so a customer with issues is never saved; the
-                // issues are only logged and the method goes on to the profile check below.
+                // issues are logged and the method returns false.
                 customers.Validate();
 
                 if (customers.ValidationIssues != null && customers.ValidationIssues.Count > 0)
@@ -86,6 +86,7 @@ namespace Shopping.Data
                         sIssues = sIssues + customers.ValidationIssues[i].Message + Environment.NewLine;
                     }
                     LogWriter log = new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + sIssues);
+                    return false;
                 }
                 else
                 {
@@ -266,8 +267,8 @@ namespace Shopping.Data
                             MemberRateStructure = structures[i].RateStructure;
                         }
                     }
-                    cache[STR_LIST_CACHE_KEY] = ListRateStructure;
-                    cache[STR_MEMBER_CACHE_KEY] = MemberRateStructure;
+                    if (ListRateStructure != null) { cache[STR_LIST_CACHE_KEY] = ListRateStructure; }
+                    if (MemberRateStructure != null) { cache[STR_MEMBER_CACHE_KEY] = MemberRateStructure; }
                 }
 
             }
@@ -343,10 +344,9 @@ namespace Shopping.Data
                 {
                     if (oDataSet.Tables[0].Rows.Count > 0)
                     {
-                        // The ExcludedSessions setting must exist, or ToString throws a
-                        // NullReferenceException.
-                        string sessions = ConfigurationManager.AppSettings["ExcludedSessions"].ToString();
-                        List<string> sessionsList = null;
+                        // A missing or empty ExcludedSessions setting excludes no sub product.
+                        string sessions = ConfigurationManager.AppSettings["ExcludedSessions"];
+                        List<string> sessionsList = new List<string>();
 
                         if (sessions != null && sessions.Length > 0)
                         {
@@ -357,10 +357,7 @@ namespace Shopping.Data
                         {
                             decimal val = oDataSet.Tables[0].Rows[i].Field<decimal>("Product_id");
 
-                            // Ids are only added when the exclusion list has entries; with an
-                            // empty or missing list no ids are added and the result is an array
-                            // holding one empty string.
-                            if (sessionsList != null && sessionsList.Count > 0)
+                            if (sessionsList != null)
                             {
                                 if (!sessionsList.Contains(val.ToString()))
                                 {
@@ -374,8 +371,8 @@ namespace Shopping.Data
                             }
 
                         }
-                        // Splitting an empty builder yields one empty string, not an empty array.
-                        String[] allProds = builder.ToString().Split(new string[] { "," }, StringSplitOptions.None);
+                        // When every sub product is excluded the result is an empty array.
+                        String[] allProds = builder.ToString().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                         oCache.Insert("GetSelectRequest_GetSubProducts" + ParentProduct, allProds);
                         return allProds;
                     }
@@ -434,11 +431,9 @@ namespace Shopping.Data
             IProducts oWebProducts;
             oWebProducts = (IProducts)TIMSS.Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.ProductInfo, "Products");
             Cache oCache = HttpRuntime.Cache;
-            // Lookups by code and by id share the "oWebProducts" key prefix, so a product code
-            // made of digits only can collide with a product id entry.
-            if (oCache["oWebProducts" + ProductCode] != null)
+            if (oCache["oWebProductsByCode" + ProductCode] != null)
             {
-                oWebProducts = (IProducts)oCache["oWebProducts" + ProductCode];
+                oWebProducts = (IProducts)oCache["oWebProductsByCode" + ProductCode];
                 String sProductUrl = !string.IsNullOrEmpty(oWebProducts[0].WebControl.ProductUrl) ? oWebProducts[0].WebControl.ProductUrl : oWebProducts[0].ProductUrl;
                 HttpContext.Current.Session["CurrentPUrl"] = sProductUrl;
                 return oWebProducts;
@@ -458,7 +453,7 @@ namespace Shopping.Data
                 {
                     String sProductUrl = !string.IsNullOrEmpty(oWebProducts[0].WebControl.ProductUrl) ? oWebProducts[0].WebControl.ProductUrl : oWebProducts[0].ProductUrl;
                     HttpContext.Current.Session["CurrentPUrl"] = sProductUrl;
-                    oCache.Insert("oWebProducts" + ProductCode, oWebProducts);
+                    oCache.Insert("oWebProductsByCode" + ProductCode, oWebProducts);
                     return oWebProducts;
                 }
                 else

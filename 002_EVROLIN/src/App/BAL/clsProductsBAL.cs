@@ -31,10 +31,8 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                // The prefix is the sum of two char codes, 10 + 13 = 23, which is a number and not
-                // a line break; the same holds for the identical log lines below. Null is returned
-                // on failure.
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                // Null is returned on failure.
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -45,7 +43,7 @@ namespace App.BAL
             { return objDAL.GetProducts(SearchCondition); }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -58,7 +56,7 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -71,7 +69,7 @@ namespace App.BAL
             { return objDAL.SaveWishList(ProductId, CustomerID, OperationType); }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 // A failure returns -101, so callers must tell this apart from a data-layer
                 // result.
                 return -101;
@@ -84,7 +82,7 @@ namespace App.BAL
             { return objDAL.GetWishListItems(CustomerID); }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -95,7 +93,7 @@ namespace App.BAL
             { return objDAL.GetUmbrellProducts(ProductId); }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -106,7 +104,7 @@ namespace App.BAL
             { return objDAL.GetSubProductDetails(ProductId); }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -125,7 +123,7 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -143,7 +141,7 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -162,7 +160,7 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -179,7 +177,7 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -192,7 +190,7 @@ namespace App.BAL
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -204,7 +202,7 @@ namespace App.BAL
             { return objDAL.RemoveFavouriteItem(productid, CustomerID); }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write((Convert.ToChar(10).ToString() + Convert.ToChar(13)) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 // A failure returns -101, the same code that SaveWishList uses.
                 return -101;
             }
