@@ -62,6 +62,7 @@ namespace Tests
             var units = Data.Collection<TIMSS.API.ApplicationInfo.IApplicationOrganizationUnits>("ApplicationOrganizationUnits");
             VendorProxy.Of(units.AddNew())["OrganizationId"] = VendorProxy.Of(units[0])["OrganizationUnitId"] = "ATA";   // the checkout opens its e-commerce batch
             units.Save();
+            Assert.Empty(EB.GetPurchaseHistory("M1", 0));   // nothing bought yet
             long parent = EB.AddProductToWebCart(500, 0, "M1", "M1");
             EB.AddProductToWebCart(501, parent, "M1", "M1");
             EB.AddToShoppingCart(new List<OrderEntryParameters> { Line(700) }, null, null, 0);   // no workflow
@@ -123,6 +124,7 @@ namespace Tests
             stored.Save();
 
             Assert.Equal(new[] { (files, 50m), (book, 40m) }, EB.GetPurchaseHistory("M1", 0).Select(o => (o.OrderNumber, o.TotalAmount)));
+            Assert.Empty(EB.GetPurchaseHistory("M2", 0));   // another customer in the same session
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "PAID", "ECD", 0, false).Select(o => o.OrderNumber));
             Assert.Equal(new[] { book }, EAP.SearchedOrders("M1", book, "ALL", "ALL", 0, false).Select(o => o.OrderNumber));   // by order number
             Assert.Equal(new[] { files }, EAP.SearchedOrders("M1", null, "ALL", "ALL", (DateTime.Today - new DateTime(2024, 2, 10)).Days, false).Select(o => o.OrderNumber));

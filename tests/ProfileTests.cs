@@ -223,6 +223,8 @@ namespace Tests
             var stored = Data.Collection<ICustomers>("Customers");
             stored.Fill("C1", 0);
             Assert.Equal(DateTime.MinValue, stored[0].CommitteeMemberships[0].EndDate);   // the open end set in memory only, never saved
+            Customer("C1", set: c => { c.SubCustomerId = 1; Position(c, "MEMBER", DateTime.Today.AddYears(-1), DateTime.Today.AddYears(1)); });
+            Assert.Equal("Budget Committee:MEMBER", AppProvider.GetCusCommitteesInfo("C1", 1).CurrentPositions.Select(p => p.CommitteeName + ":" + p.Position).Single());   // a member with a sub id
         }
 
         [Fact]

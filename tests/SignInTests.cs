@@ -104,6 +104,8 @@ namespace Tests
         {
             Host.Begin();
             Data.AppCode("CUS", "GENDER", "F", "Female");
+            Data.AppCode("CUS", "CUSTOMER_CLASS", "INDIV", "Individual");
+            Data.AppCode("CUS", "CUSTOMER_STATUS", "ACTIVE", "Active");
             Customer("000123", "Jane", "Doe", "jane@example.org", set: jane => { jane.GenderCodeString = "F"; jane.SSOWebUserID = "jdoe"; jane.PrimaryJobTitle = "Editor"; jane.BirthDate = new DateTime(1900, 1, 1); });
             Customer("000124", "Bob", "Roe", "bob@example.org", "INACTIVE");
             Account("jdoe", "Secret1!", "jane@example.org", "000123|0");
@@ -120,10 +122,10 @@ namespace Tests
             Assert.False(EB.IsCustomerActive("000124", 0, ref type));
 
             CustomerOutputParameters bob = EAP.APIGetUserInformation("BOB@example.org", null, null, null).Single();
-            Assert.Equal("000124", bob.MasterCustomerId);
+            Assert.Equal(("000124", "bob@example.org"), (bob.MasterCustomerId, bob.Email));
             Assert.False(bob.isActive);
             CustomerOutputParameters found = EAP.APIGetUserInfo("jane@example.org", null, null, null).userinfos.Single();
-            Assert.Equal(new[] { "000123", "jane@example.org", "Editor" }, new[] { found.MasterCustomerId, found.Email, found.Title });
+            Assert.Equal(new[] { "000123", "jane@example.org", "Editor", "Individual" }, new[] { found.MasterCustomerId, found.Email, found.Title, found.CUSTOMERCLASS });
             string card = Encoding.UTF8.GetString(EAP.APIGetVCard(found));
             Assert.Contains("FN:Jane Doe", card);
             Assert.Contains("N:Doe;Jane;", card);

@@ -459,11 +459,11 @@ namespace EVROLIN.Data
                         cadr.Comments = Comments;
                     }
                     // Validity is checked on the contact alone, not on the whole member. A valid
-                    // contact returns true whatever the save reports.
+                    // contact returns what the save reports.
                     if (cadr.IsValid())
                     {
                         isSave = customer.Save();
-                        return true;
+                        return isSave;
                     }
                     else if (!isSave)
                     {
@@ -609,10 +609,9 @@ namespace EVROLIN.Data
                         }
                     }
 
-                    // The save result is not checked, so a found member always yields true.
                     isSave = customer.Save();
                     
-                    return true;
+                    return isSave;
                 }
             }
             catch (Exception ex)
@@ -653,12 +652,11 @@ namespace EVROLIN.Data
                         List<CommitteePositions> PastPlist = new List<CommitteePositions>();
                         for (int itt1 = 0; itt1 < posn.Count; itt1++)
                         {
-                            // The variable is reused to load the committee's own record, whose
-                            // LabelName becomes the committee name. The lookup uses the member's
-                            // SubCustomerId with the committee's master id.
+                            // The variable is reused to load the committee's own record (sub id 0),
+                            // whose LabelName becomes the committee name.
                             customer = (ICustomers)Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.CustomerInfoNamespace, "Customers");
                             customer.Filter.Add("MasterCustomerId", QueryOperatorEnum.Equal, posn[itt1].CommitteeMasterCustomer.ToString());
-                            customer.Filter.Add("SubCustomerId", QueryOperatorEnum.Equal, SubCustomerId.ToString());
+                            customer.Filter.Add("SubCustomerId", QueryOperatorEnum.Equal, "0");
                             customer.Fill();
 
                             // An end date more than 100 years ago is treated as unset and replaced

@@ -413,11 +413,10 @@ namespace EVROLIN.Data
                 // currentIndex is worked out but not used to page the list. Page 2 with a length
                 // of 2 would give 4.
                 int currentIndex = pageno * pagelength;
-                // The full history is cached in the session on the first call, and later calls
-                // return that cache whatever MasterCustomerID or page is passed. A different
-                // customer in the same session therefore sees the cached list until the key is
-                // cleared.
-                if (HttpContext.Current.Session["OrderHistory"] == null)
+                // The customer's full history is cached in the session under the customer's id on
+                // the first call, and later calls for that customer return that cache whatever
+                // page is passed.
+                if (HttpContext.Current.Session["OrderHistory" + MasterCustomerID] == null)
                 {
                     IOrderMasters order = (IOrderMasters)TIMSS.Global.GetCollection(OrgId, OrgUnitId, NamespaceEnum.OrderInfo, "OrderMasters");
                     if (!string.IsNullOrEmpty(MasterCustomerID))
@@ -453,11 +452,11 @@ namespace EVROLIN.Data
                 }
                 else
                 {
-                    orderSummary = HttpContext.Current.Session["OrderHistory"] as List<OrderSummary>;
+                    orderSummary = HttpContext.Current.Session["OrderHistory" + MasterCustomerID] as List<OrderSummary>;
                 }
-                // A list that is empty or came back from the session is stored again; an empty
-                // first result is also cached, so no reload happens.
-                HttpContext.Current.Session["OrderHistory"] = orderSummary;
+                // A list that came back from the session is stored again; an empty result is not
+                // cached, so the next call reads the orders again.
+                HttpContext.Current.Session["OrderHistory" + MasterCustomerID] = orderSummary.Count > 0 ? orderSummary : null;
 
                 return orderSummary;
             }
@@ -591,7 +590,7 @@ namespace EVROLIN.Data
                             RateCodeDescription = orderitems[itemIndex].RateCodeString,
                             RelatedLineNumber = (short)orderitems[itemIndex].RelatedLineNumber,
                             ShipViaCode = orderitems[itemIndex].ShipViaCodeString,
-                            ShipViaDescription = orderitems[itemIndex].ShipViaCodeString,
+                            ShipViaDescription = orderitems[itemIndex].ShipViaCode.Description,
                             Status = orderitems[itemIndex].LineStatusCodeString,
                             Subsystem = orderitems[itemIndex].Subsystem,
                             TotalAmount = orderitems[itemIndex].ActualTotalAmount,

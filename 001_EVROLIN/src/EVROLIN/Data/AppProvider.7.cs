@@ -120,7 +120,7 @@ namespace EVROLIN.Data
                     bool ssocreated = true;
                     if (!SSOProvider.IsUsernameInSSO(username))
                     {
-                        bool b = SSOProvider.SSOCustomerRegister(username, "Abcd1234!", email, firstname, lastname);
+                        bool b = SSOProvider.SSOCustomerRegister(username, password, email, firstname, lastname);
                         if (!b)
                         {
                             ssocreated = false;
@@ -467,7 +467,7 @@ namespace EVROLIN.Data
                         for (int i = 0; i < resultnumber; i++)
                         {
                             userinfo[i] = new CustomerOutputParameters();
-                            userinfo[i].Email = Email;
+                            userinfo[i].Email = oCustomers[i].PrimaryEmailAddress;
                             userinfo[i].PrimaryPhone = oCustomers[i].PrimaryPhone;
                             userinfo[i].MasterCustomerId = oCustomers[i].MasterCustomerId;
                             userinfo[i].SubCustomerId = oCustomers[i].SubCustomerId;
@@ -536,7 +536,7 @@ namespace EVROLIN.Data
 
 
 
-                    if (oCustomers.Count < resultnumber)
+                    if (oCustomers.Count <= resultnumber)
                         resultnumber = oCustomers.Count;
                     else
                         result.Message = "More than " + resultnumber.ToString() + " users found";
@@ -589,7 +589,7 @@ namespace EVROLIN.Data
                                 userinfo[i].Company = oCustomers[i].PrimaryAddress.CompanyName;
                             }
                             userinfo[i].Title = oCustomers[i].PrimaryJobTitle;
-                            userinfo[i].CUSTOMERCLASS = oCustomers[i].CustomerStatusCode.Description;
+                            userinfo[i].CUSTOMERCLASS = oCustomers[i].CustomerClassCode.Description;
                             userinfo[i].isActive = string.Compare(oCustomers[i].CustomerStatusCodeString, "ACTIVE", true) == 0;
                             userinfo[i].PrimaryPhone = oCustomers[i].PrimaryPhone;
 

@@ -406,14 +406,14 @@ using TIMSS.Enumerations;
                         }
                     }
 
-                    // The result of the save is not used. Success is judged only by whether any
-                    // validation issues were raised.
+                    // A failed save or any validation issue is reported: with the issues' messages,
+                    // or the generic error when a failed save raised none.
                     var bSaved = coll.Save();
 
-                    if (coll.ValidationIssues.Count > 0)
+                    if (!bSaved || coll.ValidationIssues.Count > 0)
                     {
                         var ValidationIssues = coll.ValidationIssues;
-                        string emsg = "";
+                        string emsg = ValidationIssues.Count > 0 ? "" : "An Error Occured";
                         foreach (IIssue x in ValidationIssues){
                             emsg += Convert.ToString(x.Message) + "; ";
                         }
@@ -528,13 +528,12 @@ using TIMSS.Enumerations;
                             }
                         }
 
-                        // This path returns Status true together with the error text, so callers
-                        // must check ErrorMessage as well as Status.
+                        // Any other issue fails the save, reported with its text.
                         if (errmsg.Length > 0)
                         {
                             return new MessageResult()
                             {
-                                Status = true,
+                                Status = false,
                                 ErrorMessage = errmsg
                             };
                         }
@@ -769,11 +768,11 @@ using TIMSS.Enumerations;
 
             if (coll != null && coll.Count > 0)
             {
-                coll.Sort("CycleEndDate", System.ComponentModel.ListSortDirection.Descending);
-                // The three sorts run in sequence, so the order of these calls decides which key
-                // ends up dominant; reordering them changes which membership row comes first.
-                coll.Sort("OrderNumber", System.ComponentModel.ListSortDirection.Descending);
+                // The three sorts run in sequence, so the last key ends up dominant: the row
+                // with the latest cycle end date comes first.
                 coll.Sort("OrderLineNumber", System.ComponentModel.ListSortDirection.Ascending);
+                coll.Sort("OrderNumber", System.ComponentModel.ListSortDirection.Descending);
+                coll.Sort("CycleEndDate", System.ComponentModel.ListSortDirection.Descending);
             }
 
             return coll;
