@@ -144,7 +144,7 @@ namespace Tests
             Assert.Equal(("notes.pdf", 1L), (left.FileName, left.Downloaded));
         }
 
-        // ---- data: a meeting (500) with a workshop (501), two books (600, 601), two files (700, 701) of 2 downloads, list prices
+        // ---- data: a meeting (500) with a workshop (501), two books (600, 601), two files (700, 701) of 2 limited downloads, list prices
 
         static void Products()
         {
@@ -197,7 +197,7 @@ namespace Tests
             Product(productId, "ECD", 25m, p =>
             {
                 var file = (IDCDFileDetail)VendorProxy.Of(p.DCDFiles).AddNew();
-                file.FileId = fileId; file.FileName = name; file.DocumentTitle = name; file.DownloadsAllowed = 2; file.ProductId = productId;
+                file.FileId = fileId; file.FileName = name; file.DocumentTitle = name; file.DownloadsAllowed = 2; file.LimitedDownloadsFlag = true; file.ProductId = productId;
             });
         }
 

@@ -191,10 +191,12 @@ namespace Tests
         {
             Customer("C1");
             Demographic("INDUSTRYCL", "TECH");   // the form's industry list
-            var saved = EB.SaveEmployer("C1", 0, 0, "", "Acme", DateTime.Today.AddYears(-2), DateTime.MinValue, "", "", "", "", true);
+            Demographic("DEPARTMENT", "SALES");
+            var saved = EB.SaveEmployer("C1", 0, 0, "", "Acme", DateTime.Today.AddYears(-2), DateTime.MinValue, "", "SALES", "TECH", "ENG", true);
             var employer = ((List<object>)saved.Data).Single();
             Assert.Equal("Acme", Prop(employer, "RelatedName"));
-            Assert.Equal("Acme", EB.APIGetUserInfoById("C1", 0).Company);   // the current primary employer
+            Assert.Equal("Acme|ENG", EB.APIGetUserInfoById("C1", 0).Company + "|" + EB.APIGetUserInfoById("C1", 0).JobFunction);   // the current primary employer, the type of work
+            Assert.Equal("SALES|TECH", AppProvider.GetDemographicsByDemographicCode("C1", 0, "DEPARTMENT").Single().DemographicSubcodeString + "|" + AppProvider.GetDemographicsByDemographicCode("C1", 0, "INDUSTRYCL").Single().DemographicSubcodeString);
             Assert.Empty((List<object>)EB.DeleteEmployer("C1", 0, (long)Prop(employer, "CustomerRelationshipId")).Data);
             Customer("CO1", "Beta Corp");
             EB.SaveEmployer("C1", 0, 0, "CO1", "", DateTime.Today.AddYears(-1), DateTime.MinValue, "", "", "", "", true);

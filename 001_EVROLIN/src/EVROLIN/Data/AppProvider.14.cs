@@ -171,19 +171,16 @@ namespace EVROLIN.Data
                     }
                 }
 
-                // Chapters whose end date is after today count as current. A missing end date was
-                // mapped to 1/1/1900 above, so a chapter with no end date never counts as current
-                // here.
-                Int32 n =  lChapters.Where(x => Convert.ToDateTime(x.EndDate) > DateTime.Today).Count();
-                if (n>0) lChapters =   lChapters.Where(x => Convert.ToDateTime(x.EndDate) > DateTime.Today).ToList();
+                // Chapters whose end date is after today count as current, and so do chapters with
+                // no end date, which were mapped to 1/1/1900 above.
+                Int32 n =  lChapters.Where(x => x.EndDate == "1/1/1900" || Convert.ToDateTime(x.EndDate) > DateTime.Today).Count();
+                if (n>0) lChapters =   lChapters.Where(x => x.EndDate == "1/1/1900" || Convert.ToDateTime(x.EndDate) > DateTime.Today).ToList();
                 else
                 { 
-                // With no current chapter, this sorts on a boolean key descending, so true (ended
-                // before today) comes first. Last() then takes the final element, which is one
-                // that did not end before today if there is one. Otherwise it is the last of the
-                // past entries in their original order. With an empty list Last() throws, and the
-                // catch leaves lChapter empty.
-                try { lChapter.Add(lChapters.OrderByDescending(x => Convert.ToDateTime(x.EndDate) < DateTime.Today).Last()); }
+                // With no current chapter, this sorts by end date, so Last() takes the chapter
+                // that ended most recently. With an empty list Last() throws, and the catch
+                // leaves lChapter empty.
+                try { lChapter.Add(lChapters.OrderBy(x => Convert.ToDateTime(x.EndDate)).Last()); }
                 catch (Exception ex) { Debug.WriteLine("GetStudentChapterMemberships:" + Convert.ToString(ex.Message)); }
                 }
 
@@ -463,6 +460,18 @@ namespace EVROLIN.Data
 
 
                     node.PrimaryEmployerFlag = PrimaryEmployerFlag;
+
+                    // The type of work is the customer's job function; the department and the
+                    // industry are the customer's DEPARTMENT and INDUSTRYCL demographics, one each.
+                    if (!String.IsNullOrEmpty(TypeOfWork))
+                        nodes[0].JobFunctionCodeString = TypeOfWork;
+                    Response demographic = null;
+                    if (!String.IsNullOrEmpty(Department))
+                        demographic = AddUpdateDemographicSubcode(MasterCustomerId, SubCustomerId, "DEPARTMENT", Department, true);
+                    if (!String.IsNullOrEmpty(IndustryType) && (demographic == null || demographic.Success))
+                        demographic = AddUpdateDemographicSubcode(MasterCustomerId, SubCustomerId, "INDUSTRYCL", IndustryType, true);
+                    if (demographic != null && !demographic.Success)
+                        return demographic;
 
                     if (nodes.Save())
                     {

@@ -254,10 +254,10 @@ namespace EVROLIN.Data
         {
             bool StatusAvailable = true;
 
-            // The purchased-count cap here applies only when LimitedDownloadsFlag is false and a
+            // The purchased-count cap here applies only when LimitedDownloadsFlag is set and a
             // count was purchased; zero purchased means no cap. Example: 3 purchased and 3
             // downloaded makes the file unavailable.
-            if (!oDCDInfo.DCDFileDetails[0].LimitedDownloadsFlag && oDCDInfo.NumberOfDownloadsPurchased != 0 && oDCDInfo.DownloadCount >= oDCDInfo.NumberOfDownloadsPurchased)
+            if (oDCDInfo.DCDFileDetails[0].LimitedDownloadsFlag && oDCDInfo.NumberOfDownloadsPurchased != 0 && oDCDInfo.DownloadCount >= oDCDInfo.NumberOfDownloadsPurchased)
             {
                 StatusAvailable = false;
             }
@@ -334,10 +334,9 @@ namespace EVROLIN.Data
                     {
                         oColl[0].DownloadCount = oColl[0].DownloadCount + 1;
                         oColl[0].StatusDate = TIMSS.Global.ServerDateTime.Date;
-                        // Once the count reaches the number purchased the status becomes
-                        // NOT_AVAILABLE; with zero purchased this is always true after the first
-                        // download.
-                        if (oColl[0].DownloadCount >= oColl[0].NumberOfDownloadsPurchased)
+                        // Once the count reaches the number purchased of a limited file the
+                        // status becomes NOT_AVAILABLE; zero purchased means no cap.
+                        if (oColl[0].DCDFileDetails[0].LimitedDownloadsFlag && oColl[0].NumberOfDownloadsPurchased != 0 && oColl[0].DownloadCount >= oColl[0].NumberOfDownloadsPurchased)
                         {
                             oColl[0].Status = oColl[0].Status.List["NOT_AVAILABLE"].ToCodeObject();
                         }
