@@ -146,6 +146,8 @@ namespace Tests
             Assert.Equal(new[] { "MEAL:R1", "SHIRT:R1", "NOTE:R2" }, answers.Cast<IApplicationQuestionAnswer>().Select(x => x.ApplicationQuestionCode + ":" + x.OrderNumber));
             Assert.True(EB.RemoveAdditionalOrderInfo("M1", 0, "SHIRT", "L"));
             Assert.False(EB.GetAdditionalOrderInfo("500", "M1", 0)[1].IsAnswered);
+            Data.Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 10, 'DIET', 'GEN', 'Allergies?', NULL, 'TEXT_BOX', '', 'N', 'Y')");   // no sort order
+            Assert.Equal("Allergies?", EB.GetAdditionalOrderInfo("500", "M1", 0)[0].OptionDescription);
         }
 
         [Fact]
@@ -176,6 +178,10 @@ namespace Tests
             Assert.Equal((500L, 400m), (product.ProductId, product.Price));
             Assert.Equal(new long[] { 501 }, product.SubProducts.Select(s => s.ProductId));
             Assert.Equal(450m, review.Total);
+            user.Products = new List<ProductInfo>();   // nothing left to update the order with: the update fails
+            review = EB.GetReviewInfo_Working_ForCreateFlow("500", users, false);
+            Assert.Null(review.Users);
+            Assert.False(string.IsNullOrEmpty(review.Message));
         }
 
         [Fact]

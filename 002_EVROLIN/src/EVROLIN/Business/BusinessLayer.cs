@@ -175,6 +175,7 @@ namespace EVROLIN.Business
                 // of the final page.
                 var response = request.GetResponse() as HttpWebResponse;
                 int statusCode = (int)response.StatusCode;
+                response.Close();
                 if (statusCode >= 100 && statusCode < 400) //Good requests
                 {
                     return true;
@@ -186,6 +187,8 @@ namespace EVROLIN.Business
             }
             catch (WebException webEx)
             {
+                if (webEx.Response != null)
+                    webEx.Response.Close();
                 if (webEx.Status == WebExceptionStatus.ProtocolError) //400 errors
                 {
                     return false;
@@ -367,7 +370,7 @@ namespace EVROLIN.Business
                         Affiliate=users[0].Affiliate, LabelName=users[0].LabelName, Company=users[0].Company, 
                         Title=users[0].Title, OrderNo=OrderNo, isActive=users[0].isActive, CUSTOMERCLASS=users[0].CUSTOMERCLASS}};
                         }
-                        else
+                        else if (users.Length > 0 && users[0] != null)
                         {
                             // When there are several matches, only the email and the first match's
                             // email are returned, as LabelName, and no customer ids are set.
@@ -824,8 +827,9 @@ namespace EVROLIN.Business
                     // call plus one call for its options.
                     List<SpecialNeedsParameters> selectedneeds = AppProvider.APIGetCustomerSpecialNeeds(MasterCustomerId, SubCustomerId, DTAdditionInfos.Rows[ctr]["APP_QUESTION_ID"].ToString(), ProductId);
                    
-                    // A lookup or SORT_ORDER conversion failure is swallowed. When that happens,
-                    // category keeps the value from the previous row.
+                    // A lookup or SORT_ORDER conversion failure is swallowed. A row whose category
+                    // is not found has none.
+                    category = string.Empty;
                     try
                     {
                         AppCodeParameters appCode = appCodes.Where(x => x.Code == DTAdditionInfos.Rows[ctr]["QUESTION_CATEGORY_CODE"].ToString()).FirstOrDefault();
@@ -914,7 +918,7 @@ namespace EVROLIN.Business
                         OptionCode = category,
                         OptionDescription = DTAdditionInfos.Rows[ctr]["QUESTION_TEXT"].ToString(),
                         OptionType = DTAdditionInfos.Rows[ctr]["ANSWER_TYPE_CODE"].ToString(),
-                        DisplayOrder = DTAdditionInfos.Rows[ctr]["SORT_ORDER"]!=null? Convert.ToInt64(DTAdditionInfos.Rows[ctr]["SORT_ORDER"]) : 0,
+                        DisplayOrder = DTAdditionInfos.Rows[ctr]["SORT_ORDER"]!=DBNull.Value? Convert.ToInt64(DTAdditionInfos.Rows[ctr]["SORT_ORDER"]) : 0,
                         IsRequired = DTAdditionInfos.Rows[ctr]["ANSWER_REQUIRED_FLAG"].ToString(),
                         AnswerText = anwertext,
                         IsAnswered = isAnswered
@@ -1196,6 +1200,10 @@ namespace EVROLIN.Business
                 {
                     MessageResult result1 = AppProvider.APIUpdateOrder(OrderNo, items1);
 
+                    if (!result1.Status)
+                    {
+                        return new ReviewInfo() { Message = result1.ErrorMessage };
+                    }
                     summary = AppProvider.APIGetOrderSummary(OrderNo);
                 }
                 else
