@@ -101,6 +101,35 @@ namespace Tests
         }
 
         [Fact]
+        public void AFileWhoseNameHoldsQuerySignsIsDownloaded()
+        {
+            Host.Begin();
+            FileService.Start();
+            FileService.Put("DCDFiles/700/Q&A #1.pdf", new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2, 3 }, new EAP().DownLoadFile("Q&A #1.pdf", "700", "7", "1", "1"));
+        }
+
+        [Fact]
+        public void CartOnAnOrderPaidInPartsCountsEveryPayment()
+        {
+            Host.Begin();
+            Products();
+            string no = Order(DateTime.Today, 500);   // a meeting at 400
+            foreach (string name in new[] { "ApplicationOrganizationUnits", "FinancialBatches" })
+            {
+                var rows = Data.Collection<TIMSS.API.Core.IBusinessObjectCollection>(name);
+                VendorProxy.Of(rows.AddNew())["OrganizationId"] = VendorProxy.Of(rows[0])["OrganizationUnitId"] = "ATA";
+                rows.Save();
+            }
+            VendorProxy.ApproveCards = true;
+            foreach (decimal part in new[] { 100m, 50m })
+                EB.PayBalanceDue("M1", 0, "1 Main St", "Austin", "TX", "73301", "USA", no + "-1", part, "VISA", "Mia Moss", "4111111111111111", "123", 12, 2030);
+            EB.AddToShoppingCart(new List<OrderEntryParameters> { Line(600) }, no, null, 0);
+            var order = EB.CreateOrderFromShoppingCart("M1", 0, null, null, null, null, null, true, null, null);
+            Assert.Equal(new[] { 420m, 150m, 270m }, new[] { order.TotalOrderAmount, order.TotalAmountPaid, order.OrderBalance });
+        }
+
+        [Fact]
         public void PurchasesAreListedAndBoughtFilesDownloadedUpToThePurchasedNumber()
         {
             Host.Begin();

@@ -329,7 +329,7 @@ namespace VendorStandIn
 
         static decimal Paid(VendorProxy master)
         {
-            return ((IOrderMaster)master.Object).Transactions.Cast<IOrderTransaction>().Sum(t => t.PaymentAmount);
+            return ((IOrderMaster)master.Object).Transactions.Cast<IOrderTransaction>().Sum(t => -t.PaymentAmount);
         }
 
         static decimal Balance(VendorProxy master)
@@ -361,7 +361,7 @@ namespace VendorStandIn
             row.ShipMasterCustomerId = d.ShipMasterCustomerId; row.ShipSubCustomerId = d.ShipSubCustomerId; row.LineStatusCode = d.LineStatusCodeString;
             row.ProductId = d.ProductId; row.ProductCode = d.ProductCode; row.ParentProduct = d.ParentProduct; row.Subsystem = d.Subsystem;
             row.Description = d.Description; row.OrderQuantity = d.OrderQuantity;
-            row.ActualBalanceAmount = d.ActualTotalAmount - m.Transactions.Cast<IOrderTransaction>().Where(t => t.OrderLineNumber == d.OrderLineNumber).Sum(t => t.PaymentAmount);
+            row.ActualBalanceAmount = d.ActualTotalAmount + m.Transactions.Cast<IOrderTransaction>().Where(t => t.OrderLineNumber == d.OrderLineNumber).Sum(t => t.PaymentAmount);
             return row;
         }
 

@@ -41,7 +41,7 @@ namespace VendorStandIn
                 IARReceipt r = paid.First().ReceiptInfo;
                 IOrderReceiptInfoView row = (IOrderReceiptInfoView)rows.AddNew();
                 row.CreditCardIssuerNumber = r.PartialCCAccountNumber;
-                row.BaseDeferredAmount = paid.Sum(t => t.PaymentAmount);
+                row.BaseDeferredAmount = -paid.Sum(t => t.PaymentAmount);
                 row.CurrencyCode = r.CurrencyCode;
                 row.ReceiptDate = r.ReceiptDate;
                 row.ReceiptTypeCode = r.ReceiptTypeCodeString;

@@ -2,8 +2,9 @@
 // orders (CreateReceiptForUnsavedOrder) or for saved order lines (AddOrderLineToPayWithReceipt, ApplyCash) spreads its
 // amount over the lines' open amounts; a card of record fills the receipt's card (RetrieveCreditCardOfRecord); saving
 // receipts gives each new one the next receipt number and the masked card number, and records its payments on the
-// orders (IOrderMaster.Transactions, which the order balance reads); a receipt's BaseDeferredAmount is what it applied
-// (its transactions' payments). AuthorizeCreditCard is the card processor in Proxy.cs.
+// orders (IOrderMaster.Transactions, a payment as a negative amount, which the order balance reads); a receipt's
+// BaseDeferredAmount is what it applied (its transactions' payments). AuthorizeCreditCard is the card processor in
+// Proxy.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -78,7 +79,7 @@ namespace VendorStandIn
         static decimal PaidOn(IOrderDetail line)
         {
             IOrderMaster m = MasterOf(line);
-            return m == null ? 0 : m.Transactions.Cast<IOrderTransaction>().Where(t => t.OrderLineNumber == line.OrderLineNumber).Sum(t => t.PaymentAmount);
+            return m == null ? 0 : m.Transactions.Cast<IOrderTransaction>().Where(t => t.OrderLineNumber == line.OrderLineNumber).Sum(t => -t.PaymentAmount);
         }
 
         /// <summary>The receipt's amount over its lines in turn, each up to its open amount (bill-me lines get none);
@@ -151,7 +152,7 @@ namespace VendorStandIn
                         IOrderTransaction paid = (IOrderTransaction)VendorProxy.Of(order.Transactions).AddNew();
                         paid.ReceiptNumber = long.Parse(r.ReceiptNumber);
                         paid.OrderLineNumber = line.OrderLineNumber;
-                        paid.PaymentAmount = pay;
+                        paid.PaymentAmount = -pay;
                         if (row != null) VendorProxy.Of(paid).Origin = row;
                         row = VendorProxy.Of(paid);
                     }

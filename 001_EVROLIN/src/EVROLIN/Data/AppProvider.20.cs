@@ -233,7 +233,7 @@ namespace EVROLIN.Data
                                     io1.Transactions[j].OrderLineNumber == oDetails.OrderLineNumber)
 
                                 {
-                                    pmt = -io1.Transactions[j].PaymentAmount;
+                                    pmt -= io1.Transactions[j].PaymentAmount;
                                 }
 
                             }
@@ -399,7 +399,7 @@ namespace EVROLIN.Data
                     WebcartItems.RemoveAll();
                 bool isSaveSuccessful = WebcartItems.Save();
 
-                return new ShoppingCartOperationResult(true, "", "");
+                return new ShoppingCartOperationResult(isSaveSuccessful, "", "");
             }
             catch (Exception ex)
             {

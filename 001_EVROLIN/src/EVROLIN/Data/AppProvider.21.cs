@@ -52,7 +52,7 @@ namespace EVROLIN.Data
                             if (vissue != null && vissue.SelectedResponse != null)
                             {
                                 IssueResponse issueresponse = new IssueResponse(vissue.SelectedResponse);
-                                oOrders.ValidationIssues[iIndex].Responses.SelectedResponse = issueresponse;
+                                oOrders[0].ValidationIssues[iIndex].Responses.SelectedResponse = issueresponse;
                             }
                         }
 
@@ -143,6 +143,8 @@ namespace EVROLIN.Data
                             // that into an error result. Where several cards share those four
                             // digits, the first one wins.
                             var cc = savedCards.Where(x => x.PartialCardNumber.Substring(x.PartialCardNumber.Length - 4) == oCardParams.Number).ToList().FirstOrDefault();
+                            if (cc == null)
+                                return new MessageResult() { Status = false, ErrorMessage = "Error, saved card does not exist" };
                             oReceipt.CustomerCreditCardProfileId = cc.CCProfileId;
                             var cct = oReceipt.RetrieveCreditCardOfRecord();
                         }

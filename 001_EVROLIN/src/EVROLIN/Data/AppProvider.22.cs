@@ -24,8 +24,9 @@ namespace EVROLIN.Data
             {
                 using (Stream stream = DownloadFileStream("DCDFiles", fileName, productId))
                 {
+                    byte[] file = ReadFully(stream);
                     this.UpdateDownloadsCount(Convert.ToInt64(fileid), ordernumber, Convert.ToDecimal(orderlinenumber), 1);
-                    return ReadFully(stream);
+                    return file;
                 }
             }
             catch (Exception)
@@ -41,9 +42,9 @@ namespace EVROLIN.Data
             String url =
                 String.Format("{0}/FileDownload?downloadResourceType='{1}'&fileName='{2}'&additionalPathExtension='{3}'",
                     _svcUri.TrimEnd('/'),
-                    downloadResourceType
-                    , fileName
-                    , additionalPathExtension);
+                    Uri.EscapeDataString(downloadResourceType)
+                    , Uri.EscapeDataString(fileName)
+                    , Uri.EscapeDataString(additionalPathExtension));
 
             System.Net.HttpWebRequest wReq = (System.Net.HttpWebRequest)WebRequest.Create(url);
 
@@ -116,7 +117,7 @@ namespace EVROLIN.Data
                             }
                             else
                             {
-                                string Err = string.Format("FileNotFoundErrorMsg", fileid);
+                                string Err = string.Format("FileNotFoundErrorMsg {0}", fileid);
 
                                 throw new Exception(Err);
                             }
