@@ -99,7 +99,7 @@ namespace EVROLIN.Data
                     {
                         if (oMaster.Details[x].OrderNumber == ordernumber && oMaster.Details[x].OrderLineNumber == orderlinenumber)
                         {
-                            IDigitalContentDeliverySendLogs dcdFileInfos = oMaster.Details[x].DCDFileDownLoadInfoList;
+                            TIMSS.API.OrderInfo.IOrderDetailECDInfoList dcdFileInfos = oMaster.Details[x].DCDInfoList;
                             if (dcdFileInfos != null && ((IBusinessObjectCollection)dcdFileInfos).Count > 0)
                             {
                                 for (int i = 0; i < ((IBusinessObjectCollection)dcdFileInfos).Count; i++)
@@ -110,7 +110,7 @@ namespace EVROLIN.Data
                                         oMaster.Details[x].DCDInfoList[i].DownloadCount += 1;
                                         oMaster.Details[x].DCDInfoList[i].StatusDate = DateTime.Now;
 
-                                        bool isNotAvailable = (oMaster.Details[x].DCDInfoList[i].DownloadCount >= oMaster.Details[x].DCDInfoList[i].NumberOfDownloadsPurchased);
+                                        bool isNotAvailable = (oMaster.Details[x].DCDInfoList[i].DCDFileDetails[0].LimitedDownloadsFlag && oMaster.Details[x].DCDInfoList[i].NumberOfDownloadsPurchased != 0 && oMaster.Details[x].DCDInfoList[i].DownloadCount >= oMaster.Details[x].DCDInfoList[i].NumberOfDownloadsPurchased);
                                         oMaster.Details[x].DCDInfoList[i].StatusString = (isNotAvailable) ? "NOT_AVAILABLE" : "AVAILABLE";
                                     }
                                 }

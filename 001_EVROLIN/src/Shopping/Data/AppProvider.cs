@@ -1244,7 +1244,7 @@ namespace Shopping.Data
                 if (webShoppingCart != null && webShoppingCart.Count > 0)
                     webShoppingCart.RemoveAll();
                 bool retVal = webShoppingCart.Save();
-                return new ShoppingCartOperationResult(true, "", "");
+                return new ShoppingCartOperationResult(retVal, "", "");
             }
             catch (Exception ex)
             {
@@ -1945,6 +1945,8 @@ namespace Shopping.Data
                         {
                             var selectecCCs = (List<App.BO.CreditCardDetails>)HttpContext.Current.Session["CustomerCreditCards"];
                             var SelectedCreditCard = selectecCCs.Where(x => x.PartialCardNumber.Substring(x.PartialCardNumber.Length - 4) == oCardParams.Number).ToList().FirstOrDefault();
+                            if (SelectedCreditCard == null)
+                                return new MessageResult { Status = false, ErrorMessage = "Error, saved card does not exist" };
                             iReceipt.CustomerCreditCardProfileId = SelectedCreditCard.CCProfileId;
                             string result = iReceipt.RetrieveCreditCardOfRecord();
                         }
@@ -2083,7 +2085,7 @@ namespace Shopping.Data
                                 RateCodeDescription = _oDetails[j].RateCodeString,
                                 RelatedLineNumber = (short?)_oDetails[j].RelatedLineNumber,
                                 ShipViaCode = _oDetails[j].ShipViaCodeString,
-                                ShipViaDescription = _oDetails[j].ShipViaCodeString,
+                                ShipViaDescription = _oDetails[j].ShipViaCode.Description,
                                 Status = _oDetails[j].LineStatusCodeString,
                                 Subsystem = _oDetails[j].Subsystem,
                                 TotalAmount = _oDetails[j].ActualTotalAmount,
@@ -2774,7 +2776,7 @@ namespace Shopping.Data
                             RateCodeDescription = _oDetails[j].RateCodeString,
                             RelatedLineNumber = (short?)_oDetails[j].RelatedLineNumber,
                             ShipViaCode = _oDetails[j].ShipViaCodeString,
-                            ShipViaDescription = _oDetails[j].ShipViaCodeString,
+                            ShipViaDescription = _oDetails[j].ShipViaCode.Description,
                             Status = _oDetails[j].LineStatusCodeString,
                             Subsystem = _oDetails[j].Subsystem,
                             TotalAmount = _oDetails[j].ActualTotalAmount,
@@ -2940,9 +2942,10 @@ namespace Shopping.Data
             {
                 using (Stream stream = DownloadFileStream("DCDFiles", fileName, productId))
                 {
+                    byte[] file = ReadFully(stream);
                     UpdateDownloadsCount(Convert.ToInt64(fileid), ordernumber, Convert.ToDecimal(orderlinenumber), 1);
                     HttpContext.Current.Session["FileDownloaded"] = true;
-                    return ReadFully(stream);
+                    return file;
                 }
             }
             catch (Exception ex)
@@ -2963,7 +2966,7 @@ namespace Shopping.Data
         {
             string svcBaseUri = ConfigurationManager.AppSettings["svcUri_Base"];
             string Uri = string.Format("{0}/FileDownload?downloadResourceType='{1}'&fileName='{2}'&additionalPathExtension='{3}'"
-                            , svcBaseUri.TrimEnd('/'), downloadResourceType, fileName, additionalPathExtension);
+                            , svcBaseUri.TrimEnd('/'), System.Uri.EscapeDataString(downloadResourceType), System.Uri.EscapeDataString(fileName), System.Uri.EscapeDataString(additionalPathExtension));
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Uri);
             string UserName = ConfigurationManager.AppSettings["UserName_Base"];
             string Password = ConfigurationManager.AppSettings["Password_Base"];
@@ -3024,14 +3027,14 @@ namespace Shopping.Data
                                     {
                                         oMaster.Details[i].DCDInfoList[j].DownloadCount += (1);
                                         oMaster.Details[i].DCDInfoList[j].StatusDate = System.DateTime.Now;
-                                        bool isNotAvailable = oMaster.Details[i].DCDInfoList[j].DownloadCount >= oMaster.Details[i].DCDInfoList[j].NumberOfDownloadsPurchased;
+                                        bool isNotAvailable = oMaster.Details[i].DCDInfoList[j].DCDFileDetails[0].LimitedDownloadsFlag && oMaster.Details[i].DCDInfoList[j].NumberOfDownloadsPurchased != 0 && oMaster.Details[i].DCDInfoList[j].DownloadCount >= oMaster.Details[i].DCDInfoList[j].NumberOfDownloadsPurchased;
                                         oMaster.Details[i].DCDInfoList[j].StatusString = isNotAvailable ? "NOT_AVAILABLE" : "AVAILABLE";
                                     }
                                 }
                             }
                             else
                             {
-                                string message = string.Format("FileNotFoundErrorMsg", fileid);
+                                string message = string.Format("FileNotFoundErrorMsg {0}", fileid);
                                 throw new Exception(message);
                             }
                         }
