@@ -176,6 +176,24 @@ namespace Tests
             Assert.Equal((500L, 400m), (product.ProductId, product.Price));
             Assert.Equal(new long[] { 501 }, product.SubProducts.Select(s => s.ProductId));
             Assert.Equal(450m, review.Total);
+            user.Products = new List<ProductInfo> { new ProductInfo { ProductId = 502 }, meeting };   // a product without sessions, then the meeting with its sessions
+            Assert.Equal("Success", EB.GetReviewInfo("500", users, false).Message);
+        }
+
+        [Fact]
+        public void AnOrderUpdatedTheOldWayAddsNewSessionsToTheCartAndDropsTheOnesLeftOut()
+        {
+            Host.Begin();
+            Meeting();
+            Order("R1", "M1", 500, 501);
+            EAP.AddToWebShoppingCart(500, 0, "M1", "M1", "R1", 1);   // the meeting is in the cart already
+            var meeting = new OrderEntryParameters { MasterCustomerId = "M1", ProductId = 500, RateStructure = "LIST", RateCode = "STD", SubProducts = new List<SubProductOrderEntryParameters> { new SubProductOrderEntryParameters { ProductId = 502 } } };
+            Assert.True(EAP.APIUpdateOrder_Old("R1", new List<OrderEntryParameters> { meeting }).Status);
+            var cart = VendorStore.Get("WebShoppingCartItems").Cast<IWebShoppingCartItem>().ToList();
+            Assert.Equal(new[] { "500:0", "502:" + cart[0].WebShoppingCartItemId }, cart.Select(c => c.ProductId + ":" + c.RelatedWebShoppingCartItemId));
+            meeting.SubProducts = null;   // no sessions now
+            Assert.True(EAP.APIUpdateOrder_Old("R1", new List<OrderEntryParameters> { meeting }).Status);
+            Assert.Equal(new long[] { 500 }, VendorStore.Get("OrderMasters").Cast<IOrderMaster>().Single().Details.Cast<IOrderDetail>().Select(d => d.ProductId));
         }
 
         [Fact]
@@ -217,6 +235,17 @@ namespace Tests
             string sent = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(mail).Single());
             Assert.Contains("To: mia@example.org", sent);
             Assert.Contains("R1", sent);
+
+            session.Remove("OrderMasters");
+            Order("R4", "M1", 500);
+            EB.APIGetOrderSummary("R4");
+            ((IOrderMasters)session["OrderMasters"])[0].AddProduct(999);   // a line that cannot be ordered
+            int authorizations = 0;
+            var authorize = VendorProxy.Handlers["AuthorizeCreditCard"];
+            VendorProxy.Handlers["AuthorizeCreditCard"] = (p, a) => { authorizations++; return authorize(p, a); };
+            try { Assert.Contains("Product 999 cannot be ordered", Card().Message); }
+            finally { VendorProxy.Handlers["AuthorizeCreditCard"] = authorize; }
+            Assert.Equal(0, authorizations);   // no hold on the card for an order that is not saved
 
             VendorProxy.Of(batch).AddIssue("BatchClosed", "The batch is closed.");
             Assert.Null(EB.GetCCTypes(ref error));

@@ -266,12 +266,13 @@ namespace EVROLIN.Data
                     // Card authorization can be turned off with the CreditCardAuthorization app
                     // setting; the comparison ignores case, so "off" and "Off" also work. The
                     // receipt is then given status code "A" without contacting the processor. If
-                    // the setting is missing or has any other value, the card is authorized.
+                    // the setting is missing or has any other value, the card of an order that
+                    // validates is authorized.
                     if (ConfigurationManager.AppSettings["CreditCardAuthorization"] != null && ConfigurationManager.AppSettings["CreditCardAuthorization"].ToUpper() == "OFF")
                     {
                         oARReceipt.ReceiptStatusCode = oARReceipt.ReceiptStatusCode.List["A"].ToCodeObject();
                     }
-                    else
+                    else if (_Orders.IsValid())
                     {
                         // A failed authorization returns before anything is saved, so neither the
                         // order nor the receipt is written.
@@ -284,8 +285,9 @@ namespace EVROLIN.Data
                 }
 
                 // The order is saved before the receipt, and the receipt is only saved if the
-                // order save succeeds. If order validation fails, no receipt is written even when
-                // the card was already authorized above.
+                // order save succeeds. The card is authorized above only for an order that
+                // validates, so an order that fails validation is reported below with no hold on
+                // the card.
                 bool x = _Orders.Save();
                 if (x)
                 {
@@ -463,7 +465,7 @@ namespace EVROLIN.Data
                     {
                         oARReceipt.ReceiptStatusCode = oARReceipt.ReceiptStatusCode.List["A"].ToCodeObject();
                     }
-                    else
+                    else if (_Orders.IsValid())
                     {
                         xval = oARReceipt.AuthorizeCreditCard();
                         if (!xval)

@@ -109,7 +109,7 @@ namespace EVROLIN.Data
                                     var deleteRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
                                     if (!deleteRow)
                                     {
-                                        deleteRow = OrderParams.Exists(x => x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
+                                        deleteRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
                                     }
                                     if (!deleteRow)
                                     {
@@ -203,10 +203,11 @@ namespace EVROLIN.Data
                                 }
 
                                 //Add and Update the sub Products
-                                foreach (var subProduct in orderParam.SubProducts)
+                                foreach (var subProduct in orderParam.SubProducts ?? new List<SubProductOrderEntryParameters>())
                                 {
                                     //Add Sub Products
                                     var childExitInOrder = false;
+                                    wsfindProduct = false;
                                     foreach (var orderDetail in OrderMasters[0].Details)
                                     {
                                         if (subProduct.ProductId == orderDetail.ProductId)
@@ -325,7 +326,7 @@ namespace EVROLIN.Data
                                 var deleteRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
                                 if (!deleteRow)
                                 {
-                                    deleteRow = OrderParams.Exists(x => x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
+                                    deleteRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
                                 }
                                 if (!deleteRow)
                                 {
