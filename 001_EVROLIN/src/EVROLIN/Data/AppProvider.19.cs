@@ -210,14 +210,14 @@ namespace EVROLIN.Data
 														System.Diagnostics.Debug.WriteLine("AddProductsToOrder:" + Convert.ToString(ex.Message));
 											}
 
-											detailObj = master.Details[master.Details.GetMostRecentItemIndex];
+											detailObj = master.Details.Count > detailsCount ? master.Details[master.Details.GetMostRecentItemIndex] : null;
 										}
 										else
 										{
 											detailObj = master.Details[j];
 										}
 
-										if (item.ShoppingCartBadges != null && item.ShoppingCartBadges.Count > 0)
+										if (detailObj != null && item.ShoppingCartBadges != null && item.ShoppingCartBadges.Count > 0)
 										{
 											for (int n = 0, loopTo1 = item.ShoppingCartBadges.Count - 1; n <= loopTo1; n++)
 											{

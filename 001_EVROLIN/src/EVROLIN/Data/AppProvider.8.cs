@@ -233,17 +233,18 @@ namespace EVROLIN.Data
             {
                 // The collection is indexed by the running counter i, so each pass of the
                 // enumeration stamps the next filled answer in order; Save() runs inside the loop
-                // after every assignment, so each pass persists all changes made so far, and its
-                // result is ignored.
+                // after every assignment, so each pass persists all changes made so far.
                 oAppQuestionAnswers[i].OrderNumber = orderNo;
 				oAppQuestionAnswers[i].OrderLineNumber = orderlineNo;
                 i += 1;
 
-                // The save result is discarded and the method always reports success, even when no
-                // answers matched or a save was rejected.
+                // A rejected save is reported; when no answers matched, the method still reports
+                // success.
                 if (oAppQuestionAnswers.Count > 0 && oAppQuestionAnswers.Save())
 				{
 				}
+                else
+                    return new MessageResult() { Status = false, ErrorMessage = "Error, please try later" };
             }
 
             return new MessageResult() { Status = true };
@@ -282,6 +283,8 @@ namespace EVROLIN.Data
                 if (oAppQuestionAnswers.Count > 0 && oAppQuestionAnswers.Save())
                 {
                 }
+                else
+                    return new MessageResult() { Status = false, ErrorMessage = "Error, please try later" };
             }
 
             return new MessageResult() { Status = true };
@@ -566,11 +569,12 @@ namespace EVROLIN.Data
                     }
                     else
                     {
-                        // A differing referral is removed and saved at once, before the new values
-                        // are checked, so passing an empty name or email clears the stored
-                        // referral and leaves none.
+                        // A differing referral is removed. Passing an empty name or email saves the
+                        // removal at once and leaves none; a replacement is saved together with the
+                        // removal below, so a rejected one leaves the stored referral in place.
                         oCustomerRelationships.RemoveAt(0);
-                        oCustomerRelationships.Save();
+                        if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(email))
+                            oCustomerRelationships.Save();
                         // A replacement is added only when both name and email are given.
                         if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(email))
                         {
