@@ -190,10 +190,11 @@ namespace EVROLIN.Data
 
                         oReceipt.ReceiptStatusCode = oReceipt.ReceiptStatusCode.List["A"].ToCodeObject();
                     }
-                    else
+                    else if (oOrders.IsValid())
                     {
                         // A declined authorization returns before anything is saved, so neither
-                        // the order nor the receipt is written.
+                        // the order nor the receipt is written. An order that fails validation
+                        // holds no authorization on the card.
                         bIsValid = oReceipt.AuthorizeCreditCard();
 
                         if (!bIsValid)

@@ -1987,7 +1987,7 @@ namespace Shopping.Data
                     {
                         iReceipt.ReceiptStatusCode = iReceipt.ReceiptStatusCode.List["A"].ToCodeObject();
                     }
-                    else
+                    else if (IOrderCol.IsValid())
                     {
                         // this will authorize the card if not already authorized and perform an acpay auth service call.
                         authorized = iReceipt.AuthorizeCreditCard();
