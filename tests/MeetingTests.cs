@@ -126,7 +126,7 @@ namespace Tests
         {
             Host.Begin();
             Code("USR", "QUESTION_CATEGORY", "GEN", description: "General");
-            Data.Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 8, 'SHIRT', 'GEN', 'Shirt size?', 2, 'RADIO', 'SIZES', 'N', 'Y'), (500, 7, 'MEAL', 'GEN', 'Meals?', 1, 'CHECKBOX', 'MEALS', 'Y', 'Y')");
+            Data.Sql("INSERT INTO APP_PRODUCT_QUESTION VALUES (500, 8, 'SHIRT', 'GEN', 'Shirt size?', 2, 'RADIO', 'SIZES', 'N', 'Y'), (500, 7, 'MEAL', 'GEN', 'Meals?', 1, 'CHECKBOX', 'MEALS', 'Y', 'Y'), (5000, 6, 'HOTEL', 'GEN', 'Hotel?', 3, 'RADIO', 'SIZES', 'N', 'Y')");   // 5000: another product
             foreach (var s in new[] { "MEALS VEG Vegetarian", "MEALS GF Gluten-free", "MEALS FISH Fish", "SIZES M Medium", "SIZES L Large" })
                 Data.SubCode("MTG", "Q", s.Split(' ')[0], s.Split(' ')[1], s.Split(' ')[2]);
             Assert.True(EB.AddAdditionalOrderInfo("M1", 0, 7, "Meals?", 1, "MEAL", "", "VEG GF", "", 500, null));

@@ -66,7 +66,6 @@ namespace Tests
             Assert.Equal("Acme Tools", companies.Single().CompanyName);
 
             Data.AppCode("CUS", "SHIPPINGCOUNTRY", "USA", "United States"); Data.AppCode("CUS", "SHIPPINGCOUNTRY", "GBR", "United Kingdom", web: false);
-            Codes(c => c.Option5 = "PHONE");
             Assert.Equal("USA", EVROLIN.Data.AppProvider.GetShippingEligibleCountryCodes().Single().VALUE);
         }
 

@@ -438,9 +438,8 @@ namespace EVROLIN.Data
                 else
                 {
                     bResult = iomasters.Save();
-                    // A failed Save with no validation issues still ends up in the success branch
-                    // below.
-                    if (!bResult && iomasters.ValidationIssues.Count > 0)
+                    // A failed Save reports failure, with the validation messages it has.
+                    if (!bResult)
                     {
                         string sMessage = string.Empty;
                         for (int x = 0; x <= iomasters.ValidationIssues.Count - 1; x++)
@@ -488,9 +487,8 @@ namespace EVROLIN.Data
             }
 
             bool bResult = iomasters.Save();
-            // Only a failed save with validation issues reports failure. A failure without issues
-            // returns Status true.
-            if (!bResult && iomasters.ValidationIssues.Count > 0)
+            // A failed save reports failure, with the validation messages it has.
+            if (!bResult)
             {
                 string sMessage = string.Empty;
                 for (int x = 0; x <= iomasters.ValidationIssues.Count - 1; x++)
@@ -802,9 +800,8 @@ namespace EVROLIN.Data
             {
                 sbQuery.AppendLine("SELECT * ");
                 sbQuery.AppendLine("FROM [dbo].[APP_PRODUCT_QUESTION] ");
-                // Quotes are doubled inside the literal. LIKE with a trailing % is a prefix match,
-                // so a ProductId of "12" also matches "123".
-                sbQuery.AppendLine("WHERE [PRODUCT_ID] LIKE '" + (ProductId ?? string.Empty).Replace("'", "''") + "%' ");
+                // Quotes are doubled inside the literal, and only the product's own questions match.
+                sbQuery.AppendLine("WHERE [PRODUCT_ID] = '" + (ProductId ?? string.Empty).Replace("'", "''") + "' ");
                 sbQuery.AppendLine("AND ACTIVE_FLAG='Y' ");
                 ioRequest = new SimpleRequest(nameof(DataRequestType.MasterRecordFilter), sbQuery.ToString()); ;
                 ioResults = TIMSS.Global.App.GetData(ioRequest);

@@ -642,6 +642,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine("GetCountries:" + Convert.ToString(ex.Message));
+                throw;
             }
 
             return null;

@@ -99,8 +99,7 @@ namespace EVROLIN.Data
 
         public static List<SELECTOPTION> GetShippingEligibleCountryCodes()
         {
-            // This key differs from the phone code key, so the two lists are cached separately
-            // even though they use the same filter.
+            // This key differs from the phone code key, so the two lists are cached separately.
             string getShippingCountryCodes = "GetShippingCountryCodes";
             if (HttpContext.Current.Cache[getShippingCountryCodes] == null)
             {
@@ -110,7 +109,7 @@ namespace EVROLIN.Data
                 {
                     foreach (IApplicationCode code in codes)
                     {
-                        if (code.ActiveFlag && code.AvailableToWebFlag && !string.IsNullOrEmpty(code.Option5) && code.Option5.Contains("PHONE"))
+                        if (code.ActiveFlag && code.AvailableToWebFlag)
                         {
                             result.Add(new SELECTOPTION { TEXT = code.Description, VALUE = code.Code });
                         }
@@ -158,9 +157,10 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                // Any failure is only written to debug output, and the caller receives null, the
-                // same value it gets when nothing matches.
+                // A failure is written to debug output and passed on to the caller, so it is not
+                // taken for no match.
                 Debug.WriteLine("GetCompany:" + Convert.ToString(ex.Message));
+                throw;
             }
             return null;
         }
