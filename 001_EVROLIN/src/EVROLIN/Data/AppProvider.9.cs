@@ -519,7 +519,7 @@ namespace EVROLIN.Data
                             RateCodeDescription = mainItems[i].RateCodeString,
                             RelatedLineNumber = (short)mainItems[i].RelatedLineNumber,
                             ShipViaCode = mainItems[i].ShipViaCodeString,
-                            ShipViaDescription = mainItems[i].ShipViaCodeString,
+                            ShipViaDescription = mainItems[i].ShipViaCode.Description,
                             Status = mainItems[i].LineStatusCodeString,
                             Subsystem = mainItems[i].Subsystem,
                             TotalAmount = mainItems[i].ActualTotalAmount,
