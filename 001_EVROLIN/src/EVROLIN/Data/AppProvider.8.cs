@@ -569,12 +569,10 @@ namespace EVROLIN.Data
                     }
                     else
                     {
-                        // A differing referral is removed. Passing an empty name or email saves the
-                        // removal at once and leaves none; a replacement is saved together with the
-                        // removal below, so a rejected one leaves the stored referral in place.
+                        // A differing referral is removed. A replacement is saved together with the
+                        // removal below, so a rejected one leaves the stored referral in place;
+                        // passing an empty name or email saves the removal at once and leaves none.
                         oCustomerRelationships.RemoveAt(0);
-                        if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(email))
-                            oCustomerRelationships.Save();
                         // A replacement is added only when both name and email are given.
                         if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(email))
                         {
@@ -590,6 +588,8 @@ namespace EVROLIN.Data
 
                             blnFlag = true;
                         }
+                        else
+                            oCustomerRelationships.Save();
                     }
                 }
                 else
