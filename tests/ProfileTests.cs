@@ -238,6 +238,8 @@ namespace Tests
             Assert.True(EB.CreateReferral("C1", 0, "Bo Chan", "bo@example.org").Success);
             var referral = EB.GetReferral("C1", 0);
             Assert.Equal("Bo Chan|bo@example.org", referral.name + "|" + referral.email);
+            EB.CreateReferral("C1", 0, "Cy Dunn", "");   // no email: no replacement, the stored referral stays
+            Assert.Equal("Bo Chan", EB.GetReferral("C1", 0).name);
         }
     }
 }

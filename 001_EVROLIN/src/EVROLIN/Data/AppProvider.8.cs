@@ -569,13 +569,13 @@ namespace EVROLIN.Data
                     }
                     else
                     {
-                        // A differing referral is removed. A replacement is saved together with the
-                        // removal below, so a rejected one leaves the stored referral in place;
-                        // passing an empty name or email saves the removal at once and leaves none.
-                        oCustomerRelationships.RemoveAt(0);
+                        // A differing referral is removed only for a replacement, which is saved
+                        // together with the removal below, so a rejected replacement or an empty
+                        // name or email leaves the stored referral in place.
                         // A replacement is added only when both name and email are given.
                         if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(email))
                         {
+                            oCustomerRelationships.RemoveAt(0);
                             oReferralItem = oCustomerRelationships.AddNew();
                             oReferralItem.MasterCustomerId = MasterCustomerId;
                             oReferralItem.SubCustomerId = SubCustomerId;
@@ -588,8 +588,6 @@ namespace EVROLIN.Data
 
                             blnFlag = true;
                         }
-                        else
-                            oCustomerRelationships.Save();
                     }
                 }
                 else
