@@ -113,8 +113,7 @@ namespace EVROLIN.Data
                     bool saved = false;
                     if (comm.IsValid())
                     {
-                        bool isSavediii = comms.Save();
-                        saved = isSavediii;
+                        saved = comms.Save();
                     }
                     // A failed validation or save falls through to the issue loop. Bill-to or
                     // ship-to issues are answered "Yes to all" so that a retry can pass, and all
@@ -202,17 +201,16 @@ namespace EVROLIN.Data
                     {
                         comms.Remove(comm);
 
-                        bool validwithoutVal = false;
+                        bool saved = false;
                         if (comm.IsValid())
                         {
-                            bool isValid = comms.Save();
-                            validwithoutVal = isValid;
+                            saved = comms.Save();
                         }
 
                         // This uses the same issue handling as SaveContact: bill-to or ship-to
                         // issues are answered automatically and any other issue aborts with its
                         // messages.
-                        if (!validwithoutVal)
+                        if (!saved)
                         {
                             String msg = string.Empty;
 
