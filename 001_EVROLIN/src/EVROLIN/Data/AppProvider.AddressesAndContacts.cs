@@ -293,7 +293,7 @@ namespace EVROLIN.Data
                                     // The delete call needs the address type of the address's
                                     // first detail along with the id. The loop stops at the first
                                     // match.
-                                    var dff = customer[0].DeleteCustomerAddress(AddressId, cadr[itt].Details[0].AddressTypeCodeString);
+                                    var deleted = customer[0].DeleteCustomerAddress(AddressId, cadr[itt].Details[0].AddressTypeCodeString);
                                     break;
                                 }
                             }
@@ -648,7 +648,7 @@ namespace EVROLIN.Data
                     if (posn != null && posn.Count > 0)
                     {
                         currPlist = new List<CommitteePositions>();
-                        List<CommitteePositions> fltPlist =new List<CommitteePositions>();
+                        List<CommitteePositions> futurePlist =new List<CommitteePositions>();
                         List<CommitteePositions> PastPlist = new List<CommitteePositions>();
                         for (int itt1 = 0; itt1 < posn.Count; itt1++)
                         {
@@ -674,7 +674,7 @@ namespace EVROLIN.Data
                             if (posn[itt1].BeginDate > DateTime.Today)
                             {
                                 
-                                fltPlist.Add(new CommitteePositions
+                                futurePlist.Add(new CommitteePositions
                                 {
                                     CommitteeName = customer[0].LabelName,
                                     Position = posn[itt1].PositionCode.ToString(),
@@ -709,7 +709,7 @@ namespace EVROLIN.Data
                         }
                         ComInfo.CurrentPositions = currPlist;
                         ComInfo.PastPositions = PastPlist;
-                        ComInfo.FuturePositions = fltPlist;
+                        ComInfo.FuturePositions = futurePlist;
                     }
                 }
             }
