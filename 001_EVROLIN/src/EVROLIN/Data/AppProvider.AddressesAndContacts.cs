@@ -369,20 +369,20 @@ namespace EVROLIN.Data
 
                     if (customer != null && customer.Count > 0 && customer[0] != null)
                     {
-                        var cadr = customer[0].CommunicationEmergencyContacts;
-                        if (cadr != null && cadr.Count > 0)
+                        var emergencyContacts = customer[0].CommunicationEmergencyContacts;
+                        if (emergencyContacts != null && emergencyContacts.Count > 0)
                         {
-                            for (int itt = 0; itt < cadr.Count; itt++)
+                            for (int itt = 0; itt < emergencyContacts.Count; itt++)
                             {
                                 searchlist.Add(new EmergencyContact
                                 {
-                                    EmergencyContactId = cadr[itt].CustomerCommunicationEmergencyContactId,
-                                    ContactName = cadr[itt].EmergencyContactName,
-                                    Relationship = cadr[itt].EmergencyContactRelationship,
-                                    PhoneType = cadr[itt].PhoneTypeCodeString,
-                                    PhoneNumber = cadr[itt].PhoneNumber,
-                                    Priority = cadr[itt].Priority,
-                                    Comments = cadr[itt].Comments
+                                    EmergencyContactId = emergencyContacts[itt].CustomerCommunicationEmergencyContactId,
+                                    ContactName = emergencyContacts[itt].EmergencyContactName,
+                                    Relationship = emergencyContacts[itt].EmergencyContactRelationship,
+                                    PhoneType = emergencyContacts[itt].PhoneTypeCodeString,
+                                    PhoneNumber = emergencyContacts[itt].PhoneNumber,
+                                    Priority = emergencyContacts[itt].Priority,
+                                    Comments = emergencyContacts[itt].Comments
                                 });
                             }
                         }
@@ -427,7 +427,7 @@ namespace EVROLIN.Data
 
                 if (customer != null && customer.Count > 0 && customer[0] != null)
                 {
-                    ICustomerCommunicationEmergencyContact cadr = null;
+                    ICustomerCommunicationEmergencyContact emergencyContact = null;
                     bool isSave = false;
                     if (ecid > 0)
                     {
@@ -437,7 +437,7 @@ namespace EVROLIN.Data
                             {
                                 if (ecid == customer[0].CommunicationEmergencyContacts[itt].CustomerCommunicationEmergencyContactId)
                                 {
-                                    cadr = customer[0].CommunicationEmergencyContacts[itt];
+                                    emergencyContact = customer[0].CommunicationEmergencyContacts[itt];
                                     break;
                                 }
                             }
@@ -447,20 +447,20 @@ namespace EVROLIN.Data
                     {
                         // A new contact is appended to the collection before its fields are set.
                         // It is saved with the rest of the member.
-                        cadr = customer[0].CommunicationEmergencyContacts.AddNew();
+                        emergencyContact = customer[0].CommunicationEmergencyContacts.AddNew();
                     }
-                    if (cadr != null)
+                    if (emergencyContact != null)
                     {
-                        cadr.EmergencyContactName = EmergencyContactName;
-                        cadr.EmergencyContactRelationship = EmergencyContactRelationship;
-                        cadr.PhoneTypeCode = cadr.PhoneTypeCode.List[PhoneTypeCodeString].ToCodeObject();
-                        cadr.PhoneNumber = PhoneNumber;
-                        cadr.Priority = Priority;
-                        cadr.Comments = Comments;
+                        emergencyContact.EmergencyContactName = EmergencyContactName;
+                        emergencyContact.EmergencyContactRelationship = EmergencyContactRelationship;
+                        emergencyContact.PhoneTypeCode = emergencyContact.PhoneTypeCode.List[PhoneTypeCodeString].ToCodeObject();
+                        emergencyContact.PhoneNumber = PhoneNumber;
+                        emergencyContact.Priority = Priority;
+                        emergencyContact.Comments = Comments;
                     }
                     // Validity is checked on the contact alone, not on the whole member. A valid
                     // contact returns what the save reports.
-                    if (cadr.IsValid())
+                    if (emergencyContact.IsValid())
                     {
                         isSave = customer.Save();
                         return isSave;
@@ -468,19 +468,19 @@ namespace EVROLIN.Data
                     else if (!isSave)
                     {
                         string finalMsg = string.Empty;
-                        for (int issueCount = 0; issueCount < cadr.ValidationIssues.Count; issueCount++)
+                        for (int issueCount = 0; issueCount < emergencyContact.ValidationIssues.Count; issueCount++)
                         {
                             // The issues come from the contact, not from the collection. Any issue
                             // other than the bill-to or ship-to one makes the method return false
                             // without saving.
-                            if (cadr.ValidationIssues[issueCount].Key.Contains("MarkAddressAsBillToORShipToIssue"))
+                            if (emergencyContact.ValidationIssues[issueCount].Key.Contains("MarkAddressAsBillToORShipToIssue"))
                             {
                                 IssueResponse response1 = new IssueResponse(StandardResponseEnum.OverrideIssue);
-                                cadr.ValidationIssues[issueCount].Responses.SelectedResponse = response1;
+                                emergencyContact.ValidationIssues[issueCount].Responses.SelectedResponse = response1;
                             }
                             else
                             {
-                                finalMsg = finalMsg + cadr.ValidationIssues[issueCount].Message + Environment.NewLine;
+                                finalMsg = finalMsg + emergencyContact.ValidationIssues[issueCount].Message + Environment.NewLine;
                             }
                         }
 
