@@ -490,8 +490,7 @@ namespace EVROLIN.Data
                         }
                         else
                         {
-                            bool isSave1 = customer.Save();
-                            return isSave1;
+                            return customer.Save();
                         }
                     }
                 }
@@ -560,8 +559,7 @@ namespace EVROLIN.Data
                         }
                         else
                         {
-                            bool isSave1 = customer.Save();
-                            return isSave1;
+                            return customer.Save();
                         }
                     }
                     else

@@ -440,7 +440,7 @@ using TIMSS.Enumerations;
                         }
                     }
                     
-                    var rtn = new AccountConfirmationInfo()
+                    return new AccountConfirmationInfo()
                     {
                         ReceiptNumber = cp.ReceiptNumber.ToString(),
                         Lines = lines,
@@ -448,8 +448,6 @@ using TIMSS.Enumerations;
                         ReceiptType = cp.ReceiptTypeDescription,
                         PartialCCAccountNumber = cp.PartialCCAccountNumber
                     };
-
-                    return rtn;
                 }   
             }
             else
