@@ -460,7 +460,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("GetOrderHistroy:" + Convert.ToString(ex.Message));
+                Debug.WriteLine("GetOrderHistroy:" + ex.Message);
             }
             // Null is returned only after an exception, for example when there is no HttpContext.
             return null;
@@ -542,7 +542,7 @@ namespace EVROLIN.Data
                             {
                                 Code = orderitems[itemIndex].Coupon.CouponCode,
                                 Description = orderitems[itemIndex].Coupon.Description,
-                                Amount = (decimal)orderitems[itemIndex].Coupon.CouponAmount
+                                Amount = orderitems[itemIndex].Coupon.CouponAmount
                             });
                         }
 
@@ -675,7 +675,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("GetOrderSummary:" + Convert.ToString(ex.Message));
+                Debug.WriteLine("GetOrderSummary:" + ex.Message);
             }
             return null;
         }

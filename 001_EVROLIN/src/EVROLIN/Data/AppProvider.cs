@@ -415,7 +415,7 @@ using TIMSS.Enumerations;
                         var ValidationIssues = coll.ValidationIssues;
                         string emsg = ValidationIssues.Count > 0 ? "" : "An Error Occured";
                         foreach (IIssue x in ValidationIssues){
-                            emsg += Convert.ToString(x.Message) + "; ";
+                            emsg += x.Message + "; ";
                         }
                         
                         return new AccountConfirmationInfo()
@@ -644,7 +644,7 @@ using TIMSS.Enumerations;
                 return new Response()
                 {
                     Success = false,
-                    ErrorMessage = Convert.ToString(ex.Message)
+                    ErrorMessage = ex.Message
                 };
             }
 
