@@ -93,12 +93,11 @@ namespace EVROLIN.Data
                         AND (ML.CYCLE_END_DATE    = dbo.usr_func_get_mbr_cycle_dates(2))
                         --AND (ML.CYCLE_BEGIN_DATE >= CONVERT(DATETIME, '2015-01-01 00:00:00', 102)) 
                          --AND(ML.CYCLE_END_DATE = CONVERT(DATETIME, '2015-12-31 00:00:00', 102)) ";
-                SimpleRequest request = new SimpleRequest("MasterRecordFilter", sqlQuery.ToString(),null);
+                SimpleRequest request = new SimpleRequest("MasterRecordFilter", sqlQuery,null);
                 // Only the first table of the unpacked result is read. Any failure here or earlier
                 // makes the method return null, so callers must tell null (an error) apart from an
                 // empty list (no match).
-                var resulttable = TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
-                return resulttable;
+                return TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
             }
             catch (Exception)
             { return null; }
@@ -115,10 +114,8 @@ namespace EVROLIN.Data
                         select PARENT_PRODUCT
                         from ORD_MEMBERSHIP_INFO_VW where SHIP_MASTER_CUSTOMER_ID ='"+ customerId?.Replace("'", "''") + @"'
                         and CYCLE_END_DATE >= GETDATE() and LINE_STATUS_CODE <> 'C'";
-                SimpleRequest request = new SimpleRequest("MasterRecordFilter", sqlQuery.ToString(), null);
-                var resulttable = TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
-               
-                return resulttable;
+                SimpleRequest request = new SimpleRequest("MasterRecordFilter", sqlQuery, null);
+                return TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
             }
             catch (Exception)
             { return null; }
@@ -131,10 +128,8 @@ namespace EVROLIN.Data
                 // Returns every matching row from the view; an empty list means no match, and null
                 // means the query failed.
                 string sqlQuery = @"select * from VW_ATA_User_Mbr_IMS_Directory_Movers where EmployeeMCID = '"+customerId?.Replace("'", "''")+@"' ";
-                SimpleRequest request = new SimpleRequest("MasterRecordFilter", sqlQuery.ToString(), null);
-                var resulttable = TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
-
-                return resulttable;
+                SimpleRequest request = new SimpleRequest("MasterRecordFilter", sqlQuery, null);
+                return TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
             }
             catch (Exception)
             { return null; }
@@ -213,8 +208,7 @@ namespace EVROLIN.Data
                 sbSQLQuery.AppendLine(" ORDER BY ML.LABEL_NAME");
 
                 SimpleRequest request = new SimpleRequest("MasterRecordFilter", sbSQLQuery.ToString(),null);
-                var resulttable = TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
-                return resulttable;
+                return TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
             }
             catch (Exception)
             { return null; }
@@ -274,8 +268,7 @@ namespace EVROLIN.Data
                 }
                 sbSQLQuery.AppendLine(" ORDER BY ML.LABEL_NAME");
                 SimpleRequest request = new SimpleRequest("MasterRecordFilter", sbSQLQuery.ToString(), null);
-                var resulttable = TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
-                return resulttable;
+                return TIMSS.Global.App.GetData(request).Unpack().Tables[0].AsEnumerable().ToList();
             }
             catch (Exception)
             { return null; }
