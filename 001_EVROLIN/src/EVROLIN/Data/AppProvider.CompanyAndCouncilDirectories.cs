@@ -278,11 +278,11 @@ namespace EVROLIN.Data
             // outside that list yields an empty list rather than null. TOP 1 keeps a single row
             // even when the DISTINCT base query returns several for one customer, for example
             // because of different address lines.
-            string con = $"SELECT TOP 1 * FROM ( {baseQuery} ) AS t WHERE customerID = '" + EscapeSqlLiteral(customerId) + "'";
+            string query = $"SELECT TOP 1 * FROM ( {baseQuery} ) AS t WHERE customerID = '" + EscapeSqlLiteral(customerId) + "'";
 
             try
             {
-                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", con.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", query, null))
                      .Unpack();
 
                 return result.Tables[0].AsEnumerable().ToList();
@@ -505,7 +505,7 @@ namespace EVROLIN.Data
                 string query = $"SELECT * FROM ( {baseQuery} ) AS t WHERE 1=1 {filtering} ORDER BY LastName";
 
                 
-                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", query.ToString(), null))
+                var result = TIMSS.Global.App.GetData(new SimpleRequest("MasterRecordFilter", query, null))
                     .Unpack();
                 return result.Tables[0].AsEnumerable().ToList();
             }
