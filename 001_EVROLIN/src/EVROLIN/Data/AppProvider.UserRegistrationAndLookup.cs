@@ -407,9 +407,9 @@ namespace EVROLIN.Data
 
         private static void AddFilters(ICustomers oCustomers, string field, string Value)
         {
-            bool temp = Value.StartsWith("%");
-            bool temp2 = Value.EndsWith("%");
-            if (temp || !temp2)
+            bool startsWithWildcard = Value.StartsWith("%");
+            bool endsWithWildcard = Value.EndsWith("%");
+            if (startsWithWildcard || !endsWithWildcard)
             {
                 Value = "%" + Value + "%";
             }
