@@ -120,22 +120,22 @@ namespace EVROLIN.Data
                     bool ssocreated = true;
                     if (!SSOProvider.IsUsernameInSSO(username))
                     {
-                        bool b = SSOProvider.SSOCustomerRegister(username, password, email, firstname, lastname);
-                        if (!b)
+                        bool registered = SSOProvider.SSOCustomerRegister(username, password, email, firstname, lastname);
+                        if (!registered)
                         {
                             ssocreated = false;
                         }
-                        bool s = SSOProvider.TIMSSCustomerIdentifierSet(username, newCustomerCollection[0].MasterCustomerId, newCustomerCollection[0].SubCustomerId);
-                        if (!s)
+                        bool identifierSet = SSOProvider.TIMSSCustomerIdentifierSet(username, newCustomerCollection[0].MasterCustomerId, newCustomerCollection[0].SubCustomerId);
+                        if (!identifierSet)
                             ssocreated = false;
-                        bool p = SSOProvider.SSOCustomerUpdateUsername(email, username);
-                        if (!p)
+                        bool usernameUpdated = SSOProvider.SSOCustomerUpdateUsername(email, username);
+                        if (!usernameUpdated)
                             ssocreated = false;
                     }
                     if (ssocreated)
                     {
-                        bool s = SSOProvider.SSOCustomerUpdatePassword(email, password);
-                        if (!s)
+                        bool passwordUpdated = SSOProvider.SSOCustomerUpdatePassword(email, password);
+                        if (!passwordUpdated)
                             ssocreated = false;
                     }
                     return new MessageResult()
