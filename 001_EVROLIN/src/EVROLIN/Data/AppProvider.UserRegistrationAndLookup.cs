@@ -195,34 +195,34 @@ namespace EVROLIN.Data
         {
             try
             {
-                ICustomers newCustomerCollection = (ICustomers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.CustomerInfo, "Customers");
+                ICustomers customers = (ICustomers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.CustomerInfo, "Customers");
 
-                newCustomerCollection.Filter.Add("MasterCustomerId", MasterCustomerId);
-                newCustomerCollection.Filter.Add("SubCustomerId", SubCustomerId.ToString());
-                newCustomerCollection.Fill();
+                customers.Filter.Add("MasterCustomerId", MasterCustomerId);
+                customers.Filter.Add("SubCustomerId", SubCustomerId.ToString());
+                customers.Fill();
 
-                if (newCustomerCollection != null && newCustomerCollection.Count > 0 && newCustomerCollection[0] != null)
+                if (customers != null && customers.Count > 0 && customers[0] != null)
                 {
                     int searchindex = -1;
                     if (AddressId > 0)
                     {
-                        if (newCustomerCollection[0].Addresses != null && newCustomerCollection[0].Addresses.Count > 0)
+                        if (customers[0].Addresses != null && customers[0].Addresses.Count > 0)
                         {
-                            for (int i = 0; i < newCustomerCollection[0].Addresses.Count; i++)
+                            for (int i = 0; i < customers[0].Addresses.Count; i++)
                             {
-                                if (newCustomerCollection[0].Addresses[i].CustomerAddressId == AddressId) searchindex = i;
+                                if (customers[0].Addresses[i].CustomerAddressId == AddressId) searchindex = i;
                             }
                         }
                     }
 
                     else
                     {
-                        newCustomerCollection[0].Addresses.AddNew();
-                        searchindex = newCustomerCollection[0].Addresses.Count - 1;
+                        customers[0].Addresses.AddNew();
+                        searchindex = customers[0].Addresses.Count - 1;
                     }
 
                     // As AddUpdateAddress: sent as validated, blank fields written as empty strings.
-                    var a = newCustomerCollection[0].Addresses[searchindex];
+                    var a = customers[0].Addresses[searchindex];
                     a.IsAddressValidated = true;
                     a.IsAddressValidationAutoRespond = true;
                     a.CountryCode = a.CountryCode.List[country].ToCodeObject();
@@ -234,7 +234,7 @@ namespace EVROLIN.Data
                     a.State = state ?? string.Empty;
                     a.PostalCode = postal_code ?? string.Empty;
                     System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                    return new MessageResult { Status = newCustomerCollection.Save() };
+                    return new MessageResult { Status = customers.Save() };
                 }
 
                 return new MessageResult { Status = false };
