@@ -738,29 +738,29 @@ namespace EVROLIN.Data
         {
             try
             {
-                TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers oCustomers = (TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationQuestionAnswers");
-                oCustomers.Filter.Add("MasterCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, mcid);
-                oCustomers.Filter.Add("SubCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, scid.ToString());
-                oCustomers.Filter.Add("ApplicationQuestionId", TIMSS.Enumerations.QueryOperatorEnum.Equal, QuestionId);
+                TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers oAppQuestionAnswers = (TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationQuestionAnswers");
+                oAppQuestionAnswers.Filter.Add("MasterCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, mcid);
+                oAppQuestionAnswers.Filter.Add("SubCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, scid.ToString());
+                oAppQuestionAnswers.Filter.Add("ApplicationQuestionId", TIMSS.Enumerations.QueryOperatorEnum.Equal, QuestionId);
                 if (!string.IsNullOrWhiteSpace(ProductId))
-                    oCustomers.Filter.Add("ProductId", TIMSS.Enumerations.QueryOperatorEnum.Equal, ProductId);
+                    oAppQuestionAnswers.Filter.Add("ProductId", TIMSS.Enumerations.QueryOperatorEnum.Equal, ProductId);
 
-                oCustomers.Fill();
+                oAppQuestionAnswers.Fill();
 
-                if (oCustomers != null && oCustomers.Count > 0)
+                if (oAppQuestionAnswers != null && oAppQuestionAnswers.Count > 0)
                 {
 
                     List<SpecialNeedsParameters> Result = new List<SpecialNeedsParameters>();
-                    for (int i = 0; i <= oCustomers.Count - 1; i++)
+                    for (int i = 0; i <= oAppQuestionAnswers.Count - 1; i++)
                     {
 
                         Result.Add(new SpecialNeedsParameters()
                         {
-                            MasterCustomerIdString = oCustomers[i].MasterCustomerId,
-                            SubCustomerId = oCustomers[i].SubCustomerId,
-                            NeedTypeCodeString = oCustomers[i].ApplicationQuestionCode,
-                            NeedCodeString = oCustomers[i].AnswerSubcode,
-                            Comments = oCustomers[i].AnswerText
+                            MasterCustomerIdString = oAppQuestionAnswers[i].MasterCustomerId,
+                            SubCustomerId = oAppQuestionAnswers[i].SubCustomerId,
+                            NeedTypeCodeString = oAppQuestionAnswers[i].ApplicationQuestionCode,
+                            NeedCodeString = oAppQuestionAnswers[i].AnswerSubcode,
+                            Comments = oAppQuestionAnswers[i].AnswerText
 
                         });
                     }
