@@ -106,12 +106,12 @@ namespace EVROLIN.Data
                             {
                                 for (int i = 0; i < OrderMasters[0].Details.Count; i++)
                                 {
-                                    var deleteRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
-                                    if (!deleteRow)
+                                    var keepRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
+                                    if (!keepRow)
                                     {
-                                        deleteRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
+                                        keepRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
                                     }
-                                    if (!deleteRow)
+                                    if (!keepRow)
                                     {
                                         //Remove from WebShopping
                                         long productIdToBeDeleted = OrderMasters[0].Details[i].ProductId;
@@ -323,12 +323,12 @@ namespace EVROLIN.Data
                         {
                             for (int i = 0; i < OrderMasters[0].Details.Count; i++)
                             {
-                                var deleteRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
-                                if (!deleteRow)
+                                var keepRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
+                                if (!keepRow)
                                 {
-                                    deleteRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
+                                    keepRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
                                 }
-                                if (!deleteRow)
+                                if (!keepRow)
                                 {
                                     //Remove from WebShopping
                                     long productIdToBeDeleted = OrderMasters[0].Details[i].ProductId;
