@@ -501,11 +501,11 @@ namespace EVROLIN.Data
 
                             });
                         }
-                        var isOldItem = webItem.Cast<IWebShoppingCartItem>().Where(cartItem => cartItem.ProductId == mainItems[i].ProductId).Select(cartItem => cartItem.OrderNumber).FirstOrDefault() != null ? true : false;
+                        var hasOrderNumber = webItem.Cast<IWebShoppingCartItem>().Where(cartItem => cartItem.ProductId == mainItems[i].ProductId).Select(cartItem => cartItem.OrderNumber).FirstOrDefault() != null ? true : false;
                         var productImage = string.Empty;
                         ListOfProduct.Add(new CartProduct
                         {
-                            IsOldItem = !isOldItem,
+                            IsOldItem = !hasOrderNumber,
                             AllowHotelReservation = mainItems[i].IsHotelReservationFlag,
                             BeginDate = mainItems[i].CycleBeginDate,
                             DeliveryMethodCode = mainItems[i].ShipViaCodeString,
