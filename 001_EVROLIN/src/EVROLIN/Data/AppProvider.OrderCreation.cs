@@ -443,8 +443,6 @@ namespace EVROLIN.Data
                 if (Order != null && Order.Count > 0)
                 {
 
-                    OrderSummary orderSummaryStructure = null;
-
                     List<CouponDetails> lstCouponDetails = new List<CouponDetails>();
                     IOrderMaster OM = Order[0];
 
@@ -497,7 +495,7 @@ namespace EVROLIN.Data
                             {
                                 Code = mainItems[i].Coupon.CouponCode,
                                 Description = mainItems[i].Coupon.Description,
-                                Amount = (decimal)mainItems[i].Coupon.CouponAmount
+                                Amount = mainItems[i].Coupon.CouponAmount
 
                             });
                         }
@@ -584,11 +582,10 @@ namespace EVROLIN.Data
                         Coupons = lstCouponDetails,
                         OrderTrackNo = ""
                     };
-                    orderSummaryStructure = order;
 
 
 
-                    HttpContext.Current.Session["OrderProducts"] = orderSummaryStructure;
+                    HttpContext.Current.Session["OrderProducts"] = order;
                     HttpContext.Current.Session["AddToCartProducts"] = null;
                     HttpContext.Current.Session["CustomItems"] = null;
                     var deleteResult = RemoveExistingShoppingCartItemsForCurrentUser(OM.BillMasterCustomerId, false);
