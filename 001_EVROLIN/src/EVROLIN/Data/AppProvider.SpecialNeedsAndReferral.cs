@@ -758,11 +758,11 @@ namespace EVROLIN.Data
         {
             try
             {
-                var m = HttpContext.Current;
+                var context = HttpContext.Current;
 
                 // The cart is read from the session key OrderMasters; without an order there, the
                 // promo code is not applied and false is returned.
-                TIMSS.API.OrderInfo.IOrderMasters oOrderMasters = m.Session["OrderMasters"] as TIMSS.API.OrderInfo.IOrderMasters;
+                TIMSS.API.OrderInfo.IOrderMasters oOrderMasters = context.Session["OrderMasters"] as TIMSS.API.OrderInfo.IOrderMasters;
 
                 if (oOrderMasters != null && oOrderMasters.Count > 0)
                 {
