@@ -106,12 +106,12 @@ namespace EVROLIN.Data
                             {
                                 for (int i = 0; i < OrderMasters[0].Details.Count; i++)
                                 {
-                                    var deleteRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
-                                    if (!deleteRow)
+                                    var keepRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
+                                    if (!keepRow)
                                     {
-                                        deleteRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
+                                        keepRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
                                     }
-                                    if (!deleteRow)
+                                    if (!keepRow)
                                     {
                                         //Remove from WebShopping
                                         long productIdToBeDeleted = OrderMasters[0].Details[i].ProductId;
@@ -323,12 +323,12 @@ namespace EVROLIN.Data
                         {
                             for (int i = 0; i < OrderMasters[0].Details.Count; i++)
                             {
-                                var deleteRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
-                                if (!deleteRow)
+                                var keepRow = OrderParams.Exists(x => x.ProductId == OrderMasters[0].Details[i].ProductId);
+                                if (!keepRow)
                                 {
-                                    deleteRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
+                                    keepRow = OrderParams.Exists(x => x.SubProducts != null && x.SubProducts.Exists(s => s.ProductId == OrderMasters[0].Details[i].ProductId));
                                 }
-                                if (!deleteRow)
+                                if (!keepRow)
                                 {
                                     //Remove from WebShopping
                                     long productIdToBeDeleted = OrderMasters[0].Details[i].ProductId;
@@ -443,8 +443,6 @@ namespace EVROLIN.Data
                 if (Order != null && Order.Count > 0)
                 {
 
-                    OrderSummary orderSummaryStructure = null;
-
                     List<CouponDetails> lstCouponDetails = new List<CouponDetails>();
                     IOrderMaster OM = Order[0];
 
@@ -497,15 +495,15 @@ namespace EVROLIN.Data
                             {
                                 Code = mainItems[i].Coupon.CouponCode,
                                 Description = mainItems[i].Coupon.Description,
-                                Amount = (decimal)mainItems[i].Coupon.CouponAmount
+                                Amount = mainItems[i].Coupon.CouponAmount
 
                             });
                         }
-                        var isOldItem = webItem.Cast<IWebShoppingCartItem>().Where(cartItem => cartItem.ProductId == mainItems[i].ProductId).Select(cartItem => cartItem.OrderNumber).FirstOrDefault() != null ? true : false;
+                        var hasOrderNumber = webItem.Cast<IWebShoppingCartItem>().Where(cartItem => cartItem.ProductId == mainItems[i].ProductId).Select(cartItem => cartItem.OrderNumber).FirstOrDefault() != null ? true : false;
                         var productImage = string.Empty;
                         ListOfProduct.Add(new CartProduct
                         {
-                            IsOldItem = !isOldItem,
+                            IsOldItem = !hasOrderNumber,
                             AllowHotelReservation = mainItems[i].IsHotelReservationFlag,
                             BeginDate = mainItems[i].CycleBeginDate,
                             DeliveryMethodCode = mainItems[i].ShipViaCodeString,
@@ -584,11 +582,10 @@ namespace EVROLIN.Data
                         Coupons = lstCouponDetails,
                         OrderTrackNo = ""
                     };
-                    orderSummaryStructure = order;
 
 
 
-                    HttpContext.Current.Session["OrderProducts"] = orderSummaryStructure;
+                    HttpContext.Current.Session["OrderProducts"] = order;
                     HttpContext.Current.Session["AddToCartProducts"] = null;
                     HttpContext.Current.Session["CustomItems"] = null;
                     var deleteResult = RemoveExistingShoppingCartItemsForCurrentUser(OM.BillMasterCustomerId, false);

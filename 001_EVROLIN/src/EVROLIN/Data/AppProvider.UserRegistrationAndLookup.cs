@@ -120,22 +120,22 @@ namespace EVROLIN.Data
                     bool ssocreated = true;
                     if (!SSOProvider.IsUsernameInSSO(username))
                     {
-                        bool b = SSOProvider.SSOCustomerRegister(username, password, email, firstname, lastname);
-                        if (!b)
+                        bool registered = SSOProvider.SSOCustomerRegister(username, password, email, firstname, lastname);
+                        if (!registered)
                         {
                             ssocreated = false;
                         }
-                        bool s = SSOProvider.TIMSSCustomerIdentifierSet(username, newCustomerCollection[0].MasterCustomerId, newCustomerCollection[0].SubCustomerId);
-                        if (!s)
+                        bool identifierSet = SSOProvider.TIMSSCustomerIdentifierSet(username, newCustomerCollection[0].MasterCustomerId, newCustomerCollection[0].SubCustomerId);
+                        if (!identifierSet)
                             ssocreated = false;
-                        bool p = SSOProvider.SSOCustomerUpdateUsername(email, username);
-                        if (!p)
+                        bool usernameUpdated = SSOProvider.SSOCustomerUpdateUsername(email, username);
+                        if (!usernameUpdated)
                             ssocreated = false;
                     }
                     if (ssocreated)
                     {
-                        bool s = SSOProvider.SSOCustomerUpdatePassword(email, password);
-                        if (!s)
+                        bool passwordUpdated = SSOProvider.SSOCustomerUpdatePassword(email, password);
+                        if (!passwordUpdated)
                             ssocreated = false;
                     }
                     return new MessageResult()
@@ -195,34 +195,34 @@ namespace EVROLIN.Data
         {
             try
             {
-                ICustomers newCustomerCollection = (ICustomers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.CustomerInfo, "Customers");
+                ICustomers customers = (ICustomers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.CustomerInfo, "Customers");
 
-                newCustomerCollection.Filter.Add("MasterCustomerId", MasterCustomerId);
-                newCustomerCollection.Filter.Add("SubCustomerId", SubCustomerId.ToString());
-                newCustomerCollection.Fill();
+                customers.Filter.Add("MasterCustomerId", MasterCustomerId);
+                customers.Filter.Add("SubCustomerId", SubCustomerId.ToString());
+                customers.Fill();
 
-                if (newCustomerCollection != null && newCustomerCollection.Count > 0 && newCustomerCollection[0] != null)
+                if (customers != null && customers.Count > 0 && customers[0] != null)
                 {
                     int searchindex = -1;
                     if (AddressId > 0)
                     {
-                        if (newCustomerCollection[0].Addresses != null && newCustomerCollection[0].Addresses.Count > 0)
+                        if (customers[0].Addresses != null && customers[0].Addresses.Count > 0)
                         {
-                            for (int i = 0; i < newCustomerCollection[0].Addresses.Count; i++)
+                            for (int i = 0; i < customers[0].Addresses.Count; i++)
                             {
-                                if (newCustomerCollection[0].Addresses[i].CustomerAddressId == AddressId) searchindex = i;
+                                if (customers[0].Addresses[i].CustomerAddressId == AddressId) searchindex = i;
                             }
                         }
                     }
 
                     else
                     {
-                        newCustomerCollection[0].Addresses.AddNew();
-                        searchindex = newCustomerCollection[0].Addresses.Count - 1;
+                        customers[0].Addresses.AddNew();
+                        searchindex = customers[0].Addresses.Count - 1;
                     }
 
                     // As AddUpdateAddress: sent as validated, blank fields written as empty strings.
-                    var a = newCustomerCollection[0].Addresses[searchindex];
+                    var a = customers[0].Addresses[searchindex];
                     a.IsAddressValidated = true;
                     a.IsAddressValidationAutoRespond = true;
                     a.CountryCode = a.CountryCode.List[country].ToCodeObject();
@@ -234,7 +234,7 @@ namespace EVROLIN.Data
                     a.State = state ?? string.Empty;
                     a.PostalCode = postal_code ?? string.Empty;
                     System.Web.HttpContext.Current.Session["CustomerAddresses"] = null;
-                    return new MessageResult { Status = newCustomerCollection.Save() };
+                    return new MessageResult { Status = customers.Save() };
                 }
 
                 return new MessageResult { Status = false };
@@ -407,9 +407,9 @@ namespace EVROLIN.Data
 
         private static void AddFilters(ICustomers oCustomers, string field, string Value)
         {
-            bool temp = Value.StartsWith("%");
-            bool temp2 = Value.EndsWith("%");
-            if (temp || !temp2)
+            bool startsWithWildcard = Value.StartsWith("%");
+            bool endsWithWildcard = Value.EndsWith("%");
+            if (startsWithWildcard || !endsWithWildcard)
             {
                 Value = "%" + Value + "%";
             }
@@ -738,29 +738,29 @@ namespace EVROLIN.Data
         {
             try
             {
-                TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers oCustomers = (TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationQuestionAnswers");
-                oCustomers.Filter.Add("MasterCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, mcid);
-                oCustomers.Filter.Add("SubCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, scid.ToString());
-                oCustomers.Filter.Add("ApplicationQuestionId", TIMSS.Enumerations.QueryOperatorEnum.Equal, QuestionId);
+                TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers oAppQuestionAnswers = (TIMSS.API.ApplicationInfo.IApplicationQuestionAnswers)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ApplicationInfo, "ApplicationQuestionAnswers");
+                oAppQuestionAnswers.Filter.Add("MasterCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, mcid);
+                oAppQuestionAnswers.Filter.Add("SubCustomerId", TIMSS.Enumerations.QueryOperatorEnum.Equal, scid.ToString());
+                oAppQuestionAnswers.Filter.Add("ApplicationQuestionId", TIMSS.Enumerations.QueryOperatorEnum.Equal, QuestionId);
                 if (!string.IsNullOrWhiteSpace(ProductId))
-                    oCustomers.Filter.Add("ProductId", TIMSS.Enumerations.QueryOperatorEnum.Equal, ProductId);
+                    oAppQuestionAnswers.Filter.Add("ProductId", TIMSS.Enumerations.QueryOperatorEnum.Equal, ProductId);
 
-                oCustomers.Fill();
+                oAppQuestionAnswers.Fill();
 
-                if (oCustomers != null && oCustomers.Count > 0)
+                if (oAppQuestionAnswers != null && oAppQuestionAnswers.Count > 0)
                 {
 
                     List<SpecialNeedsParameters> Result = new List<SpecialNeedsParameters>();
-                    for (int i = 0; i <= oCustomers.Count - 1; i++)
+                    for (int i = 0; i <= oAppQuestionAnswers.Count - 1; i++)
                     {
 
                         Result.Add(new SpecialNeedsParameters()
                         {
-                            MasterCustomerIdString = oCustomers[i].MasterCustomerId,
-                            SubCustomerId = oCustomers[i].SubCustomerId,
-                            NeedTypeCodeString = oCustomers[i].ApplicationQuestionCode,
-                            NeedCodeString = oCustomers[i].AnswerSubcode,
-                            Comments = oCustomers[i].AnswerText
+                            MasterCustomerIdString = oAppQuestionAnswers[i].MasterCustomerId,
+                            SubCustomerId = oAppQuestionAnswers[i].SubCustomerId,
+                            NeedTypeCodeString = oAppQuestionAnswers[i].ApplicationQuestionCode,
+                            NeedCodeString = oAppQuestionAnswers[i].AnswerSubcode,
+                            Comments = oAppQuestionAnswers[i].AnswerText
 
                         });
                     }
