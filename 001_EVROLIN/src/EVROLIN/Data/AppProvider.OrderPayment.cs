@@ -45,9 +45,9 @@ namespace EVROLIN.Data
 
                     if (oOrder[0].Details != null && oOrder[0].Details.Count > 0)
                     {
-                        foreach (IOrderDetail order in oOrder[0].Details)
+                        foreach (IOrderDetail orderDetail in oOrder[0].Details)
                         {
-                            if (!order.Product.WebControl.AllowBillMeFlag)
+                            if (!orderDetail.Product.WebControl.AllowBillMeFlag)
                             {
                                 allowBillMe = false;
                                 break;
@@ -170,9 +170,9 @@ namespace EVROLIN.Data
                 IARReceipt oARReceipt;
                 IARBatches oBatches;
 
-                Boolean xval;
+                Boolean isAuthorized;
 
-                xval = true;
+                isAuthorized = true;
                 // TotalWebBillMeNowOrderAmount is the part of the order paid now. It is used both
                 // as the receipt total and as the card's ActualAmount.
                 decimal amount = _OrderMaster.TotalWebBillMeNowOrderAmount;
@@ -196,14 +196,14 @@ namespace EVROLIN.Data
                 // has its matching receipt transaction removed here, leaving only the lines paid
                 // now. The match is on both order number and order line number, and only the first
                 // match is removed per line.
-                foreach (IOrderDetail orderLineNumber in _OrderMaster.Details)
-                    if (orderLineNumber.IsBillMe)
+                foreach (IOrderDetail orderDetail in _OrderMaster.Details)
+                    if (orderDetail.IsBillMe)
                     {
                         // The loop breaks right after RemoveAt, so the index shift that RemoveAt
                         // causes never skips an element.
                         for (int i = 0; i <= oARReceipt.Transactions.Count - 1; i++)
                         {
-                            if (oARReceipt.Transactions[i].OrderNumber == orderLineNumber.OrderNumber && oARReceipt.Transactions[i].OrderLineNumber == orderLineNumber.OrderLineNumber)
+                            if (oARReceipt.Transactions[i].OrderNumber == orderDetail.OrderNumber && oARReceipt.Transactions[i].OrderLineNumber == orderDetail.OrderLineNumber)
                             {
                                 oARReceipt.Transactions.RemoveAt(i);
                                 break;
@@ -276,8 +276,8 @@ namespace EVROLIN.Data
                     {
                         // A failed authorization returns before anything is saved, so neither the
                         // order nor the receipt is written.
-                        xval = oARReceipt.AuthorizeCreditCard();
-                        if (!xval)
+                        isAuthorized = oARReceipt.AuthorizeCreditCard();
+                        if (!isAuthorized)
                         {
                             return new MessageResult { Status = false, ErrorMessage = "Card does not authorize." };
                         }
@@ -375,8 +375,8 @@ namespace EVROLIN.Data
                     return new MessageResult { Status = false, ErrorMessage = "Error, order does not exist" };
                 }
 
-                Boolean xval;
-                xval = true;
+                Boolean isAuthorized;
+                isAuthorized = true;
                 if (!TIMSS.Global.FinancialBatches.Exists(OrgId, OrgUnitId))
                 {
                     return new MessageResult { Status = false, ErrorMessage = "Cannot open eCommerce batch" };
@@ -402,12 +402,12 @@ namespace EVROLIN.Data
 
                 oARReceipt = oARReceipts[0];
 
-                foreach (IOrderDetail orderLineNumber in _OrderMaster.Details)
-                    if (orderLineNumber.IsBillMe)
+                foreach (IOrderDetail orderDetail in _OrderMaster.Details)
+                    if (orderDetail.IsBillMe)
                     {
                         for (int i = 0; i <= oARReceipt.Transactions.Count - 1; i++)
                         {
-                            if (oARReceipt.Transactions[i].OrderNumber == orderLineNumber.OrderNumber && oARReceipt.Transactions[i].OrderLineNumber == orderLineNumber.OrderLineNumber)
+                            if (oARReceipt.Transactions[i].OrderNumber == orderDetail.OrderNumber && oARReceipt.Transactions[i].OrderLineNumber == orderDetail.OrderLineNumber)
                             {
                                 oARReceipt.Transactions.RemoveAt(i);
                                 break;
@@ -467,8 +467,8 @@ namespace EVROLIN.Data
                     }
                     else if (_Orders.IsValid())
                     {
-                        xval = oARReceipt.AuthorizeCreditCard();
-                        if (!xval)
+                        isAuthorized = oARReceipt.AuthorizeCreditCard();
+                        if (!isAuthorized)
                         {
                             return new MessageResult { Status = false, ErrorMessage = "Card does not authorize." };
                         }
@@ -742,17 +742,17 @@ namespace EVROLIN.Data
                     if (oOrderDetails != null && oOrderDetails.Count > 0)
                     {
                         List<ProductInfoFromOrder> listProductInfo = new List<ProductInfoFromOrder>();
-                        foreach (IOrderDetail loopVariable in oOrderDetails)
+                        foreach (IOrderDetail orderDetail in oOrderDetails)
                         {
                             listProductInfo.Add(new ProductInfoFromOrder
                             {
-                                ProductId = loopVariable.ProductId,
-                                Subsystem = loopVariable.Subsystem,
-                                RateCode = loopVariable.RateCodeString,
-                                RateStructure = loopVariable.RateStructureString,
-                                CycleBeginDate = loopVariable.CycleBeginDate,
-                                CycleEndDate = loopVariable.CycleEndDate,
-                                Price = loopVariable.ActualTotalAmount
+                                ProductId = orderDetail.ProductId,
+                                Subsystem = orderDetail.Subsystem,
+                                RateCode = orderDetail.RateCodeString,
+                                RateStructure = orderDetail.RateStructureString,
+                                CycleBeginDate = orderDetail.CycleBeginDate,
+                                CycleEndDate = orderDetail.CycleEndDate,
+                                Price = orderDetail.ActualTotalAmount
                             });
                         }
                         return listProductInfo;
