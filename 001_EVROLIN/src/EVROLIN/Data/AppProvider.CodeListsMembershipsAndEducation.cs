@@ -33,16 +33,16 @@ namespace EVROLIN.Data
                     SortPropertyInfo sortDisplayOrder = new() { PropertyName = "DisplayOrder", SortDirection = TIMSS.Enumerations.SortDirection.Ascending };
                     SortPropertyInfo sortDescription = new() { PropertyName = "Description", SortDirection = TIMSS.Enumerations.SortDirection.Ascending };
                     ((IBusinessObjectCollection)subcodes).Sort(new SortPropertyInfo[] { sortDisplayOrder, sortDescription });
-                    foreach (IApplicationSubcode code1 in subcodes)
+                    foreach (IApplicationSubcode subcode in subcodes)
                     {
                         // Only codes that are both active and flagged as available to the web
                         // reach the drop-down list.
-                        if (code1.ActiveFlag && code1.AvailableToWebFlag)
+                        if (subcode.ActiveFlag && subcode.AvailableToWebFlag)
                         {
                             result.Add(new()
                             {
-                                TEXT = code1.Description,
-                                VALUE = code1.Subcode
+                                TEXT = subcode.Description,
+                                VALUE = subcode.Subcode
                             });
                         }
                     }

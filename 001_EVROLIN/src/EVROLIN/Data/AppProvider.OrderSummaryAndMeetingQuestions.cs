@@ -213,7 +213,7 @@ namespace EVROLIN.Data
             MessageResult mr;
             try
             {
-                bool bInsert = false;
+                bool bLineFound = false;
                 IOrderMasters iomasters = (IOrderMasters)TIMSS.Global.GetCollectionReadOnly(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OMOrder, "OrderMasters");
                 iomasters.Filter.Add("OrderNumber", orderNumber);
                 iomasters.Fill();
@@ -222,7 +222,7 @@ namespace EVROLIN.Data
                 {
                     foreach (OrderEntryParameters oParam in oParams)
                     {
-                        bInsert = false;
+                        bLineFound = false;
 
                         #region Update existing Line
                         if (iomasters != null && iomasters.Count > 0 && iomasters[0].Details != null && iomasters[0].Details.Count > 0)
@@ -234,7 +234,7 @@ namespace EVROLIN.Data
                                 // first match is updated, because of the break.
                                 if (oParam.ProductId == od.ProductId && oParam.MasterCustomerId == od.ShipMasterCustomerId && oParam.SubCustomerId == od.ShipSubCustomerId)
                                 {
-                                    bInsert = true;
+                                    bLineFound = true;
 
                                     // The rate structure is reassigned only when it differs,
                                     // compared case-insensitively, so an unchanged line is not
@@ -268,7 +268,7 @@ namespace EVROLIN.Data
                         #region Insert new Line
                         // No existing line matched this parameter, so a new detail line is added
                         // for it.
-                        if (!bInsert)
+                        if (!bLineFound)
                         {
 
                             DateTime currentBeginDate = DateTime.Now;
@@ -514,17 +514,17 @@ namespace EVROLIN.Data
                 IOrderMasters ioRecords;
                 HttpContext context = HttpContext.Current;
                 ioRecords = context.Session["OrderMasters"] as IOrderMasters;
-                IOrderMaster ioOutput;
+                IOrderMaster orderMaster;
                 if (ioRecords != null && ioRecords.Count > 0)
                 {
-                    ioOutput = ioRecords[0];
+                    orderMaster = ioRecords[0];
                 }
                 else
                 {
                     return new MessageResult() { Status = false, ErrorMessage = "Error, order does not exist" };
                 }
 
-                ioOutput.PONumber = PurchaseOrder;
+                orderMaster.PONumber = PurchaseOrder;
                 bool status = ioRecords.Validate();
                 if (status)
                 {
