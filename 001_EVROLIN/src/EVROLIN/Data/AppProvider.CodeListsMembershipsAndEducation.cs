@@ -468,8 +468,7 @@ namespace EVROLIN.Data
                             }
                         );
                 }
-                var memerbships = subscriptions.OrderBy(o => o.Description).ToList();
-                return memerbships;
+                return subscriptions.OrderBy(o => o.Description).ToList();
             }
             // Null is returned only when the customer has no subscription rows at all; if all rows
             // are filtered out, an empty list is returned.

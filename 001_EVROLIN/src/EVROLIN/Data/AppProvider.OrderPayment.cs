@@ -288,8 +288,7 @@ namespace EVROLIN.Data
                 // order save succeeds. The card is authorized above only for an order that
                 // validates, so an order that fails validation is reported below with no hold on
                 // the card.
-                bool x = _Orders.Save();
-                if (x)
+                if (_Orders.Save())
                 {
                     HttpContext oContext1 = HttpContext.Current;
                     // The saved order collection is put back into the session so later steps read

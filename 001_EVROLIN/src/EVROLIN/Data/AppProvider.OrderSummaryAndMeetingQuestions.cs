@@ -525,8 +525,7 @@ namespace EVROLIN.Data
                 }
 
                 orderMaster.PONumber = PurchaseOrder;
-                bool status = ioRecords.Validate();
-                if (status)
+                if (ioRecords.Validate())
                 {
                     HttpContext context1 = HttpContext.Current;
                     // The validated collection is written back to the session.
@@ -581,8 +580,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                string output = (string)appCache[sCacheKey];
-                return output;
+                return (string)appCache[sCacheKey];
             }
             else
             {
@@ -617,8 +615,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                int output = (int)appCache[sCacheKey];
-                return output;
+                return (int)appCache[sCacheKey];
             }
             else
             {
@@ -663,9 +660,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                List<AppCodeParameters> lParam = new List<AppCodeParameters>();
-                lParam = (List<AppCodeParameters>)appCache[sCacheKey];
-                return lParam;
+                return (List<AppCodeParameters>)appCache[sCacheKey];
             }
             else
             {
@@ -721,9 +716,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                List<AppSubCodeParameters> lParam = new List<AppSubCodeParameters>();
-                lParam = (List<AppSubCodeParameters>)appCache[sCacheKey];
-                return lParam;
+                return (List<AppSubCodeParameters>)appCache[sCacheKey];
             }
             else
             {
