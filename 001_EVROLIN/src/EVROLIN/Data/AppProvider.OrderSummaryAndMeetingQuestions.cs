@@ -213,7 +213,7 @@ namespace EVROLIN.Data
             MessageResult mr;
             try
             {
-                bool bInsert = false;
+                bool bLineFound = false;
                 IOrderMasters iomasters = (IOrderMasters)TIMSS.Global.GetCollectionReadOnly(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OMOrder, "OrderMasters");
                 iomasters.Filter.Add("OrderNumber", orderNumber);
                 iomasters.Fill();
@@ -222,7 +222,7 @@ namespace EVROLIN.Data
                 {
                     foreach (OrderEntryParameters oParam in oParams)
                     {
-                        bInsert = false;
+                        bLineFound = false;
 
                         #region Update existing Line
                         if (iomasters != null && iomasters.Count > 0 && iomasters[0].Details != null && iomasters[0].Details.Count > 0)
@@ -234,7 +234,7 @@ namespace EVROLIN.Data
                                 // first match is updated, because of the break.
                                 if (oParam.ProductId == od.ProductId && oParam.MasterCustomerId == od.ShipMasterCustomerId && oParam.SubCustomerId == od.ShipSubCustomerId)
                                 {
-                                    bInsert = true;
+                                    bLineFound = true;
 
                                     // The rate structure is reassigned only when it differs,
                                     // compared case-insensitively, so an unchanged line is not
@@ -268,7 +268,7 @@ namespace EVROLIN.Data
                         #region Insert new Line
                         // No existing line matched this parameter, so a new detail line is added
                         // for it.
-                        if (!bInsert)
+                        if (!bLineFound)
                         {
 
                             DateTime currentBeginDate = DateTime.Now;
@@ -514,19 +514,18 @@ namespace EVROLIN.Data
                 IOrderMasters ioRecords;
                 HttpContext context = HttpContext.Current;
                 ioRecords = context.Session["OrderMasters"] as IOrderMasters;
-                IOrderMaster ioOutput;
+                IOrderMaster orderMaster;
                 if (ioRecords != null && ioRecords.Count > 0)
                 {
-                    ioOutput = ioRecords[0];
+                    orderMaster = ioRecords[0];
                 }
                 else
                 {
                     return new MessageResult() { Status = false, ErrorMessage = "Error, order does not exist" };
                 }
 
-                ioOutput.PONumber = PurchaseOrder;
-                bool status = ioRecords.Validate();
-                if (status)
+                orderMaster.PONumber = PurchaseOrder;
+                if (ioRecords.Validate())
                 {
                     HttpContext context1 = HttpContext.Current;
                     // The validated collection is written back to the session.
@@ -581,8 +580,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                string output = (string)appCache[sCacheKey];
-                return output;
+                return (string)appCache[sCacheKey];
             }
             else
             {
@@ -617,8 +615,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                int output = (int)appCache[sCacheKey];
-                return output;
+                return (int)appCache[sCacheKey];
             }
             else
             {
@@ -663,9 +660,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                List<AppCodeParameters> lParam = new List<AppCodeParameters>();
-                lParam = (List<AppCodeParameters>)appCache[sCacheKey];
-                return lParam;
+                return (List<AppCodeParameters>)appCache[sCacheKey];
             }
             else
             {
@@ -721,9 +716,7 @@ namespace EVROLIN.Data
 
             if (appCache[sCacheKey] != null)
             {
-                List<AppSubCodeParameters> lParam = new List<AppSubCodeParameters>();
-                lParam = (List<AppSubCodeParameters>)appCache[sCacheKey];
-                return lParam;
+                return (List<AppSubCodeParameters>)appCache[sCacheKey];
             }
             else
             {
