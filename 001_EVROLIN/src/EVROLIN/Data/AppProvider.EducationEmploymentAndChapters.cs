@@ -267,7 +267,7 @@ namespace EVROLIN.Data
 
                 //Get Employer Info
                 List<object> EmployerInfo = new List<object>();
-                CustomerRelationships nodes = (CustomerRelationships)GetCustomerCurrentEmployer2(MasterCustomerId, SubCustomerId);
+                CustomerRelationships nodes = GetCustomerCurrentEmployer2(MasterCustomerId, SubCustomerId);
                 if (nodes != null && nodes.Count > 0 && nodes[0] != null)
                 {
                     foreach (TIMSS.API.Core.IBusinessObject node in nodes)

@@ -504,8 +504,7 @@ namespace EVROLIN.Data
             oRequest.InvocationParameters.Add(new StoredProcedureParameterItem("@P_SubCustomerID", SubCustomerId, ParameterDirection.Input));
             oRequest.InvocationParameters.Add(new StoredProcedureParameterItem("@P_OriginalOrderNo", OriginalOrderNumber, ParameterDirection.Input));
             oRequest.InvocationParameters.Add(new StoredProcedureParameterItem("@P_NumberOfUnits", NumberOfUnits, ParameterDirection.Input));
-            DataSet ds = GetExecuteStoredProcedure(oRequest);
-            return ds;
+            return GetExecuteStoredProcedure(oRequest);
         }
         #endregion
 

@@ -36,8 +36,7 @@ namespace EVROLIN.Data
             // with the number of available products.
             for (int iWebProductIndex = 0; iWebProductIndex < oWebProducts.Count; iWebProductIndex++)
             {
-                List<PriceObject> oListPriceObject = new List<PriceObject>();
-                oListPriceObject = GetAllPrices(oWebProducts[iWebProductIndex].ProductId);
+                List<PriceObject> oListPriceObject = GetAllPrices(oWebProducts[iWebProductIndex].ProductId);
                 oProductListingInfo.Add(new ProductListingInfo
                 {
                     ProductId = oWebProducts[iWebProductIndex].ProductId,
@@ -105,10 +104,9 @@ namespace EVROLIN.Data
         /// </summary>
         public static DataSet GetExecuteStoredProcedure(IStoredProcedureRequest DirectoryStoredProcedureRequest)
         {
-            IStoredProcedureRequest oDirectoryStoredProcedureRequest = DirectoryStoredProcedureRequest;
-            IQueryRequest query = new QueryRequest(oDirectoryStoredProcedureRequest, null);
+            IQueryRequest query = new QueryRequest(DirectoryStoredProcedureRequest, null);
             IQueryResult oDirectoryQueryResult = Global.App.Execute(query);
-            return Convert.ToBoolean(oDirectoryQueryResult.Success) ? oDirectoryQueryResult.DataSet : null;
+            return oDirectoryQueryResult.Success ? oDirectoryQueryResult.DataSet : null;
         }
 
         /// <summary>

@@ -641,8 +641,8 @@ namespace EVROLIN.Data
             }
             catch (Exception exp)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + exp.Message.ToString());
-                return new MessageResult() { Status = false, ErrorMessage = exp.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + exp.Message);
+                return new MessageResult() { Status = false, ErrorMessage = exp.Message };
             }
             new LogWriter(LogWriter.Level.Debug, "APIRegisterUser End");
             // This is reached only when Save fails with no validation issues, and it gives back
