@@ -150,7 +150,7 @@ namespace EVROLIN.Data
             try
             {
                 List<Chapter> lChapters = new List<Chapter>();
-                List<Chapter> lChapter = new List<Chapter>();
+                List<Chapter> lFallbackChapter = new List<Chapter>();
 
                 ICustomerRelationships nodes = GetCustomerCurrentChapter(MasterCustomerId, SubCustomerId);
                 if (nodes != null && nodes.Count > 0 && nodes[0] != null)
@@ -179,15 +179,15 @@ namespace EVROLIN.Data
                 { 
                 // With no current chapter, this sorts by end date, so Last() takes the chapter
                 // that ended most recently. With an empty list Last() throws, and the catch
-                // leaves lChapter empty.
-                try { lChapter.Add(lChapters.OrderBy(x => Convert.ToDateTime(x.EndDate)).Last()); }
+                // leaves lFallbackChapter empty.
+                try { lFallbackChapter.Add(lChapters.OrderBy(x => Convert.ToDateTime(x.EndDate)).Last()); }
                 catch (Exception ex) { Debug.WriteLine("GetStudentChapterMemberships:" + Convert.ToString(ex.Message)); }
                 }
 
                 // Data holds every current chapter when at least one exists, otherwise at most one
                 // fallback chapter. The chapter lookup list is sent in both cases so the form can
                 // render.
-                return new Response { Success = true, Data = (n > 0 ? lChapters : lChapter), StaticData = new { Chapters = GetChapters() } };
+                return new Response { Success = true, Data = (n > 0 ? lChapters : lFallbackChapter), StaticData = new { Chapters = GetChapters() } };
             }
             catch (Exception ex)
             {
@@ -235,9 +235,9 @@ namespace EVROLIN.Data
             // Sorting by description sets the display order of the employment type options.
             employements.Sort("RelationshipCodeDescription", ListSortDirection.Ascending);
 
-            List<object> econs = new List<object>();
-            foreach (TIMSS.API.CustomerInfo.ICustomerRelationshipCode n in employements) econs.Add(new { EmploymentCode = n.RelationshipCode, Type = n.RelationshipCodeDescription });
-            return econs;
+            List<object> employmentTypes = new List<object>();
+            foreach (TIMSS.API.CustomerInfo.ICustomerRelationshipCode n in employements) employmentTypes.Add(new { EmploymentCode = n.RelationshipCode, Type = n.RelationshipCodeDescription });
+            return employmentTypes;
         }
         public static string GetDescription(List<AppSubCodeParameters> list, string subcode)
         {
@@ -310,13 +310,13 @@ namespace EVROLIN.Data
         private static List<SELECTOPTION> FormatINDUSTRYCL(List<AppSubCodeParameters> oAppCodes)
         {
             List<SELECTOPTION> oSelectOptions = new List<SELECTOPTION>();
-            ArrayList sa = new ArrayList();
+            ArrayList childCodes = new ArrayList();
             if (oAppCodes.Count > 0)
             {
                 // Children are collected first so each parent can list its children right after
                 // itself, whatever their order in the source.
                 foreach (AppSubCodeParameters acp in oAppCodes)
-                    if (!string.IsNullOrEmpty(acp.Option1) && acp.Option1 != acp.SubCode) sa.Add(acp);
+                    if (!string.IsNullOrEmpty(acp.Option1) && acp.Option1 != acp.SubCode) childCodes.Add(acp);
 
                 // Output order follows the source order of the codes. For example, parents A
                 // (Option1=A) and B (Option1=B) and a child A1 (Option1=A) give "A", "-- A1", "B".
@@ -328,7 +328,7 @@ namespace EVROLIN.Data
                     else if (acp.Option1.Equals(acp.SubCode)) oSelectOptions.Add(new SELECTOPTION { VALUE = acp.SubCode, TEXT = acp.Description }); //Parent
                     // This loop runs for every entry, including disabled and child entries. A
                     // child whose Option1 names a child would be listed under that child as well.
-                    foreach (AppSubCodeParameters ca in sa)
+                    foreach (AppSubCodeParameters ca in childCodes)
                         if (ca.Option1.Equals(acp.SubCode)) oSelectOptions.Add(new SELECTOPTION { VALUE = ca.SubCode, TEXT = "-- " + ca.Description }); //Child
                 }
             }
