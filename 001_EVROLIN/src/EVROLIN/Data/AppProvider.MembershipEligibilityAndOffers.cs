@@ -304,15 +304,15 @@ namespace EVROLIN.Data
             string qualifyingRateStructure = string.Empty;
             if (ProductId == 0) return qualifyingRateStructure;
 
-            ArrayList arrProduct = GetQualifiedRateStructure(ProductId);
+            ArrayList rateStructures = GetQualifiedRateStructure(ProductId);
 
-            if(arrProduct != null && arrProduct.Count > 0)
+            if(rateStructures != null && rateStructures.Count > 0)
             {
                 // "MEMBER" is used only when the product qualifies for the member rate structure
                 // and is not an outreach (Level2 "OUT") membership. Otherwise it falls back to
                 // "LIST". An empty result means there is no qualifying structure, or ProductId is
                 // 0.
-                qualifyingRateStructure = arrProduct.Contains("MEMBER") && !isOutreachMembership(ProductId) ? "MEMBER" : "LIST";
+                qualifyingRateStructure = rateStructures.Contains("MEMBER") && !isOutreachMembership(ProductId) ? "MEMBER" : "LIST";
             }
 
             return qualifyingRateStructure;
@@ -320,7 +320,7 @@ namespace EVROLIN.Data
         #endregion
 
         #region ValidFrom Validto
-        private static int CalculateValidFromValidTo (long ProductId, string rateCode)
+        private static int GetQualifyingNumberOfUnits (long ProductId, string rateCode)
         {
             IProductRateCodes oProductRateCodes;
             int numberOfUnits;
@@ -373,15 +373,15 @@ namespace EVROLIN.Data
             // the product's own qualifying structure. A join is priced as of today's server date
             // with original order "0".
             int numberOfunits = GetNumberOfUnits(productId, rateStructure, rateCode);
-            string rateStructure2 = QualifyingRateStructure(productId);
+            string qualifyingRateStructure = QualifyingRateStructure(productId);
             DataSet oProducts = null;
             if (ProductClassCode == "JOURNAL")
             {
-                oProducts = GetProductWithPrice2("JOURNAL", rateStructure2, TIMSS.Global.App.ServerDateTime.Date, MasterCustomerId, SubCustomerId, "0", "SUB", numberOfunits);
+                oProducts = GetProductWithPrice2("JOURNAL", qualifyingRateStructure, TIMSS.Global.App.ServerDateTime.Date, MasterCustomerId, SubCustomerId, "0", "SUB", numberOfunits);
             }
             else if (ProductClassCode == "SIAG")
             {
-                oProducts = GetProductWithPrice2("SIAG", rateStructure2, TIMSS.Global.App.ServerDateTime.Date, MasterCustomerId, SubCustomerId, "0", "MBR", numberOfunits);
+                oProducts = GetProductWithPrice2("SIAG", qualifyingRateStructure, TIMSS.Global.App.ServerDateTime.Date, MasterCustomerId, SubCustomerId, "0", "MBR", numberOfunits);
             }
             return BuildProducts(MasterCustomerId, SubCustomerId, oProducts);
         }
@@ -390,7 +390,7 @@ namespace EVROLIN.Data
             string rateStructure = QualifyingRateStructure(ProductId);
             // This value is overwritten just below by the cycle-length calculation, so the
             // rate-code lookup has no effect on the units passed to pricing.
-            int numberofunits = CalculateValidFromValidTo(ProductId, RateCode);
+            int numberofunits = GetQualifyingNumberOfUnits(ProductId, RateCode);
             // Cycle length in days divided by 30 gives approximate months, rounded down. For
             // example, a 400-day cycle gives 13.
             int months = CycleEndDate.Subtract(CycleBeginDate).Days / 30;
@@ -441,7 +441,7 @@ namespace EVROLIN.Data
             int numberOfunits = 12;
             DateTime itemCycleBeginDate = CycleBeginDate;
             DateTime itemCycleEndDate = CycleEndDate;
-            DateTime itemCycleBeginDate1 = TIMSS.Global.App.ServerDateTime.Date;
+            DateTime addonCycleBeginDate = TIMSS.Global.App.ServerDateTime.Date;
             string Restriction = string.Empty;
             // Year boundaries come from the local clock, while the fallback start date comes from
             // the application server date.
@@ -464,25 +464,25 @@ namespace EVROLIN.Data
                 {
                     Restriction = "1YEAR";
                     numberOfunits = 12;
-                    itemCycleBeginDate1 = startOfYear;
+                    addonCycleBeginDate = startOfYear;
                 }
                 else if (System.DateTime.Now.Month >= 6 && System.DateTime.Now.Month < 9 && itemCycleEndDate >= endOfYear.AddYears(1))
                 {
                     Restriction = "18MTHS";
                     numberOfunits = 18;
-                    itemCycleBeginDate1 = new DateTime(System.DateTime.Now.Year, 7, 1);
+                    addonCycleBeginDate = new DateTime(System.DateTime.Now.Year, 7, 1);
                 }
                 else if (System.DateTime.Now.Month >= 9 && System.DateTime.Now.Month < 12 && itemCycleEndDate >= endOfYear.AddYears(1))
                 {
                     Restriction = "15MTHS";
                     numberOfunits = 15;
-                    itemCycleBeginDate1 = new DateTime(System.DateTime.Now.Year, 10, 1);
+                    addonCycleBeginDate = new DateTime(System.DateTime.Now.Year, 10, 1);
                 }
                 else if (itemCycleEndDate >= endOfYear.AddYears(1))
                 {
                     Restriction = "1YEAR";
                     numberOfunits = 12;
-                    itemCycleBeginDate1 = startOfYear.AddYears(1);
+                    addonCycleBeginDate = startOfYear.AddYears(1);
                 }
                 else
                 {
@@ -492,7 +492,7 @@ namespace EVROLIN.Data
             // Callers must handle null here as "no add-on offered", distinct from the "No
             // qualifying products" response.
             if (!insertAddOn) return null;
-            DataSet oProducts = CallProductSP(SP, ProductClassCode, MasterCustomerId, SubCustomerId, OriginalOrderNumber, numberOfunits, itemCycleBeginDate1);
+            DataSet oProducts = CallProductSP(SP, ProductClassCode, MasterCustomerId, SubCustomerId, OriginalOrderNumber, numberOfunits, addonCycleBeginDate);
             return BuildProducts(MasterCustomerId, SubCustomerId, oProducts);
         }
         private static DataSet CallProductSP(string SP, string ProductClassCode, string MasterCustomerId, int SubCustomerId, string OriginalOrderNumber, int NumberOfUnits, DateTime itemCycleBeginDate)
@@ -620,8 +620,8 @@ namespace EVROLIN.Data
                             oRatecode = new List<ProductListingPriceInfo>();
                             foreach (System.Data.DataRow drr in oProducts.Tables[1].Rows)
                             {
-                                long ProductId1 = Convert.ToInt32(drr["PRODUCT_ID"]);
-                                if (ProductId1 == ProductId)
+                                long rateProductId = Convert.ToInt32(drr["PRODUCT_ID"]);
+                                if (rateProductId == ProductId)
                                 {
                                     string FormattedPrice = string.Empty;
                                     string FormattedRateCodePrice = string.Empty;
