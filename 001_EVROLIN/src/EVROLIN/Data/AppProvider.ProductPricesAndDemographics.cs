@@ -105,8 +105,8 @@ namespace EVROLIN.Data
         public static DataSet GetExecuteStoredProcedure(IStoredProcedureRequest DirectoryStoredProcedureRequest)
         {
             IQueryRequest query = new QueryRequest(DirectoryStoredProcedureRequest, null);
-            IQueryResult oDirectoryQueryResult = Global.App.Execute(query);
-            return oDirectoryQueryResult.Success ? oDirectoryQueryResult.DataSet : null;
+            IQueryResult queryResult = Global.App.Execute(query);
+            return queryResult.Success ? queryResult.DataSet : null;
         }
 
         /// <summary>

@@ -91,10 +91,10 @@ namespace EVROLIN.Data
             List<string> qualSubCodesSocietyrec = new List<string>();
             
 
-            List<AppSubCodeParameters> tmp = APIGetAppSubCodes("CUS", "DEMOGRAPHIC", "SOCIETYMBR");
-            if (tmp != null && tmp.Count > 0)
+            List<AppSubCodeParameters> societySubCodes = APIGetAppSubCodes("CUS", "DEMOGRAPHIC", "SOCIETYMBR");
+            if (societySubCodes != null && societySubCodes.Count > 0)
             {
-                foreach (AppSubCodeParameters item in tmp)
+                foreach (AppSubCodeParameters item in societySubCodes)
                 {
                     if (string.Compare(item.Option1, "RECIPROCAL", true) == 0)
                     {
@@ -496,9 +496,9 @@ namespace EVROLIN.Data
                     if (oCDemographics.ValidationIssues != null && oCDemographics.ValidationIssues.Count > 0)
                     {
                         string strErrorMessage = "";
-                        foreach (IIssue line in oCDemographics.ValidationIssues)
+                        foreach (IIssue issue in oCDemographics.ValidationIssues)
                         {
-                            strErrorMessage += line.Message + ";";
+                            strErrorMessage += issue.Message + ";";
                         }
                         return new Response() { Success = false, ErrorMessage = strErrorMessage };
                     }
