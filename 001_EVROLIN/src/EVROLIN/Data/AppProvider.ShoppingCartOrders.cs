@@ -28,15 +28,15 @@ namespace EVROLIN.Data
          Boolean PreviewMode, string shipPostalCode, string shipCountry)
         {
             IOrderMasters io = null; string existingOrderNumber = string.Empty; string marketCode = string.Empty;
-            int subCustomerID_a = 0;
+            int subCustomerIdOrZero = 0;
             List<ValidationIssue> vi = new List<ValidationIssue>();
             HttpContext hc = HttpContext.Current;
             if (subCustomerID > 0)
             {
-                subCustomerID_a = (int)subCustomerID;
+                subCustomerIdOrZero = (int)subCustomerID;
             }
 
-            var shoppingCarts = GetShoppingCartItems(masterCustomerID, subCustomerID_a, null, null, null, null, null, "");
+            var shoppingCarts = GetShoppingCartItems(masterCustomerID, subCustomerIdOrZero, null, null, null, null, null, "");
 
 
             if (!(shoppingCarts == null || shoppingCarts.Count == 0))
@@ -92,7 +92,7 @@ namespace EVROLIN.Data
                 {
 
 
-                    AddProductsToOrder(io, shoppingItems.ToList(), existingOrderNumber, masterCustomerID, subCustomerID_a,
+                    AddProductsToOrder(io, shoppingItems.ToList(), existingOrderNumber, masterCustomerID, subCustomerIdOrZero,
                         segmentQualifier1, segmentQualifier2, shipPostalCode, shipCountry);
                 }
 
@@ -101,13 +101,13 @@ namespace EVROLIN.Data
 
                 if (!(shoppingItems1 == null || shoppingItems1.Count() == 0))
                 {
-                    AddProductsToOrder(io, shoppingItems1.ToList(), existingOrderNumber, masterCustomerID, subCustomerID_a,
+                    AddProductsToOrder(io, shoppingItems1.ToList(), existingOrderNumber, masterCustomerID, subCustomerIdOrZero,
                         segmentQualifier1, segmentQualifier2, shipPostalCode, shipCountry);
                 }
 
 
                 AddProductsToOrder(io, shoppingCarts.Where(cartItem => cartItem.RelatedWebShoppingCartItemId > 0 && cartItem.RelatedWebShoppingCartItemId != cartItem.WebShoppingCartItemId).ToList()
-                    , existingOrderNumber, masterCustomerID, subCustomerID_a, segmentQualifier1, segmentQualifier2
+                    , existingOrderNumber, masterCustomerID, subCustomerIdOrZero, segmentQualifier1, segmentQualifier2
                     , shipPostalCode, shipCountry);
 
                 if (!string.IsNullOrWhiteSpace(existingOrderNumber))
@@ -189,67 +189,67 @@ namespace EVROLIN.Data
             hc.Session["OrderMasters"] = io;
             if (io != null && io.Count > 0)
             {
-                var io1 = io[0];
+                var orderMaster = io[0];
                 var rtnOrdSumParams = new EntireOrderSummaryParameters();
-                rtnOrdSumParams.BillMasterCustomerId = io1.BillMasterCustomerId;
-                rtnOrdSumParams.BillSubCustomerId = io1.BillSubCustomerId;
-                rtnOrdSumParams.OrderNumber = io1.OrderNumber;
+                rtnOrdSumParams.BillMasterCustomerId = orderMaster.BillMasterCustomerId;
+                rtnOrdSumParams.BillSubCustomerId = orderMaster.BillSubCustomerId;
+                rtnOrdSumParams.OrderNumber = orderMaster.OrderNumber;
                 rtnOrdSumParams.ValidationIssues = vi;
                 rtnOrdSumParams.Details = new List<OrderDetailSummaryParameters>();
                 string shipviacode = string.Empty;
                 decimal depPmt = 0;
                 decimal pmt = 0;
                 int depositExists = 0;
-                if (io1.Details.Count > 0)
+                if (orderMaster.Details.Count > 0)
                 {
-                    for (int i = 0; i < io1.Details.Count; i++)
+                    for (int i = 0; i < orderMaster.Details.Count; i++)
                     {
                         var oDetails = new OrderDetailSummaryParameters();
-                        oDetails.EventDate = io1.Details[i].ScheduleStartDate.ToShortDateString();
-                        oDetails.ShipMasterCustomerId = io1.Details[i].ShipMasterCustomerId;
-                        oDetails.ShipSubCustomerId = io1.Details[i].ShipSubCustomerId;
-                        oDetails.MarketCode = io1.Details[i].MarketCode;
-                        oDetails.OrderLineNumber = io1.Details[i].OrderLineNumber;
-                        oDetails.ParentProduct = io1.Details[i].ParentProduct;
-                        oDetails.ProductCode = io1.Details[i].ProductCode;
-                        oDetails.ProductDescription = io1.Details[i].Description;
-                        oDetails.ProductId = io1.Details[i].ProductId;
-                        oDetails.ProductTypeCode = io1.Details[i].ProductTypeCodeString;
-                        oDetails.Quantity = io1.Details[i].OrderQuantity;
-                        oDetails.RateCode = io1.Details[i].RateCodeString;
-                        oDetails.RateStructure = io1.Details[i].RateStructureString;
-                        oDetails.OrderNumber = io1.Details[i].OrderNumber;
-                        oDetails.RelatedLineNumber = io1.Details[i].RelatedLineNumber;
-                        oDetails.Subsystem = io1.Details[i].Subsystem;
-                        if (io1.Details[i].Subsystem == "MTG" && io1.Details[i].ProductTypeCodeString == "M")
+                        oDetails.EventDate = orderMaster.Details[i].ScheduleStartDate.ToShortDateString();
+                        oDetails.ShipMasterCustomerId = orderMaster.Details[i].ShipMasterCustomerId;
+                        oDetails.ShipSubCustomerId = orderMaster.Details[i].ShipSubCustomerId;
+                        oDetails.MarketCode = orderMaster.Details[i].MarketCode;
+                        oDetails.OrderLineNumber = orderMaster.Details[i].OrderLineNumber;
+                        oDetails.ParentProduct = orderMaster.Details[i].ParentProduct;
+                        oDetails.ProductCode = orderMaster.Details[i].ProductCode;
+                        oDetails.ProductDescription = orderMaster.Details[i].Description;
+                        oDetails.ProductId = orderMaster.Details[i].ProductId;
+                        oDetails.ProductTypeCode = orderMaster.Details[i].ProductTypeCodeString;
+                        oDetails.Quantity = orderMaster.Details[i].OrderQuantity;
+                        oDetails.RateCode = orderMaster.Details[i].RateCodeString;
+                        oDetails.RateStructure = orderMaster.Details[i].RateStructureString;
+                        oDetails.OrderNumber = orderMaster.Details[i].OrderNumber;
+                        oDetails.RelatedLineNumber = orderMaster.Details[i].RelatedLineNumber;
+                        oDetails.Subsystem = orderMaster.Details[i].Subsystem;
+                        if (orderMaster.Details[i].Subsystem == "MTG" && orderMaster.Details[i].ProductTypeCodeString == "M")
                             depositExists = 1;
                         oDetails.IsInCart = shoppingCarts.Cast<WebShoppingCartItem>()
                                                     .Where(cartItem => cartItem.ProductId == oDetails.ProductId).Select(cartItem => cartItem.OrderNumber).FirstOrDefault() != null;
-                        if (io1.Transactions != null && io1.Transactions.Count > 0)
+                        if (orderMaster.Transactions != null && orderMaster.Transactions.Count > 0)
                         {
-                            for (int j = 0; j < io1.Transactions.Count; j++)
+                            for (int j = 0; j < orderMaster.Transactions.Count; j++)
                             {
-                                if (io1.Transactions[j].ReceiptNumber > 0 &&
-                                    io1.Transactions[j].OrderLineNumber == oDetails.OrderLineNumber)
+                                if (orderMaster.Transactions[j].ReceiptNumber > 0 &&
+                                    orderMaster.Transactions[j].OrderLineNumber == oDetails.OrderLineNumber)
 
                                 {
-                                    pmt -= io1.Transactions[j].PaymentAmount;
+                                    pmt -= orderMaster.Transactions[j].PaymentAmount;
                                 }
 
                             }
                         }
-                        if (io1.Details[i].BaseTotalAmount == pmt)
+                        if (orderMaster.Details[i].BaseTotalAmount == pmt)
                             oDetails.UnitPrice = 0;
                         else
-                            oDetails.UnitPrice = io1.Details[i].BaseUnitPrice;
+                            oDetails.UnitPrice = orderMaster.Details[i].BaseUnitPrice;
                         depPmt = depPmt + pmt;
                         pmt = 0;
 
                         oDetails.TotalLinePrice = (decimal)oDetails.Quantity * oDetails.UnitPrice;
 
-                        if (!string.IsNullOrWhiteSpace(io1.Details[i].ShipViaCodeString))
+                        if (!string.IsNullOrWhiteSpace(orderMaster.Details[i].ShipViaCodeString))
                         {
-                            shipviacode = io1.Details[i].ShipViaCodeString;
+                            shipviacode = orderMaster.Details[i].ShipViaCodeString;
                         }
 
                         rtnOrdSumParams.Details.Add(oDetails);
@@ -257,13 +257,13 @@ namespace EVROLIN.Data
                 }
 
 
-                rtnOrdSumParams.TotalOrderAmount = io1.TotalOrderAmount;
+                rtnOrdSumParams.TotalOrderAmount = orderMaster.TotalOrderAmount;
                 rtnOrdSumParams.TotalAmountPaid = depPmt;
-                rtnOrdSumParams.OrderBalance = io1.TotalOrderAmount - depPmt;
-                rtnOrdSumParams.TotalProductAmount = io1.TotalProductAmount;
-                rtnOrdSumParams.TotalShippingAmount = io1.TotalShippingAmount;
-                rtnOrdSumParams.TotalTaxAmount = io1.TotalTaxAmount;
-                rtnOrdSumParams.TotalUnitPrice = io1.TotalUnitPrice;
+                rtnOrdSumParams.OrderBalance = orderMaster.TotalOrderAmount - depPmt;
+                rtnOrdSumParams.TotalProductAmount = orderMaster.TotalProductAmount;
+                rtnOrdSumParams.TotalShippingAmount = orderMaster.TotalShippingAmount;
+                rtnOrdSumParams.TotalTaxAmount = orderMaster.TotalTaxAmount;
+                rtnOrdSumParams.TotalUnitPrice = orderMaster.TotalUnitPrice;
 
                 rtnOrdSumParams.ItemsCount = shoppingCarts.Count;
                 rtnOrdSumParams.ShipViaCode = shipviacode;
