@@ -298,7 +298,7 @@ namespace EVROLIN.Data
                                 {
                                     Code = mainItems[index].Coupon.CouponCode,
                                     Description = mainItems[index].Coupon.Description,
-                                    Amount = (decimal)mainItems[index].Coupon.CouponAmount
+                                    Amount = mainItems[index].Coupon.CouponAmount
                                 });
                             }
 
@@ -526,7 +526,7 @@ namespace EVROLIN.Data
                             {
                                 Code = mainItems[i].Coupon.CouponCode,
                                 Description = mainItems[i].Coupon.Description,
-                                Amount = (decimal)mainItems[i].Coupon.CouponAmount
+                                Amount = mainItems[i].Coupon.CouponAmount
                             });
                         }
 

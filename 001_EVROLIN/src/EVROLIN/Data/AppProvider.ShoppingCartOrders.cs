@@ -223,7 +223,7 @@ namespace EVROLIN.Data
                         oDetails.Subsystem = orderMaster.Details[i].Subsystem;
                         if (orderMaster.Details[i].Subsystem == "MTG" && orderMaster.Details[i].ProductTypeCodeString == "M")
                             depositExists = 1;
-                        oDetails.IsInCart = shoppingCarts.Cast<WebShoppingCartItem>()
+                        oDetails.IsInCart = shoppingCarts
                                                     .Where(cartItem => cartItem.ProductId == oDetails.ProductId).Select(cartItem => cartItem.OrderNumber).FirstOrDefault() != null;
                         if (orderMaster.Transactions != null && orderMaster.Transactions.Count > 0)
                         {
