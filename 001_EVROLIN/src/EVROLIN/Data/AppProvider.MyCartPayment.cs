@@ -304,12 +304,12 @@ namespace EVROLIN.Data
 
                             // This is true when a cart item with the same product id has an order
                             // number. The cart was fetched before the cart is cleared below.
-                            bool isOldItem = (from cartItem in shopCarts.Cast<IWebShoppingCartItem>() where cartItem.ProductId == mainItems[index].ProductId select cartItem.OrderNumber).FirstOrDefault() != null;
+                            bool isInCart = (from cartItem in shopCarts.Cast<IWebShoppingCartItem>() where cartItem.ProductId == mainItems[index].ProductId select cartItem.OrderNumber).FirstOrDefault() != null;
                             string productImage = string.Empty;
 
                             products.Add(new CartProduct
                             {
-                                IsOldItem = !isOldItem,
+                                IsOldItem = !isInCart,
                                 AllowHotelReservation = mainItems[index].IsHotelReservationFlag,
                                 BeginDate = mainItems[index].CycleBeginDate,
                                 DeliveryMethodCode = mainItems[index].ShipViaCodeString,
@@ -344,12 +344,12 @@ namespace EVROLIN.Data
                             });
                         }
 
-                        string shipAddress = string.Empty;
+                        string billAddress = string.Empty;
                         // The summary's BillAddress holds the first bill-address label. It stays
                         // empty when the order has no bill address details.
                         if (oOrder.BillAddressInfo != null && oOrder.BillAddressInfo.Details != null && oOrder.BillAddressInfo.Details.Count > 0)
                         {
-                            shipAddress = oOrder.BillAddressInfo.Details[0].AddressLabelWithoutAddressTypeCode;
+                            billAddress = oOrder.BillAddressInfo.Details[0].AddressLabelWithoutAddressTypeCode;
                         }
 
                         string shipViaDescription = string.Empty;
@@ -366,7 +366,7 @@ namespace EVROLIN.Data
                         order = new OrderSummary()
                         {
                             BalanceAmount = oOrder.OrderBalance,
-                            BillAddress = shipAddress,
+                            BillAddress = billAddress,
                             CurrencyCode = oOrder.CurrencyCodeString,
                             MemberSavingsAmount = oOrder.TotalDiscountAmount,
                             NumberOfItems = (short)shopCarts.Count,
