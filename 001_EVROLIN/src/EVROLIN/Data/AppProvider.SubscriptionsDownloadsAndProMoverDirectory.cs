@@ -154,7 +154,7 @@ namespace EVROLIN.Data
 
         public static List<DownloadDoc> Downloads(string MasterCustomerId, int SubcustomerId)
         {
-            List<DownloadDoc> Apds = new List<DownloadDoc>();
+            List<DownloadDoc> downloadDocs = new List<DownloadDoc>();
             List<IOrderDetail> myOrders = new List<IOrderDetail>(); 
 
             // Finds active ECD (digital) order lines where the customer is either the ship-to or
@@ -166,10 +166,10 @@ namespace EVROLIN.Data
 
             SimpleRequest Request = new SimpleRequest("dupList", SQL);
             IResultSet Response = TIMSS.Global.App.GetData(Request);
-            var Response1 = Response.Unpack();
-            if (Response1 != null && Response1.Tables != null && Response1.Tables.Count > 0 && Response1.Tables[0] != null && Response1.Tables[0].Rows != null && Response1.Tables[0].Rows.Count > 0)
+            var ResponseDataSet = Response.Unpack();
+            if (ResponseDataSet != null && ResponseDataSet.Tables != null && ResponseDataSet.Tables.Count > 0 && ResponseDataSet.Tables[0] != null && ResponseDataSet.Tables[0].Rows != null && ResponseDataSet.Tables[0].Rows.Count > 0)
             {
-                foreach (DataRow Dr in Response1.Tables[0].Rows)
+                foreach (DataRow Dr in ResponseDataSet.Tables[0].Rows)
                 {
                     IOrderDetails FilterOrders = TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderDetails") as IOrderDetails;
                     FilterOrders.Filter.Add("OrderNumber", Convert.ToString(Dr["order_no"]));
@@ -236,13 +236,13 @@ namespace EVROLIN.Data
                             oDownload.FileName = oDCDInfo.DCDFileDetails[0].FileName;
                             oDownload.isCanDownload = StatusAvailable;
 
-                            Apds.Add(oDownload);
+                            downloadDocs.Add(oDownload);
                         }
                     }
                 }
             }
 
-            return Apds;
+            return downloadDocs;
         }
 
         /// <summary>
