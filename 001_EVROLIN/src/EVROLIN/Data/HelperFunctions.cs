@@ -346,34 +346,34 @@ namespace EVROLIN.Data
             }
             else
             {
-                string tempQuery1 = string.Empty;
+                string subProductsQuery = string.Empty;
                 StringBuilder oSBPid = new StringBuilder();
                 StringBuilder oSbEx = new StringBuilder();
 
                 // Single quotes are doubled so the parent code can sit inside the SQL literal, and
                 // a null parent becomes an empty string. The results list active, currently
                 // available, unexpired children in start-date order, excluding the parent itself.
-                tempQuery1 = string.Format("select p.Product_id from product p left join mtg_product m on m.Product_id = p.Product_id where parent_product = '{0}' and parent_product <> product_code and PRODUCT_STATUS_CODE = 'A' and (AVAILABLE_DATE <= getdate()) and (EXPIRATION_DATE >= getdate() or EXPIRATION_DATE is null) order by START_DATE ASC", (ParentProduct ?? string.Empty).Replace("'", "''"));
+                subProductsQuery = string.Format("select p.Product_id from product p left join mtg_product m on m.Product_id = p.Product_id where parent_product = '{0}' and parent_product <> product_code and PRODUCT_STATUS_CODE = 'A' and (AVAILABLE_DATE <= getdate()) and (EXPIRATION_DATE >= getdate() or EXPIRATION_DATE is null) order by START_DATE ASC", (ParentProduct ?? string.Empty).Replace("'", "''"));
 
-                SimpleRequest oSimpleRequestPIDS = new SimpleRequest("PIDS", tempQuery1, null);
+                SimpleRequest oSimpleRequestPIDS = new SimpleRequest("PIDS", subProductsQuery, null);
                 IResultSet oQueryResultSet1 = TIMSS.Global.App.GetData(oSimpleRequestPIDS);
 
                 // Convert to .NET dataset and load in grid
-                DataSet dsTemp1 = oQueryResultSet1.Unpack();
-                if (dsTemp1.Tables.Count > 0)
+                DataSet dsSubProducts = oQueryResultSet1.Unpack();
+                if (dsSubProducts.Tables.Count > 0)
                 {
-                    if (dsTemp1.Tables[0].Rows.Count > 0)
+                    if (dsSubProducts.Tables[0].Rows.Count > 0)
                     {
-                        for (int iRow = 0; iRow <= dsTemp1.Tables[0].Rows.Count - 1; iRow++)
+                        for (int iRow = 0; iRow <= dsSubProducts.Tables[0].Rows.Count - 1; iRow++)
                         {
                             if (iRow > 0) { oSBPid.Append(","); }
                             // The ids are joined with commas and then split again, so each array
                             // element is the decimal id's text form.
-                            oSBPid.Append(dsTemp1.Tables[0].Rows[iRow].Field<decimal>("Product_id"));
+                            oSBPid.Append(dsSubProducts.Tables[0].Rows[iRow].Field<decimal>("Product_id"));
                         }
-                        string[] oStrArrayTemp1 = oSBPid.ToString().Split(",".ToCharArray());
-                        webCache.Insert("GetSelectRequest_GetSubProducts" + ParentProduct, oStrArrayTemp1);
-                        return oStrArrayTemp1;
+                        string[] subProductIds = oSBPid.ToString().Split(",".ToCharArray());
+                        webCache.Insert("GetSelectRequest_GetSubProducts" + ParentProduct, subProductIds);
+                        return subProductIds;
                     }
                     else
                     {
