@@ -117,9 +117,7 @@ namespace EVROLIN.Data
                             }
                             else
                             {
-                                string Err = string.Format("FileNotFoundErrorMsg {0}", fileid);
-
-                                throw new Exception(Err);
+                                throw new Exception(string.Format("FileNotFoundErrorMsg {0}", fileid));
                             }
                         }
                     }

@@ -515,8 +515,7 @@ namespace EVROLIN.Data
                 Cache AppCache = System.Web.HttpRuntime.Cache;
                 if (AppCache["oWebProduct" + ProductId.ToString()] != null)
                 {
-                    IProduct oweb = (IProduct)AppCache["oWebProduct" + ProductId.ToString()];
-                    return oweb;
+                    return (IProduct)AppCache["oWebProduct" + ProductId.ToString()];
                 }
 
                 oWebProductProducts.Filter.Add("ProductId", TIMSS.Enumerations.QueryOperatorEnum.EqualTo, ProductId.ToString());

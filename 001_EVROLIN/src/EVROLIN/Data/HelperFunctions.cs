@@ -341,8 +341,7 @@ namespace EVROLIN.Data
             Cache webCache = System.Web.HttpRuntime.Cache;
             if (webCache["GetSelectRequest_GetSubProducts" + ParentProduct] != null)
             {
-                string[] oStrArrayTemplocal1 = (string[])webCache["GetSelectRequest_GetSubProducts" + ParentProduct];
-                return oStrArrayTemplocal1;
+                return (string[])webCache["GetSelectRequest_GetSubProducts" + ParentProduct];
             }
             else
             {
@@ -416,8 +415,7 @@ namespace EVROLIN.Data
             Cache webCache = System.Web.HttpRuntime.Cache;
             if (webCache["oWebProducts" + ProductId.ToString()] != null)
             {
-                IProducts oWebProducts = (IProducts)webCache["oWebProducts" + ProductId.ToString()];
-                return oWebProducts;
+                return (IProducts)webCache["oWebProducts" + ProductId.ToString()];
             }
             else
             {
@@ -549,8 +547,7 @@ namespace EVROLIN.Data
             // subcodes are looked up. A missing description is not cached and returns null.
             if (webCache["GetDescrOfAppSubCodes" + Subsystem + Type + Code + SubCode] != null)
             {
-                string strDescription = (string)webCache["GetDescrOfAppSubCodes" + Subsystem + Type + Code + SubCode];
-                return strDescription;
+                return (string)webCache["GetDescrOfAppSubCodes" + Subsystem + Type + Code + SubCode];
             }
             else
             {

@@ -87,8 +87,7 @@ namespace EVROLIN.Data
                 TimeZoneInfo tstZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(SourceTimeZoneId);
                 TimeZoneInfo utcZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("UTC");
 
-                DateTime convertedTime = TimeZoneInfo.ConvertTime(dt, tstZoneInfo, utcZoneInfo);
-                return convertedTime;
+                return TimeZoneInfo.ConvertTime(dt, tstZoneInfo, utcZoneInfo);
             }
             else
             {
