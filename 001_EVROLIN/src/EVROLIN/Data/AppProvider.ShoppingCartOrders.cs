@@ -85,23 +85,23 @@ namespace EVROLIN.Data
                 }
 
                 // First handle MBR since they may add non-memberonlyflag products on which these products are dependent on
-                var shoppingItems = shoppingCarts.Where(cartItem => cartItem.Subsystem == "MBR" && cartItem.MembersOnlyFlag == false
+                var membershipParentItems = shoppingCarts.Where(cartItem => cartItem.Subsystem == "MBR" && cartItem.MembersOnlyFlag == false
                         && (cartItem.RelatedWebShoppingCartItemId == 0 || cartItem.RelatedWebShoppingCartItemId == cartItem.WebShoppingCartItemId));
 
-                if (!(shoppingItems == null || shoppingItems.Count() == 0))
+                if (!(membershipParentItems == null || membershipParentItems.Count() == 0))
                 {
 
 
-                    AddProductsToOrder(io, shoppingItems.ToList(), existingOrderNumber, masterCustomerID, subCustomerIdOrZero,
+                    AddProductsToOrder(io, membershipParentItems.ToList(), existingOrderNumber, masterCustomerID, subCustomerIdOrZero,
                         segmentQualifier1, segmentQualifier2, shipPostalCode, shipCountry);
                 }
 
-                var shoppingItems1 = shoppingCarts.Where(cartItem => (cartItem.Subsystem != "MBR" || (cartItem.Subsystem == "MBR" && cartItem.MembersOnlyFlag == true))
+                var otherParentItems = shoppingCarts.Where(cartItem => (cartItem.Subsystem != "MBR" || (cartItem.Subsystem == "MBR" && cartItem.MembersOnlyFlag == true))
                          && (cartItem.RelatedWebShoppingCartItemId == 0 || cartItem.RelatedWebShoppingCartItemId == cartItem.WebShoppingCartItemId));
 
-                if (!(shoppingItems1 == null || shoppingItems1.Count() == 0))
+                if (!(otherParentItems == null || otherParentItems.Count() == 0))
                 {
-                    AddProductsToOrder(io, shoppingItems1.ToList(), existingOrderNumber, masterCustomerID, subCustomerIdOrZero,
+                    AddProductsToOrder(io, otherParentItems.ToList(), existingOrderNumber, masterCustomerID, subCustomerIdOrZero,
                         segmentQualifier1, segmentQualifier2, shipPostalCode, shipCountry);
                 }
 
