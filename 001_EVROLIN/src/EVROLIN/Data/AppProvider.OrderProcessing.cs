@@ -441,8 +441,8 @@ namespace EVROLIN.Data
 
 				if (iOrgUnits.Count > 0 && oDetail.ShipAddress != null)
 				{
-					IOrderDomesticShipCountry objSCode = (from IOrderDomesticShipCountry c in iOrgUnits[0].OrderDomesticShipCountries where c.CountryCode == oDetail.ShipAddress.CountryCodeString select c).FirstOrDefault();
-					orderLineShipVia = objSCode != null ? iOrgUnits[0].WebDomesticShipViaString : iOrgUnits[0].WebForeignShipViaString;
+					IOrderDomesticShipCountry domesticShipCountry = (from IOrderDomesticShipCountry c in iOrgUnits[0].OrderDomesticShipCountries where c.CountryCode == oDetail.ShipAddress.CountryCodeString select c).FirstOrDefault();
+					orderLineShipVia = domesticShipCountry != null ? iOrgUnits[0].WebDomesticShipViaString : iOrgUnits[0].WebForeignShipViaString;
 				}
 				return orderLineShipVia;
 			}

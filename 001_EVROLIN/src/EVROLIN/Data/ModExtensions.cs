@@ -84,10 +84,10 @@ namespace EVROLIN.Data
                 }
 
                 // An id that still matches no system zone throws TimeZoneNotFoundException here.
-                TimeZoneInfo tstZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(SourceTimeZoneId);
+                TimeZoneInfo sourceZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(SourceTimeZoneId);
                 TimeZoneInfo utcZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("UTC");
 
-                return TimeZoneInfo.ConvertTime(dt, tstZoneInfo, utcZoneInfo);
+                return TimeZoneInfo.ConvertTime(dt, sourceZoneInfo, utcZoneInfo);
             }
             else
             {
