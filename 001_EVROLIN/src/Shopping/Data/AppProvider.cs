@@ -2728,8 +2728,8 @@ namespace Shopping.Data
                                     {
                                         fileid = ecdList.FileId;
                                         filename = ecdList.FileName;
-                                        numberOfDownloadsPurchased = ecdList.DownloadCount;
-                                        downloadsCount = ecdList.NumberOfDownloadsPurchased;
+                                        downloadsCount = ecdList.DownloadCount;
+                                        numberOfDownloadsPurchased = ecdList.NumberOfDownloadsPurchased;
                                         validToDate = ecdList.DownloadUntilDate;
                                     }
                                 }
@@ -2786,9 +2786,9 @@ namespace Shopping.Data
                             ProductImage = strImageURL,
                             ECDFileId = fileid,
                             ECDFileName = filename,
-                            ECDDownloadsAllowed = downloadsCount,
-                            ECDDownloadsCount = numberOfDownloadsPurchased,
-                            ECDDownloadsRemaining = (downloadsCount == null || numberOfDownloadsPurchased == null) ? (long?)null : ((downloadsCount - numberOfDownloadsPurchased)),
+                            ECDDownloadsAllowed = numberOfDownloadsPurchased,
+                            ECDDownloadsCount = downloadsCount,
+                            ECDDownloadsRemaining = (numberOfDownloadsPurchased == null || downloadsCount == null) ? (long?)null : ((numberOfDownloadsPurchased - downloadsCount)),
                             ECDDownloadUntilDate = validToDate
                         }
                         );
