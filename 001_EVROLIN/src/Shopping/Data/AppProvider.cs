@@ -3141,8 +3141,8 @@ namespace Shopping.Data
             {
                 TIMSS.API.ProductInfo.IProducts products = (TIMSS.API.ProductInfo.IProducts)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ProductInfo, "Products");
                 string currencyCode = "USD";
-                string ListRateCode = "";
-                string MemberRateCode = "";
+                string listRateStructure = "";
+                string memberRateStructure = "";
 
                 products = HelperFunctions.GetWebProductInfo(ProductId);
                 if (products != null && products.Count > 0 && products[0] != null)
@@ -3184,7 +3184,7 @@ namespace Shopping.Data
                     objProductParams.IsRenewable = products[0].RenewableFlag;
 
                     //Get List And Member RateStructure
-                    HelperFunctions.GetListAndMemberRateStructures(ref ListRateCode, ref MemberRateCode);
+                    HelperFunctions.GetListAndMemberRateStructures(ref listRateStructure, ref memberRateStructure);
 
                     TIMSS.API.ProductInfo.IProductRateCodes iProductRateCodes = APIGetProductRateCodes(ProductId);
                     for (int i = 0; i <= iProductRateCodes.Count - 1; i++)
@@ -3193,13 +3193,13 @@ namespace Shopping.Data
                         {
                             if (iProductRateCodes[i].PricingList[j].CurrencyCode.Code == currencyCode && iProductRateCodes[i].PricingList[j].IsActive)
                             {
-                                if (iProductRateCodes[i].RateStructure.Code == ListRateCode && iProductRateCodes[i].DefaultRateFlag)
+                                if (iProductRateCodes[i].RateStructure.Code == listRateStructure && iProductRateCodes[i].DefaultRateFlag)
                                 {
                                     objProductParams.ListPrice = iProductRateCodes[i].PricingList[j].Price;
                                     objProductParams.ListRateStructure = iProductRateCodes[i].RateStructureString;
                                     objProductParams.ListRateCode = iProductRateCodes[i].RateCodeString;
                                 }
-                                if (iProductRateCodes[i].RateStructure.Code == MemberRateCode && iProductRateCodes[i].DefaultRateFlag)
+                                if (iProductRateCodes[i].RateStructure.Code == memberRateStructure && iProductRateCodes[i].DefaultRateFlag)
                                 {
                                     objProductParams.MemberPrice = iProductRateCodes[i].PricingList[j].Price;
                                     objProductParams.MemberRateStructure = iProductRateCodes[i].RateStructureString;
