@@ -2690,10 +2690,10 @@ namespace Shopping.Data
         /// <returns></returns>
         public OrderSummary GetOrderSummary(string orderno, DateTime? orderdate, string MasterCustomerID)
         {
-            OrderSummary lstOrderSummary;
+            OrderSummary orderSummary;
             try
             {
-                lstOrderSummary = null;
+                orderSummary = null;
                 TIMSS.API.OrderInfo.IOrderMasters Orders = (TIMSS.API.OrderInfo.IOrderMasters)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
                 if (!string.IsNullOrEmpty(orderno))
                 {
@@ -2820,7 +2820,7 @@ namespace Shopping.Data
                         }
                     }
 
-                    lstOrderSummary = new OrderSummary
+                    orderSummary = new OrderSummary
                     {
                         BalanceAmount = oMaster.OrderBalance,
                         BillAddress = billAddress,
@@ -2844,8 +2844,8 @@ namespace Shopping.Data
                         OrderTrackNo = ""
                     };
                 }
-                HttpContext.Current.Session["OrderProducts"] = lstOrderSummary;
-                return lstOrderSummary;
+                HttpContext.Current.Session["OrderProducts"] = orderSummary;
+                return orderSummary;
             }
             catch (Exception ex)
             {
