@@ -1017,8 +1017,8 @@ namespace Shopping.Data
                     objICustomers.NameSuffix = objICustomers.NameSuffix.List[customer.Suffix].ToCodeObject();
                 if (customer.DOB.Length >= 10)
                 {
-                    DateTime odat1 = new DateTime(Convert.ToInt32(customer.DOB.Substring(6, 4)), Convert.ToInt32(customer.DOB.Substring(0, 2)), Convert.ToInt32(customer.DOB.Substring(3, 2)));
-                    objICustomers.BirthDate = odat1;
+                    DateTime birthDate = new DateTime(Convert.ToInt32(customer.DOB.Substring(6, 4)), Convert.ToInt32(customer.DOB.Substring(0, 2)), Convert.ToInt32(customer.DOB.Substring(3, 2)));
+                    objICustomers.BirthDate = birthDate;
                 }
                 if (customer.Race.Length > 0)
                     objICustomers.EthnicityCode = objICustomers.EthnicityCode.List[customer.Race].ToCodeObject();
@@ -1429,14 +1429,14 @@ namespace Shopping.Data
                                     List<Shopping.Data.DataObjects.SubProductOrderEntryParameters> objSubOrderEntry = new List<Shopping.Data.DataObjects.SubProductOrderEntryParameters>();
                                     if (OrderParams[i].SubProducts != null)
                                     {
-                                        foreach (Shopping.Data.DataObjects.SubProductOrderEntryParameters obj2 in OrderParams[i].SubProducts)
+                                        foreach (Shopping.Data.DataObjects.SubProductOrderEntryParameters subProduct in OrderParams[i].SubProducts)
                                         {
-                                            oMaster.AddSubProduct(obj2.ProductId, IODetailItem.OrderLineNumber);
-                                            if (obj2.AdditionalLines != null && obj2.AdditionalLines.Count > 0)
+                                            oMaster.AddSubProduct(subProduct.ProductId, IODetailItem.OrderLineNumber);
+                                            if (subProduct.AdditionalLines != null && subProduct.AdditionalLines.Count > 0)
                                             {
-                                                if (obj2.AdditionalLines[0].RateStructure != null)
-                                                    oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure.List[obj2.AdditionalLines[0].RateStructure].ToCodeObject();
-                                                oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode.List[obj2.AdditionalLines[0].RateCode].ToCodeObject();
+                                                if (subProduct.AdditionalLines[0].RateStructure != null)
+                                                    oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure.List[subProduct.AdditionalLines[0].RateStructure].ToCodeObject();
+                                                oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode.List[subProduct.AdditionalLines[0].RateCode].ToCodeObject();
                                             }
                                         }
                                     }
