@@ -725,14 +725,14 @@ namespace Shopping.Data
         public static TIMSS.API.OrderInfo.IOrderMembershipInfoViewList GetActivePrimaryMembership(bool pFilterForOrgUnit, string MasterCustomerId, int SubCustomerId)
         {
             TIMSS.API.OrderInfo.IOrderMembershipInfoViewList iOrderMembershipInfoViewList = null;
-            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList _IOMInfoList = null;
-            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList _ILevelInfoList = null;
+            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList individualMemberships = null;
+            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList corporateMemberships = null;
             TIMSS.API.OrderInfo.IOrderMembershipInfoViewList All = null;
 
-            _IOMInfoList = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
+            individualMemberships = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
                                     (OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMembershipInfoViewList");
 
-            _ILevelInfoList = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
+            corporateMemberships = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
                                     (OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMembershipInfoViewList");
 
             All = GetOrderMembershipInfoViewListWithFilter(MasterCustomerId, SubCustomerId, pFilterForOrgUnit);
@@ -755,27 +755,27 @@ namespace Shopping.Data
                         if (row.OrganizationUnitId == OrgUnitId)
                         {
                             if (row.CorporateMasterCustomerID.Length == 0)
-                                _IOMInfoList.Add(row);
+                                individualMemberships.Add(row);
                             else
-                                _ILevelInfoList.Add(row);
+                                corporateMemberships.Add(row);
                         }
                     }
                     else
                     {
                         if (row.CorporateMasterCustomerID.Length == 0)
-                            _IOMInfoList.Add(row);
+                            individualMemberships.Add(row);
                         else
-                            _ILevelInfoList.Add(row);
+                            corporateMemberships.Add(row);
                     }
                 }
             }
 
             //Return value as Individual Membership Over Corporate membership
 
-            if (_IOMInfoList != null && _IOMInfoList.Count > 0)
-                iOrderMembershipInfoViewList = _IOMInfoList;
+            if (individualMemberships != null && individualMemberships.Count > 0)
+                iOrderMembershipInfoViewList = individualMemberships;
             else
-                iOrderMembershipInfoViewList = _ILevelInfoList;
+                iOrderMembershipInfoViewList = corporateMemberships;
 
             if (iOrderMembershipInfoViewList != null && iOrderMembershipInfoViewList.Count > 0)
             {
