@@ -301,7 +301,7 @@ namespace Shopping.Data
                     {
                         strValidation = strValidation + cs.ValidationIssues[i].Message + Environment.NewLine;
                     }
-                    new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation);
                 }
                 else
                 {
@@ -925,7 +925,7 @@ namespace Shopping.Data
                     {
                         strValidation = strValidation + cs.ValidationIssues[i].Message + Environment.NewLine;
                     }
-                    new LogWriter(LogWriter.Level.Debug, "Save CC result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "Save CC result:\n" + strValidation);
                     return false;
                 }
                 else
@@ -1043,7 +1043,7 @@ namespace Shopping.Data
                     {
                         strValidation = strValidation + objCList.ValidationIssues[i].FriendlyMessage + "\n";
                     }
-                    new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + strValidation);
                 }
             }
             return false;
@@ -1361,7 +1361,7 @@ namespace Shopping.Data
                                 {
                                     strValidation = strValidation + IOrderCol.ValidationIssues[i].Message + Environment.NewLine;
                                 }
-                                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + strValidation.ToString());
+                                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + strValidation);
                                 return new MessageResult { Status = false, ErrorMessage = strValidation };
                             }
                         }
@@ -1463,7 +1463,7 @@ namespace Shopping.Data
                         }
                         if (strValidation.Length > 0)
                         {
-                            new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation.ToString());
+                            new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation);
                             return null;
                         }
 
@@ -1852,7 +1852,7 @@ namespace Shopping.Data
                 }
                 if (strValidation.Length > 0)
                 {
-                    new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation);
                     taxAndShippingResult.ValidationIssues = lstValidationIssue;
                 }
                 else
@@ -2163,7 +2163,7 @@ namespace Shopping.Data
                             {
                                 strValidation = strValidation + IARReceipts.ValidationIssues[i].Message + Environment.NewLine;
                             }
-                            new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation.ToString());
+                            new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation);
                             return new MessageResult { Status = false, ErrorMessage = strValidation };
                         }
                     }
@@ -2177,7 +2177,7 @@ namespace Shopping.Data
                         {
                             strValidation = strValidation + IOrderCol.ValidationIssues[i].Message + Environment.NewLine;
                         }
-                        new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation.ToString());
+                        new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation);
                         return new MessageResult { Status = false, ErrorMessage = strValidation };
                     }
                 }
