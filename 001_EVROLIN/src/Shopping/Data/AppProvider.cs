@@ -1116,7 +1116,7 @@ namespace Shopping.Data
                 }
             }
             //check if customer is a member.
-            bool isMember = HttpContext.Current.Session["CustomerIsMember"] != null ? Convert.ToInt32(HttpContext.Current.Session["CustomerIsMember"]) == 1 ? true : false : false;
+            bool isMember = HttpContext.Current.Session["CustomerIsMember"] != null ? Convert.ToInt32(HttpContext.Current.Session["CustomerIsMember"]) == (int)Enums.CustomerType.IsMember ? true : false : false;
 
             try
             {
