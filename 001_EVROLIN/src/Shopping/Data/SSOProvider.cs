@@ -19,7 +19,7 @@ namespace Shopping.Data
         public static App.BO.CustomerOutputParameters Login(string username, string password)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             if (!string.IsNullOrEmpty(username))
             {
@@ -39,7 +39,7 @@ namespace Shopping.Data
         public static bool IsEmailInSSO(string Email)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerGetResult result = SSOLoginProxy.SSOCustomerGetByEmail(VendorUserName, VendorPassword, Email);
             if (result != null && !result.DisableAccountFlag)
             {
@@ -50,7 +50,7 @@ namespace Shopping.Data
         public static bool IsUsernameInSSO(string UserName)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerGetResult result = SSOLoginProxy.SSOCustomerGetByUsername(VendorUserName, VendorPassword, UserName);
             if (result != null && !result.DisableAccountFlag)
             {
@@ -61,7 +61,7 @@ namespace Shopping.Data
         public static string UserNameFromEmail(string Email)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerGetResult result = SSOLoginProxy.SSOCustomerGetByEmail(VendorUserName, VendorPassword, Email);
             if (result != null && !result.DisableAccountFlag)
             {
@@ -73,7 +73,7 @@ namespace Shopping.Data
         public static string GetVendorToken(string returnUrl)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             EVROLIN.Data.SSOLoginWS.VendorTokenEncryptResult loginResult =
                 SSOLoginProxy.VendorTokenEncrypt(VendorUserName, VendorPassword, VendorBlock, GetTimeStamp() + "|" + returnUrl);
@@ -88,7 +88,7 @@ namespace Shopping.Data
         public static string GetVendorToken(string returnUrl, string User, string Password, bool RememberMe)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             string EncryptedVendorToken = Encrypt(GetTimeStamp() + "|" + returnUrl + "|" + User + "|" + Password + "|" + Convert.ToString(RememberMe), VendorPassword, VendorBlock);
 
@@ -219,7 +219,7 @@ namespace Shopping.Data
         public static string CustomerTokenDecrypt(string ct)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             EVROLIN.Data.SSOLoginWS.CustomerTokenDecryptResult result =
                 SSOLoginProxy.CustomerTokenDecrypt(VendorUserName, VendorPassword, VendorBlock, ct);
@@ -236,7 +236,7 @@ namespace Shopping.Data
         public static string TIMSSCustomerIdentifierGet(string ct)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             if (!string.IsNullOrEmpty(ct))
             {
@@ -255,7 +255,7 @@ namespace Shopping.Data
         public static void LogoutUser(string ct)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerLogoutResult result =
                     SSOLoginProxy.SSOCustomerLogout(VendorUserName, VendorPassword, ct);
         }
@@ -266,7 +266,7 @@ namespace Shopping.Data
         public static bool ChangePassword(string email, string currentpassword, string confirmpassword)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             EVROLIN.Data.SSOLoginWS.SSOCustomerGetResult loginResult = SSOLoginProxy.SSOCustomerGetByEmail(VendorUserName, VendorPassword, email);
             if (loginResult != null)
@@ -286,7 +286,7 @@ namespace Shopping.Data
         public static bool ChangeUserName(string email, string username)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerUpdateResult result = SSOLoginProxy.SSOCustomerUpdateUserName(VendorUserName, VendorPassword, email, username);
             return result.Result;
 
@@ -300,7 +300,7 @@ namespace Shopping.Data
         public static bool SSOCustomerUpdatePassword(string email, string password)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerUpdateResult result = SSOLoginProxy.SSOCustomerUpdatePassword(VendorUserName, VendorPassword, email, password);
             return result.Result;
         }
@@ -308,7 +308,7 @@ namespace Shopping.Data
         public static bool CheckUserName(string username)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
 
             EVROLIN.Data.SSOLoginWS.SSOCustomerGetResult loginResult = SSOLoginProxy.SSOCustomerGetByUsername(VendorUserName, VendorPassword, username);
             if (loginResult != null && loginResult.UserExists == true)
@@ -325,7 +325,7 @@ namespace Shopping.Data
         public static bool SSOCustomerRegister(string username, string password, string email, string firstname, string lastname)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.SSOCustomerRegisterResult result = SSOLoginProxy.SSOCustomerRegister(VendorUserName, VendorPassword, username, password, email, firstname, lastname);
             return result.Result;
         }
@@ -333,7 +333,7 @@ namespace Shopping.Data
         public static bool TIMSSCustomerIdentifierSet(string username, string MasterCustomerId, int SubCustomerId)
         {
             EVROLIN.Data.SSOLoginWS.service SSOLoginProxy = new EVROLIN.Data.SSOLoginWS.service();
-            SSOLoginProxy.Url = (string)SSOWebReferenceURL;
+            SSOLoginProxy.Url = SSOWebReferenceURL;
             EVROLIN.Data.SSOLoginWS.TIMSSCustomerIdentifierSetResult result = SSOLoginProxy.TIMSSCustomerIdentifierSet(VendorUserName, VendorPassword, username, MasterCustomerId + "|" + SubCustomerId);
             return result.Result;
         }
