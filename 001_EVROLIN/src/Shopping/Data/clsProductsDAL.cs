@@ -285,7 +285,7 @@ namespace Shopping.Data
                         {
                             // Math.Round uses banker's rounding. For example, 12.5 becomes 12 and
                             // 13.5 becomes 14, while 12.6 becomes 13.
-                            int intDiscount = discount = int.Parse(Math.Round(Convert.ToDouble(dr["Discount"])).ToString());
+                            discount = int.Parse(Math.Round(Convert.ToDouble(dr["Discount"])).ToString());
                         }
                         ProductsList.Add(new App.BO.Product()
                         {
@@ -537,8 +537,7 @@ namespace Shopping.Data
                     }
 
                     objCmd.ExecuteNonQuery();
-                    int result = Convert.ToInt32(objCmd.Parameters["@opreturn_status"].Value.ToString());
-                    return result;
+                    return Convert.ToInt32(objCmd.Parameters["@opreturn_status"].Value.ToString());
                 }
             }
             catch (Exception ex)
@@ -1078,8 +1077,7 @@ namespace Shopping.Data
                         objSQLHelper.objConnection.Open();
                     }
 
-                    int strReturn = objCmd.ExecuteNonQuery();
-                    return strReturn;
+                    return objCmd.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
