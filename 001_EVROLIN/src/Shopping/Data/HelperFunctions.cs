@@ -324,8 +324,7 @@ namespace Shopping.Data
             // repeats on every call.
             if (oCache["GetSelectRequest_GetSubProducts" + ParentProduct] != null)
             {
-                string[] cachedArray = (String[])oCache["GetSelectRequest_GetSubProducts" + ParentProduct];
-                return cachedArray;
+                return (String[])oCache["GetSelectRequest_GetSubProducts" + ParentProduct];
             }
             else
             {
@@ -610,8 +609,7 @@ namespace Shopping.Data
             // the same text share one entry.
             if (oCache["GetDescrOfAppSubCodes" + Subsystem + Type + Code + SubCode] != null)
             {
-                String descSubCode = (String)oCache["GetDescrOfAppSubCodes" + Subsystem + Type + Code + SubCode];
-                return descSubCode;
+                return (String)oCache["GetDescrOfAppSubCodes" + Subsystem + Type + Code + SubCode];
             }
             else
             {
