@@ -301,7 +301,7 @@ namespace Shopping.Data
                     {
                         strValidation = strValidation + cs.ValidationIssues[i].Message + Environment.NewLine;
                     }
-                    new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation);
                 }
                 else
                 {
@@ -725,14 +725,14 @@ namespace Shopping.Data
         public static TIMSS.API.OrderInfo.IOrderMembershipInfoViewList GetActivePrimaryMembership(bool pFilterForOrgUnit, string MasterCustomerId, int SubCustomerId)
         {
             TIMSS.API.OrderInfo.IOrderMembershipInfoViewList iOrderMembershipInfoViewList = null;
-            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList _IOMInfoList = null;
-            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList _ILevelInfoList = null;
+            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList individualMemberships = null;
+            TIMSS.API.OrderInfo.IOrderMembershipInfoViewList corporateMemberships = null;
             TIMSS.API.OrderInfo.IOrderMembershipInfoViewList All = null;
 
-            _IOMInfoList = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
+            individualMemberships = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
                                     (OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMembershipInfoViewList");
 
-            _ILevelInfoList = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
+            corporateMemberships = (TIMSS.API.OrderInfo.IOrderMembershipInfoViewList)TIMSS.Global.GetCollection
                                     (OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMembershipInfoViewList");
 
             All = GetOrderMembershipInfoViewListWithFilter(MasterCustomerId, SubCustomerId, pFilterForOrgUnit);
@@ -755,27 +755,27 @@ namespace Shopping.Data
                         if (row.OrganizationUnitId == OrgUnitId)
                         {
                             if (row.CorporateMasterCustomerID.Length == 0)
-                                _IOMInfoList.Add(row);
+                                individualMemberships.Add(row);
                             else
-                                _ILevelInfoList.Add(row);
+                                corporateMemberships.Add(row);
                         }
                     }
                     else
                     {
                         if (row.CorporateMasterCustomerID.Length == 0)
-                            _IOMInfoList.Add(row);
+                            individualMemberships.Add(row);
                         else
-                            _ILevelInfoList.Add(row);
+                            corporateMemberships.Add(row);
                     }
                 }
             }
 
             //Return value as Individual Membership Over Corporate membership
 
-            if (_IOMInfoList != null && _IOMInfoList.Count > 0)
-                iOrderMembershipInfoViewList = _IOMInfoList;
+            if (individualMemberships != null && individualMemberships.Count > 0)
+                iOrderMembershipInfoViewList = individualMemberships;
             else
-                iOrderMembershipInfoViewList = _ILevelInfoList;
+                iOrderMembershipInfoViewList = corporateMemberships;
 
             if (iOrderMembershipInfoViewList != null && iOrderMembershipInfoViewList.Count > 0)
             {
@@ -925,7 +925,7 @@ namespace Shopping.Data
                     {
                         strValidation = strValidation + cs.ValidationIssues[i].Message + Environment.NewLine;
                     }
-                    new LogWriter(LogWriter.Level.Debug, "Save CC result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "Save CC result:\n" + strValidation);
                     return false;
                 }
                 else
@@ -1017,8 +1017,8 @@ namespace Shopping.Data
                     objICustomers.NameSuffix = objICustomers.NameSuffix.List[customer.Suffix].ToCodeObject();
                 if (customer.DOB.Length >= 10)
                 {
-                    DateTime odat1 = new DateTime(Convert.ToInt32(customer.DOB.Substring(6, 4)), Convert.ToInt32(customer.DOB.Substring(0, 2)), Convert.ToInt32(customer.DOB.Substring(3, 2)));
-                    objICustomers.BirthDate = odat1;
+                    DateTime birthDate = new DateTime(Convert.ToInt32(customer.DOB.Substring(6, 4)), Convert.ToInt32(customer.DOB.Substring(0, 2)), Convert.ToInt32(customer.DOB.Substring(3, 2)));
+                    objICustomers.BirthDate = birthDate;
                 }
                 if (customer.Race.Length > 0)
                     objICustomers.EthnicityCode = objICustomers.EthnicityCode.List[customer.Race].ToCodeObject();
@@ -1043,7 +1043,7 @@ namespace Shopping.Data
                     {
                         strValidation = strValidation + objCList.ValidationIssues[i].FriendlyMessage + "\n";
                     }
-                    new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + strValidation);
                 }
             }
             return false;
@@ -1116,7 +1116,7 @@ namespace Shopping.Data
                 }
             }
             //check if customer is a member.
-            bool isMember = HttpContext.Current.Session["CustomerIsMember"] != null ? Convert.ToInt32(HttpContext.Current.Session["CustomerIsMember"]) == 1 ? true : false : false;
+            bool isMember = HttpContext.Current.Session["CustomerIsMember"] != null ? Convert.ToInt32(HttpContext.Current.Session["CustomerIsMember"]) == (int)Enums.CustomerType.IsMember ? true : false : false;
 
             try
             {
@@ -1361,7 +1361,7 @@ namespace Shopping.Data
                                 {
                                     strValidation = strValidation + IOrderCol.ValidationIssues[i].Message + Environment.NewLine;
                                 }
-                                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + strValidation.ToString());
+                                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + strValidation);
                                 return new MessageResult { Status = false, ErrorMessage = strValidation };
                             }
                         }
@@ -1429,14 +1429,14 @@ namespace Shopping.Data
                                     List<Shopping.Data.DataObjects.SubProductOrderEntryParameters> objSubOrderEntry = new List<Shopping.Data.DataObjects.SubProductOrderEntryParameters>();
                                     if (OrderParams[i].SubProducts != null)
                                     {
-                                        foreach (Shopping.Data.DataObjects.SubProductOrderEntryParameters obj2 in OrderParams[i].SubProducts)
+                                        foreach (Shopping.Data.DataObjects.SubProductOrderEntryParameters subProduct in OrderParams[i].SubProducts)
                                         {
-                                            oMaster.AddSubProduct(obj2.ProductId, IODetailItem.OrderLineNumber);
-                                            if (obj2.AdditionalLines != null && obj2.AdditionalLines.Count > 0)
+                                            oMaster.AddSubProduct(subProduct.ProductId, IODetailItem.OrderLineNumber);
+                                            if (subProduct.AdditionalLines != null && subProduct.AdditionalLines.Count > 0)
                                             {
-                                                if (obj2.AdditionalLines[0].RateStructure != null)
-                                                    oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure.List[obj2.AdditionalLines[0].RateStructure].ToCodeObject();
-                                                oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode.List[obj2.AdditionalLines[0].RateCode].ToCodeObject();
+                                                if (subProduct.AdditionalLines[0].RateStructure != null)
+                                                    oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateStructure.List[subProduct.AdditionalLines[0].RateStructure].ToCodeObject();
+                                                oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode = oMaster.Details[oMaster.Details.GetMostRecentItemIndex].RateCode.List[subProduct.AdditionalLines[0].RateCode].ToCodeObject();
                                             }
                                         }
                                     }
@@ -1463,7 +1463,7 @@ namespace Shopping.Data
                         }
                         if (strValidation.Length > 0)
                         {
-                            new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation.ToString());
+                            new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation);
                             return null;
                         }
 
@@ -1852,7 +1852,7 @@ namespace Shopping.Data
                 }
                 if (strValidation.Length > 0)
                 {
-                    new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + strValidation);
                     taxAndShippingResult.ValidationIssues = lstValidationIssue;
                 }
                 else
@@ -2163,7 +2163,7 @@ namespace Shopping.Data
                             {
                                 strValidation = strValidation + IARReceipts.ValidationIssues[i].Message + Environment.NewLine;
                             }
-                            new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation.ToString());
+                            new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation);
                             return new MessageResult { Status = false, ErrorMessage = strValidation };
                         }
                     }
@@ -2177,7 +2177,7 @@ namespace Shopping.Data
                         {
                             strValidation = strValidation + IOrderCol.ValidationIssues[i].Message + Environment.NewLine;
                         }
-                        new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation.ToString());
+                        new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + strValidation);
                         return new MessageResult { Status = false, ErrorMessage = strValidation };
                     }
                 }
@@ -2690,10 +2690,10 @@ namespace Shopping.Data
         /// <returns></returns>
         public OrderSummary GetOrderSummary(string orderno, DateTime? orderdate, string MasterCustomerID)
         {
-            OrderSummary lstOrderSummary;
+            OrderSummary orderSummary;
             try
             {
-                lstOrderSummary = null;
+                orderSummary = null;
                 TIMSS.API.OrderInfo.IOrderMasters Orders = (TIMSS.API.OrderInfo.IOrderMasters)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.OrderInfo, "OrderMasters");
                 if (!string.IsNullOrEmpty(orderno))
                 {
@@ -2728,8 +2728,8 @@ namespace Shopping.Data
                                     {
                                         fileid = ecdList.FileId;
                                         filename = ecdList.FileName;
-                                        numberOfDownloadsPurchased = ecdList.DownloadCount;
-                                        downloadsCount = ecdList.NumberOfDownloadsPurchased;
+                                        downloadsCount = ecdList.DownloadCount;
+                                        numberOfDownloadsPurchased = ecdList.NumberOfDownloadsPurchased;
                                         validToDate = ecdList.DownloadUntilDate;
                                     }
                                 }
@@ -2786,9 +2786,9 @@ namespace Shopping.Data
                             ProductImage = strImageURL,
                             ECDFileId = fileid,
                             ECDFileName = filename,
-                            ECDDownloadsAllowed = downloadsCount,
-                            ECDDownloadsCount = numberOfDownloadsPurchased,
-                            ECDDownloadsRemaining = (downloadsCount == null || numberOfDownloadsPurchased == null) ? (long?)null : ((downloadsCount - numberOfDownloadsPurchased)),
+                            ECDDownloadsAllowed = numberOfDownloadsPurchased,
+                            ECDDownloadsCount = downloadsCount,
+                            ECDDownloadsRemaining = (numberOfDownloadsPurchased == null || downloadsCount == null) ? (long?)null : ((numberOfDownloadsPurchased - downloadsCount)),
                             ECDDownloadUntilDate = validToDate
                         }
                         );
@@ -2820,7 +2820,7 @@ namespace Shopping.Data
                         }
                     }
 
-                    lstOrderSummary = new OrderSummary
+                    orderSummary = new OrderSummary
                     {
                         BalanceAmount = oMaster.OrderBalance,
                         BillAddress = billAddress,
@@ -2844,8 +2844,8 @@ namespace Shopping.Data
                         OrderTrackNo = ""
                     };
                 }
-                HttpContext.Current.Session["OrderProducts"] = lstOrderSummary;
-                return lstOrderSummary;
+                HttpContext.Current.Session["OrderProducts"] = orderSummary;
+                return orderSummary;
             }
             catch (Exception ex)
             {
@@ -3141,8 +3141,8 @@ namespace Shopping.Data
             {
                 TIMSS.API.ProductInfo.IProducts products = (TIMSS.API.ProductInfo.IProducts)TIMSS.Global.GetCollection(OrgId, OrgUnitId, TIMSS.Enumerations.NamespaceEnum.ProductInfo, "Products");
                 string currencyCode = "USD";
-                string ListRateCode = "";
-                string MemberRateCode = "";
+                string listRateStructure = "";
+                string memberRateStructure = "";
 
                 products = HelperFunctions.GetWebProductInfo(ProductId);
                 if (products != null && products.Count > 0 && products[0] != null)
@@ -3184,7 +3184,7 @@ namespace Shopping.Data
                     objProductParams.IsRenewable = products[0].RenewableFlag;
 
                     //Get List And Member RateStructure
-                    HelperFunctions.GetListAndMemberRateStructures(ref ListRateCode, ref MemberRateCode);
+                    HelperFunctions.GetListAndMemberRateStructures(ref listRateStructure, ref memberRateStructure);
 
                     TIMSS.API.ProductInfo.IProductRateCodes iProductRateCodes = APIGetProductRateCodes(ProductId);
                     for (int i = 0; i <= iProductRateCodes.Count - 1; i++)
@@ -3193,13 +3193,13 @@ namespace Shopping.Data
                         {
                             if (iProductRateCodes[i].PricingList[j].CurrencyCode.Code == currencyCode && iProductRateCodes[i].PricingList[j].IsActive)
                             {
-                                if (iProductRateCodes[i].RateStructure.Code == ListRateCode && iProductRateCodes[i].DefaultRateFlag)
+                                if (iProductRateCodes[i].RateStructure.Code == listRateStructure && iProductRateCodes[i].DefaultRateFlag)
                                 {
                                     objProductParams.ListPrice = iProductRateCodes[i].PricingList[j].Price;
                                     objProductParams.ListRateStructure = iProductRateCodes[i].RateStructureString;
                                     objProductParams.ListRateCode = iProductRateCodes[i].RateCodeString;
                                 }
-                                if (iProductRateCodes[i].RateStructure.Code == MemberRateCode && iProductRateCodes[i].DefaultRateFlag)
+                                if (iProductRateCodes[i].RateStructure.Code == memberRateStructure && iProductRateCodes[i].DefaultRateFlag)
                                 {
                                     objProductParams.MemberPrice = iProductRateCodes[i].PricingList[j].Price;
                                     objProductParams.MemberRateStructure = iProductRateCodes[i].RateStructureString;
