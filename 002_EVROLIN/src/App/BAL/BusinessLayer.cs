@@ -15,11 +15,11 @@ namespace App.BAL
         /// <summary>
         /// Start the process when application start
         /// </summary>
-        public static void Connection_Start(string Connection_Start)
+        public static void Connection_Start(string connectionString)
         {
             // Must run once at application start, before any other member here reaches the
             // provider.
-            Shopping.Data.AppProvider.Connection_Start(Connection_Start);
+            Shopping.Data.AppProvider.Connection_Start(connectionString);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace App.BAL
         /// </summary>
         public bool APIPayOrder(PaymentInput ccInfo)
         {
-            var a = new CreditCardParameters
+            var ccParams = new CreditCardParameters
             {
                 Cvv2 = ccInfo.Cvv2,
                 Name = ccInfo.NameOnCard,
@@ -213,7 +213,7 @@ namespace App.BAL
                 IsCardSelected = true,
                 UseSavedCC = ccInfo.UseCreditCardOnFile.Value
             };
-            var res = AppProvider.APIPayOrder(a);
+            var res = AppProvider.APIPayOrder(ccParams);
             // Only a Status of exactly true counts as paid.
             if (res.Status == true)
                 return true;
@@ -296,9 +296,9 @@ namespace App.BAL
         /// <summary>
         /// Returns null, not an empty list, when the provider returns nothing.
         /// </summary>
-        public static List<Address> GetCustomerAddresses(string p1, int p2)
+        public static List<Address> GetCustomerAddresses(string masterCustomerId, int subCustomerId)
         {
-            var res = AppProvider.GetCustomerAddresses(p1, p2);
+            var res = AppProvider.GetCustomerAddresses(masterCustomerId, subCustomerId);
             if (res != null)
                 return res.AddressList;
             else
@@ -375,15 +375,15 @@ namespace App.BAL
         /// </summary>
         private static List<SELECTOPTION> BuildCountries(string country)
         {
-            List<SELECTOPTION> countryList = new List<SELECTOPTION>();
+            List<SELECTOPTION> countryOptions = new List<SELECTOPTION>();
             var CountryList = new BusinessLayer().GetCountries();
             if (CountryList != null && CountryList.Count > 0)
             {
                 for (int i = 0; i < CountryList.Count; i++)
                 {
-                    countryList.Add(new SELECTOPTION { TEXT = CountryList[i].CountryDescription, VALUE = CountryList[i].CountryCode, SELECTED = (string.Compare(CountryList[i].CountryCode, country, true) == 0 ? "selected" : "") });
+                    countryOptions.Add(new SELECTOPTION { TEXT = CountryList[i].CountryDescription, VALUE = CountryList[i].CountryCode, SELECTED = (string.Compare(CountryList[i].CountryCode, country, true) == 0 ? "selected" : "") });
                 }
-                return countryList;
+                return countryOptions;
             }
             else
                 return null;
