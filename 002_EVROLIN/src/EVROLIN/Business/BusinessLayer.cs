@@ -1103,18 +1103,18 @@ namespace EVROLIN.Business
             List<OrderEntryParameters> items = new List<OrderEntryParameters>();
             if (users != null && users.Count > user_ctr && users[user_ctr] != null)
             {
-                int prod_ctr = 0;
+                int firstAttendeeIndex = 0;
                 if (byStaff)
                 {
-                    prod_ctr = 1;
+                    firstAttendeeIndex = 1;
                 }
                 List<OrderEntryParameters> items1 = new List<OrderEntryParameters>();
               
                 // Products are read only if the first attendee has at least one. If that attendee
                 // has none, items1 stays empty and the order call still runs.
-                if (users.Count > prod_ctr && users[prod_ctr].Products != null && users[prod_ctr].Products.Count > 0)
+                if (users.Count > firstAttendeeIndex && users[firstAttendeeIndex].Products != null && users[firstAttendeeIndex].Products.Count > 0)
                 {
-                    for (int user_ctr1 = prod_ctr; user_ctr1 < users.Count; user_ctr1++)
+                    for (int user_ctr1 = firstAttendeeIndex; user_ctr1 < users.Count; user_ctr1++)
                     {
                         OrderEntryParameters item = new OrderEntryParameters();
                         // The emergency contact is sent only when the user opted to save it
@@ -1145,7 +1145,7 @@ namespace EVROLIN.Business
                                     }
                                 }
 
-                                List<OrderEntryParametersForBadges> items2 = new List<OrderEntryParametersForBadges>();
+                                List<OrderEntryParametersForBadges> productBadges = new List<OrderEntryParametersForBadges>();
                                 if (users[user_ctr1].Products[Prod_Ctr].Badges != null && users[user_ctr1].Products[Prod_Ctr].Badges.Count > 0)
                                 {
                                     foreach (BadgeInfo badge in users[user_ctr1].Products[Prod_Ctr].Badges)
@@ -1164,10 +1164,10 @@ namespace EVROLIN.Business
                                             p.Company = badge.Company;
                                             p.City = badge.City;
                                             p.State = badge.State;
-                                            items2.Add(p);
+                                            productBadges.Add(p);
                                         }
                                             }
-                                        item.Badges = items2;
+                                        item.Badges = productBadges;
                                 }
                                 
                                 // One order entry is made per product per attendee, each carrying
@@ -1183,7 +1183,7 @@ namespace EVROLIN.Business
                                     Price = users[user_ctr1].Products[Prod_Ctr].Price,
                                     OrderMethodCode = "WEB",
                                     SubProducts = subproducts,
-                                    Badges = items2,
+                                    Badges = productBadges,
                                     EmergencyContact = item.EmergencyContact
                                 });
                             }
@@ -1402,16 +1402,16 @@ namespace EVROLIN.Business
             // calling the order system.
             if (users != null && users.Count > user_ctr && users[user_ctr] != null)
             {
-                int prod_ctr = 0;
+                int firstAttendeeIndex = 0;
                 if (byStaff)
                 {
-                    prod_ctr = 1;
+                    firstAttendeeIndex = 1;
                 }
                 List<OrderEntryParameters> items1 = new List<OrderEntryParameters>();
 
-                if (users.Count > prod_ctr && users[prod_ctr].Products != null && users[prod_ctr].Products.Count > 0)
+                if (users.Count > firstAttendeeIndex && users[firstAttendeeIndex].Products != null && users[firstAttendeeIndex].Products.Count > 0)
                 {
-                    for (int user_ctr1 = prod_ctr; user_ctr1 < users.Count; user_ctr1++)
+                    for (int user_ctr1 = firstAttendeeIndex; user_ctr1 < users.Count; user_ctr1++)
                     {
                         OrderEntryParameters item = new OrderEntryParameters();
                         if (users[user_ctr1].EmergencyContactInfos != null && users[user_ctr1].EmergencyContactInfos.Count > 0 && users[user_ctr1].IsECToSave)
@@ -1463,7 +1463,7 @@ namespace EVROLIN.Business
                                     }
                                 }
 
-                                List<OrderEntryParametersForBadges> items2 = new List<OrderEntryParametersForBadges>();
+                                List<OrderEntryParametersForBadges> productBadges = new List<OrderEntryParametersForBadges>();
                                 if (users[user_ctr1].Products[Prod_Ctr].Badges != null && users[user_ctr1].Products[Prod_Ctr].Badges.Count > 0)
                                 {
                                     foreach (BadgeInfo badge in users[user_ctr1].Products[Prod_Ctr].Badges)
@@ -1479,10 +1479,10 @@ namespace EVROLIN.Business
                                             p.Company = badge.Company;
                                             p.City = badge.City;
                                             p.State = badge.State;
-                                            items2.Add(p);
+                                            productBadges.Add(p);
                                         }
                                     }
-                                    item.Badges = items2;
+                                    item.Badges = productBadges;
                                 }
 
                                 items1.Add(new OrderEntryParameters()
@@ -1496,7 +1496,7 @@ namespace EVROLIN.Business
                                     Price = users[user_ctr1].Products[Prod_Ctr].Price,
                                     OrderMethodCode = "WEB",
                                     SubProducts = subproducts,
-                                    Badges = items2,
+                                    Badges = productBadges,
                                     EmergencyContact = item.EmergencyContact
                                 });
                             }
