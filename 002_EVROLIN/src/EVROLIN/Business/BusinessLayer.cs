@@ -1885,17 +1885,17 @@ namespace EVROLIN.Business
 
         private static List<SELECTOPTION> BuildPhoneCountries(string country)
         {
-            List<SELECTOPTION> str = new List<SELECTOPTION>();
-            List<Country> country1 = AppProvider.GetCountries();
-            if (country1 != null && country1.Count > 0)
+            List<SELECTOPTION> options = new List<SELECTOPTION>();
+            List<Country> countries = AppProvider.GetCountries();
+            if (countries != null && countries.Count > 0)
             {
-                for (int ctr = 0; ctr < country1.Count; ctr++)
+                for (int ctr = 0; ctr < countries.Count; ctr++)
                 {
                     // PROPERTY carries the country's phone prefix, so the page can fill the phone
                     // country code from the selection.
-                    str.Add(new SELECTOPTION() { TEXT = country1[ctr].CountryDescription, VALUE = country1[ctr].CountryCode, PROPERTY = country1[ctr].PhoneCountryCode, SELECTED = string.Compare(country1[ctr].CountryCode, country, true) == 0 ? "selected" : "" });
+                    options.Add(new SELECTOPTION() { TEXT = countries[ctr].CountryDescription, VALUE = countries[ctr].CountryCode, PROPERTY = countries[ctr].PhoneCountryCode, SELECTED = string.Compare(countries[ctr].CountryCode, country, true) == 0 ? "selected" : "" });
                 }
-                return str;
+                return options;
             }
             else
                 return null;
@@ -1903,17 +1903,17 @@ namespace EVROLIN.Business
 
         private static List<SELECTOPTION> BuildCountries(string country)
         {
-            List<SELECTOPTION> str = new List<SELECTOPTION>();
-            List<Country> country1 = AppProvider.GetCountries();
-            if (country1 != null && country1.Count > 0)
+            List<SELECTOPTION> options = new List<SELECTOPTION>();
+            List<Country> countries = AppProvider.GetCountries();
+            if (countries != null && countries.Count > 0)
             {
-                for (int ctr = 0; ctr < country1.Count; ctr++)
+                for (int ctr = 0; ctr < countries.Count; ctr++)
                 {
                     // The country whose code matches the argument, ignoring case, is marked
                     // "selected".
-                    str.Add(new SELECTOPTION() { TEXT = country1[ctr].CountryDescription, VALUE = country1[ctr].CountryCode, SELECTED = string.Compare(country1[ctr].CountryCode, country, true)==0 ? "selected" : "" });
+                    options.Add(new SELECTOPTION() { TEXT = countries[ctr].CountryDescription, VALUE = countries[ctr].CountryCode, SELECTED = string.Compare(countries[ctr].CountryCode, country, true)==0 ? "selected" : "" });
                 }
-                return str;
+                return options;
             }
             else
                 return null;
@@ -2267,15 +2267,15 @@ namespace EVROLIN.Business
             CustomerOutputParameters customer = AppProvider.APIGetUserInfoById(masterid, 0);
             if (customer != null)
             {
-                bool isemployeerelationexist = false;
+                bool ismember = false;
                 // A member check that returns false falls back to the customer's own
                 // employee-relation flag.
-                isemployeerelationexist = AppProvider.CheckIfCustomerIsMember(masterid, 0);
-                if (!isemployeerelationexist)
-                    isemployeerelationexist = customer.IsEmployeeRelationExist;
+                ismember = AppProvider.CheckIfCustomerIsMember(masterid, 0);
+                if (!ismember)
+                    ismember = customer.IsEmployeeRelationExist;
                 // The session stores the enum as an int, so readers must cast it back to
                 // Enums.CustomerType.
-                HttpContext.Current.Session["CustomerIsMember"] = isemployeerelationexist ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember;
+                HttpContext.Current.Session["CustomerIsMember"] = ismember ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember;
                 HttpContext.Current.Session["CustomerName"] = customer.LabelName;
                 // These two calls are made for their effect in the data layer, and their return
                 // values are discarded.
@@ -2292,7 +2292,7 @@ namespace EVROLIN.Business
                     MasterCustomerId = masterid,
                     Phone = customer.PrimaryPhone,
                     SubCustomerId = customer.SubCustomerId,
-                    IsMember = isemployeerelationexist,
+                    IsMember = ismember,
                     DOB = customer.BirthDate.ToShortDateString(),
                     Gender = customer.Gender,
                     JobTitle = customer.Title,
