@@ -25,7 +25,7 @@ namespace EVROLIN.Business
         /// </summary>
         public String GetiEventString()
         {
-            String _iEvent = null;
+            String foldedLine = null;
             StringBuilder str = new StringBuilder();
             str.Append("BEGIN:VEVENT");
             str.Append(Environment.NewLine);
@@ -37,13 +37,13 @@ namespace EVROLIN.Business
             str.Append(Environment.NewLine);
             str.Append(string.Format("DTEND:{0}", ConvertToUTCString(EndDateTime)));
             str.Append(Environment.NewLine);
-            _iEvent = FoldText("SUMMARY:" + ShortName);
-            str.Append(_iEvent);
+            foldedLine = FoldText("SUMMARY:" + ShortName);
+            str.Append(foldedLine);
             str.Append(Environment.NewLine);
             if (Location.Trim().Length > 0)
             {
-                _iEvent = FoldText("LOCATION:" + Location);
-                str.Append(_iEvent);
+                foldedLine = FoldText("LOCATION:" + Location);
+                str.Append(foldedLine);
                 str.Append(Environment.NewLine);
             }
             else
@@ -53,11 +53,11 @@ namespace EVROLIN.Business
             }
             // DESCRIPTION repeats ShortName as plain text, while X-ALT-DESC carries ShortDescr as
             // HTML.
-            _iEvent = FoldText("DESCRIPTION:" + ShortName);
-            str.Append(_iEvent);
+            foldedLine = FoldText("DESCRIPTION:" + ShortName);
+            str.Append(foldedLine);
             str.Append(Environment.NewLine);
-            _iEvent = FoldText("X-ALT-DESC;FMTTYPE=text/html:" + ShortDescr);
-            str.Append(_iEvent);
+            foldedLine = FoldText("X-ALT-DESC;FMTTYPE=text/html:" + ShortDescr);
+            str.Append(foldedLine);
             str.Append(Environment.NewLine);
             str.Append("BEGIN:VALARM");
             str.Append(Environment.NewLine);

@@ -29,9 +29,9 @@ namespace EVROLIN.Business
                     }
                     // An unknown id throws TimeZoneNotFoundException out of this method.
                     TimeZoneInfo tzfrom = TimeZoneInfo.FindSystemTimeZoneById(SourceTimeZoneId);
-                    TimeZoneInfo ltzto = TimeZoneInfo.FindSystemTimeZoneById("UTC");
+                    TimeZoneInfo tzto = TimeZoneInfo.FindSystemTimeZoneById("UTC");
 
-                    utctime = TimeZoneInfo.ConvertTime(date, tzfrom, ltzto);
+                    utctime = TimeZoneInfo.ConvertTime(date, tzfrom, tzto);
                 }
             }
             catch(Exception ex)
