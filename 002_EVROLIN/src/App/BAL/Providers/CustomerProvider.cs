@@ -50,7 +50,7 @@ namespace App.BAL.Providers
 
                 // The session stores 1 for a member and 2 for a non-member, and needs a current
                 // HTTP context.
-                System.Web.HttpContext.Current.Session["CustomerIsMember"] = (IsMember == true ? 1 : 2);
+                System.Web.HttpContext.Current.Session["CustomerIsMember"] = (IsMember == true ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember);
                 System.Web.HttpContext.Current.Session["CustomerName"] = res.LabelName;
 
                 // These two calls are made with sub-customer 0 and their results are discarded.
