@@ -28,8 +28,7 @@ namespace App.BAL
         /// </summary>
         public object GetCreditCardTypes()
         {
-            var codes = AppProvider.APIGetAppCodes("FAR", "RECEIPT_TYPE");
-            return codes;
+            return AppProvider.APIGetAppCodes("FAR", "RECEIPT_TYPE");
         }
 
         /// <summary>
@@ -136,14 +135,12 @@ namespace App.BAL
             string shipviacode = "",
             string currencycode = "USD")
         {
-            var result = new AppProvider().AddItemToCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, workflowId, qty, shipviacode, currencycode);
-            return result;
+            return new AppProvider().AddItemToCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, workflowId, qty, shipviacode, currencycode);
         }
 
         public ShoppingCartOperationResult UpdateCartItem(long cartId, string shipviacode, int qty = 1)
         {
-            var result = new AppProvider().UpdateShoppingCartItem(cartId, qty, shipviacode);
-            return result;
+            return new AppProvider().UpdateShoppingCartItem(cartId, qty, shipviacode);
         }
 
         /// <summary>
@@ -175,7 +172,7 @@ namespace App.BAL
         {
             // Preview mode is always passed as true here, whatever the caller sends in
             // PreviewMode.
-            var retval = AppProvider.CreateOrderFromShoppingCart(masterCustomerID,
+            return AppProvider.CreateOrderFromShoppingCart(masterCustomerID,
                            subCustomerID,
                            anonymousUserID,
                            workflowName,
@@ -185,7 +182,6 @@ namespace App.BAL
                            true,
                            shipPostalCode,
                            shipCountry);
-            return retval;
         }
         #endregion
 
@@ -270,8 +266,7 @@ namespace App.BAL
 
         public bool ChangeDefaultAddress(Address a)
         {
-            var result = AppProvider.ChangeDefaultAddress(a.MasterCustomerId, Convert.ToInt32(a.SubCustomerId), a.CustomerAddressId.ToString(), Convert.ToBoolean(a.ShipToFlag));
-            return result;
+            return AppProvider.ChangeDefaultAddress(a.MasterCustomerId, Convert.ToInt32(a.SubCustomerId), a.CustomerAddressId.ToString(), Convert.ToBoolean(a.ShipToFlag));
         }
         #endregion
 
@@ -289,8 +284,7 @@ namespace App.BAL
 
         public static bool SaveCustomerDemographics(Customer customer)
         {
-            var res = AppProvider.SaveCustomerDemographics(customer);
-            return res;
+            return AppProvider.SaveCustomerDemographics(customer);
         }
 
         /// <summary>

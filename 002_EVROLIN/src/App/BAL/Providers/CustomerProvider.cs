@@ -15,8 +15,7 @@ namespace App.BAL.Providers
         public string GetSSORedirectURL(string SSOUrl, string SSORedirectUrl, string VendorPassword, string VendorBlock, string VendorIdentifier, string VendorUserName)
         {
             // Only the redirect URL is used; the other arguments are ignored.
-            var tokenStr = SSOProvider.ConstructSSOURL(SSORedirectUrl);
-            return tokenStr;
+            return SSOProvider.ConstructSSOURL(SSORedirectUrl);
         }
 
 

@@ -50,8 +50,7 @@ namespace App.BAL.Providers
 
         public List<ECDFileInfo> GetOrderedECDFileLinks(string masterCustomerId)
         {
-            var res = AppProvider.GetOrderedECDFileLinks(masterCustomerId);
-            return res;
+            return AppProvider.GetOrderedECDFileLinks(masterCustomerId);
         }
 
         public byte[] DownLoadFile(string filename, string prodid, string fileid, string ordernumber, string orderlinenumber)
@@ -69,8 +68,7 @@ namespace App.BAL.Providers
         /// </summary>
         public object ApplyCouponforOrder(string coupon)
         {
-            var res = AppProvider.APIApplyPromoCode(coupon);
-            return res;
+            return AppProvider.APIApplyPromoCode(coupon);
         }
 
     }
