@@ -307,8 +307,7 @@ namespace EVROLIN.Business
         /// </summary>
         public static string VerifyIfAlreadyRegistered(long PID, string mcid, int? scid)
         {
-            string result = AppProvider.APIIsUserAlreadyRegisteredForMeeting(PID, mcid, scid.Value);
-            return result;
+            return AppProvider.APIIsUserAlreadyRegisteredForMeeting(PID, mcid, scid.Value);
         }
 
         public static bool isValidProduct(long ProductId)
@@ -2131,8 +2130,7 @@ namespace EVROLIN.Business
         /// </summary>
         public static long AddProductToWebCart( long ProductId, long parentProductId, string MasterCustomerId, string shipMasterId, string orderno=null, int orderlineno=0)
         {
-            long output = AppProvider.AddToWebShoppingCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, orderlineno, null);
-                return output;
+            return AppProvider.AddToWebShoppingCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, orderlineno, null);
         }
 
         public static List<OrderEntryParameters> GetShoppingCart(string MasterCustomerId, int SubCustomerId, string WorkflowId, string OrderNumber = null)
@@ -2183,8 +2181,7 @@ namespace EVROLIN.Business
 
         public static MessageResult SaveCustomerDemographics(App.BO.Customer customer)
         {
-            MessageResult result = AppProvider.SaveCustomerDemographics(customer);
-            return result;
+            return AppProvider.SaveCustomerDemographics(customer);
         }
 
 
@@ -2313,10 +2310,9 @@ namespace EVROLIN.Business
            string city, string state, string country, string postal_code, bool isShipping, bool isBilling
             , bool includeweb, string Companyname, bool Primary, string LabelName)
         {
-            MessageResult result = AppProvider.AddUpdateAddress(AddressId, MasterCustomerId, SubCustomerId, firstname, lastname,
+            return AppProvider.AddUpdateAddress(AddressId, MasterCustomerId, SubCustomerId, firstname, lastname,
                 addressType, address_1, address_2, address_3, address_4, city, state,
                 country, postal_code, isShipping, isBilling, includeweb, Companyname, Primary, LabelName );
-            return result;
         }
 
 
@@ -2330,32 +2326,28 @@ namespace EVROLIN.Business
         /// <summary> ChangeDefaultAddress </summary>
         public static bool ChangeDefaultAddress(string MasterCustomerId, int SubCustomerId, string CustomerAddressId, bool ShipToFlag)
         {
-            bool result = AppProvider.ChangeDefaultAddress(MasterCustomerId, SubCustomerId, CustomerAddressId, ShipToFlag);
-            return result;
+            return AppProvider.ChangeDefaultAddress(MasterCustomerId, SubCustomerId, CustomerAddressId, ShipToFlag);
 
         }
 
         /// <summary> AddEmergingContact </summary>
         public static bool AddEmergingContacts(long ecid, string MasterCustomerId, int SubCustomerId, string EmergencyContactName, string EmergencyContactRelationship, string PhoneTypeCodeString, string PhoneNumber, int Priority, string Comments)
         {
-            bool result = AppProvider.AddEmergingContact(ecid, MasterCustomerId, SubCustomerId, EmergencyContactName, EmergencyContactRelationship,
+            return AppProvider.AddEmergingContact(ecid, MasterCustomerId, SubCustomerId, EmergencyContactName, EmergencyContactRelationship,
                 PhoneTypeCodeString, PhoneNumber, Priority, Comments);
-            return result;
         }
 
         /// <summary> GetMyMemberships </summary>
         public static List<MembershipDetails> GetMyMemberships(string MasterCustomerId, int SubCustomerId)
         {
-            List<MembershipDetails> result = AppProvider.GetMyMembership(MasterCustomerId, SubCustomerId);
-            return result;
+            return AppProvider.GetMyMembership(MasterCustomerId, SubCustomerId);
         }
 
         /// <summary> GetPurchaseHistory </summary>
         public static List<App.BO.OrderSummary> GetPurchaseHistory(string MasterCustomerId, int SubCustomerId)
         {
             // The provider takes no sub-customer id; its page arguments keep their defaults.
-            List<App.BO.OrderSummary> list = AppProvider.GetOrderHistroy(MasterCustomerId);
-            return list;
+            return AppProvider.GetOrderHistroy(MasterCustomerId);
         }
 
         /// <summary> GetProductSybSystems </summary>
@@ -2377,8 +2369,7 @@ namespace EVROLIN.Business
         /// <summary> GetOrderSummary </summary>
         public static App.BO.OrderSummary GetOrderSummary(string orderno, DateTime? orderdate, string MasterCustomerID)
         {
-            App.BO.OrderSummary list = AppProvider.GetOrderSummary(orderno, orderdate, MasterCustomerID);
-            return list;
+            return AppProvider.GetOrderSummary(orderno, orderdate, MasterCustomerID);
         }
 
         /// <summary> GetShoppingCartItems </summary>
@@ -2601,15 +2592,13 @@ namespace EVROLIN.Business
         /// <summary> Get Customer Addresses </summary>
         public static List<App.BO.Address> GetCustomerAddresses(string MasterCustomerId, int SubCustomerId)
         {
-            List<App.BO.Address> addreses = Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId).AddressList;
-            return addreses;
+            return Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId).AddressList;
         }
 
         public static Data.EntireOrderSummaryParameters CreateOrderFromShoppingCart (string masterCustomerID, int? subCustomerID, string anonymousUserID, string workflowName, string workflowID, string segmentQualifier1, string segmentQualifier2, bool PreviewMode, string shipPostalCode, string shipCountry)
         {
             // The preview flag passed on is always true, whatever PreviewMode says.
-            Data.EntireOrderSummaryParameters order = AppProvider.CreateOrderFromShoppingCart(masterCustomerID, subCustomerID, anonymousUserID, workflowName, workflowID, segmentQualifier1, segmentQualifier2, true, shipPostalCode, shipCountry);
-            return order;
+            return AppProvider.CreateOrderFromShoppingCart(masterCustomerID, subCustomerID, anonymousUserID, workflowName, workflowID, segmentQualifier1, segmentQualifier2, true, shipPostalCode, shipCountry);
         }
 
 
