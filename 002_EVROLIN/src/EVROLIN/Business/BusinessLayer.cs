@@ -2612,7 +2612,7 @@ namespace EVROLIN.Business
             List<WebShoppingCartItem> selecteditem = cartitems.Where(x => x.WebShoppingCartItemId==WebShoppingCartItemId || x.RelatedWebShoppingCartItemId==WebShoppingCartItemId).ToList();
             if (selecteditem != null && selecteditem.Count>0)
             {
-                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId).Cast<long>());
+                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId));
                 return AppProvider.RemoveWebCartItems(MasterCustomerId, SubCustomerId, Ids);
             }
             return false;
@@ -2625,7 +2625,7 @@ namespace EVROLIN.Business
             List<WebShoppingCartItem> selecteditem = cartitems.Where(x => (x.Subsystem == subSystem || (subSystem=="MBR" && x.WorkflowId=="JOURNAL"))).ToList();
             if (selecteditem != null && selecteditem.Count > 0)
             {
-                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId).Cast<long>());
+                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId));
                 return AppProvider.RemoveProductWebCartItems(MasterCustomerId, SubCustomerId, Ids);
             }
             else
