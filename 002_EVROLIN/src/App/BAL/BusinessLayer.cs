@@ -15,11 +15,11 @@ namespace App.BAL
         /// <summary>
         /// Start the process when application start
         /// </summary>
-        public static void Connection_Start(string Connection_Start)
+        public static void Connection_Start(string connectionString)
         {
             // Must run once at application start, before any other member here reaches the
             // provider.
-            Shopping.Data.AppProvider.Connection_Start(Connection_Start);
+            Shopping.Data.AppProvider.Connection_Start(connectionString);
         }
 
         /// <summary>
@@ -28,8 +28,7 @@ namespace App.BAL
         /// </summary>
         public object GetCreditCardTypes()
         {
-            var codes = AppProvider.APIGetAppCodes("FAR", "RECEIPT_TYPE");
-            return codes;
+            return AppProvider.APIGetAppCodes("FAR", "RECEIPT_TYPE");
         }
 
         /// <summary>
@@ -136,14 +135,12 @@ namespace App.BAL
             string shipviacode = "",
             string currencycode = "USD")
         {
-            var result = new AppProvider().AddItemToCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, workflowId, qty, shipviacode, currencycode);
-            return result;
+            return new AppProvider().AddItemToCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, workflowId, qty, shipviacode, currencycode);
         }
 
         public ShoppingCartOperationResult UpdateCartItem(long cartId, string shipviacode, int qty = 1)
         {
-            var result = new AppProvider().UpdateShoppingCartItem(cartId, qty, shipviacode);
-            return result;
+            return new AppProvider().UpdateShoppingCartItem(cartId, qty, shipviacode);
         }
 
         /// <summary>
@@ -175,7 +172,7 @@ namespace App.BAL
         {
             // Preview mode is always passed as true here, whatever the caller sends in
             // PreviewMode.
-            var retval = AppProvider.CreateOrderFromShoppingCart(masterCustomerID,
+            return AppProvider.CreateOrderFromShoppingCart(masterCustomerID,
                            subCustomerID,
                            anonymousUserID,
                            workflowName,
@@ -185,7 +182,6 @@ namespace App.BAL
                            true,
                            shipPostalCode,
                            shipCountry);
-            return retval;
         }
         #endregion
 
@@ -197,7 +193,7 @@ namespace App.BAL
         /// </summary>
         public bool APIPayOrder(PaymentInput ccInfo)
         {
-            var a = new CreditCardParameters
+            var ccParams = new CreditCardParameters
             {
                 Cvv2 = ccInfo.Cvv2,
                 Name = ccInfo.NameOnCard,
@@ -213,7 +209,7 @@ namespace App.BAL
                 IsCardSelected = true,
                 UseSavedCC = ccInfo.UseCreditCardOnFile.Value
             };
-            var res = AppProvider.APIPayOrder(a);
+            var res = AppProvider.APIPayOrder(ccParams);
             // Only a Status of exactly true counts as paid.
             if (res.Status == true)
                 return true;
@@ -270,8 +266,7 @@ namespace App.BAL
 
         public bool ChangeDefaultAddress(Address a)
         {
-            var result = AppProvider.ChangeDefaultAddress(a.MasterCustomerId, Convert.ToInt32(a.SubCustomerId), a.CustomerAddressId.ToString(), Convert.ToBoolean(a.ShipToFlag));
-            return result;
+            return AppProvider.ChangeDefaultAddress(a.MasterCustomerId, Convert.ToInt32(a.SubCustomerId), a.CustomerAddressId.ToString(), Convert.ToBoolean(a.ShipToFlag));
         }
         #endregion
 
@@ -289,16 +284,15 @@ namespace App.BAL
 
         public static bool SaveCustomerDemographics(Customer customer)
         {
-            var res = AppProvider.SaveCustomerDemographics(customer);
-            return res;
+            return AppProvider.SaveCustomerDemographics(customer);
         }
 
         /// <summary>
         /// Returns null, not an empty list, when the provider returns nothing.
         /// </summary>
-        public static List<Address> GetCustomerAddresses(string p1, int p2)
+        public static List<Address> GetCustomerAddresses(string masterCustomerId, int subCustomerId)
         {
-            var res = AppProvider.GetCustomerAddresses(p1, p2);
+            var res = AppProvider.GetCustomerAddresses(masterCustomerId, subCustomerId);
             if (res != null)
                 return res.AddressList;
             else
@@ -375,15 +369,15 @@ namespace App.BAL
         /// </summary>
         private static List<SELECTOPTION> BuildCountries(string country)
         {
-            List<SELECTOPTION> countryList = new List<SELECTOPTION>();
+            List<SELECTOPTION> countryOptions = new List<SELECTOPTION>();
             var CountryList = new BusinessLayer().GetCountries();
             if (CountryList != null && CountryList.Count > 0)
             {
                 for (int i = 0; i < CountryList.Count; i++)
                 {
-                    countryList.Add(new SELECTOPTION { TEXT = CountryList[i].CountryDescription, VALUE = CountryList[i].CountryCode, SELECTED = (string.Compare(CountryList[i].CountryCode, country, true) == 0 ? "selected" : "") });
+                    countryOptions.Add(new SELECTOPTION { TEXT = CountryList[i].CountryDescription, VALUE = CountryList[i].CountryCode, SELECTED = (string.Compare(CountryList[i].CountryCode, country, true) == 0 ? "selected" : "") });
                 }
-                return countryList;
+                return countryOptions;
             }
             else
                 return null;

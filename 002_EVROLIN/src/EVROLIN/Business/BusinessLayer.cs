@@ -307,8 +307,7 @@ namespace EVROLIN.Business
         /// </summary>
         public static string VerifyIfAlreadyRegistered(long PID, string mcid, int? scid)
         {
-            string result = AppProvider.APIIsUserAlreadyRegisteredForMeeting(PID, mcid, scid.Value);
-            return result;
+            return AppProvider.APIIsUserAlreadyRegisteredForMeeting(PID, mcid, scid.Value);
         }
 
         public static bool isValidProduct(long ProductId)
@@ -1103,18 +1102,18 @@ namespace EVROLIN.Business
             List<OrderEntryParameters> items = new List<OrderEntryParameters>();
             if (users != null && users.Count > user_ctr && users[user_ctr] != null)
             {
-                int prod_ctr = 0;
+                int firstAttendeeIndex = 0;
                 if (byStaff)
                 {
-                    prod_ctr = 1;
+                    firstAttendeeIndex = 1;
                 }
                 List<OrderEntryParameters> items1 = new List<OrderEntryParameters>();
               
                 // Products are read only if the first attendee has at least one. If that attendee
                 // has none, items1 stays empty and the order call still runs.
-                if (users.Count > prod_ctr && users[prod_ctr].Products != null && users[prod_ctr].Products.Count > 0)
+                if (users.Count > firstAttendeeIndex && users[firstAttendeeIndex].Products != null && users[firstAttendeeIndex].Products.Count > 0)
                 {
-                    for (int user_ctr1 = prod_ctr; user_ctr1 < users.Count; user_ctr1++)
+                    for (int user_ctr1 = firstAttendeeIndex; user_ctr1 < users.Count; user_ctr1++)
                     {
                         OrderEntryParameters item = new OrderEntryParameters();
                         // The emergency contact is sent only when the user opted to save it
@@ -1145,7 +1144,7 @@ namespace EVROLIN.Business
                                     }
                                 }
 
-                                List<OrderEntryParametersForBadges> items2 = new List<OrderEntryParametersForBadges>();
+                                List<OrderEntryParametersForBadges> productBadges = new List<OrderEntryParametersForBadges>();
                                 if (users[user_ctr1].Products[Prod_Ctr].Badges != null && users[user_ctr1].Products[Prod_Ctr].Badges.Count > 0)
                                 {
                                     foreach (BadgeInfo badge in users[user_ctr1].Products[Prod_Ctr].Badges)
@@ -1164,10 +1163,10 @@ namespace EVROLIN.Business
                                             p.Company = badge.Company;
                                             p.City = badge.City;
                                             p.State = badge.State;
-                                            items2.Add(p);
+                                            productBadges.Add(p);
                                         }
                                             }
-                                        item.Badges = items2;
+                                        item.Badges = productBadges;
                                 }
                                 
                                 // One order entry is made per product per attendee, each carrying
@@ -1183,7 +1182,7 @@ namespace EVROLIN.Business
                                     Price = users[user_ctr1].Products[Prod_Ctr].Price,
                                     OrderMethodCode = "WEB",
                                     SubProducts = subproducts,
-                                    Badges = items2,
+                                    Badges = productBadges,
                                     EmergencyContact = item.EmergencyContact
                                 });
                             }
@@ -1402,16 +1401,16 @@ namespace EVROLIN.Business
             // calling the order system.
             if (users != null && users.Count > user_ctr && users[user_ctr] != null)
             {
-                int prod_ctr = 0;
+                int firstAttendeeIndex = 0;
                 if (byStaff)
                 {
-                    prod_ctr = 1;
+                    firstAttendeeIndex = 1;
                 }
                 List<OrderEntryParameters> items1 = new List<OrderEntryParameters>();
 
-                if (users.Count > prod_ctr && users[prod_ctr].Products != null && users[prod_ctr].Products.Count > 0)
+                if (users.Count > firstAttendeeIndex && users[firstAttendeeIndex].Products != null && users[firstAttendeeIndex].Products.Count > 0)
                 {
-                    for (int user_ctr1 = prod_ctr; user_ctr1 < users.Count; user_ctr1++)
+                    for (int user_ctr1 = firstAttendeeIndex; user_ctr1 < users.Count; user_ctr1++)
                     {
                         OrderEntryParameters item = new OrderEntryParameters();
                         if (users[user_ctr1].EmergencyContactInfos != null && users[user_ctr1].EmergencyContactInfos.Count > 0 && users[user_ctr1].IsECToSave)
@@ -1463,7 +1462,7 @@ namespace EVROLIN.Business
                                     }
                                 }
 
-                                List<OrderEntryParametersForBadges> items2 = new List<OrderEntryParametersForBadges>();
+                                List<OrderEntryParametersForBadges> productBadges = new List<OrderEntryParametersForBadges>();
                                 if (users[user_ctr1].Products[Prod_Ctr].Badges != null && users[user_ctr1].Products[Prod_Ctr].Badges.Count > 0)
                                 {
                                     foreach (BadgeInfo badge in users[user_ctr1].Products[Prod_Ctr].Badges)
@@ -1479,10 +1478,10 @@ namespace EVROLIN.Business
                                             p.Company = badge.Company;
                                             p.City = badge.City;
                                             p.State = badge.State;
-                                            items2.Add(p);
+                                            productBadges.Add(p);
                                         }
                                     }
-                                    item.Badges = items2;
+                                    item.Badges = productBadges;
                                 }
 
                                 items1.Add(new OrderEntryParameters()
@@ -1496,7 +1495,7 @@ namespace EVROLIN.Business
                                     Price = users[user_ctr1].Products[Prod_Ctr].Price,
                                     OrderMethodCode = "WEB",
                                     SubProducts = subproducts,
-                                    Badges = items2,
+                                    Badges = productBadges,
                                     EmergencyContact = item.EmergencyContact
                                 });
                             }
@@ -1885,17 +1884,17 @@ namespace EVROLIN.Business
 
         private static List<SELECTOPTION> BuildPhoneCountries(string country)
         {
-            List<SELECTOPTION> str = new List<SELECTOPTION>();
-            List<Country> country1 = AppProvider.GetCountries();
-            if (country1 != null && country1.Count > 0)
+            List<SELECTOPTION> options = new List<SELECTOPTION>();
+            List<Country> countries = AppProvider.GetCountries();
+            if (countries != null && countries.Count > 0)
             {
-                for (int ctr = 0; ctr < country1.Count; ctr++)
+                for (int ctr = 0; ctr < countries.Count; ctr++)
                 {
                     // PROPERTY carries the country's phone prefix, so the page can fill the phone
                     // country code from the selection.
-                    str.Add(new SELECTOPTION() { TEXT = country1[ctr].CountryDescription, VALUE = country1[ctr].CountryCode, PROPERTY = country1[ctr].PhoneCountryCode, SELECTED = string.Compare(country1[ctr].CountryCode, country, true) == 0 ? "selected" : "" });
+                    options.Add(new SELECTOPTION() { TEXT = countries[ctr].CountryDescription, VALUE = countries[ctr].CountryCode, PROPERTY = countries[ctr].PhoneCountryCode, SELECTED = string.Compare(countries[ctr].CountryCode, country, true) == 0 ? "selected" : "" });
                 }
-                return str;
+                return options;
             }
             else
                 return null;
@@ -1903,17 +1902,17 @@ namespace EVROLIN.Business
 
         private static List<SELECTOPTION> BuildCountries(string country)
         {
-            List<SELECTOPTION> str = new List<SELECTOPTION>();
-            List<Country> country1 = AppProvider.GetCountries();
-            if (country1 != null && country1.Count > 0)
+            List<SELECTOPTION> options = new List<SELECTOPTION>();
+            List<Country> countries = AppProvider.GetCountries();
+            if (countries != null && countries.Count > 0)
             {
-                for (int ctr = 0; ctr < country1.Count; ctr++)
+                for (int ctr = 0; ctr < countries.Count; ctr++)
                 {
                     // The country whose code matches the argument, ignoring case, is marked
                     // "selected".
-                    str.Add(new SELECTOPTION() { TEXT = country1[ctr].CountryDescription, VALUE = country1[ctr].CountryCode, SELECTED = string.Compare(country1[ctr].CountryCode, country, true)==0 ? "selected" : "" });
+                    options.Add(new SELECTOPTION() { TEXT = countries[ctr].CountryDescription, VALUE = countries[ctr].CountryCode, SELECTED = string.Compare(countries[ctr].CountryCode, country, true)==0 ? "selected" : "" });
                 }
-                return str;
+                return options;
             }
             else
                 return null;
@@ -2131,8 +2130,7 @@ namespace EVROLIN.Business
         /// </summary>
         public static long AddProductToWebCart( long ProductId, long parentProductId, string MasterCustomerId, string shipMasterId, string orderno=null, int orderlineno=0)
         {
-            long output = AppProvider.AddToWebShoppingCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, orderlineno, null);
-                return output;
+            return AppProvider.AddToWebShoppingCart(ProductId, parentProductId, MasterCustomerId, shipMasterId, orderno, orderlineno, null);
         }
 
         public static List<OrderEntryParameters> GetShoppingCart(string MasterCustomerId, int SubCustomerId, string WorkflowId, string OrderNumber = null)
@@ -2183,8 +2181,7 @@ namespace EVROLIN.Business
 
         public static MessageResult SaveCustomerDemographics(App.BO.Customer customer)
         {
-            MessageResult result = AppProvider.SaveCustomerDemographics(customer);
-            return result;
+            return AppProvider.SaveCustomerDemographics(customer);
         }
 
 
@@ -2267,15 +2264,15 @@ namespace EVROLIN.Business
             CustomerOutputParameters customer = AppProvider.APIGetUserInfoById(masterid, 0);
             if (customer != null)
             {
-                bool isemployeerelationexist = false;
+                bool ismember = false;
                 // A member check that returns false falls back to the customer's own
                 // employee-relation flag.
-                isemployeerelationexist = AppProvider.CheckIfCustomerIsMember(masterid, 0);
-                if (!isemployeerelationexist)
-                    isemployeerelationexist = customer.IsEmployeeRelationExist;
+                ismember = AppProvider.CheckIfCustomerIsMember(masterid, 0);
+                if (!ismember)
+                    ismember = customer.IsEmployeeRelationExist;
                 // The session stores the enum as an int, so readers must cast it back to
                 // Enums.CustomerType.
-                HttpContext.Current.Session["CustomerIsMember"] = isemployeerelationexist ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember;
+                HttpContext.Current.Session["CustomerIsMember"] = ismember ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember;
                 HttpContext.Current.Session["CustomerName"] = customer.LabelName;
                 // These two calls are made for their effect in the data layer, and their return
                 // values are discarded.
@@ -2292,7 +2289,7 @@ namespace EVROLIN.Business
                     MasterCustomerId = masterid,
                     Phone = customer.PrimaryPhone,
                     SubCustomerId = customer.SubCustomerId,
-                    IsMember = isemployeerelationexist,
+                    IsMember = ismember,
                     DOB = customer.BirthDate.ToShortDateString(),
                     Gender = customer.Gender,
                     JobTitle = customer.Title,
@@ -2313,10 +2310,9 @@ namespace EVROLIN.Business
            string city, string state, string country, string postal_code, bool isShipping, bool isBilling
             , bool includeweb, string Companyname, bool Primary, string LabelName)
         {
-            MessageResult result = AppProvider.AddUpdateAddress(AddressId, MasterCustomerId, SubCustomerId, firstname, lastname,
+            return AppProvider.AddUpdateAddress(AddressId, MasterCustomerId, SubCustomerId, firstname, lastname,
                 addressType, address_1, address_2, address_3, address_4, city, state,
                 country, postal_code, isShipping, isBilling, includeweb, Companyname, Primary, LabelName );
-            return result;
         }
 
 
@@ -2330,32 +2326,28 @@ namespace EVROLIN.Business
         /// <summary> ChangeDefaultAddress </summary>
         public static bool ChangeDefaultAddress(string MasterCustomerId, int SubCustomerId, string CustomerAddressId, bool ShipToFlag)
         {
-            bool result = AppProvider.ChangeDefaultAddress(MasterCustomerId, SubCustomerId, CustomerAddressId, ShipToFlag);
-            return result;
+            return AppProvider.ChangeDefaultAddress(MasterCustomerId, SubCustomerId, CustomerAddressId, ShipToFlag);
 
         }
 
         /// <summary> AddEmergingContact </summary>
         public static bool AddEmergingContacts(long ecid, string MasterCustomerId, int SubCustomerId, string EmergencyContactName, string EmergencyContactRelationship, string PhoneTypeCodeString, string PhoneNumber, int Priority, string Comments)
         {
-            bool result = AppProvider.AddEmergingContact(ecid, MasterCustomerId, SubCustomerId, EmergencyContactName, EmergencyContactRelationship,
+            return AppProvider.AddEmergingContact(ecid, MasterCustomerId, SubCustomerId, EmergencyContactName, EmergencyContactRelationship,
                 PhoneTypeCodeString, PhoneNumber, Priority, Comments);
-            return result;
         }
 
         /// <summary> GetMyMemberships </summary>
         public static List<MembershipDetails> GetMyMemberships(string MasterCustomerId, int SubCustomerId)
         {
-            List<MembershipDetails> result = AppProvider.GetMyMembership(MasterCustomerId, SubCustomerId);
-            return result;
+            return AppProvider.GetMyMembership(MasterCustomerId, SubCustomerId);
         }
 
         /// <summary> GetPurchaseHistory </summary>
         public static List<App.BO.OrderSummary> GetPurchaseHistory(string MasterCustomerId, int SubCustomerId)
         {
             // The provider takes no sub-customer id; its page arguments keep their defaults.
-            List<App.BO.OrderSummary> list = AppProvider.GetOrderHistroy(MasterCustomerId);
-            return list;
+            return AppProvider.GetOrderHistroy(MasterCustomerId);
         }
 
         /// <summary> GetProductSybSystems </summary>
@@ -2377,8 +2369,7 @@ namespace EVROLIN.Business
         /// <summary> GetOrderSummary </summary>
         public static App.BO.OrderSummary GetOrderSummary(string orderno, DateTime? orderdate, string MasterCustomerID)
         {
-            App.BO.OrderSummary list = AppProvider.GetOrderSummary(orderno, orderdate, MasterCustomerID);
-            return list;
+            return AppProvider.GetOrderSummary(orderno, orderdate, MasterCustomerID);
         }
 
         /// <summary> GetShoppingCartItems </summary>
@@ -2601,15 +2592,13 @@ namespace EVROLIN.Business
         /// <summary> Get Customer Addresses </summary>
         public static List<App.BO.Address> GetCustomerAddresses(string MasterCustomerId, int SubCustomerId)
         {
-            List<App.BO.Address> addreses = Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId).AddressList;
-            return addreses;
+            return Shopping.Data.AppProvider.GetCustomerAddresses(MasterCustomerId, SubCustomerId).AddressList;
         }
 
         public static Data.EntireOrderSummaryParameters CreateOrderFromShoppingCart (string masterCustomerID, int? subCustomerID, string anonymousUserID, string workflowName, string workflowID, string segmentQualifier1, string segmentQualifier2, bool PreviewMode, string shipPostalCode, string shipCountry)
         {
             // The preview flag passed on is always true, whatever PreviewMode says.
-            Data.EntireOrderSummaryParameters order = AppProvider.CreateOrderFromShoppingCart(masterCustomerID, subCustomerID, anonymousUserID, workflowName, workflowID, segmentQualifier1, segmentQualifier2, true, shipPostalCode, shipCountry);
-            return order;
+            return AppProvider.CreateOrderFromShoppingCart(masterCustomerID, subCustomerID, anonymousUserID, workflowName, workflowID, segmentQualifier1, segmentQualifier2, true, shipPostalCode, shipCountry);
         }
 
 
@@ -2623,7 +2612,7 @@ namespace EVROLIN.Business
             List<WebShoppingCartItem> selecteditem = cartitems.Where(x => x.WebShoppingCartItemId==WebShoppingCartItemId || x.RelatedWebShoppingCartItemId==WebShoppingCartItemId).ToList();
             if (selecteditem != null && selecteditem.Count>0)
             {
-                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId).Cast<long>());
+                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId));
                 return AppProvider.RemoveWebCartItems(MasterCustomerId, SubCustomerId, Ids);
             }
             return false;
@@ -2636,7 +2625,7 @@ namespace EVROLIN.Business
             List<WebShoppingCartItem> selecteditem = cartitems.Where(x => (x.Subsystem == subSystem || (subSystem=="MBR" && x.WorkflowId=="JOURNAL"))).ToList();
             if (selecteditem != null && selecteditem.Count > 0)
             {
-                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId).Cast<long>());
+                string Ids = string.Join(", ", selecteditem.Select(x => x.WebShoppingCartItemId));
                 return AppProvider.RemoveProductWebCartItems(MasterCustomerId, SubCustomerId, Ids);
             }
             else
