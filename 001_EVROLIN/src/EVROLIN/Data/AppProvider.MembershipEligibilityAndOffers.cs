@@ -319,7 +319,7 @@ namespace EVROLIN.Data
         }
         #endregion
 
-        #region ValidFrom Validto
+        #region GetQualifyingNumberOfUnits
         private static int GetQualifyingNumberOfUnits (long ProductId, string rateCode)
         {
             IProductRateCodes oProductRateCodes;
