@@ -304,12 +304,12 @@ namespace EVROLIN.Data
 
                             // This is true when a cart item with the same product id has an order
                             // number. The cart was fetched before the cart is cleared below.
-                            bool isInCart = (from cartItem in shopCarts.Cast<IWebShoppingCartItem>() where cartItem.ProductId == mainItems[index].ProductId select cartItem.OrderNumber).FirstOrDefault() != null;
+                            bool hasOrderNumber = (from cartItem in shopCarts.Cast<IWebShoppingCartItem>() where cartItem.ProductId == mainItems[index].ProductId select cartItem.OrderNumber).FirstOrDefault() != null;
                             string productImage = string.Empty;
 
                             products.Add(new CartProduct
                             {
-                                IsOldItem = !isInCart,
+                                IsOldItem = !hasOrderNumber,
                                 AllowHotelReservation = mainItems[index].IsHotelReservationFlag,
                                 BeginDate = mainItems[index].CycleBeginDate,
                                 DeliveryMethodCode = mainItems[index].ShipViaCodeString,
