@@ -15,11 +15,11 @@ namespace App.BAL
         /// <summary>
         /// Start the process when application start
         /// </summary>
-        public static void Connection_Start(string connectionString)
+        public static void Connection_Start(string physicalConfigPath)
         {
             // Must run once at application start, before any other member here reaches the
             // provider.
-            Shopping.Data.AppProvider.Connection_Start(connectionString);
+            Shopping.Data.AppProvider.Connection_Start(physicalConfigPath);
         }
 
         /// <summary>

@@ -2264,15 +2264,15 @@ namespace EVROLIN.Business
             CustomerOutputParameters customer = AppProvider.APIGetUserInfoById(masterid, 0);
             if (customer != null)
             {
-                bool ismember = false;
+                bool isMember = false;
                 // A member check that returns false falls back to the customer's own
                 // employee-relation flag.
-                ismember = AppProvider.CheckIfCustomerIsMember(masterid, 0);
-                if (!ismember)
-                    ismember = customer.IsEmployeeRelationExist;
+                isMember = AppProvider.CheckIfCustomerIsMember(masterid, 0);
+                if (!isMember)
+                    isMember = customer.IsEmployeeRelationExist;
                 // The session stores the enum as an int, so readers must cast it back to
                 // Enums.CustomerType.
-                HttpContext.Current.Session["CustomerIsMember"] = ismember ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember;
+                HttpContext.Current.Session["CustomerIsMember"] = isMember ? (int)Enums.CustomerType.IsMember : (int)Enums.CustomerType.IsNonMember;
                 HttpContext.Current.Session["CustomerName"] = customer.LabelName;
                 // These two calls are made for their effect in the data layer, and their return
                 // values are discarded.
@@ -2289,7 +2289,7 @@ namespace EVROLIN.Business
                     MasterCustomerId = masterid,
                     Phone = customer.PrimaryPhone,
                     SubCustomerId = customer.SubCustomerId,
-                    IsMember = ismember,
+                    IsMember = isMember,
                     DOB = customer.BirthDate.ToShortDateString(),
                     Gender = customer.Gender,
                     JobTitle = customer.Title,
