@@ -159,7 +159,7 @@ namespace EVROLIN.Data
             {
                 // A failure is written to debug output and passed on to the caller, so it is not
                 // taken for no match.
-                Debug.WriteLine("GetCompany:" + Convert.ToString(ex.Message));
+                Debug.WriteLine("GetCompany:" + ex.Message);
                 throw;
             }
             return null;
@@ -317,7 +317,7 @@ namespace EVROLIN.Data
             {
                 // Errors are logged and the method returns null, so callers cannot tell a failure
                 // from having no meetings.
-                LogWriter logWriter = new(LogWriter.Level.Debug, "GetListing result:\n" + ex.Message.ToString());
+                LogWriter logWriter = new(LogWriter.Level.Debug, "GetListing result:\n" + ex.Message);
             }
             return null;
         }
@@ -569,7 +569,7 @@ namespace EVROLIN.Data
                 // Exceptions are logged and turned into a failed Response with the exception
                 // message.
                 new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
         }
 
@@ -627,7 +627,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
             // This is reached only when the save fails without any validation issues, and the
             // caller then receives null.

@@ -63,7 +63,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 LogWriter log = new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
 
             // Also returned when no matching education exists, or when the save fails without
@@ -181,7 +181,7 @@ namespace EVROLIN.Data
                 // that ended most recently. With an empty list Last() throws, and the catch
                 // leaves lFallbackChapter empty.
                 try { lFallbackChapter.Add(lChapters.OrderBy(x => Convert.ToDateTime(x.EndDate)).Last()); }
-                catch (Exception ex) { Debug.WriteLine("GetStudentChapterMemberships:" + Convert.ToString(ex.Message)); }
+                catch (Exception ex) { Debug.WriteLine("GetStudentChapterMemberships:" + ex.Message); }
                 }
 
                 // Data holds every current chapter when at least one exists, otherwise at most one
@@ -192,7 +192,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 LogWriter log = new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
         }
         private static List<object> PopulateEmploymentMasterRecords() //Retrieve Employment data
@@ -297,7 +297,7 @@ namespace EVROLIN.Data
                 return new Response
                 {
                     Success = false,
-                    ErrorMessage = Convert.ToString(ex.Message)
+                    ErrorMessage = ex.Message
                 };
 
             }
@@ -384,7 +384,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 LogWriter log = new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
 
             // Reached when the save fails without reporting validation issues. Callers get null
@@ -520,7 +520,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 LogWriter log = new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
 
             // A null return means the customer was not found or had no relationship collection. A
@@ -570,7 +570,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 LogWriter log = new LogWriter(ex);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response { Success = false, ErrorMessage = ex.Message };
             }
 
             return new Response { Success = false };

@@ -93,8 +93,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "SavePrice result:\n" + ex.Message.ToString());
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "SavePrice result:\n" + ex.Message);
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             return new MessageResult() { Status = false, ErrorMessage = "An error occured (10001)" };
@@ -311,7 +311,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIGetMeetingDetailInfoRequest result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetMeetingDetailInfoRequest result:\n" + ex.Message);
             }
 
             return null;
@@ -585,7 +585,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIGetSavedMeetingBadges result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetSavedMeetingBadges result:\n" + ex.Message);
             }
 
             return null;
@@ -641,7 +641,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine("GetCountries:" + Convert.ToString(ex.Message));
+                System.Diagnostics.Debug.WriteLine("GetCountries:" + ex.Message);
                 throw;
             }
 

@@ -490,8 +490,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + ex.Message.ToString());
-                return new MessageResult { Status = false, ErrorMessage = ex.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + ex.Message);
+                return new MessageResult { Status = false, ErrorMessage = ex.Message };
             }
             // Reached only when Save returns false with no validation issues, so the caller still
             // gets Status false, with GenericMessage as the text.

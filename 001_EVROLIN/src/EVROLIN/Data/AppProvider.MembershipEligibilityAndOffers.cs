@@ -68,7 +68,7 @@ namespace EVROLIN.Data
                 new LogWriter(ex);
                 Response response = new Response();
                 response.Success = false;
-                response.ErrorMessage = Convert.ToString(ex.Message);
+                response.ErrorMessage = ex.Message;
                 return response;
             }
             // This is reached when no matching relationship is found, or when the save fails

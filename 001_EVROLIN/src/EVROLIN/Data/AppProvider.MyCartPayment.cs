@@ -439,7 +439,7 @@ namespace EVROLIN.Data
             {
                 // Any exception, including one from the checks above, is reported only through its
                 // message, with Status false.
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             // This is reached when a save fails without producing any validation issue.

@@ -68,11 +68,11 @@ namespace EVROLIN.Data
             }
             catch (Exception e)
             {
-                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + e.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + e.Message);
                 return new MessageResult
                 {
                     Status = false,
-                    ErrorMessage = e.Message.ToString()
+                    ErrorMessage = e.Message
                 };
             }
             new LogWriter(LogWriter.Level.Debug, "APICreateOrder End");
@@ -288,11 +288,11 @@ namespace EVROLIN.Data
             }
             catch (Exception e)
             {
-                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + e.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + e.Message);
                 return new MessageResult
                 {
                     Status = false,
-                    ErrorMessage = e.Message.ToString()
+                    ErrorMessage = e.Message
                 };
             }
             new LogWriter(LogWriter.Level.Debug, "APICreateOrder End");
@@ -416,11 +416,11 @@ namespace EVROLIN.Data
             }
             catch (Exception e)
             {
-                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + e.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + e.Message);
                 return new MessageResult
                 {
                     Status = false,
-                    ErrorMessage = e.Message.ToString()
+                    ErrorMessage = e.Message
                 };
             }
             new LogWriter(LogWriter.Level.Debug, "APICreateOrder End");

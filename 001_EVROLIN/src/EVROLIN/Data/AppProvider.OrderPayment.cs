@@ -133,8 +133,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex1)
             {
-                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + ex1.Message.ToString());
-                return new MessageResult { Status = false, ErrorMessage = ex1.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + ex1.Message);
+                return new MessageResult { Status = false, ErrorMessage = ex1.Message };
             }
             return new MessageResult { Status = false, ErrorMessage = GenericMessage };
         }
@@ -344,8 +344,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex1)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + ex1.Message.ToString());
-                return new MessageResult { Status = false, ErrorMessage = ex1.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + ex1.Message);
+                return new MessageResult { Status = false, ErrorMessage = ex1.Message };
             }
             new LogWriter(LogWriter.Level.Debug, "APIPayOrder End");
             return new MessageResult { Status = false, ErrorMessage = GenericMessage };
@@ -526,8 +526,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex1)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + ex1.Message.ToString());
-                return new MessageResult { Status = false, ErrorMessage = ex1.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + ex1.Message);
+                return new MessageResult { Status = false, ErrorMessage = ex1.Message };
             }
             new LogWriter(LogWriter.Level.Debug, "APIPayOrder End");
             return new MessageResult { Status = false, ErrorMessage = GenericMessage };
@@ -702,7 +702,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex1)
             {
-                new LogWriter(LogWriter.Level.Debug, "APISaveBadgesInExistingOrder result:\n" + ex1.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APISaveBadgesInExistingOrder result:\n" + ex1.Message);
             }
             return false;
         }
@@ -760,7 +760,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex1)
             {
-                new LogWriter(LogWriter.Level.Debug, "APISaveBadgesInExistingOrder result:\n" + ex1.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APISaveBadgesInExistingOrder result:\n" + ex1.Message);
             }
             return null;
         }

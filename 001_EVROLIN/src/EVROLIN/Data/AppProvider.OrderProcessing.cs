@@ -207,7 +207,7 @@ namespace EVROLIN.Data
 											}
 											catch (Exception ex)
 											{
-														System.Diagnostics.Debug.WriteLine("AddProductsToOrder:" + Convert.ToString(ex.Message));
+														System.Diagnostics.Debug.WriteLine("AddProductsToOrder:" + ex.Message);
 											}
 
 											detailObj = master.Details.Count > detailsCount ? master.Details[master.Details.GetMostRecentItemIndex] : null;

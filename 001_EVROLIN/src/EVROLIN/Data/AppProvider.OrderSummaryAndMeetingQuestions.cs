@@ -203,7 +203,7 @@ namespace EVROLIN.Data
             {
                 // An exception is logged and the method returns null, the same result as "no
                 // order".
-                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIGetOrderSummary result:\n" + ex.Message.ToString());
+                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIGetOrderSummary result:\n" + ex.Message);
             }
             return null;
         }
@@ -459,7 +459,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIUpdateOrder result:\n" + ex.Message.ToString());
+                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIUpdateOrder result:\n" + ex.Message);
                 mr = new MessageResult() { Status = false };
 
                
@@ -549,8 +549,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIApplyPurchaseOrder result:\n" + ex.Message.ToString());
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIApplyPurchaseOrder result:\n" + ex.Message);
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             // Reached only when validation fails without reporting any issues. The result is a
@@ -874,7 +874,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIIsUserAlreadyRegisteredForMeeting result:\n" + ex.Message.ToString());
+                LogWriter lw = new LogWriter(LogWriter.Level.Debug, "APIIsUserAlreadyRegisteredForMeeting result:\n" + ex.Message);
             }
             return null;
         }

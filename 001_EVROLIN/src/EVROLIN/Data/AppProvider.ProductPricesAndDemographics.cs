@@ -368,7 +368,7 @@ namespace EVROLIN.Data
             catch (Exception exp)
             {
                 new LogWriter(exp);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(exp.Message) };
+                return new Response { Success = false, ErrorMessage = exp.Message };
             }
             // Null is returned when Save fails without any validation issues, so callers must
             // handle a null Response.
@@ -454,7 +454,7 @@ namespace EVROLIN.Data
             catch (Exception exp)
             {
                 new LogWriter(exp);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(exp.Message) };
+                return new Response { Success = false, ErrorMessage = exp.Message };
             }
             return null;
         }
@@ -529,7 +529,7 @@ namespace EVROLIN.Data
             catch (Exception exp)
             {
                 new LogWriter(exp);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(exp.Message) };
+                return new Response { Success = false, ErrorMessage = exp.Message };
             }
             return null;
         }
@@ -586,7 +586,7 @@ namespace EVROLIN.Data
             catch (Exception exp)
             {
                 new LogWriter(exp);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(exp.Message) };
+                return new Response { Success = false, ErrorMessage = exp.Message };
             }
             return null;
         }
@@ -648,7 +648,7 @@ namespace EVROLIN.Data
             catch (Exception exp)
             {
                 new LogWriter(exp);
-                return new Response { Success = false, ErrorMessage = Convert.ToString(exp.Message) };
+                return new Response { Success = false, ErrorMessage = exp.Message };
             }
             return null;
         }

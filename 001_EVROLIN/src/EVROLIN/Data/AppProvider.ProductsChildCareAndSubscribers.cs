@@ -434,7 +434,7 @@ namespace EVROLIN.Data
             }
             catch(Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine("GetDemographicEC:" + Convert.ToString(ex.Message));
+                System.Diagnostics.Debug.WriteLine("GetDemographicEC:" + ex.Message);
             }
             return null;
         }
@@ -507,7 +507,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 new LogWriter(ex);
-                return new Response() { Success = false, ErrorMessage = Convert.ToString(ex.Message) };
+                return new Response() { Success = false, ErrorMessage = ex.Message };
             }
             return null;
         }

@@ -54,7 +54,7 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
                 // Errors are only logged at Debug level and then fall through to the null return.
-                new LogWriter(LogWriter.Level.Debug, "APIGetCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetCustomerSpecialNeeds result:\n" + ex.Message);
             }
 
             return null;
@@ -123,9 +123,9 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APICreateCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APICreateCustomerSpecialNeeds result:\n" + ex.Message);
 
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             new LogWriter(LogWriter.Level.Debug, "APICreateCustomerSpecialNeeds End");
@@ -193,9 +193,9 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APICreateCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APICreateCustomerSpecialNeeds result:\n" + ex.Message);
 
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             new LogWriter(LogWriter.Level.Debug, "APICreateCustomerSpecialNeeds End");
@@ -389,9 +389,9 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIUpdateCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIUpdateCustomerSpecialNeeds result:\n" + ex.Message);
 
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             new LogWriter(LogWriter.Level.Debug, "APIUpdateCustomerSpecialNeeds End");
@@ -479,9 +479,9 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIUpdateCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIUpdateCustomerSpecialNeeds result:\n" + ex.Message);
 
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             new LogWriter(LogWriter.Level.Debug, "APIUpdateCustomerSpecialNeeds End");
@@ -650,7 +650,7 @@ namespace EVROLIN.Data
 
                 var result = new Response();
                 result.Success = false;
-                result.ErrorMessage = Convert.ToString(ex.Message);
+                result.ErrorMessage = ex.Message;
 
                 return result;
             }
@@ -740,9 +740,9 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIRemoveCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIRemoveCustomerSpecialNeeds result:\n" + ex.Message);
 
-                return new MessageResult() { Status = false, ErrorMessage = ex.Message.ToString() };
+                return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
 
             // Reached when oParam is null or no matching answer exists, so a remove of an answer
@@ -801,7 +801,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + ex.Message);
 
                 return false;
             }

@@ -68,10 +68,10 @@ namespace EVROLIN.Data
                     }
                     catch (Exception ex)
                     {
-                        string Error = Convert.ToString(ex.Message) + ";";
+                        string Error = ex.Message + ";";
                         if (ex.InnerException != null)
                         {
-                            Error += Convert.ToString(ex.InnerException.Message) + ";";
+                            Error += ex.InnerException.Message + ";";
                         }
                         return Error;
                     }

@@ -173,12 +173,12 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
 
-                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + ex.Message);
 
                 return new MessageResult()
                 {
                     Status = false,
-                    ErrorMessage = ex.Message.ToString()
+                    ErrorMessage = ex.Message
                 };
             }
 
@@ -242,12 +242,12 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
 
-                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIRegisterUser result:\n" + ex.Message);
 
                 return new MessageResult()
                 {
                     Status = false,
-                    ErrorMessage = ex.Message.ToString()
+                    ErrorMessage = ex.Message
                 };
             }
         }
@@ -390,11 +390,11 @@ namespace EVROLIN.Data
             catch (Exception ex)
             {
 
-                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message);
 
                 if (ex.InnerException != null)
                 {
-                    new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.InnerException.Message.ToString());
+                    new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.InnerException.Message);
                 }
 
                 if (ex.StackTrace != null)
@@ -489,7 +489,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message);
             }
             return null;
         }
@@ -631,8 +631,8 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message.ToString());
-                result.Message = "An error occured. " + ex.Message.ToString();
+                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message);
+                result.Message = "An error occured. " + ex.Message;
             }
             return result;
         }
@@ -667,7 +667,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "Send result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "Send result:\n" + ex.Message);
                 return new MessageResult() { Status = false, ErrorMessage = ex.Message };
             }
             return new MessageResult() { Status = false, ErrorMessage = "An order number and an e-mail address are needed." };
@@ -770,7 +770,7 @@ namespace EVROLIN.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIGetCustomerSpecialNeeds result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetCustomerSpecialNeeds result:\n" + ex.Message);
             }
             return null;
         }

@@ -673,7 +673,7 @@ namespace Shopping.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIGetUserInfo result:\n" + ex.Message);
             }
             return null;
         }
@@ -1317,7 +1317,7 @@ namespace Shopping.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIApplyPromoCode result:\n" + ex.Message);
                 return null;
             }
             return null;
@@ -1370,8 +1370,8 @@ namespace Shopping.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + ex.Message.ToString());
-                return new MessageResult { Status = false, ErrorMessage = ex.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APISaveOrderIfZeroDollar result:\n" + ex.Message);
+                return new MessageResult { Status = false, ErrorMessage = ex.Message };
             }
             return new MessageResult { Status = false, ErrorMessage = GenericMessage };
         }
@@ -1484,7 +1484,7 @@ namespace Shopping.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APICreateOrder result:\n" + ex.Message);
                 return null;
             }
             new LogWriter(LogWriter.Level.Debug, "APICreateOrder End");
@@ -2184,8 +2184,8 @@ namespace Shopping.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + ex.Message.ToString());
-                return new MessageResult { Status = false, ErrorMessage = ex.Message.ToString() };
+                new LogWriter(LogWriter.Level.Debug, "APIPayOrder result:\n" + ex.Message);
+                return new MessageResult { Status = false, ErrorMessage = ex.Message };
             }
             new LogWriter(LogWriter.Level.Debug, "APIPayOrder End");
             return new MessageResult { Status = false, ErrorMessage = GenericMessage };
@@ -3271,7 +3271,7 @@ namespace Shopping.Data
             }
             catch (Exception ex)
             {
-                new LogWriter(LogWriter.Level.Debug, "APIProductDetailInfo result:\n" + ex.Message.ToString());
+                new LogWriter(LogWriter.Level.Debug, "APIProductDetailInfo result:\n" + ex.Message);
             }
             return null;
         }
